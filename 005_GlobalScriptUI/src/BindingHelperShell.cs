@@ -1,0 +1,32 @@
+using System.Windows;
+using System.Windows.Data;
+
+namespace GlobalScriptUI
+{
+    public static class BindingHelperShell
+    {
+        /// <summary>
+        /// Binds to the static "&lt;dpName&gt;Property" field found on the target's type or a base
+        /// type. Returns false, with no binding set, when no such field exists.
+        /// </summary>
+        public static bool BindingPath(string path, string dpName, object model, BindingMode bindingMode, FrameworkElement targetElement)
+        {
+
+            var dpUrl = targetElement.GetDependencyProperty($"{dpName}Property");
+            if (dpUrl == null)
+            {
+                return false;
+            }
+
+            var bindUrl = new Binding
+            {
+                Source = model,
+                Path = new PropertyPath(path),
+                Mode = bindingMode,
+            };
+            targetElement.SetBinding(dpUrl, bindUrl);
+            return true;
+        }
+
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace GateWay.XmlUI.ParamTabControl
+{
+    /// <summary>
+    /// Text, focus state and selection start reported with a focus change.
+    /// </summary>
+    public class TextBoxFocusEventArgs : EventArgs
+    {
+        public string Text { get; set; }
+        public bool IsFocus { get; set; }
+        public int SelectionStart { get; set; }
+
+        public TextBoxFocusEventArgs()
+        {
+        }
+    }
+}

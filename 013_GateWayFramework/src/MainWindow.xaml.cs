@@ -1,0 +1,85 @@
+using VeldeDor.Controls;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Media.Effects;
+
+namespace GateWayFramework
+{
+    /// <summary>
+    /// MainWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class MainWindow : BaseWindow
+    {
+        public MainWindowData CurMainWidowData;
+
+        public MainWindow()
+        {
+            // Sets the default culture for threads created after this point, so number and date
+            // formatting on them follows en-US; the current thread keeps its own culture.
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("en-US");
+            CurMainWidowData = MainWindowData.GetInstance();
+           
+            // The DataContext is set before InitializeComponent so bindings resolve against the
+            // shared data as soon as the XAML is built.
+            this.DataContext = CurMainWidowData;
+            InitializeComponent();
+
+            SetWindowSize();
+            // 初始化资源
+            mainArea.InitSource();
+            this.Loaded += MainWindow_Loaded;
+        }
+
+        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        {
+        }
+
+        private void SysParamLoad()
+        {
+            
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+        }
+
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            // Only MainWindowData is disposed; any other DataContext type is left alone, and a
+            // null one is skipped.
+            if (DataContext != null)
+            {
+                MainWindowData context;
+                if ((context = this.DataContext as MainWindowData) != null)
+                    context.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// 方案保存完成后关闭软件的方法
+        /// </summary>
+        /// <param name="IsSuccess"></param>
+        private void SolutionSaved(bool IsSuccess)
+        {
+            if(!IsSuccess)
+            {
+                // A failed save is reported, but the window still proceeds to shut down.
+                System.Windows.MessageBox.Show("Save Solution Failed");
+            }
+
+            // 将主窗体关闭
+            ShutDown();
+
+        }
+
+        internal void ShutDown()
+        { 
+            
+        }
+
+        private void SetWindowSize()
+        {
+        }
+    }
+}

@@ -1,0 +1,73 @@
+namespace Dravavik.Supervisor.Domain;
+
+public enum PlcAddressArea
+{
+    CoilInput,
+    CoilOutput,
+    InputRegister,
+    HoldingRegister,
+}
+
+public enum PlcValueType
+{
+    Bool,
+    Int16,
+    UInt16,
+    Int32,
+    UInt32,
+    Float32,
+}
+
+/// <summary>
+/// Word order for values spanning two 16-bit registers; each letter names one byte, so only Int32,
+/// UInt32 and Float32 points are affected.
+/// </summary>
+public enum PlcDataOrder
+{
+    ABCD,
+    BADC,
+    CDAB,
+    DCBA,
+}
+
+/// <summary>
+/// Key identifies the point; PlcSnapshot.Points is keyed by string, so duplicate keys cannot
+/// coexist there.
+/// </summary>
+public sealed record PlcPointDefinition(
+    string Key,
+    string DisplayName,
+    PlcAddressArea Area,
+    ushort Address,
+    PlcValueType ValueType,
+    string Access,
+    string? Unit = null,
+    double Scale = 1,
+    double Offset = 0,
+    PlcDataOrder DataOrder = PlcDataOrder.ABCD,
+    string? SourceAddress = null);
+
+/// <summary>
+/// Value is null-able, so check IsValid before using it; Error then carries the reason.
+/// </summary>
+public sealed record PlcPointValue(
+    PlcPointDefinition Definition,
+    object? Value,
+    DateTimeOffset UpdatedAt,
+    bool IsValid,
+    string? Error = null);
+
+public sealed record PlcSnapshot(
+    IReadOnlyDictionary<string, PlcPointValue> Points,
+    DateTimeOffset Timestamp,
+    bool IsConnected,
+    string? Error = null);
+
+public sealed record PlcConnectionOptions(
+    string Driver,
+    string Address,
+    int Port,
+    byte UnitId,
+    int ConnectTimeoutMilliseconds,
+    int ReadTimeoutMilliseconds,
+    SerialChannelSettings? Serial = null);

@@ -1,0 +1,85 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using Enterprise;
+
+namespace Apps.XmlParser.ParamTab
+{
+    /// <summary>
+    /// 一对一
+    /// </summary>
+    public class OneBoolOneIntegerGroup : NameValueItem, ISubChild, ISubInfoCollection
+    {
+        /// <summary>
+        /// Plain field; only DataNameA notifies the screen.
+        /// </summary>
+        public string DataName;
+        /// <summary>绑定源-删除指定名称指定张的点集</summary>
+        public string DataNameA
+        {
+            get { return DataName; }
+            set
+            {
+                DataName = value;
+                OnPropertyChanged("DataNameA");
+            }
+        }
+        /// <summary>
+        /// Plain field; only CommandNameA notifies the screen.
+        /// </summary>
+        public string CommandName;
+        /// <summary>命令执行-删除指定名称指定张的点集</summary>
+        public string CommandNameA
+        {
+            get { return CommandName; }
+            set
+            {
+                CommandName = value;
+                OnPropertyChanged("CommandNameA");
+            }
+        }
+
+        /// <summary>一对一数组</summary>
+        public ObservableCollection<object> Items;
+        public ObservableCollection<object> ItemsA
+        {
+            get { return Items; }
+            set
+            {
+                // Reference comparison; the notification below is raised regardless.
+                if (Items != value)
+                {
+                    Items = value;
+                }
+                // Raised even when the same collection is assigned.
+                OnPropertyChanged("ItemsA");
+            }
+        }
+
+        /// <summary>获取子节点</summary>
+        public IList<object> SubChildren
+        {
+            get
+            {
+                // ObservableCollection, so item changes reach the screen directly.
+                return Items;
+            }
+        }
+
+        /// <summary>根据名字返回元素节点</summary>
+        /// <param name="name">名字</param>
+        /// <returns>元素节点</returns>
+        public NameValueItem GetChildByName(string name)
+        {
+            // Null Items gives null rather than an exception.
+            if (Items == null) return null;
+            foreach (var item in Items)
+            {
+                NameValueItem child = item as NameValueItem;
+                // First case-sensitive match on Name wins.
+                if (child != null && child.Name == name) return child;
+            }
+            return null;
+        }
+    }
+}

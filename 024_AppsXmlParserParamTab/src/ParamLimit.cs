@@ -1,0 +1,72 @@
+using Apps.Data;
+
+namespace Apps.XmlParser.ParamTab
+{
+    /// <summary>
+    /// 参数群
+    /// </summary>
+    public class ParamLimit : NameValueItem
+    {
+        /// <summary>点击增加减少值</summary>
+        public double IncValue = 1;
+
+        /// <summary>点击增加减少值,可绑定UI使用</summary>
+        public double IncValueA
+        {
+            get { return IncValue; }
+            set
+            {
+                IncValue = value;
+                OnPropertyChanged("IncValueA");
+            }
+        }
+
+        /// <summary>小数位数</summary>
+        public int DecimalDigits = 3;
+        /// <summary>小数位数，可绑定UI使用</summary>
+        public int DecimalDigitsA
+        {
+            get { return DecimalDigits; }
+            set
+            {
+                DecimalDigits = value;
+                OnPropertyChanged("DecimalDigitsA");
+            }
+        }
+
+        /// <summary>数据上下文不公开</summary>
+        object DataContext = new object();
+        /// <summary>数据上下文，可绑定UI使用</summary>
+        public object DataContextA
+        {
+            get
+            {
+                return DataContext;
+            }
+            set
+            {
+                DataContext = value;
+                OnPropertyChanged("DataContextA");
+            }
+        }
+
+        /// <summary>设置参数：不执行任何操作</summary>
+        /// <returns>0：成功</returns>
+        public override int SetParamUnit()
+        {
+            // Writing is a no-op and always reports success.
+            return 0;
+        }
+        /// <summary>获取该参数节点的值</summary>
+        /// <returns>0：成功</returns>
+        public override int GetParamUnit()
+        {
+            // The whole object under Name becomes the data context; nothing is checked or copied
+            // here.
+            DataContextA = Operation.GetPropertyValueByName(Name);
+
+            // Always 0; a failed read shows up as an exception, not as -1.
+            return 0;
+        }
+    }
+}

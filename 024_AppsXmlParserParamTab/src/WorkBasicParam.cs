@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+
+namespace Apps.XmlParser.ParamTab
+{
+    public class WorkBasicParam : NameValueItem, ISubChild, ISubInfoCollection
+    {
+        public List<object> Items;
+        public List<object> ItemsA
+        {
+            get
+            {
+                return Items;
+            }
+            set
+            {
+                if (this.Items != value)
+                {
+                    this.Items = value;
+                }
+                // Notifies even when the same list is reassigned. SubChildren returns this same
+                // list.
+                this.OnPropertyChanged("ItemsA");
+            }
+        }
+
+        public IList<object> SubChildren
+        {
+            get
+            {
+                return this.Items;
+            }
+        }
+    }
+}

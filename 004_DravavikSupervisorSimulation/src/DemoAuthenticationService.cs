@@ -16,8 +16,8 @@ public sealed class DemoAuthenticationService : IAuthenticationService
         {
             ["operator"] = ("123456", "操作员", UserRole.Operator),
             ["technician"] = ("123456", "调试员", UserRole.Technician),
-            ["engineer"] = ("123456", "工艺工程师", UserRole.ProcessEngineer),
-            ["admin"] = ("123456", "系统管理员", UserRole.SystemAdministrator)
+            ["engineer"] = ("123456", "工艺工程师", UserRole.Engineer),
+            ["admin"] = ("123456", "系统管理员", UserRole.Administrator)
         };
 
     public Task<AuthenticatedUser?> SignInAsync(string userName, string password, CancellationToken cancellationToken = default)

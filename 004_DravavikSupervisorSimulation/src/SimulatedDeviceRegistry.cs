@@ -5,7 +5,7 @@ using Dravavik.Supervisor.Domain;
 namespace Dravavik.Supervisor.Simulation;
 
 /// <summary>
-/// Six fixed devices, each starting as Connected and stamped at construction time.
+/// Six fixed devices, each starting as Online and stamped at construction time.
 /// </summary>
 public sealed class SimulatedDeviceRegistry : IDeviceRegistry
 {
@@ -18,10 +18,10 @@ public sealed class SimulatedDeviceRegistry : IDeviceRegistry
         [
             New(DeviceKind.Plc, "JMC101 PLC", "Modbus TCP", "192.168.1.199:502", "自动模式 · 原点"),
             New(DeviceKind.RobotPosition, "机械臂", "PLC 状态映射", "JMC101 点表", "就绪 · 安全位"),
-            New(DeviceKind.TraySwitch, "加电切换板", "光迅上位机 B 直控", "光迅侧", "A 不建立设备连接"),
+            New(DeviceKind.PowerSwitch, "加电切换板", "光迅上位机 B 直控", "光迅侧", "A 不建立设备连接"),
             New(DeviceKind.IntegratingSphere, "积分球", "External API", "192.168.10.40", "空闲"),
             New(DeviceKind.TestProgram, "测试程序", "File/TCP Adapter", "LOCAL", "等待任务"),
-            New(DeviceKind.CustomerPlan, "客户计划系统", "WebAPI", "192.168.10.100", "同步正常")
+            New(DeviceKind.PlanApi, "客户计划系统", "WebAPI", "192.168.10.100", "同步正常")
         ];
     }
 
@@ -62,7 +62,7 @@ public sealed class SimulatedDeviceRegistry : IDeviceRegistry
             {
                 _devices[index] = _devices[index] with
                 {
-                    State = ConnectionState.Connected,
+                    State = ConnectionState.Online,
                     Detail = "重连成功",
                     LastSeen = DateTimeOffset.Now
                 };
@@ -74,6 +74,6 @@ public sealed class SimulatedDeviceRegistry : IDeviceRegistry
 
     private static DeviceStatus New(DeviceKind kind, string name, string protocol, string endpoint, string detail)
     {
-        return new DeviceStatus(kind, name, protocol, endpoint, ConnectionState.Connected, detail, DateTimeOffset.Now);
+        return new DeviceStatus(kind, name, protocol, endpoint, ConnectionState.Online, detail, DateTimeOffset.Now);
     }
 }

@@ -186,9 +186,9 @@ public sealed class SimulatedPlcPointService : IPlcPointService, IPlcPointMapUpd
             {
                 throw new InvalidOperationException("M50 由 PLC 上电自动初始化控制，上位机只读。");
             }
-            // A write to an unknown key stores an Int32, because a null definition is never Bool.
+            // A write to an unknown key stores an Int32, because a null definition is never Boolean.
             // A value that is not convertible makes Convert throw before anything is changed.
-            _values[key] = definition?.ValueType == PlcValueType.Bool ? Convert.ToBoolean(value) : Convert.ToInt32(value);
+            _values[key] = definition?.ValueType == PlcValueType.Boolean ? Convert.ToBoolean(value) : Convert.ToInt32(value);
             if (key.Equals("CurrentPositionIndex", StringComparison.OrdinalIgnoreCase))
             {
                 _values["InPosition"] = false;
@@ -361,12 +361,12 @@ public sealed class SimulatedPlcPointService : IPlcPointService, IPlcPointMapUpd
                  point.Key.Equals(pointKey, StringComparison.OrdinalIgnoreCase) ||
                  string.Equals(point.SourceAddress, pointKey, StringComparison.OrdinalIgnoreCase))
                 ?? throw new InvalidOperationException($"模拟 PLC 点表未配置 {pointKey}。");
-            if (definition.Area is not (PlcAddressArea.Coil or PlcAddressArea.Register))
+            if (definition.Area is not (PlcAddressArea.Coil or PlcAddressArea.HoldingRegister))
             {
                 throw new InvalidOperationException($"{pointKey} 不是可调试写入的 Modbus 区域。");
             }
 
-            _values[definition.Key] = definition.ValueType == PlcValueType.Bool
+            _values[definition.Key] = definition.ValueType == PlcValueType.Boolean
                 ? Convert.ToBoolean(value)
                 : Convert.ToInt32(value);
         }
@@ -386,7 +386,7 @@ public sealed class SimulatedPlcPointService : IPlcPointService, IPlcPointMapUpd
     /// "EmergencyStop" at index 51 reads from M51.
     /// </summary>
     private static PlcPointDefinition Coil(string key, string displayName, ushort index, string access)
-        => new(key, displayName, PlcAddressArea.Coil, index, PlcValueType.Bool, access, null, 1, 0, DataOrder: PlcDataOrder.BigEndian, SourceAddress: $"M{index}");
+        => new(key, displayName, PlcAddressArea.Coil, index, PlcValueType.Boolean, access, null, 1, 0, DataOrder: PlcDataOrder.ABCD, SourceAddress: $"M{index}");
 
     /// <summary>
     /// Registers are 32-bit values at Modbus offset 6842 + 2 × D-number, so each takes two words.
@@ -394,6 +394,6 @@ public sealed class SimulatedPlcPointService : IPlcPointService, IPlcPointMapUpd
     /// if the result exceeds 65535, which happens for a D index above 29346.
     /// </summary>
     private static PlcPointDefinition Register(string key, string displayName, ushort index, string access, string? unit = null)
-        => new(key, displayName, PlcAddressArea.Register, checked((ushort)(6842 + index * 2)),
-            PlcValueType.Int32, access, unit, 1, 0, DataOrder: PlcDataOrder.High16First, SourceAddress: $"D{index}");
+        => new(key, displayName, PlcAddressArea.HoldingRegister, checked((ushort)(6842 + index * 2)),
+            PlcValueType.Int32, access, unit, 1, 0, DataOrder: PlcDataOrder.ABCD, SourceAddress: $"D{index}");
 }

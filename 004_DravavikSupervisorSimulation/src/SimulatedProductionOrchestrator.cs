@@ -210,10 +210,10 @@ public sealed class SimulatedProductionOrchestrator : IProductionOrchestrator, I
             (ProductionPhase.Checking, "安全检查 · PLC / 机械臂 / 急停", 8),
             (ProductionPhase.Scanning, "料盘二维码识别", 22),
             (ProductionPhase.Vision, "视觉定位 · 第 19 / 30 件", 46),
-            (ProductionPhase.Handling, "PLC 模组到位 · 机械臂取放", 65),
-            (ProductionPhase.Booting, "加电切换板 · DUT 03", 78),
+            (ProductionPhase.Moving, "PLC 模组到位 · 机械臂取放", 65),
+            (ProductionPhase.Powering, "加电切换板 · DUT 03", 78),
             (ProductionPhase.Testing, "外部测试程序运行中", 92),
-            (ProductionPhase.Finalizing, "保存结果并回传计划系统", 100)
+            (ProductionPhase.Reporting, "保存结果并回传计划系统", 100)
         };
 
         try
@@ -272,9 +272,9 @@ public sealed class SimulatedProductionOrchestrator : IProductionOrchestrator, I
         return phase is ProductionPhase.Checking
             or ProductionPhase.Scanning
             or ProductionPhase.Vision
-            or ProductionPhase.Handling
-            or ProductionPhase.Booting
+            or ProductionPhase.Moving
+            or ProductionPhase.Powering
             or ProductionPhase.Testing
-            or ProductionPhase.Finalizing;
+            or ProductionPhase.Reporting;
     }
 }

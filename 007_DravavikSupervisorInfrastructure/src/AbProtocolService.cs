@@ -478,7 +478,7 @@ public sealed class AbProtocolService : IAbProtocolService, IDisposable
             if (!_productionCycle.Snapshot.StartSent) return Reject(request, 2002, "上位机 A 尚未向 PLC 发送 M189 启动信号");
             var handover = await _equipment.GetHandoverStatusAsync(cancellationToken);
             if (!handover.Connected) return Reject(request, 3001, "PLC 未连接");
-            if (!handover.MachineReady) return Reject(request, 3301, "等待 PLC 自动压合 D456=1");
+            if (!handover.EquipmentReady) return Reject(request, 3301, "等待 PLC 自动压合 D456=1");
             // In PLC mode the move sets the current testId itself and marks the module homed and
             // pressed, because the PLC did those steps.
             _testId = testId;

@@ -14,11 +14,11 @@ public sealed class ExternalAbProductionOrchestrator : IProductionOrchestrator
     private readonly IAbProtocolService _protocolService;
 
     /// <summary>
-    /// Initial snapshot stays in Armed with empty step fields; only StopAsync replaces it, always
-    /// back to Armed with a new step text.
+    /// Initial snapshot stays in Idle with empty step fields; only StopAsync replaces it, always
+    /// back to Idle with a new step text.
     /// </summary>
     private WorkflowSnapshot _snapshot = new(
-        ProductionPhase.Armed,
+        ProductionPhase.Idle,
         "A/B 外部控制",
         "本机自动编排未启用，请通过 DRAVAVIK-A-B 1.5 执行业务流程",
         0,
@@ -72,7 +72,7 @@ public sealed class ExternalAbProductionOrchestrator : IProductionOrchestrator
         // left unchanged and no event fires.
         Publish(_snapshot with
         {
-            Phase = ProductionPhase.Armed,
+            Phase = ProductionPhase.Idle,
             PhaseText = "A/B 外部控制",
             CurrentStep = "已向 PLC 请求安全停止；请在业务流程页确认 A/B 安全状态"
         });

@@ -158,19 +158,19 @@ public sealed class ModbusTcpPlcPointService : IPlcPointService, IPlcPointMapUpd
                 : ResolveDefinition(pointKey);
 
             // 调试诊断仍要求命中当前点表，避免误写。业务层绕过 IPlcDebugWriter 写入 M64 时也会被拦截。
-            if (!debug && definition is { Area: PlcAddressArea.M, Address: 64 })
+            if (!debug && definition is { Area: PlcAddressArea.Coil, Address: 64 })
                 throw new InvalidOperationException("M64 是 PLC 控制的 Y 轴互锁许可，上位机不得写入或复位。");
             // Access is matched by containing 'W' anywhere, case-insensitive, so "RW" and "w" both
             // allow writes; debug writes skip this check and the M64 check.
             if (!debug && definition.Access.IndexOf('W', StringComparison.OrdinalIgnoreCase) < 0)
                 throw new InvalidOperationException($"PLC 点位 {pointKey} 没有写权限。");
 
-            if (definition.Area == PlcAddressArea.M)
+            if (definition.Area == PlcAddressArea.Coil)
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 await _master.WriteSingleCoilAsync(_unitId, definition.Address, Convert.ToBoolean(value));
             }
-            else if (definition.Area == PlcAddressArea.DM)
+            else if (definition.Area == PlcAddressArea.HoldingRegister)
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 // The register count comes from the codec for the value type; one register uses
@@ -200,21 +200,21 @@ public sealed class ModbusTcpPlcPointService : IPlcPointService, IPlcPointMapUpd
         var registerCount = PlcRegisterCodec.GetRegisterCount(definition.ValueType);
         switch (definition.Area)
         {
-            case PlcAddressArea.M:
+            case PlcAddressArea.Coil:
                 // Cancellation is only checked before the request; a request already sent runs
                 // until it completes or hits the transport timeout.
                 cancellationToken.ThrowIfCancellationRequested();
                 // Bit areas always read exactly one coil or input and return its element.
                 return (await _master.ReadCoilsAsync(_unitId, definition.Address, 1))[0];
-            case PlcAddressArea.I:
+            case PlcAddressArea.DiscreteInput:
                 cancellationToken.ThrowIfCancellationRequested();
                 return (await _master.ReadInputsAsync(_unitId, definition.Address, 1))[0];
-            case PlcAddressArea.DM:
+            case PlcAddressArea.HoldingRegister:
                 cancellationToken.ThrowIfCancellationRequested();
                 // Holding and input registers read as many registers as the value type needs, e.g.
                 // a two-register type reads Address and Address+1 in one request.
                 return PlcRegisterCodec.Decode(await _master.ReadHoldingRegistersAsync(_unitId, definition.Address, registerCount), definition);
-            case PlcAddressArea.ID:
+            case PlcAddressArea.InputRegister:
                 cancellationToken.ThrowIfCancellationRequested();
                 return PlcRegisterCodec.Decode(await _master.ReadInputRegistersAsync(_unitId, definition.Address, registerCount), definition);
             default: throw new ArgumentOutOfRangeException();

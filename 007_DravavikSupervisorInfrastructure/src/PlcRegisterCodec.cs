@@ -14,11 +14,11 @@ public static class PlcRegisterCodec
         var raw = definition.ValueType switch
         {
             PlcValueType.Boolean => (object)(registers[0] != 0),
-            PlcValueType.Uint16 => registers[0],
+            PlcValueType.UInt16 => registers[0],
             PlcValueType.Int16 => unchecked((short)registers[0]),
-            PlcValueType.Uint32 => Compose32(registers, definition.DataOrder),
+            PlcValueType.UInt32 => Compose32(registers, definition.DataOrder),
             PlcValueType.Int32 => unchecked((int)Compose32(registers, definition.DataOrder)),
-            PlcValueType.FloatIeee754 => BitConverter.Int32BitsToSingle(unchecked((int)Compose32(registers, definition.DataOrder))),
+            PlcValueType.Float32 => BitConverter.Int32BitsToSingle(unchecked((int)Compose32(registers, definition.DataOrder))),
             _ => throw new InvalidOperationException($"不支持的数据类型 {definition.ValueType}。")
         };
         // Booleans and points with Scale 1 and Offset 0 keep their native type; any other point is
@@ -35,11 +35,11 @@ public static class PlcRegisterCodec
         var raw = (Convert.ToDouble(value) - definition.Offset) / definition.Scale;
         return definition.ValueType switch
         {
-            PlcValueType.Uint16 => [checked((ushort)Math.Round(raw))],
+            PlcValueType.UInt16 => [checked((ushort)Math.Round(raw))],
             PlcValueType.Int16 => [unchecked((ushort)checked((short)Math.Round(raw)))],
-            PlcValueType.Uint32 => Split32(checked((uint)Math.Round(raw)), definition.DataOrder),
+            PlcValueType.UInt32 => Split32(checked((uint)Math.Round(raw)), definition.DataOrder),
             PlcValueType.Int32 => Split32(unchecked((uint)checked((int)Math.Round(raw))), definition.DataOrder),
-            PlcValueType.FloatIeee754 => Split32(unchecked((uint)BitConverter.SingleToInt32Bits((float)raw)), definition.DataOrder),
+            PlcValueType.Float32 => Split32(unchecked((uint)BitConverter.SingleToInt32Bits((float)raw)), definition.DataOrder),
             _ => throw new InvalidOperationException($"不支持的数据类型 {definition.ValueType}。")
         };
     }
@@ -47,12 +47,12 @@ public static class PlcRegisterCodec
     /// <summary>
     /// 32-bit types span two registers; Boolean and 16-bit types use one.
     /// </summary>
-    public static ushort GetRegisterCount(PlcValueType valueType) => valueType is PlcValueType.Uint32 or PlcValueType.Int32 or PlcValueType.FloatIeee754 ? (ushort)2 : (ushort)1;
+    public static ushort GetRegisterCount(PlcValueType valueType) => valueType is PlcValueType.UInt32 or PlcValueType.Int32 or PlcValueType.Float32 ? (ushort)2 : (ushort)1;
 
     private static uint Compose32(IReadOnlyList<ushort> registers, PlcDataOrder dataOrder) => dataOrder switch
     {
-        PlcDataOrder.HighWordFirst => ((uint)registers[0] << 16) | registers[1],
-        PlcDataOrder.LowWordFirst => ((uint)registers[1] << 16) | registers[0],
+        PlcDataOrder.ABCD => ((uint)registers[0] << 16) | registers[1],
+        PlcDataOrder.CDAB => ((uint)registers[1] << 16) | registers[0],
         _ => throw new ArgumentOutOfRangeException(nameof(dataOrder))
     };
 
@@ -66,8 +66,8 @@ public static class PlcRegisterCodec
         var low = (ushort)(value & 0xffff);
         return dataOrder switch
         {
-            PlcDataOrder.HighWordFirst => [high, low],
-            PlcDataOrder.LowWordFirst => [low, high],
+            PlcDataOrder.ABCD => [high, low],
+            PlcDataOrder.CDAB => [low, high],
             _ => throw new ArgumentOutOfRangeException(nameof(dataOrder))
         };
     }

@@ -49,8 +49,8 @@ public sealed class TopologyDeviceRegistry : IDeviceRegistry
             ? "VisionMaster 方案内配置"
             : string.IsNullOrWhiteSpace(settings.Vision.CameraSerialNumber) ? "等待发现" : settings.Vision.CameraSerialNumber;
         var cameraState = cameraOwnedByVisionMaster
-            ? ConnectionState.Configured
-            : _camera.IsConnected ? ConnectionState.Healthy : ConnectionState.Stopped;
+            ? ConnectionState.Degraded
+            : _camera.IsConnected ? ConnectionState.Online : ConnectionState.Offline;
         var cameraDetail = cameraOwnedByVisionMaster
             ? "由 VisionMaster Host 管理；请在独立 VM 编辑器的图像采集模块查看实际连接状态"
             : _camera.IsConnected ? "上位机 MVS 采图链路已连接" : "等待 MVS 相机连接";
@@ -58,19 +58,19 @@ public sealed class TopologyDeviceRegistry : IDeviceRegistry
         // new full set, never a mix.
         var devices = new[]
         {
-            Status(DeviceKind.Plc, "JMC101 PLC", _plc.DriverName, FormatPlcEndpoint(settings), _plc.IsConnected ? ConnectionState.Healthy : ConnectionState.Stopped,
+            Status(DeviceKind.Plc, "JMC101 PLC", _plc.DriverName, FormatPlcEndpoint(settings), _plc.IsConnected ? ConnectionState.Online : ConnectionState.Offline,
                 _plc.IsConnected ? "RS232 点表通讯正常" : "等待 RS232 Modbus RTU 连接", now),
-            Status(DeviceKind.RobotControl, "机械臂主控制", "PLC 192.168.3.x 映射", "不与上位机直连", ConnectionState.Configured, "等待 PLC 点表提供通讯、就绪、完成和报警状态", now),
+            Status(DeviceKind.Robot, "机械臂主控制", "PLC 192.168.3.x 映射", "不与上位机直连", ConnectionState.Degraded, "等待 PLC 点表提供通讯、就绪、完成和报警状态", now),
             Status(DeviceKind.Camera, "工业相机", cameraOwnedByVisionMaster ? "VisionMaster 方案内采集" : _camera.DriverName, cameraSerial, cameraState, cameraDetail, now),
-            Status(DeviceKind.VisionMaster, "VisionMaster", _vision.DriverName, "LOCAL", _vision.IsInitialized ? ConnectionState.Healthy : ConnectionState.Configured, _vision.Status, now),
+            Status(DeviceKind.Vision, "VisionMaster", _vision.DriverName, "LOCAL", _vision.IsInitialized ? ConnectionState.Online : ConnectionState.Degraded, _vision.Status, now),
             Status(DeviceKind.RobotPosition, "机械臂定位接口", _robotPosition.DriverName, $"{settings.RobotPosition.Address}:{settings.RobotPosition.Port}",
-                _robotPosition.IsConnected ? ConnectionState.Healthy : ConnectionState.Configured,
+                _robotPosition.IsConnected ? ConnectionState.Online : ConnectionState.Degraded,
                 _robotPosition.IsConnected ? "192.168.2.x 定位链路已连接" : "定位报文协议待冻结", now),
-            Status(DeviceKind.PowerSwitchBoard, "加电切换板", "光迅上位机 B 直控", "光迅侧", ConnectionState.Configured,
+            Status(DeviceKind.PowerSwitch, "加电切换板", "光迅上位机 B 直控", "光迅侧", ConnectionState.Degraded,
                 "A 不连接、不控制开关板；B 测试完成并断电后仅回告点结果", now),
-            Status(DeviceKind.IntegratingSphere, "积分球", "光学接收端", "移动模组由 A/PLC 控制", ConnectionState.Configured, "积分球只接收光，不参与同步测试控制", now),
-            Status(DeviceKind.TestProgram, "测试程序", "接口待确认", "LOCAL", ConnectionState.Configured, "等待启动与结果协议", now),
-            Status(DeviceKind.PlanSystem, "客户计划系统", "WebAPI", settings.PlanApi.Address, ConnectionState.Configured, "等待客户 Swagger 联调", now)
+            Status(DeviceKind.IntegratingSphere, "积分球", "光学接收端", "移动模组由 A/PLC 控制", ConnectionState.Degraded, "积分球只接收光，不参与同步测试控制", now),
+            Status(DeviceKind.TestProgram, "测试程序", "接口待确认", "LOCAL", ConnectionState.Degraded, "等待启动与结果协议", now),
+            Status(DeviceKind.PlanApi, "客户计划系统", "WebAPI", settings.PlanApi.Address, ConnectionState.Degraded, "等待客户 Swagger 联调", now)
         };
         lock (_sync) _snapshot = devices;
     }
@@ -99,7 +99,7 @@ public sealed class TopologyDeviceRegistry : IDeviceRegistry
             case DeviceKind.RobotPosition:
                 await _robotPosition.ConnectAsync(settings.RobotPosition, cancellationToken);
                 break;
-            case DeviceKind.PowerSwitchBoard:
+            case DeviceKind.PowerSwitch:
                 throw new InvalidOperationException("协议 1.5 下，加电切换板由光迅上位机 B 直接控制，丛光上位机 A 不建立设备连接。");
         }
         // Refresh runs only after a successful connect; a thrown exception leaves the previous

@@ -1,35 +1,5 @@
 namespace Dravavik.Supervisor.Domain;
 
-public enum PlcAddressArea
-{
-    CoilInput,
-    CoilOutput,
-    InputRegister,
-    HoldingRegister,
-}
-
-public enum PlcValueType
-{
-    Bool,
-    Int16,
-    UInt16,
-    Int32,
-    UInt32,
-    Float32,
-}
-
-/// <summary>
-/// Word order for values spanning two 16-bit registers; each letter names one byte, so only Int32,
-/// UInt32 and Float32 points are affected.
-/// </summary>
-public enum PlcDataOrder
-{
-    ABCD,
-    BADC,
-    CDAB,
-    DCBA,
-}
-
 /// <summary>
 /// Key identifies the point; PlcSnapshot.Points is keyed by string, so duplicate keys cannot
 /// coexist there.

@@ -11,21 +11,30 @@ public static class PermissionMatrix
     private static readonly IReadOnlyDictionary<UserRole,IReadOnlySet<Permission>> Matrix=new Dictionary<UserRole,IReadOnlySet<Permission>>
     {
         [UserRole.Operator]=Set(
-            Permission.LiveView,
-            Permission.TeachingRedPoint,
-            Permission.RobotTorqueFeedback,
-            Permission.RobotPositionFeedback),
+            Permission.ViewDashboard,
+            Permission.RunAutomatic,
+            Permission.PauseAutomatic,
+            Permission.AcknowledgeAlarm),
         [UserRole.Technician]=Set(
-            Permission.LiveView,
-            Permission.CaptureImage,
-            Permission.TeachingRedPoint,
-            Permission.ParameterEdit,
-            Permission.RobotMotion,
-            Permission.TcpConnection,
-            Permission.RobotTorqueFeedback,
-            Permission.RobotPositionFeedback,
-            Permission.LockingControl),
-        [UserRole.Engineer]=Set(Enum.GetValues<Permission>())
+            Permission.ViewDashboard,
+            Permission.RunAutomatic,
+            Permission.PauseAutomatic,
+            Permission.AcknowledgeAlarm,
+            Permission.ManualControl,
+            Permission.EditPositions,
+            Permission.ViewDiagnostics),
+        [UserRole.Engineer]=Set(
+            Permission.ViewDashboard,
+            Permission.RunAutomatic,
+            Permission.PauseAutomatic,
+            Permission.AcknowledgeAlarm,
+            Permission.ManualControl,
+            Permission.EditPositions,
+            Permission.ViewDiagnostics,
+            Permission.EditRecipes,
+            Permission.EditCommunication,
+            Permission.ExportTraceability),
+        [UserRole.Administrator]=Set(Enum.GetValues<Permission>())
     };
 
     public static IReadOnlySet<Permission> For(UserRole role)=>Matrix[role];

@@ -247,7 +247,7 @@ public sealed class ManualDebugRegisterItem : ObservableObject
     /// Debug writes are offered only for M and D area points and only when the constructor allowed
     /// them; computed points without a definition never qualify.
     /// </summary>
-    public bool IsPlcRegister => _allowDebugWrite && Definition?.Area is PlcAddressArea.Memory or PlcAddressArea.Data;
+    public bool IsPlcRegister => _allowDebugWrite && Definition?.Area is PlcAddressArea.Coil or PlcAddressArea.HoldingRegister;
     public string RegisterInfo => Definition is null ? "计算状态 · 无单独 PLC 地址" : $"{Definition.SourceAddress ?? Definition.Key} · Modbus {Definition.Address} · {Definition.ValueType}{(Definition.Access.Contains('W', StringComparison.OrdinalIgnoreCase) ? string.Empty : " · PLC 反馈")}";
     public AsyncRelayCommand WriteCommand { get; }
     public AsyncRelayCommand SaveCommand { get; }
@@ -274,7 +274,7 @@ public sealed class ManualDebugRegisterItem : ObservableObject
         {
             // Bit points are seeded as "1" or "0" rather than True or False, so the edit box keeps
             // the numeric form.
-            EditValue = Definition?.ValueType == PlcValueType.Bit ? (Convert.ToBoolean(value.Value) ? "1" : "0") : Convert.ToString(value.Value) ?? string.Empty;
+            EditValue = Definition?.ValueType == PlcValueType.Boolean ? (Convert.ToBoolean(value.Value) ? "1" : "0") : Convert.ToString(value.Value) ?? string.Empty;
         }
     }
 
@@ -344,7 +344,7 @@ public sealed class PlcPointEditorItem : ObservableObject
     /// any cached state.
     /// </summary>
     public bool AddressIsValid => PlcAddressResolver.TryResolve(SourceAddress, out _);
-    public string AreaText => TryResolve(out var definition) ? (definition.Area == PlcAddressArea.Memory ? "M 位" : "D 寄存器") : "无效";
+    public string AreaText => TryResolve(out var definition) ? (definition.Area == PlcAddressArea.Coil ? "M 位" : "D 寄存器") : "无效";
     public string ModbusAddressText => TryResolve(out var definition) ? definition.Address.ToString() : "—";
     public string ValueTypeText => TryResolve(out var definition) ? definition.ValueType.ToString() : "—";
 
@@ -372,14 +372,14 @@ public sealed class PlcPointEditorItem : ObservableObject
     private bool TryResolve(out PlcPointDefinition definition) => PlcAddressResolver.TryResolve(SourceAddress, out definition);
 }
 /// <summary>
-/// Recipe list with fixed sample rows; editing is gated by the RecipeManage permission, which is
+/// Recipe list with fixed sample rows; editing is gated by the EditRecipes permission, which is
 /// checked once at construction.
 /// </summary>
 public sealed class RecipesViewModel : ObservableObject
 {
     public RecipesViewModel(AuthenticatedUser user)
     {
-        CanEdit = user.Permissions.Contains(Permission.RecipeManage);
+        CanEdit = user.Permissions.Contains(Permission.EditRecipes);
         Recipes = new ObservableCollection<RecipeRow>
         {
             new("14P-A03", "NK-14P-A03", "V2.4", "已启用", 18, 68, 0.92, DateTimeOffset.Now.AddDays(-3)),

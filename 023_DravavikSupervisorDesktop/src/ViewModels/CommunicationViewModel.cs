@@ -45,8 +45,8 @@ public sealed class CommunicationViewModel : ObservableObject, IAsyncInitializab
     private string _diagnosticSummary = "正在采集诊断信息";
     private string _settingsPageHint = "通讯参数由系统设置统一维护";
     private ConnectionState _plcConnectionState = ConnectionState.Offline;
-    private ConnectionState _abConnectionState = ConnectionState.Warning;
-    private ConnectionState _overallDiagnosticState = ConnectionState.Warning;
+    private ConnectionState _abConnectionState = ConnectionState.Degraded;
+    private ConnectionState _overallDiagnosticState = ConnectionState.Degraded;
     private int _activeDiagnosticCount;
     private bool _showActiveDiagnosticsOnly;
     private DiagnosticItem? _selectedDiagnostic;
@@ -323,7 +323,7 @@ public sealed class CommunicationViewModel : ObservableObject, IAsyncInitializab
             // The link counts as Online only when every row is valid. A stale or never-sampled
             // point drops it to Warning.
             var valid = PointValues.Count(point => point.IsValid);
-            PlcConnectionState = valid == PointValues.Count ? ConnectionState.Online : ConnectionState.Warning;
+            PlcConnectionState = valid == PointValues.Count ? ConnectionState.Online : ConnectionState.Degraded;
             PlcStatusText = PlcConnectionState == ConnectionState.Online ? "JMC101 在线" : "JMC101 部分点位异常";
             PlcStatusDetail = snapshot.Error ?? $"站号 {settings.PlcUnitId} · 点表响应正常";
             PlcLatencyText = $"{stopwatch.Elapsed.TotalMilliseconds:F0} ms · {(fullScan ? "全表" : "关键点")}";
@@ -508,7 +508,7 @@ public sealed class CommunicationViewModel : ObservableObject, IAsyncInitializab
     private void UpdateProtocolStatus()
     {
         var protocol = _abProtocolService.Snapshot;
-        AbConnectionState = protocol.SessionEstablished ? ConnectionState.Online : ConnectionState.Warning;
+        AbConnectionState = protocol.SessionEstablished ? ConnectionState.Online : ConnectionState.Degraded;
         AbSessionText = protocol.SessionEstablished ? "对端上位机 B 已连接" : "等待对端上位机 B";
         AbSessionDetail = protocol.SessionEstablished ? "DRAVAVIK-A-B 1.5 · " + Empty(protocol.TestId, "当前无测试任务") : "TCP 服务已监听，等待 session.hello";
     }
@@ -631,7 +631,7 @@ public sealed class CommunicationViewModel : ObservableObject, IAsyncInitializab
         PublishDiagnosticChanges(items);
         ActiveDiagnosticCount = items.Count(item => item.IsActive);
         bool anySevere = items.Any(item => item.IsActive && item.Severity == "严重");
-        OverallDiagnosticState = anySevere ? ConnectionState.Fault : ActiveDiagnosticCount > 0 ? ConnectionState.Warning : ConnectionState.Online;
+        OverallDiagnosticState = anySevere ? ConnectionState.Alarm : ActiveDiagnosticCount > 0 ? ConnectionState.Degraded : ConnectionState.Online;
         DiagnosticSummary = ActiveDiagnosticCount == 0 ? "当前未发现活动故障" : $"发现 {ActiveDiagnosticCount} 项活动异常，优先处理严重项";
         DiagnosticsView.Refresh();
         // The current selection is kept by code across rebuilds. With no selection, the first
@@ -719,7 +719,7 @@ public sealed class CommunicationViewModel : ObservableObject, IAsyncInitializab
     private static bool TryConvertInt(object? value, out int result) { try { result = Convert.ToInt32(value); return value is not null; } catch { result = 0; return false; } }
     private static string BoolText(bool? value) => value is null ? "无有效值" : value.Value ? "1" : "0";
     private static string Empty(string value, string fallback) => string.IsNullOrWhiteSpace(value) ? fallback : value;
-    private static string StateText(ConnectionState? state) => state switch { ConnectionState.Online => "在线", ConnectionState.Warning => "待联调", ConnectionState.Fault => "报警", _ => "离线" };
+    private static string StateText(ConnectionState? state) => state switch { ConnectionState.Online => "在线", ConnectionState.Degraded => "待联调", ConnectionState.Alarm => "报警", _ => "离线" };
     private static DiagnosticItem Rule(string code, string source, string severity, string title, bool active, string evidence,
         string cause, string check, string action, string relatedPoints) =>
         new(code, source, severity, severity == "严重" ? 2 : 1, title, active, active ? evidence : "当前未触发", cause, check, action, relatedPoints);

@@ -105,7 +105,7 @@ public sealed class DashboardViewModel : ObservableObject, IDisposable
             }
             catch (Exception exception)
             {
-                faultSink.Report("刷新设备状态", exception, displayToUser: false);
+                faultSink.Report("刷新设备状态", exception, requiresSafetyStop: false);
             }
         };
         _timer.Start();
@@ -116,8 +116,8 @@ public sealed class DashboardViewModel : ObservableObject, IDisposable
     public int PassCount => IsSimulation ? 286 : 0;
     public int FailCount => IsSimulation ? 4 : 0;
     public string YieldRate => IsSimulation ? "98.6%" : "—";
-    public string CameraFps => Devices.FirstOrDefault(device => device.Kind == DeviceKind.Camera) is { State: ConnectionState.Connected } ? "相机已连接" : "等待相机";
-    public string DeviceSummary => $"{Devices.Count(device => device.State == ConnectionState.Connected)} / {Devices.Count} 在线";
+    public string CameraFps => Devices.FirstOrDefault(device => device.Kind == DeviceKind.Camera) is { State: ConnectionState.Online } ? "相机已连接" : "等待相机";
+    public string DeviceSummary => $"{Devices.Count(device => device.State == ConnectionState.Online)} / {Devices.Count} 在线";
     public bool CanViewDiagnostics => _user.Permissions.Contains(Permission.ViewDiagnostics);
     public bool IsSimulation => _orchestrator.IsSimulation;
     public bool IsAutomaticUnavailable => !_orchestrator.CanRunAutomatic;
@@ -207,14 +207,14 @@ public sealed class DashboardViewModel : ObservableObject, IDisposable
         // Start requires that no alarm is active, in addition to an allowed state, because
         // IsAlarmActive is read separately from MachineState.
         return _orchestrator.CanRunAutomatic
-            && _user.Permissions.Contains(Permission.RunProduction)
-            && MachineState is MachineState.Ready or MachineState.Stopped or MachineState.Paused && !IsAlarmActive;
+            && _user.Permissions.Contains(Permission.RunAutomatic)
+            && MachineState is MachineState.Idle or MachineState.Stopped or MachineState.Paused && !IsAlarmActive;
     }
 
     private bool CanPause()
     {
         return _orchestrator.CanRunAutomatic
-            && _user.Permissions.Contains(Permission.PauseProduction) && MachineState == MachineState.Running;
+            && _user.Permissions.Contains(Permission.PauseAutomatic) && MachineState == MachineState.Running;
     }
 
     /// <summary>
@@ -292,16 +292,16 @@ public sealed class DashboardViewModel : ObservableObject, IDisposable
     private void ApplyWorkflowSnapshot(WorkflowSnapshot snapshot)
     {
         // Every active workflow phase collapses to Running, and any phase not listed, including
-        // future ones, shows as Ready.
+        // future ones, shows as Idle.
         MachineState = snapshot.Phase switch
         {
             ProductionPhase.Alarm => Domain.MachineState.Alarm,
             ProductionPhase.Paused => Domain.MachineState.Paused,
             ProductionPhase.Stopped => Domain.MachineState.Stopped,
-            ProductionPhase.ReadingBarcode or ProductionPhase.LoadingTray or ProductionPhase.Locating
-                or ProductionPhase.WaitingForBReady or ProductionPhase.Testing or ProductionPhase.Reporting
-                or ProductionPhase.WaitingForAUnload => Domain.MachineState.Running,
-            _ => Domain.MachineState.Ready
+            ProductionPhase.Scanning or ProductionPhase.Checking or ProductionPhase.Vision
+                or ProductionPhase.Powering or ProductionPhase.Testing or ProductionPhase.Reporting
+                or ProductionPhase.Moving => Domain.MachineState.Running,
+            _ => Domain.MachineState.Idle
         };
         CurrentStep = snapshot.CurrentStep;
         Progress = snapshot.Progress;
@@ -375,15 +375,14 @@ public sealed class DashboardViewModel : ObservableObject, IDisposable
 
     private static IEnumerable<DeviceStatus> OrderDevices(IEnumerable<DeviceStatus> devices)
     {
-        // Faulted devices sort first, then Connecting and Reconnecting. Connected and any other
-        // state share the last rank, with ties ordered by name using ordinal comparison so the
-        // order is stable.
+        // Alarm devices sort first, then Offline, then Degraded, and Online last, with ties
+        // ordered by name using ordinal comparison so the order is stable.
         return devices
             .OrderBy(device => device.State switch
             {
-                ConnectionState.Faulted => 0,
-                ConnectionState.Connecting => 1,
-                ConnectionState.Reconnecting => 2,
+                ConnectionState.Alarm => 0,
+                ConnectionState.Offline => 1,
+                ConnectionState.Degraded => 2,
                 _ => 3
             })
             .ThenBy(device => device.Name, StringComparer.Ordinal);

@@ -123,7 +123,7 @@ public sealed class ManualControlViewModel : ObservableObject, IAsyncInitializab
                 nameof(CurrentPositionIndex),
                 nameof(CurrentPositionIndex),
                 nameof(InPosition),
-                MaintenanceMotionAxis.Y,
+                MaintenanceMotionAxis.Sphere,
                 true,
                 5),
             new MotionModuleMaintenanceItem(
@@ -195,9 +195,9 @@ public sealed class ManualControlViewModel : ObservableObject, IAsyncInitializab
 
     public BFlowSimulatorViewModel BSimulator { get; }
 
-    public bool CanManualControl => _user.Permissions.Contains(Permission.Manual);
+    public bool CanManualControl => _user.Permissions.Contains(Permission.ManualControl);
 
-    public bool CanConfigureProductionStart => _user.Permissions.Contains(Permission.ManageProtocol);
+    public bool CanConfigureProductionStart => _user.Permissions.Contains(Permission.RunAutomatic);
 
     public bool AutoStartProduction
     {
@@ -297,7 +297,7 @@ public sealed class ManualControlViewModel : ObservableObject, IAsyncInitializab
         && SelectedPosition is not null
         && SelectedModule.Axis switch
         {
-            MaintenanceMotionAxis.Y => CanSendManualYCommand,
+            MaintenanceMotionAxis.Sphere => CanSendManualYCommand,
             MaintenanceMotionAxis.X => CanExecuteMaintenanceAction && ZAxisSafe,
             MaintenanceMotionAxis.Z => CanExecuteMaintenanceAction
                                        && (SelectedPosition.PositionIndex == 1 || (XAxisInPosition && XAxisPositionIndex == 1)),
@@ -315,7 +315,7 @@ public sealed class ManualControlViewModel : ObservableObject, IAsyncInitializab
             if (SelectedPosition is null) return "无法移动：请先选择点位。";
             // For Y, safety, heartbeat and alarms are display-only and the PLC decides whether to
             // move. That is why this reason is returned before those checks.
-            if (SelectedModule?.Axis == MaintenanceMotionAxis.Y) return "可写 Y 轴目标点位编号；安全、心跳、互锁和轴报警仅显示，是否执行由 PLC 判断，A 等待到位反馈。";
+            if (SelectedModule?.Axis == MaintenanceMotionAxis.Sphere) return "可写 Y 轴目标点位编号；安全、心跳、互锁和轴报警仅显示，是否执行由 PLC 判断，A 等待到位反馈。";
             if (!HeartbeatHealthy) return "无法移动：M82 尚未确认持续翻转或读取已超时。";
             if (!SafetyReady) return "无法移动：安全就绪 M55=0，不能绕过安全条件。";
             if (EmergencyStop) return "无法移动：急停已触发。";
@@ -707,7 +707,7 @@ public sealed class ManualControlViewModel : ObservableObject, IAsyncInitializab
     /// </summary>
     private async Task MoveSelectedPointAsync()
     {
-        if (SelectedModule?.Axis == MaintenanceMotionAxis.Y)
+        if (SelectedModule?.Axis == MaintenanceMotionAxis.Sphere)
         {
             EnsureManualYAllowed("移动");
         }
@@ -824,9 +824,9 @@ public sealed class ManualControlViewModel : ObservableObject, IAsyncInitializab
 
         // For Y, the typed value is sent as a target position through the motion handshake, which
         // waits for in-position, not as a raw register write.
-        if (module.Axis == MaintenanceMotionAxis.Y)
+        if (module.Axis == MaintenanceMotionAxis.Sphere)
         {
-            await _equipmentController.MoveAxisAsync(MaintenanceMotionAxis.Y, value);
+            await _equipmentController.MoveAxisAsync(MaintenanceMotionAxis.Sphere, value);
             await RefreshStatusAsync();
             OperationMessage = $"Y 轴点位 {value} 已收到本次到位反馈。";
             await _auditStore.AppendAsync("Manual", "MoveByD156", _user.UserName, $"D156={value}", CancellationToken.None);
@@ -973,7 +973,7 @@ public sealed class ManualControlViewModel : ObservableObject, IAsyncInitializab
         foreach (var module in MotionModules)
         {
             module.TargetDebugPoint = GetDebugItem(module.TargetPointKey,
-                module.Axis == MaintenanceMotionAxis.Y
+                module.Axis == MaintenanceMotionAxis.Sphere
                     ? "Y 目标/复位标记 D156（1=复位）"
                     : $"{module.DisplayName}目标指令 {module.TargetDefinition?.SourceAddress}");
             module.CurrentDebugPoint = GetDebugItem(module.CurrentPointKey,
@@ -1050,7 +1050,7 @@ public sealed class ManualControlViewModel : ObservableObject, IAsyncInitializab
         }
 
         object value;
-        if (definition.ValueType == PlcValueType.Coil)
+        if (definition.ValueType == PlcValueType.Boolean)
         {
             // Coil input accepts 1/0 or anything bool.TryParse takes, such as "true" or "False",
             // after trimming. Any other text throws.

@@ -68,10 +68,10 @@ public sealed class SettingsViewModel : ObservableObject, IAsyncInitializable
         _auditStore = auditStore;
         _serialPortDiscovery = serialPortDiscovery;
         _plcPointService = plcPointService;
-        // Either the ConfigurationManagement or the Administration permission allows editing.
+        // Either the EditSystemSettings or the ManageUsers permission allows editing.
         // Reading parameters and reloading are not gated by this check.
-        CanEdit = user.Permissions.Contains(Permission.ConfigurationManagement) ||
-                  user.Permissions.Contains(Permission.Administration);
+        CanEdit = user.Permissions.Contains(Permission.EditSystemSettings) ||
+                  user.Permissions.Contains(Permission.ManageUsers);
         SaveCommand = new AsyncRelayCommand(
             faultSink,
             "保存系统配置",

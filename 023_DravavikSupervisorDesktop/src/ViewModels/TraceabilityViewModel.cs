@@ -13,7 +13,7 @@ public sealed class TraceabilityViewModel : ObservableObject
     {
         // Export permission is read once here; a change to the user's permissions does not reach
         // this screen until it is rebuilt.
-        CanExport = user.Permissions.Contains(Permission.ExportTraceCsv);
+        CanExport = user.Permissions.Contains(Permission.ExportTraceability);
 
         _allRecords =
         [
@@ -23,12 +23,12 @@ public sealed class TraceabilityViewModel : ObservableObject
             Record("NK2408180015", "PO-20260818-0247", "TRAY-240818-018", TestResult.Pass, 18.3, 5),
             Record("NK2408180014", "PO-20260818-0247", "TRAY-240818-018", TestResult.Pass, 18.5, 6),
             Record("NK2408180013", "PO-20260818-0247", "TRAY-240818-018", TestResult.Pass, 18.6, 7),
-            Record("NK2408170042", "PO-20260817-0198", "TRAY-240817-004", TestResult.Skipped, 22.4, 900)
+            Record("NK2408170042", "PO-20260817-0198", "TRAY-240817-004", TestResult.Pending, 22.4, 900)
         ];
 
         Records = new ObservableCollection<TraceRecord>(_allRecords);
         SearchCommand = new RelayCommand(ApplyFilter);
-        // The command stays disabled unless the user holds ExportTraceCsv.
+        // The command stays disabled unless the user holds ExportTraceability.
         ExportCommand = new RelayCommand(
             () => ExportStatus = "已生成导出任务（样板）",
             () => CanExport);

@@ -19,7 +19,7 @@ public sealed class UsersViewModel : ObservableObject
             new("operator", "操作员", UserRole.Operator, true, DateTimeOffset.Now.AddMinutes(-8)),
             new("technician", "调试员", UserRole.Technician, true, DateTimeOffset.Now.AddHours(-3)),
             new("engineer", "工艺工程师", UserRole.Engineer, true, DateTimeOffset.Now),
-            new("admin", "系统管理员", UserRole.SystemAdmin, true, DateTimeOffset.Now.AddDays(-1))
+            new("admin", "系统管理员", UserRole.Administrator, true, DateTimeOffset.Now.AddDays(-1))
         };
 
         // One summary per UserRole value, with the count taken from PermissionMatrix, so a newly

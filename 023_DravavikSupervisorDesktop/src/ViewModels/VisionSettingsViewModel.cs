@@ -46,8 +46,8 @@ public sealed class VisionSettingsViewModel : ObservableObject, IAsyncInitializa
         _visionMasterAdapter = visionMasterAdapter;
         // Either permission is enough to edit. Without one, every editing command is disabled, but
         // loading still works and running works once the adapter is initialized.
-        CanEdit = user.Permissions.Contains(Permission.SettingsEdit)
-                  || user.Permissions.Contains(Permission.ProcedureDesign);
+        CanEdit = user.Permissions.Contains(Permission.EditSystemSettings)
+                  || user.Permissions.Contains(Permission.EditRecipes);
         Cameras = new ObservableCollection<CameraDeviceDescriptor>();
         LoadCommand = new AsyncRelayCommand(faultSink, "载入视觉配置", InitializeAsync);
         SaveCommand = new AsyncRelayCommand(

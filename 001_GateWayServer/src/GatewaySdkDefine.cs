@@ -185,6 +185,23 @@ namespace GateWayServer
         };
 
         /// <summary>
+        /// 函数返回值：0：成功，-2：指针为NULL，-1：其他错误
+        /// </summary>
+        public enum GW_PF_ERR_CODE
+        {
+            PF_E_NOERROR = 0
+        };
+
+        /// <summary>
+        /// 内置接收事件的编号：TCP客户端连接事件没有回复设备的参数
+        /// The number is not given in these sources; 0 is assumed.
+        /// </summary>
+        public enum GW_PF_BUILTIN_EVENT
+        {
+            TCP_CLIENT_CONNECT_EVENT = 0
+        };
+
+        /// <summary>
         /// 收发接口传输数据事件类型
         /// </summary>
         public enum GW_PF_HANDLE_TYPE

@@ -491,32 +491,32 @@ namespace GateWayFramework
             {"int",GW_PF_eFIELD_TYPE.FIELD_TYPE_INT},
             {"float",GW_PF_eFIELD_TYPE.FIELD_TYPE_FLOAT},
             {"string",GW_PF_eFIELD_TYPE.FIELD_TYPE_STRING},
-            {"byte",GW_PF_eFIELD_TYPE.FIELD_TYPE_BYTES}
+            {"byte",GW_PF_eFIELD_TYPE.FIELD_TYPE_BYTE}
         };
         public Dictionary<CompareType, GW_PF_eCOMPARE_TYPE> CompareTypeDict = new Dictionary<CompareType, GW_PF_eCOMPARE_TYPE>
         {
-            {CompareType.Equal,GW_PF_eCOMPARE_TYPE.COMPARE_EQUAL},
-            {CompareType.NotEqual,GW_PF_eCOMPARE_TYPE.COMPARE_NOT_EQUAL},
-            {CompareType.NotCompare,GW_PF_eCOMPARE_TYPE.COMPARE_NOT},
-            {CompareType.UpTrigger,GW_PF_eCOMPARE_TYPE.COMPARE_RISING},
-            {CompareType.DownTrigger,GW_PF_eCOMPARE_TYPE.COMPARE_FALLING},
-            {CompareType.ChangeTo,GW_PF_eCOMPARE_TYPE.COMPARE_CHANGE_TO},
+            {CompareType.Equal,GW_PF_eCOMPARE_TYPE.COMPARE_TYPE_EQUAL},
+            {CompareType.NotEqual,GW_PF_eCOMPARE_TYPE.COMPARE_TYPE_NOEQUAL},
+            {CompareType.NotCompare,GW_PF_eCOMPARE_TYPE.COMPARE_TYPE_NO_COMPARE},
+            {CompareType.UpTrigger,GW_PF_eCOMPARE_TYPE.COMPARE_TYPE_UP},
+            {CompareType.DownTrigger,GW_PF_eCOMPARE_TYPE.COMPARE_TYPE_DOWN},
+            {CompareType.ChangeTo,GW_PF_eCOMPARE_TYPE.COMPARE_TYPE_CHANGE},
         };
         public Dictionary<ProcessType, GW_PF_HANDLE_TYPE> HandleWayDict = new Dictionary<ProcessType, GW_PF_HANDLE_TYPE>
         {
-            {ProcessType.String,GW_PF_HANDLE_TYPE.HANDLE_TYPE_SDK},
-            {ProcessType.Byte,GW_PF_HANDLE_TYPE.HANDLE_TYPE_AUTO},
-            {ProcessType.Script,GW_PF_HANDLE_TYPE.HANDLE_TYPE_CODE}
+            {ProcessType.String,GW_PF_HANDLE_TYPE.TYPE_STRING},
+            {ProcessType.Byte,GW_PF_HANDLE_TYPE.TYPE_BYTES},
+            {ProcessType.Script,GW_PF_HANDLE_TYPE.TYPE_SCRIPT}
         };
         public Dictionary<ProcessMethod, GW_PF_RECV_EVENT_TYPE> RecvEventWayDict = new Dictionary<ProcessMethod, GW_PF_RECV_EVENT_TYPE>
         {
-            {ProcessMethod.ProtocolPrase,GW_PF_RECV_EVENT_TYPE.RECV_EVENT_TYPE_DIRECT},
-            {ProcessMethod.ProtocolAssembly,GW_PF_RECV_EVENT_TYPE.RECV_EVENT_TYPE_ANALYSIS}
+            {ProcessMethod.ProtocolPrase,GW_PF_RECV_EVENT_TYPE.RECV_TYPE_ANALYSIS},
+            {ProcessMethod.ProtocolAssembly,GW_PF_RECV_EVENT_TYPE.RECV_TYPE_ASSEMBLE}
         };
         public Dictionary<ProcessMethod, SEND_EVENT_TYPE> SendEventWayDict = new Dictionary<ProcessMethod, SEND_EVENT_TYPE>
         {
-            {ProcessMethod.DirectOutput,SEND_EVENT_TYPE.SEND_EVENT_TYPE_DIRECT},
-            {ProcessMethod.AssemblyOutput,SEND_EVENT_TYPE.SEND_EVENT_TYPE_ENCODE},
+            {ProcessMethod.DirectOutput,SEND_EVENT_TYPE.EVENT_TYPETYPE_ONE},
+            {ProcessMethod.AssemblyOutput,SEND_EVENT_TYPE.EVENT_TYPETYPE_TWO},
         };
 
         public event UpdateEventParamDelegate EventParamChangeCallBack = null;

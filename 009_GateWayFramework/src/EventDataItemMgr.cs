@@ -84,9 +84,9 @@ namespace GateWayFramework
                     // A field type not listed below leaves the value as an empty string, which
                     // still overwrites the parameter's previous result.
                     string value = "";
-                    if (results[i].eFieldType == GatewaySdkDefine.GW_PF_eFIELD_TYPE.FIELD_TYPE_UINT32)
+                    if (results[i].eFieldType == GatewaySdkDefine.GW_PF_eFIELD_TYPE.FIELD_TYPE_INT)
                     {
-                        // FIELD_TYPE_UINT32 is read as a signed Int32 from the first four bytes. A
+                        // FIELD_TYPE_INT is read as a signed Int32 from the first four bytes. A
                         // stored 0xFFFFFFFF therefore shows as -1, not 4294967295.
                         value = BitConverter.ToInt32(results[i].uOutPutValue, 0).ToString();
                     }
@@ -100,7 +100,7 @@ namespace GateWayFramework
                         // NUL is removed, not only the trailing padding.
                         value = Encoding.Default.GetString(results[i].uOutPutValue).Replace("\0","");
                     }
-                    else if (results[i].eFieldType == GatewaySdkDefine.GW_PF_eFIELD_TYPE.FIELD_TYPE_BYTE_ARRAY)
+                    else if (results[i].eFieldType == GatewaySdkDefine.GW_PF_eFIELD_TYPE.FIELD_TYPE_BYTE)
                     {
                         // Only the first nValueLen bytes are shown as hex, separated by spaces, so
                         // padding past that length is not displayed.
@@ -542,26 +542,26 @@ namespace GateWayFramework
                 // the flag.
                 if (Item.IsReceiveType == true)
                 {
-                    if (Item.HandleWayDict[Item.EventHandleWay] == GatewaySdkDefine.GW_PF_HANDLE_TYPE.HANDLE_TYPE_STRING)
+                    if (Item.HandleWayDict[Item.EventHandleWay] == GatewaySdkDefine.GW_PF_HANDLE_TYPE.TYPE_STRING)
                     {
                         ReceiveDataItemMgr.Instance.AddRecvStr(Item);
                     }
-                    else if (Item.HandleWayDict[Item.EventHandleWay] == GatewaySdkDefine.GW_PF_HANDLE_TYPE.HANDLE_TYPE_SCRIPT)
+                    else if (Item.HandleWayDict[Item.EventHandleWay] == GatewaySdkDefine.GW_PF_HANDLE_TYPE.TYPE_SCRIPT)
                     {
                         ReceiveDataItemMgr.Instance.AddRecvScript(Item);
                     }
-                    else if (Item.HandleWayDict[Item.EventHandleWay] == GatewaySdkDefine.GW_PF_HANDLE_TYPE.HANDLE_TYPE_BYTE)
+                    else if (Item.HandleWayDict[Item.EventHandleWay] == GatewaySdkDefine.GW_PF_HANDLE_TYPE.TYPE_BYTES)
                     {
                         ReceiveDataItemMgr.Instance.AddRecvBytes(Item);
                     }
                 }
                 else if (Item.IsSendType == true)
                 {
-                    if (Item.HandleWayDict[Item.EventHandleWay] == GatewaySdkDefine.GW_PF_HANDLE_TYPE.HANDLE_TYPE_STRING)
+                    if (Item.HandleWayDict[Item.EventHandleWay] == GatewaySdkDefine.GW_PF_HANDLE_TYPE.TYPE_STRING)
                     {
                         SendDataItemMgr.Instance.AddSendStr(Item);
                     }
-                    else if (Item.HandleWayDict[Item.EventHandleWay] == GatewaySdkDefine.GW_PF_HANDLE_TYPE.HANDLE_TYPE_SCRIPT)
+                    else if (Item.HandleWayDict[Item.EventHandleWay] == GatewaySdkDefine.GW_PF_HANDLE_TYPE.TYPE_SCRIPT)
                     {
                         SendDataItemMgr.Instance.AddSendScript(Item);
                     }

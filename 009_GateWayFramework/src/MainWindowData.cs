@@ -122,7 +122,7 @@ namespace GateWayFramework
         /// </summary>
         public void Dispose()
         {
-            GatewaySdkManager.Instance.DeInt();
+            GatewaySdkManager.Instance.DeInitSDK();
         }
 
         public int InitSdk(int nPort, string strIP, bool isVM)

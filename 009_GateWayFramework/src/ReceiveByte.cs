@@ -219,7 +219,7 @@ namespace GateWayFramework
                     }
 
                     // Limits are only filled in when a comparison is active.
-                    if (rule.stCompareParam.eCompareType != GW_PF_eCOMPARE_TYPE.enCOMPARE_TYPE_NONE)
+                    if (rule.stCompareParam.eCompareType != GW_PF_eCOMPARE_TYPE.COMPARE_TYPE_NO_COMPARE)
                     {
                         switch (item.ValueTypeA)
                         {
@@ -270,16 +270,16 @@ namespace GateWayFramework
                     // name is treated as a link.
                     if (matchedInputItem != null) // 设置输出参数的值来自输入字段
                     {
-                        rule.eDataSource = GW_PF_eDATA_SOURCE.DATA_FROM_INPUT_FIELD;
+                        rule.eDataSource = GW_PF_eDATA_SOURCE.DATA_SOURCE_INPUT;
                         rule.pOutputValue = CommonTool.GetBytes_UTF8(512, relationValue);
                     }
                     else if (string.IsNullOrEmpty(relationValue))
                     {
-                        rule.eDataSource = GW_PF_eDATA_SOURCE.DATA_FROM_NONE;
+                        rule.eDataSource = GW_PF_eDATA_SOURCE.DATA_SOURCE_INVALID;
                     }
                     else
                     {
-                        rule.eDataSource = GW_PF_eDATA_SOURCE.DATA_FROM_CUR_VALUE;
+                        rule.eDataSource = GW_PF_eDATA_SOURCE.DATA_SOURCE_SUB;
                         // For byte fields the literal is a hex string. A 3-byte value sets
                         // nValueLen = 3 inside the 512-byte buffer.
                         if (item.ValueTypeA == "byte")

@@ -152,7 +152,7 @@ namespace GateWayFramework
         }
         public void AddRecvStr(EventDataItem eventDataItem)
         {
-            if (eventDataItem.RecvEventWayDict[eventDataItem.EventType] == GW_PF_RECV_EVENT_TYPE.RECV_EVENT_TYPE_STR2STR)  // 字符串转字符串
+            if (eventDataItem.RecvEventWayDict[eventDataItem.EventType] == GW_PF_RECV_EVENT_TYPE.RECV_TYPE_ANALYSIS)  // 字符串转字符串
             {
                 RECV_EVENT_INPUT_TEXT_RULE[] InputRuleList = null;
                 int ret = GatewaySdkManager.Instance.GW_GetRecvInputRule(eventDataItem.NodeID, ref InputRuleList);
@@ -181,11 +181,11 @@ namespace GateWayFramework
                             continue;
                         var valueType = tmpValueType.Key.ToString();
                         childParamObject.ValueTypeA = valueType;
-                        if (eventDataItem.RecvEventWayDict[eventDataItem.EventType] != GW_PF_RECV_EVENT_TYPE.RECV_EVENT_TYPE_STR2STR)
+                        if (eventDataItem.RecvEventWayDict[eventDataItem.EventType] != GW_PF_RECV_EVENT_TYPE.RECV_TYPE_ANALYSIS)
                         {
                             var compareType = eventDataItem.CompareTypeDict.FirstOrDefault(q => q.Value == InputRuleList[i].stCompareParam.eCompareType).Key;
                             childParamObject.CompareTypeA = (int)compareType;
-                            if (InputRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.TYPE_INT)
+                            if (InputRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.FIELD_TYPE_INT)
                             {
                                 // The limit buffer holds the minimum in bytes 0..3 and the maximum
                                 // in bytes 4..7, both little-endian.
@@ -194,7 +194,7 @@ namespace GateWayFramework
                                 (childParamObject.CompareIntValue.IntegersA[0] as Integer).CurValueA = min;
                                 (childParamObject.CompareIntValue.IntegersA[1] as Integer).CurValueA = max;
                             }
-                            else if (InputRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.TYPE_FLOAT)
+                            else if (InputRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.FIELD_TYPE_FLOAT)
                             {
                                 // BitConverter reads in machine byte order, which is little-endian
                                 // on x86 and matches the integer layout above.
@@ -203,7 +203,7 @@ namespace GateWayFramework
                                 (childParamObject.CompareFloatValue.Floats[0] as Float).CurValueA = min;
                                 (childParamObject.CompareFloatValue.Floats[1] as Float).CurValueA = max;
                             }
-                            else if (InputRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.TYPE_STRING)
+                            else if (InputRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.FIELD_TYPE_STRING)
                             {
 
                                 string strValue = GateWayCommonLib.StringUtil.UTF8GetString(InputRuleList[i].stCompareParam.uLimitValue);
@@ -221,7 +221,7 @@ namespace GateWayFramework
 
             }
 
-            else if (eventDataItem.RecvEventWayDict[eventDataItem.EventType] == GW_PF_RECV_EVENT_TYPE.RECV_EVENT_TYPE_STR2REAL) //字符串转可编辑变量
+            else if (eventDataItem.RecvEventWayDict[eventDataItem.EventType] == GW_PF_RECV_EVENT_TYPE.RECV_TYPE_ASSEMBLE) //字符串转可编辑变量
             {
                 RECV_EVENT_INPUT_TEXT_RULE[] InputRuleList = null;
                 int ret = GatewaySdkManager.Instance.GW_GetRecvInputRule(eventDataItem.NodeID, ref InputRuleList);
@@ -245,25 +245,25 @@ namespace GateWayFramework
                             continue;
                         var valueType = tmpValueType.Key.ToString();
                         childParamObject.ValueTypeA = valueType;
-                        if (eventDataItem.RecvEventWayDict[eventDataItem.EventType] != GW_PF_RECV_EVENT_TYPE.RECV_EVENT_TYPE_STR2STR)
+                        if (eventDataItem.RecvEventWayDict[eventDataItem.EventType] != GW_PF_RECV_EVENT_TYPE.RECV_TYPE_ANALYSIS)
                         {
                             var compareType = eventDataItem.CompareTypeDict.FirstOrDefault(q => q.Value == InputRuleList[i].stCompareParam.eCompareType).Key;
                             childParamObject.CompareTypeA = (int)compareType;
-                            if (InputRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.TYPE_INT)
+                            if (InputRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.FIELD_TYPE_INT)
                             {
                                 int min = BytesToInt(InputRuleList[i].stCompareParam.uLimitValue, 4, 0);
                                 int max = BytesToInt(InputRuleList[i].stCompareParam.uLimitValue, 4, 4);
                                 (childParamObject.CompareIntValue.IntegersA[0] as Integer).CurValueA = min;
                                 (childParamObject.CompareIntValue.IntegersA[1] as Integer).CurValueA = max;
                             }
-                            else if (InputRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.TYPE_FLOAT)
+                            else if (InputRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.FIELD_TYPE_FLOAT)
                             {
                                 float min = BitConverter.ToSingle(InputRuleList[i].stCompareParam.uLimitValue, 0);
                                 float max = BitConverter.ToSingle(InputRuleList[i].stCompareParam.uLimitValue, 4);
                                 (childParamObject.CompareFloatValue.Floats[0] as Float).CurValueA = min;
                                 (childParamObject.CompareFloatValue.Floats[1] as Float).CurValueA = max;
                             }
-                            else if (InputRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.TYPE_STRING)
+                            else if (InputRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.FIELD_TYPE_STRING)
                             {
 
                                 string strValue = GateWayCommonLib.StringUtil.UTF8GetString(InputRuleList[i].stCompareParam.uLimitValue);
@@ -277,7 +277,7 @@ namespace GateWayFramework
                     }
                 }
 
-                // STR2REAL also loads output mappings into OutputParams. STR2STR fills
+                // RECV_TYPE_ASSEMBLE also loads output mappings into OutputParams. RECV_TYPE_ANALYSIS fills
                 // OutputParams from its input rules instead.
                 GetRecvOutputRule(eventDataItem);
 
@@ -342,7 +342,7 @@ namespace GateWayFramework
                     (byteChildParamObject.ByteStartEndValue.IntegersA[0] as Integer).CurValueA = start;
                     (byteChildParamObject.ByteStartEndValue.IntegersA[1] as Integer).CurValueA = end;
 
-                    if (InputBytesRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.TYPE_INT)
+                    if (InputBytesRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.FIELD_TYPE_INT)
                     {
                         int min = BytesToInt(InputBytesRuleList[i].stCompareParam.uLimitValue, 4, 0);
                         int max = BytesToInt(InputBytesRuleList[i].stCompareParam.uLimitValue, 4, 4);
@@ -358,14 +358,14 @@ namespace GateWayFramework
                             (byteChildParamObject.CompareIntValue.IntegersA[1] as Integer).CurValueA = max;
                         }
                     }
-                    else if (InputBytesRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.TYPE_FLOAT)
+                    else if (InputBytesRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.FIELD_TYPE_FLOAT)
                     {
                         float min = BitConverter.ToSingle(InputBytesRuleList[i].stCompareParam.uLimitValue, 0);
                         float max = BitConverter.ToSingle(InputBytesRuleList[i].stCompareParam.uLimitValue, 4);
                         (byteChildParamObject.CompareFloatValue.Floats[0] as Float).CurValueA = min;
                         (byteChildParamObject.CompareFloatValue.Floats[1] as Float).CurValueA = max;
                     }
-                    else if (InputBytesRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.TYPE_STRING || InputBytesRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.TYPE_BYTE)
+                    else if (InputBytesRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.FIELD_TYPE_STRING || InputBytesRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.FIELD_TYPE_BYTE)
                     {
 
                         string strValue = GateWayCommonLib.StringUtil.UTF8GetString(InputBytesRuleList[i].stCompareParam.uLimitValue);
@@ -404,7 +404,7 @@ namespace GateWayFramework
                     // nValueLen bytes. All other values are decoded as UTF-8 text.
                     if (str == "byte")
                     {
-                        if (OutputRuleList[i].eDataSource == GW_PF_eDATA_SOURCE.DATA_FROM_DEVICE)
+                        if (OutputRuleList[i].eDataSource == GW_PF_eDATA_SOURCE.DATA_SOURCE_SUB)
                         {
                             childParamObject.RelationSelectorA.CurValueA = CommonTool.ByteToHexStr(OutputRuleList[i].pOutputValue, OutputRuleList[i].nValueLen, "", false);
                         }
@@ -421,9 +421,9 @@ namespace GateWayFramework
                     // The relation is registered with the displayed string, not the raw bytes.
                     eventDataItem.AddRelation(childParamObject.NameA, childParamObject.RelationSelectorA.CurValueA);
 
-                    // The output separator is applied only for STR2MSG, once per rule with the
+                    // The output separator is applied only for RECV_TYPE_REPLY, once per rule with the
                     // same value. When there are no rules it is never set.
-                    if (eventDataItem.RecvEventWayDict[eventDataItem.EventType] == GW_PF_RECV_EVENT_TYPE.RECV_EVENT_TYPE_STR2MSG)
+                    if (eventDataItem.RecvEventWayDict[eventDataItem.EventType] == GW_PF_RECV_EVENT_TYPE.RECV_TYPE_REPLY)
                     {
                         (eventDataItem as ReceiveTextReturn).ReturnDelimiter.CurValueA = OutSeparator;
                     }

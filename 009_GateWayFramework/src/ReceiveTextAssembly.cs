@@ -38,9 +38,9 @@ namespace GateWayFramework
                     //必须创建结构体，不然传输会检查结构体信息。
                     inputParams.stCompareParam = new GatewaySdkDefine.COMPARE_PARAM();
                     inputParams.stCompareParam.eCompareType = CompareTypeDict[each.CurrentCompareType];
-                    // A limit buffer is built only when a comparison is selected. With COMPARE_NO,
+                    // A limit buffer is built only when a comparison is selected. With COMPARE_TYPE_NO_COMPARE,
                     // uLimitValue is left unset.
-                    if (inputParams.stCompareParam.eCompareType != GatewaySdkDefine.GW_PF_eCOMPARE_TYPE.COMPARE_NO)
+                    if (inputParams.stCompareParam.eCompareType != GatewaySdkDefine.GW_PF_eCOMPARE_TYPE.COMPARE_TYPE_NO_COMPARE)
                     {
                         inputParams.stCompareParam.uLimitValue = new byte[512];
                         // For float and int, min goes in bytes 0 to 3 and max in bytes 4 to 7, in
@@ -90,7 +90,7 @@ namespace GateWayFramework
                     var findItem = InputParams.FirstOrDefault(x => x.NameA == relationString);
                     if (findItem != null)
                     {
-                        outputParams.eDataSource = GatewaySdkDefine.GW_PF_eDATA_SOURCE.DATA_SOURCE_FROM_PARAM;
+                        outputParams.eDataSource = GatewaySdkDefine.GW_PF_eDATA_SOURCE.DATA_SOURCE_INPUT;
                     }
                     else
                     {
@@ -98,11 +98,11 @@ namespace GateWayFramework
                         // sent as raw data.
                         if (string.IsNullOrEmpty(relationString))
                         {
-                            outputParams.eDataSource = GatewaySdkDefine.GW_PF_eDATA_SOURCE.DATA_SOURCE_EMPTY;
+                            outputParams.eDataSource = GatewaySdkDefine.GW_PF_eDATA_SOURCE.DATA_SOURCE_INVALID;
                         }
                         else
                         {
-                            outputParams.eDataSource = GatewaySdkDefine.GW_PF_eDATA_SOURCE.DATA_SOURCE_RAW; //数据类型的数据来源类型
+                            outputParams.eDataSource = GatewaySdkDefine.GW_PF_eDATA_SOURCE.DATA_SOURCE_SUB; //数据类型的数据来源类型
                         }
 
                     }

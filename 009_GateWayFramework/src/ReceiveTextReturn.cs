@@ -37,9 +37,9 @@ namespace GateWayFramework
                     //必须创建结构体，不然传输会检查结构体信息。
                     inputParams.stCompareParam = new GatewaySdkDefine.COMPARE_PARAM();
                     inputParams.stCompareParam.eCompareType = CompareTypeDict[each.CurrentCompareType];
-                    // Limit bytes are filled only when a comparison type other than COMPARE_NO is
+                    // Limit bytes are filled only when a comparison type other than COMPARE_TYPE_NO_COMPARE is
                     // chosen.
-                    if (inputParams.stCompareParam.eCompareType != GatewaySdkDefine.GW_PF_eCOMPARE_TYPE.COMPARE_NO)
+                    if (inputParams.stCompareParam.eCompareType != GatewaySdkDefine.GW_PF_eCOMPARE_TYPE.COMPARE_TYPE_NO_COMPARE)
                     {
                         inputParams.stCompareParam.uLimitValue = new byte[512];
                         if (each.ValueTypeA == "float")
@@ -101,7 +101,7 @@ namespace GateWayFramework
                     var findItem = InputParams.FirstOrDefault(x => x.NameA == subString);
                     if (findItem != null)
                     {
-                        outputParams.eDataSource = GatewaySdkDefine.GW_PF_eDATA_SOURCE.DATA_SOURCE_FROM_PARAM;
+                        outputParams.eDataSource = GatewaySdkDefine.GW_PF_eDATA_SOURCE.DATA_SOURCE_INPUT;
                     }
                     else
                     {
@@ -109,11 +109,11 @@ namespace GateWayFramework
                         // value.
                         if (string.IsNullOrEmpty(subString))
                         {
-                            outputParams.eDataSource = GatewaySdkDefine.GW_PF_eDATA_SOURCE.DATA_SOURCE_EMPTY;
+                            outputParams.eDataSource = GatewaySdkDefine.GW_PF_eDATA_SOURCE.DATA_SOURCE_INVALID;
                         }
                         else
                         {
-                            outputParams.eDataSource = GatewaySdkDefine.GW_PF_eDATA_SOURCE.DATA_SOURCE_RAW;
+                            outputParams.eDataSource = GatewaySdkDefine.GW_PF_eDATA_SOURCE.DATA_SOURCE_SUB;
                         }
                     }
                     // The selector text goes along as the output value whatever the source type,

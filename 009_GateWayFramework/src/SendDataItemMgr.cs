@@ -133,7 +133,7 @@ namespace GateWayFramework
             {
                 // Only a direct event keeps its delimiter with the input rules. For other kinds,
                 // GetSendOutputRule sets it from the output rules.
-                if (eventDataItem.SendEventWayDict[eventDataItem.EventType] == GatewaySdkDefine.SEND_EVENT_TYPE.SEND_EVENT_TYPE_DIRECT)
+                if (eventDataItem.SendEventWayDict[eventDataItem.EventType] == GatewaySdkDefine.SEND_EVENT_TYPE.EVENT_TYPETYPE_ONE)
                 {
                     (eventDataItem as SendText).Delimiter.CurValueA = delimiter;
                 }
@@ -213,7 +213,7 @@ namespace GateWayFramework
                     eventDataItem.AddRelation(param.NameA, param.RelationSelectorA.CurValueA);
                     // The delimiter is written again for every rule. The same value is set each
                     // time, so the order of the loop does not matter.
-                    if (eventDataItem.SendEventWayDict[eventDataItem.EventType] == GatewaySdkDefine.SEND_EVENT_TYPE.SEND_EVENT_TYPE_OPERATION_OUTPUT)
+                    if (eventDataItem.SendEventWayDict[eventDataItem.EventType] == GatewaySdkDefine.SEND_EVENT_TYPE.EVENT_TYPETYPE_TWO)
                     {
                         (eventDataItem as SendTextAssembly).Delimiter.CurValueA = delimiter;
                     }

@@ -47,18 +47,18 @@ namespace GateWayFramework
                     // wins if names repeat.
                     if (findItem != null)
                     {
-                        outputParams.eDataSource = GatewaySdkDefine.GW_PF_eDATA_SOURCE.DATA_SOURCE_FROM_PARAM;
+                        outputParams.eDataSource = GatewaySdkDefine.GW_PF_eDATA_SOURCE.DATA_SOURCE_INPUT;
                     }
                     else
                     {
                         // Empty text gives an empty source. Any other unmatched text is raw data.
                         if (string.IsNullOrEmpty(relationString))
                         {
-                            outputParams.eDataSource = GatewaySdkDefine.GW_PF_eDATA_SOURCE.DATA_SOURCE_EMPTY;
+                            outputParams.eDataSource = GatewaySdkDefine.GW_PF_eDATA_SOURCE.DATA_SOURCE_INVALID;
                         }
                         else
                         {
-                            outputParams.eDataSource = GatewaySdkDefine.GW_PF_eDATA_SOURCE.DATA_SOURCE_RAW; //数据类型的数据来源类型
+                            outputParams.eDataSource = GatewaySdkDefine.GW_PF_eDATA_SOURCE.DATA_SOURCE_SUB; //数据类型的数据来源类型
                         }
 
                     }

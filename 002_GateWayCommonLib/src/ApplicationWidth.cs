@@ -1,5 +1,5 @@
 using GateWay.Data;
-using GateWay.Localization;
+using Apps.Localization;
 
 namespace GateWayCommonLib
 {

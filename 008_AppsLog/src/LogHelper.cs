@@ -124,12 +124,12 @@ namespace Apps.Log
             // string, or the registry read throws.
             strInstallPath = strInstallPath == "" ? AppDomain.CurrentDomain.BaseDirectory : strInstallPath;
             {
-                string strRuntimeConfigPath = Path.Combine(strInstallPath, "3rdLib\\Log4Net\\log4Net.config");
+                string strRuntimeConfigPath = Path.Combine(strInstallPath, "3rdLib", "Log4Net", "log4Net.config");
                 // If the installation folder has no config file, the application folder's copy is
                 // used, even if that file does not exist either.
                 if(!File.Exists(strRuntimeConfigPath))
                 {
-                    strRuntimeConfigPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "3rdLib\\Log4Net\\log4Net.config");
+                    strRuntimeConfigPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "3rdLib", "Log4Net", "log4Net.config");
                 }
                 
                 return strRuntimeConfigPath;

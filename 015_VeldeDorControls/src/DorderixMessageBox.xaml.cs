@@ -1,4 +1,4 @@
-using GateWay.Localization;
+using Apps.Localization;
 using GateWay.Util;
 using System;
 using System.Collections.Generic;

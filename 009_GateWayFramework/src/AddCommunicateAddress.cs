@@ -3,7 +3,7 @@ using GateWay.Base.DataBase.DBStruct;
 using GateWay.CostomDialog;
 using GateWay.Data;
 using GateWayServer;
-using GateWay.Localization;
+using Apps.Localization;
 using GateWay.XmlParser.ParamTab;
 using VeldeDor.Controls;
 using log4net;
@@ -367,13 +367,13 @@ namespace GateWayFramework
             // characters at 3 bytes each (126 bytes) pass, but 43 (129 bytes) fail.
             if (string.IsNullOrEmpty(AddressName))
             {
-                DorderixMessageBox.Show("In_NonameEmpty", MessageButtons.OK, MessageIcons.Error);
+                DorderixMessageBox.Show("In_NonameEmpty", MessageButtons.Normal, MessageIcons.Error);
                 return;
             }
              
             if (Encoding.UTF8.GetByteCount(AddressName) >= 128)
             {
-                DorderixMessageBox.Show("Lang_NameLong", MessageButtons.OK, MessageIcons.Error);
+                DorderixMessageBox.Show("Lang_NameLong", MessageButtons.Normal, MessageIcons.Error);
                 return;
             }
 
@@ -415,11 +415,11 @@ namespace GateWayFramework
                         {
                             if (res == 1)
                             {
-                                DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_AddressConflict"), MessageButtons.OK, MessageIcons.Error);
+                                DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_AddressConflict"), MessageButtons.Normal, MessageIcons.Error);
                             }
                             if (res == 2)
                             {
-                                DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_AddressError"), MessageButtons.OK, MessageIcons.Error);
+                                DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_AddressError"), MessageButtons.Normal, MessageIcons.Error);
                             }
                         }
                     }

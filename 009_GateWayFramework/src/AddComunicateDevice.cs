@@ -1,5 +1,6 @@
 using GateWay.Data;
 using GateWay.Localization;
+using Apps.Localization;
 using GateWay.XmlParser.ParamTab;
 using VeldeDor.Controls;
 using Mvvm.Commands;
@@ -11,6 +12,7 @@ using System.Linq;
 using System.Windows.Input;
 using System.Xml.Serialization;
 using GateWayCommonLib;
+using Apps.Log;
 
 
 namespace GateWayFramework
@@ -124,12 +126,12 @@ namespace GateWayFramework
         {
             if (string.IsNullOrEmpty(DeviceName))
             {
-                VeldeDor.Controls.DorderixMessageBox.Show("In_NonameEmpty", MessageButtons.OK, MessageIcons.Warning);
+                VeldeDor.Controls.DorderixMessageBox.Show("In_NonameEmpty", MessageButtons.Normal, MessageIcons.Warning);
                 return;
             }
             if (System.Text.Encoding.UTF8.GetByteCount(DeviceName) >= 128)
             {
-                VeldeDor.Controls.DorderixMessageBox.Show("Lang_NameLong", MessageButtons.OK, MessageIcons.Warning);
+                VeldeDor.Controls.DorderixMessageBox.Show("Lang_NameLong", MessageButtons.Normal, MessageIcons.Warning);
                 return;
             }
             if (obj != null)
@@ -159,13 +161,13 @@ namespace GateWayFramework
                             var ret = CommunicationDeviceMgr.Instance.AddCommunicateDevice(comDevice);
                             if (ret != 0)
                             {
-                                DorderixMessageBox.Show("添加模块失败,ErrorCode:" + GateWayCommonLib.ErrorCodeInfo.GetErrorInfo(ret), MessageButtons.OK, MessageIcons.Warning);                                
+                                DorderixMessageBox.Show("添加模块失败,ErrorCode:" + Apps.ErrorCode.ErrorCodeInfo.GetErrorInfo(ret), MessageButtons.Normal, MessageIcons.Warning);                                
                                 return;
                             }
                         }
                         catch (Exception ex)
                         {
-                            DorderixMessageBox.Show("添加模块失败,异常信息:" + ex.ToString(), MessageButtons.OK, MessageIcons.Warning);
+                            DorderixMessageBox.Show("添加模块失败,异常信息:" + ex.ToString(), MessageButtons.Normal, MessageIcons.Warning);
                             LogHelper.objLog.Error("添加模块失败,异常信息:" + ex.ToString());
                         }
                         // PLC register parameters stay hidden while the user chooses a module.

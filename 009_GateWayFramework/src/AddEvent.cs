@@ -1,8 +1,9 @@
 using GateWay.Data;
-using GateWay.Localization;
+using Apps.Localization;
 using GateWay.XmlParser.ParamTab;
 using GateWayServer;
 using GateWayCommonLib;
+using Apps.ErrorCode;
 using log4net;
 using Mvvm.Commands;
 using System;
@@ -283,7 +284,7 @@ namespace GateWayFramework
                             }
                             else
                             {
-                                VeldeDor.Controls.DorderixMessageBox.Show("添加发送事件失败,ErrorCode:" + ErrorCodeInfo.GetErrorInfo(nRet), VeldeDor.Controls.MessageButtons.OK, VeldeDor.Controls.MessageIcons.Warning);
+                                VeldeDor.Controls.DorderixMessageBox.Show("添加发送事件失败,ErrorCode:" + ErrorCodeInfo.GetErrorInfo(nRet), VeldeDor.Controls.MessageButtons.Normal, VeldeDor.Controls.MessageIcons.Warning);
                                 return;
                             }
                         }                            
@@ -301,7 +302,7 @@ namespace GateWayFramework
                             }
                             else
                             {
-                                VeldeDor.Controls.DorderixMessageBox.Show("添加接收事件失败,ErrorCode:" + ErrorCodeInfo.GetErrorInfo(nRet), VeldeDor.Controls.MessageButtons.OK, VeldeDor.Controls.MessageIcons.Warning);
+                                VeldeDor.Controls.DorderixMessageBox.Show("添加接收事件失败,ErrorCode:" + ErrorCodeInfo.GetErrorInfo(nRet), VeldeDor.Controls.MessageButtons.Normal, VeldeDor.Controls.MessageIcons.Warning);
                                 return;
                             }
                         }                          

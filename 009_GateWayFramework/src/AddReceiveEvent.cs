@@ -1,7 +1,7 @@
 using GateWay.XmlParser.ParamTab;
 using System.Collections.ObjectModel;
 using System;
-using GateWay.Localization;
+using Apps.Localization;
 
 namespace GateWayFramework
 {

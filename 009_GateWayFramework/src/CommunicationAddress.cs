@@ -5,11 +5,12 @@ using System.Linq;
 using GateWay.Data;
 using VeldeDor.Controls;
 using System.Xml.Serialization;
-using GateWay.Localization;
+using Apps.Localization;
 using static GateWay.XmlParser.ParamTab.EnumEntryAdr;
 using static GateWay.XmlParser.ParamTab.Boolean;
 using System.Reflection;
 using GateWayCommonLib;
+using Apps.Log;
 using static GateWayFramework.CommunicationAddress;
 using GateWay.Base.Data;
 
@@ -370,7 +371,7 @@ namespace GateWayFramework
             {
                 DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_InfoTips"),
                     AppLocalizationService.GetLang("Lang_ParamSetFail"),
-                    MessageButtons.OK, MessageIcons.Warning);
+                    MessageButtons.Normal, MessageIcons.Warning);
             }
 
         }

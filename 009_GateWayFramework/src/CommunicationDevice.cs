@@ -5,12 +5,15 @@ using System.Net.NetworkInformation;
 using System.Windows.Input;
 using VeldeDor.Controls;
 using GateWayCommonLib;
+using Apps.ErrorCode;
+using Apps.Log;
 using GateWayServer;
 using GateWay.XmlParser.ParamTab;
 using Mvvm.Commands;
 using System.Windows.Controls;
 using System.Linq;
 using GateWay.Localization;
+using Apps.Localization;
 using GateWay.XmlUI.ParamTab;
 using GateWay.XmlParser;
 using GateWay.XmlAccess;
@@ -694,7 +697,7 @@ namespace GateWayFramework
                     // After the revert, a state that is still "connected" means a close failed,
                     // and "disconnected" means an open failed.
                     string message = IsConnected ? "Lang_CloseCommDevFail" : "Lang_OpenCommDevFail";
-                    DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_InfoTips"), message, MessageButtons.OK, MessageIcons.Error);                                      
+                    DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_InfoTips"), message, MessageButtons.Normal, MessageIcons.Error);                                      
                     return;
                 }
             }
@@ -795,8 +798,8 @@ namespace GateWayFramework
                     return;
                 // 删除前进行提示
                 DialogResult result =
-                  DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_queDelAddress"), MessageButtons.OKCancel, MessageIcons.Question);
-                if (result != DialogResult.OK)
+                  DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_queDelAddress"), MessageButtons.OkOrCancel, MessageIcons.Question);
+                if (result != DialogResult.Ok)
                 {
                     // 取消
                     return;
@@ -845,7 +848,7 @@ namespace GateWayFramework
             if (EnumEntrysA.Count >= MAX_ADDRESS_COUNT)
             {
                 DorderixMessageBox.Show(AppLocalizationService.GetLang("最多添加") + " :" + MAX_ADDRESS_COUNT.ToString(),
-                    MessageButtons.OK, MessageIcons.Warning);
+                    MessageButtons.Normal, MessageIcons.Warning);
                 return;
             }
             AddCommunicateAddress devAddress = new AddCommunicateAddress();
@@ -881,7 +884,7 @@ namespace GateWayFramework
                 if (!devAddress.SetSoftElementAddress())
                 {
                     DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_MaxRegisterOver"),
-                    MessageButtons.OK, MessageIcons.Error);
+                    MessageButtons.Normal, MessageIcons.Error);
                     return;
                 }
             }
@@ -1024,7 +1027,7 @@ namespace GateWayFramework
         /// 
         public void ClearCmdExecute()
         {
-            if (DialogResult.Yes == DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_ClearAllAddress"), MessageButtons.YesNo, MessageIcons.Question))
+            if (DialogResult.Yes == DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_ClearAllAddress"), MessageButtons.YesOrNo, MessageIcons.Question))
             {
                 List<string> deleteID = new List<string>();
                 // The ids are copied first because RemoveAddress changes EnumEntrysA. Removing
@@ -1082,7 +1085,7 @@ namespace GateWayFramework
             // A manual read needs an open connection, so nothing is attempted while disconnected.
             if (!IsConnected)
             {
-                DorderixMessageBox.Show("Lang_InfoTips", "Lang_OpenCommDev", MessageButtons.OK, MessageIcons.Error);
+                DorderixMessageBox.Show("Lang_InfoTips", "Lang_OpenCommDev", MessageButtons.Normal, MessageIcons.Error);
                 return;
             }
             for(int i = 0;i < EnumEntrysA.Count; i++)
@@ -1403,11 +1406,11 @@ namespace GateWayFramework
                             RemoveAddress(addressNodeID.ToString());
                             if (nRet1 == 1)
                             {
-                                DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_AddressConflict"), MessageButtons.OK, MessageIcons.Error);
+                                DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_AddressConflict"), MessageButtons.Normal, MessageIcons.Error);
                             }
                             else if (nRet1 == 2)
                             {
-                                DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_AddressError"), MessageButtons.OK, MessageIcons.Error);
+                                DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_AddressError"), MessageButtons.Normal, MessageIcons.Error);
                             }
 
                             return -1;
@@ -1416,7 +1419,7 @@ namespace GateWayFramework
                 }
                 else
                 {
-                    DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_AddAddressFailed") + @",ErrorCode:" + ErrorCodeInfo.GetErrorInfo(nRet), MessageButtons.OK, MessageIcons.Error);
+                    DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_AddAddressFailed") + @",ErrorCode:" + ErrorCodeInfo.GetErrorInfo(nRet), MessageButtons.Normal, MessageIcons.Error);
 
                 }
             }
@@ -1512,11 +1515,11 @@ namespace GateWayFramework
             {
                 if (nRet == 2)
                 {
-                    DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_AddressError"), MessageButtons.OK, MessageIcons.Error);
+                    DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_AddressError"), MessageButtons.Normal, MessageIcons.Error);
                 }
                 else if (nRet == 1)
                 {
-                    DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_AddressConflict"), MessageButtons.OK, MessageIcons.Error);
+                    DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_AddressConflict"), MessageButtons.Normal, MessageIcons.Error);
                 }
 
                 // On rejection, the previous count and start are written back under both the
@@ -1813,7 +1816,7 @@ namespace GateWayFramework
         private bool ConfirmToDelete(bool isHead, int oldValue)
         {
             if (DialogResult.Yes != 
-                DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_ConfirmDeleteAddress"), MessageButtons.YesNo, MessageIcons.Question))
+                DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_ConfirmDeleteAddress"), MessageButtons.YesOrNo, MessageIcons.Question))
             {
                 // On a declined delete, the old HeadAddress or RegisterNum is written back to the
                 // SDK and the UI so both match the unchanged grid.

@@ -12,12 +12,14 @@ using System.Xml.Linq;
 using System.Windows;
 using GateWayServer;
 using GateWayCommonLib;
+using Dorderix.Util;
+using Apps.Log;
 
 using GateWay.Data;
-using GateWay.Base.Xml;
+using Dorderix.Xml;
 using GateWay.XmlParser.ParamTab;
 using static GateWay.Localization.CurrentPathHelper;
-using static GateWay.Localization.AppLocalizationService;
+using static Apps.Localization.AppLocalizationService;
 using VeldeDor.Controls;
 using System.Windows.Threading;
 using System.Windows.Controls.Primitives;
@@ -25,6 +27,7 @@ using System.Windows.Controls;
 using GateWayServer.GatewaySdkDefine;
 using System.Xml.Schema;
 using GateWay.Localization;
+using Apps.Localization;
 
 namespace GateWayFramework
 {
@@ -306,7 +309,7 @@ namespace GateWayFramework
             // Both devices and addresses per device are capped at MAX_DEVICE_COUNT (990).
             if (count >= MaxDevCount)
             {
-                DorderixMessageBox.Show(AppLocalizationService.GetLang("最多添加") + " :" + MaxDevCount.ToString(), MessageButtons.OK, MessageIcons.Warning);
+                DorderixMessageBox.Show(AppLocalizationService.GetLang("最多添加") + " :" + MaxDevCount.ToString(), MessageButtons.Normal, MessageIcons.Warning);
                 return;
             }
 
@@ -390,7 +393,7 @@ namespace GateWayFramework
             int count = (CurCommDeviceA as CommunicationDevice).EnumEntrysA.Count;
             if (count >= MaxDevCount)
             {
-                DorderixMessageBox.Show(AppLocalizationService.GetLang("最多添加") + " :" + MaxDevCount.ToString(), MessageButtons.OK, MessageIcons.Warning);
+                DorderixMessageBox.Show(AppLocalizationService.GetLang("最多添加") + " :" + MaxDevCount.ToString(), MessageButtons.Normal, MessageIcons.Warning);
                 return;
             }
 
@@ -619,7 +622,7 @@ namespace GateWayFramework
                 int iRet = RemoveDevice();
                 if (iRet != 0)
                 {
-                    DorderixMessageBox.Show("Lang_InfoTips", "Lang_DeleteFail", MessageButtons.OK, MessageIcons.Error);
+                    DorderixMessageBox.Show("Lang_InfoTips", "Lang_DeleteFail", MessageButtons.Normal, MessageIcons.Error);
                     return;
                 }
 
@@ -646,7 +649,7 @@ namespace GateWayFramework
                     int iRet = (address.Parent as CommunicationDevice).RemoveAddress(address.NodeID);
                     if (iRet != 0)
                     {
-                        DorderixMessageBox.Show("Lang_InfoTips", "Lang_DeleteFail", MessageButtons.OK, MessageIcons.Error);
+                        DorderixMessageBox.Show("Lang_InfoTips", "Lang_DeleteFail", MessageButtons.Normal, MessageIcons.Error);
                         return;
                     }
                     // After deleting an address, selection always moves to the first device.
@@ -815,13 +818,13 @@ namespace GateWayFramework
             if (instance.CurCommDeviceA == null) return;
             if (string.IsNullOrEmpty(this.SendText))
             {
-                DorderixMessageBox.Show("Lang_InfoTips", "Lang_PmNameEmpty", MessageButtons.OK, MessageIcons.Error);
+                DorderixMessageBox.Show("Lang_InfoTips", "Lang_PmNameEmpty", MessageButtons.Normal, MessageIcons.Error);
                 return;
             }
             // In hex mode the text must pass the hex check before any bytes are built.
             if (isHexSend && !CommonTool.CheckHexStr(this.SendText))
             {
-                DorderixMessageBox.Show("Lang_InfoTips", "Lang_StringHexErr", MessageButtons.OK, MessageIcons.Error);
+                DorderixMessageBox.Show("Lang_InfoTips", "Lang_StringHexErr", MessageButtons.Normal, MessageIcons.Error);
                 return;
             }
             CommunicationDevice dev = instance.CurCommDeviceA as CommunicationDevice;
@@ -829,7 +832,7 @@ namespace GateWayFramework
             {
                 if (!dev.IsConnected)
                 {
-                    DorderixMessageBox.Show("Lang_InfoTips", "Lang_OpenCommDev", MessageButtons.OK, MessageIcons.Error);
+                    DorderixMessageBox.Show("Lang_InfoTips", "Lang_OpenCommDev", MessageButtons.Normal, MessageIcons.Error);
                     return;
                 }
                 if (isHexSend)
@@ -853,7 +856,7 @@ namespace GateWayFramework
                     if (dev1 == null) { return; }
                     if (!dev1.IsConnected)
                     {
-                        DorderixMessageBox.Show("Lang_InfoTips", "Lang_OpenCommDev", MessageButtons.OK, MessageIcons.Error);
+                        DorderixMessageBox.Show("Lang_InfoTips", "Lang_OpenCommDev", MessageButtons.Normal, MessageIcons.Error);
                         return;
                     }
                     if (isHexSend)
@@ -1085,7 +1088,7 @@ namespace GateWayFramework
                 // checkbox then flips back to hex and the text is kept.
                 if (!CommonTool.CheckHexStr(strData))
                 {
-                    DorderixMessageBox.Show("Lang_InfoTips", "Lang_StringHexErr", MessageButtons.OK, MessageIcons.Error); 
+                    DorderixMessageBox.Show("Lang_InfoTips", "Lang_StringHexErr", MessageButtons.Normal, MessageIcons.Error); 
                     // isDoChecked stops the text from being converted back to hex while the
                     // checkbox is reset. Setting IsHexSend re-enters UpdateSendText(true).
                     isDoChecked = false;
@@ -1195,7 +1198,7 @@ namespace GateWayFramework
             string xaml = GetModuleAlgoPath(moduleName, false); //模块页面
             if (string.IsNullOrEmpty(xaml))
             {
-                DorderixMessageBox.Show("Lang_InfoTips", AppLocalizationService.GetLang("模块不存在"), MessageButtons.OK, MessageIcons.Error);
+                DorderixMessageBox.Show("Lang_InfoTips", AppLocalizationService.GetLang("模块不存在"), MessageButtons.Normal, MessageIcons.Error);
                 return;
             }
 
@@ -1397,7 +1400,7 @@ namespace GateWayFramework
             string xaml = GetModuleAlgoPath(moduleName, true);
             if (string.IsNullOrEmpty(xaml))
             {
-                DorderixMessageBox.Show("Lang_InfoTips", AppLocalizationService.GetLang("模块不存在"), MessageButtons.OK, MessageIcons.Error);
+                DorderixMessageBox.Show("Lang_InfoTips", AppLocalizationService.GetLang("模块不存在"), MessageButtons.Normal, MessageIcons.Error);
                 return;
             }
 

@@ -1,7 +1,8 @@
 using GateWay.Data;
 using GateWay.Data.Common;
-using GateWay.Localization;
+using Apps.Localization;
 using GateWayCommonLib;
+using Apps.Log;
 using GateWayServer;
 using Mvvm.Commands;
 using System;

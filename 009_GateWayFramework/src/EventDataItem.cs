@@ -1,5 +1,5 @@
 using GateWay.Control.Messagebox;
-using GateWay.Localization;
+using Apps.Localization;
 using GateWay.XmlParser.ParamTab;
 using GateWayServer.GatewaySdkDefine;
 using Mvvm.Commands;
@@ -546,7 +546,7 @@ namespace GateWayFramework
                 if (this.InputParams.Count >= MaxItemCount)
                 {
                     VeldeDor.Controls.DorderixMessageBox.Show(AppLocalizationService.GetLang("最多添加") + " :" + MaxItemCount.ToString(),
-                        VeldeDor.Controls.MessageButtons.OK, VeldeDor.Controls.MessageIcons.Warning);
+                        VeldeDor.Controls.MessageButtons.Normal, VeldeDor.Controls.MessageIcons.Warning);
                 }
                 else
                 {
@@ -569,7 +569,7 @@ namespace GateWayFramework
                 if (this.OutputParams.Count >= MaxItemCount)
                 {
                     VeldeDor.Controls.DorderixMessageBox.Show(AppLocalizationService.GetLang("最多添加") + " :" + MaxItemCount.ToString(),
-                        VeldeDor.Controls.MessageButtons.OK, VeldeDor.Controls.MessageIcons.Warning);
+                        VeldeDor.Controls.MessageButtons.Normal, VeldeDor.Controls.MessageIcons.Warning);
                 }
                 else
                 {

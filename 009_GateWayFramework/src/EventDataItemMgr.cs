@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using GateWayCommonLib;
+using Apps.ErrorCode;
 using CommDataInterface;
 using VeldeDor.Controls;
 using GateWayServer;
@@ -300,7 +301,7 @@ namespace GateWayFramework
             // Holds the list at MaxItemCount (990) events, counting receive and send items alike.
             if (ItemsA.Count >= MaxItemCount)
             {
-                DorderixMessageBox.Show(GateWay.Localization.AppLocalizationService.GetLang("最多添加") + " :" + MaxItemCount.ToString(), icon: MessageIcons.Warning);
+                DorderixMessageBox.Show(Apps.Localization.AppLocalizationService.GetLang("最多添加") + " :" + MaxItemCount.ToString(), icons: MessageIcons.Warning);
                 return;
             }
 
@@ -462,7 +463,7 @@ namespace GateWayFramework
                 // with return code 0. On failure the list and listeners stay unchanged.
                 if (retCode != 0)
                 {
-                    DorderixMessageBox.Show("删除事件失败,ErrorCode:" + ErrorCodeInfo.GetErrorInfo(retCode), icon: MessageIcons.Error);
+                    DorderixMessageBox.Show("删除事件失败,ErrorCode:" + ErrorCodeInfo.GetErrorInfo(retCode), icons: MessageIcons.Error);
                     return;
                 }
                 ItemsA.Remove(item);

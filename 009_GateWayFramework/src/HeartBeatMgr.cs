@@ -1,4 +1,4 @@
-using GateWay.Localization;
+using Apps.Localization;
 using GwFramwork;
 using VeldeDor.Controls;
 using Mvvm.Function;
@@ -15,6 +15,7 @@ using GateWay.Xml.FileEx;
 using Mvvm;
 using Mvvm.Commands;
 using GateWayCommonLib;
+using Apps.ErrorCode;
 using GateWayServer;
 
 namespace GateWayFramework
@@ -75,7 +76,7 @@ namespace GateWayFramework
             // the heartbeat count never exceeds the device count.
             if (Items.Count >= CommunicationDeviceMgr.Instance.MaxDevCount)//添加时判断是否超过最大数量
             {
-                DorderixMessageBox.Show(AppLocalizationService.GetLang("最多添加") + " :" + CommunicationDeviceMgr.Instance.MaxDevCount.ToString(), MessageButtons.OK, MessageIcons.Error);
+                DorderixMessageBox.Show(AppLocalizationService.GetLang("最多添加") + " :" + CommunicationDeviceMgr.Instance.MaxDevCount.ToString(), MessageButtons.Normal, MessageIcons.Error);
                 return;
             }
             try
@@ -102,13 +103,13 @@ namespace GateWayFramework
                 }
                 else
                 {
-                    DorderixMessageBox.Show("添加心跳失败,ErrorCode:" + ErrorCodeInfo.GetErrorInfo(nRet), MessageButtons.OK, MessageIcons.Warning);
+                    DorderixMessageBox.Show("添加心跳失败,ErrorCode:" + ErrorCodeInfo.GetErrorInfo(nRet), MessageButtons.Normal, MessageIcons.Warning);
                 }
 
             }
             catch (Exception e)
             {
-                GateWayCommonLib.LogHelper.objLog.Error("添加心跳失败,异常信息:" + e.ToString());
+                Apps.Log.LogHelper.objLog.Error("添加心跳失败,异常信息:" + e.ToString());
             }
         }
 

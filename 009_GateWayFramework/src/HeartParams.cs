@@ -6,12 +6,14 @@ using GateWay.XmlParser.ParamTab;
 using GateWay.Base;
 using GateWayServer;
 using GateWayCommonLib;
+using Apps.ErrorCode;
+using Apps.Log;
 using System.Text.RegularExpressions;
 using System.Windows.Controls;
 using System.Linq;
-using GateWay.Localization;
+using Apps.Localization;
 using VeldeDor.Controls;
-using GateWay.Base.Xml;
+using Dorderix.Xml;
 using GateWay.CostomDialog;
 using GateWay.Data;
 using String = GateWay.XmlParser.ParamTab.String;
@@ -512,7 +514,7 @@ namespace GateWayFramework
                 }
                 else
                 {
-                    DorderixMessageBox.Show("删除心跳失败,ErrorCode:" + ErrorCodeInfo.GetErrorInfo(iRet), MessageButtons.OK, MessageIcons.Warning);
+                    DorderixMessageBox.Show("删除心跳失败,ErrorCode:" + ErrorCodeInfo.GetErrorInfo(iRet), MessageButtons.Normal, MessageIcons.Warning);
                 }
 
             }
@@ -560,7 +562,7 @@ namespace GateWayFramework
                         // before the original value is sent below.
                         if (IsNumber((sender as String).CurValueA) == false)
                         {
-                            DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_IntDataTypeError"), MessageButtons.OK, MessageIcons.Warning);
+                            DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_IntDataTypeError"), MessageButtons.Normal, MessageIcons.Warning);
                             (sender as String).CurValueA = (sender as String).OldValue == null ? "0" : (sender as String).OldValue;
                         }
                     }

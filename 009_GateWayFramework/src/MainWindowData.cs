@@ -12,7 +12,7 @@ using GateWay.XmlParser;
 using System.Windows.Threading;
 using VeldeDor.Controls;
 using GateWay.CostomDialog;
-using GateWay.Localization;
+using Apps.Localization;
 
 namespace GateWayFramework
 {

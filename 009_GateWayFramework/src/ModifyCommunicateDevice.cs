@@ -1,4 +1,4 @@
-using GateWay.Localization;
+using Apps.Localization;
 using GateWayServer;
 using System.Linq;
 using System.Windows;
@@ -58,14 +58,14 @@ namespace GateWayFramework
             {
                 DeviceName = oldName;
                 // An empty name restores the prior value and keeps the window open.
-                DorderixMessageBox.Show(AppLocalizationService.GetLang("In_NonameEmpty"), MessageButtons.OK, MessageIcons.Warning);
+                DorderixMessageBox.Show(AppLocalizationService.GetLang("In_NonameEmpty"), MessageButtons.Normal, MessageIcons.Warning);
             }
             else if (Encoding.UTF8.GetByteCount(DeviceName)>= 128)//判断是否超过长度
             { 
                 // The limit counts UTF-8 bytes, not characters. For example, 43 three-byte CJK
                 // characters make 129 bytes and are rejected, while 127 ASCII characters pass.
                 DeviceName = oldName;
-                DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_NameLong"), MessageButtons.OK, MessageIcons.Warning);
+                DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_NameLong"), MessageButtons.Normal, MessageIcons.Warning);
             }
             else
             {
@@ -88,7 +88,7 @@ namespace GateWayFramework
                             int ret = GatewaySdkManager.Instance.GW_UpdateModule(device.nNodeID, DeviceName);
                             if (ret!=0)
                             {
-                                DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_NameError"), MessageButtons.OK, MessageIcons.Warning);
+                                DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_NameError"), MessageButtons.Normal, MessageIcons.Warning);
                                 return;
                             }
                             // Capture the old display name before renaming, because the heartbeat
@@ -140,7 +140,7 @@ namespace GateWayFramework
                                 }
                                 else
                                 {
-                                    DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_NameError"), MessageButtons.OK, MessageIcons.Warning);
+                                    DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_NameError"), MessageButtons.Normal, MessageIcons.Warning);
                                     return;
                                 }
 

@@ -52,13 +52,13 @@ namespace GateWayFramework
             if(string.IsNullOrEmpty(EventName))
             {
                 EventName = oldName;
-                DorderixMessageBox.Show("In_NonameEmpty", MessageButtons.OK, MessageIcons.Warning);
+                DorderixMessageBox.Show("In_NonameEmpty", MessageButtons.Normal, MessageIcons.Warning);
             }
             //限制为128字节
             else if (System.Text.Encoding.UTF8.GetByteCount(EventName) >= 128)
             {
                 EventName = oldName;
-                DorderixMessageBox.Show("Lang_NameLong", MessageButtons.OK, MessageIcons.Warning);
+                DorderixMessageBox.Show("Lang_NameLong", MessageButtons.Normal, MessageIcons.Warning);
             }
             else
             {

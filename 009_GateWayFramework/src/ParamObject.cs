@@ -8,9 +8,9 @@ using GateWay.XmlParser.ParamTab;
 using Mvvm.Commands;
 using System.Windows.Input;
 using System.Windows;
-using GateWay.Base.Xml;
+using Dorderix.Xml;
 using VeldeDor.Controls;
-using GateWay.Localization;
+using Apps.Localization;
 
 namespace GateWayFramework
 {

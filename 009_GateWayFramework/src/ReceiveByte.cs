@@ -6,7 +6,7 @@ using VeldeDor.Controls;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GateWay.Localization;
+using Apps.Localization;
 using GateWay.FrameworkEditor.Localization;
 using GateWayCommonLib;
 using Boolean = GateWay.XmlParser.ParamTab.Boolean;
@@ -150,7 +150,7 @@ namespace GateWayFramework
             {
                 if (this.InputParams.Count >= 32)
                 {
-                    DorderixMessageBox.Show(AppLocalizationService.GetLang("最多添加") + " :" + 32.ToString(), MessageButtons.OK, MessageIcons.Warning);
+                    DorderixMessageBox.Show(AppLocalizationService.GetLang("最多添加") + " :" + 32.ToString(), MessageButtons.Normal, MessageIcons.Warning);
                     return;
                 }
                 // The index is 1-based, so the fourth field gets index 4. Every new field starts
@@ -172,7 +172,7 @@ namespace GateWayFramework
             {
                 if (this.OutputParams.Count >= 32)
                 {
-                    DorderixMessageBox.Show(AppLocalizationService.GetLang("最多添加") + " :" + 32.ToString(), MessageButtons.OK, MessageIcons.Warning);
+                    DorderixMessageBox.Show(AppLocalizationService.GetLang("最多添加") + " :" + 32.ToString(), MessageButtons.Normal, MessageIcons.Warning);
                     return;
                 }
                 ReceiveByteParamObject paramObject = new ReceiveByteParamObject()

@@ -1,6 +1,6 @@
 using GateWay.XmlParser.ParamTab;
 using System.Collections.Generic;
-using GateWay.Localization;
+using Apps.Localization;
 using GateWay.FrameworkEditor.Localization;
 
 namespace GateWayFramework

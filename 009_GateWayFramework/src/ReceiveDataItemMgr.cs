@@ -7,8 +7,8 @@ using GateWay.XmlParser;
 using GateWayServer;
 using static GateWayServer.GatewaySdkDefine;
 using System.IO;
-using GateWay.Localization;
-using GateWay.Base.Xml;
+using Apps.Localization;
+using Dorderix.Xml;
 using GateWayCommonLib;
 
 namespace GateWayFramework
@@ -171,7 +171,7 @@ namespace GateWayFramework
                         var childParamObject = new ParamObject();
                         childParamObject.index = i + 1;
                         childParamObject.IsInput = false;
-                        childParamObject.NameA = GateWayCommonLib.StringUtil.UTF8GetString(InputRuleList[i].byParamName);
+                        childParamObject.NameA = Dorderix.Util.StringUtil.UTF8GetString(InputRuleList[i].byParamName);
 
                         // When no mapping exists, FirstOrDefault on a dictionary returns a default
                         // pair whose Key is null. That rule is then skipped, but index was already
@@ -206,7 +206,7 @@ namespace GateWayFramework
                             else if (InputRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.TYPE_STRING)
                             {
 
-                                string strValue = GateWayCommonLib.StringUtil.UTF8GetString(InputRuleList[i].stCompareParam.uLimitValue);
+                                string strValue = Dorderix.Util.StringUtil.UTF8GetString(InputRuleList[i].stCompareParam.uLimitValue);
                                 childParamObject.CompareStrValue.CurValueA = strValue;
 
                             }
@@ -238,7 +238,7 @@ namespace GateWayFramework
                         var childParamObject = new ParamObject();
                         childParamObject.index = i + 1;
                         childParamObject.IsInput = true;
-                        childParamObject.NameA = GateWayCommonLib.StringUtil.UTF8GetString(InputRuleList[i].byParamName);
+                        childParamObject.NameA = Dorderix.Util.StringUtil.UTF8GetString(InputRuleList[i].byParamName);
 
                         var tmpValueType = eventDataItem.ValueTypeDict.FirstOrDefault(q => q.Value == InputRuleList[i].eFieldType);
                         if (tmpValueType.Key == null)
@@ -266,7 +266,7 @@ namespace GateWayFramework
                             else if (InputRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.TYPE_STRING)
                             {
 
-                                string strValue = GateWayCommonLib.StringUtil.UTF8GetString(InputRuleList[i].stCompareParam.uLimitValue);
+                                string strValue = Dorderix.Util.StringUtil.UTF8GetString(InputRuleList[i].stCompareParam.uLimitValue);
                                 childParamObject.CompareStrValue.CurValueA = strValue;
 
                             }
@@ -323,7 +323,7 @@ namespace GateWayFramework
                 {
                     ReceiveByteParamObject byteChildParamObject = new ReceiveByteParamObject();
                     byteChildParamObject.IsInput = true;
-                    byteChildParamObject.NameA = GateWayCommonLib.StringUtil.UTF8GetString(InputBytesRuleList[i].byParamName);
+                    byteChildParamObject.NameA = Dorderix.Util.StringUtil.UTF8GetString(InputBytesRuleList[i].byParamName);
 
                     var cmpletType = eventDataItem.CompareTypeDict.FirstOrDefault(q => q.Value == InputBytesRuleList[i].stCompareParam.eCompareType).Key;
 
@@ -368,7 +368,7 @@ namespace GateWayFramework
                     else if (InputBytesRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.TYPE_STRING || InputBytesRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.TYPE_BYTE)
                     {
 
-                        string strValue = GateWayCommonLib.StringUtil.UTF8GetString(InputBytesRuleList[i].stCompareParam.uLimitValue);
+                        string strValue = Dorderix.Util.StringUtil.UTF8GetString(InputBytesRuleList[i].stCompareParam.uLimitValue);
                         byteChildParamObject.CompareStrValue.CurValueA = strValue;
                     }
                     // The index is set only for rules that passed the value-type check.
@@ -396,7 +396,7 @@ namespace GateWayFramework
                     var childParamObject = new ParamObject();
                     childParamObject.index = i + 1;
                     childParamObject.IsInput = false;
-                    childParamObject.NameA = GateWayCommonLib.StringUtil.UTF8GetString(OutputRuleList[i].byParamName);
+                    childParamObject.NameA = Dorderix.Util.StringUtil.UTF8GetString(OutputRuleList[i].byParamName);
                     var valueType = eventDataItem.ValueTypeDict.FirstOrDefault(q => q.Value == OutputRuleList[i].eFieldType).Key;
                     var str = valueType.ToString();
                     childParamObject.ValueTypeA = str;
@@ -410,12 +410,12 @@ namespace GateWayFramework
                         }
                         else
                         {
-                            childParamObject.RelationSelectorA.CurValueA = GateWayCommonLib.StringUtil.UTF8GetString(OutputRuleList[i].pOutputValue);
+                            childParamObject.RelationSelectorA.CurValueA = Dorderix.Util.StringUtil.UTF8GetString(OutputRuleList[i].pOutputValue);
                         }
                     }
                     else
                     {
-                        childParamObject.RelationSelectorA.CurValueA = GateWayCommonLib.StringUtil.UTF8GetString(OutputRuleList[i].pOutputValue);
+                        childParamObject.RelationSelectorA.CurValueA = Dorderix.Util.StringUtil.UTF8GetString(OutputRuleList[i].pOutputValue);
                     }
 
                     // The relation is registered with the displayed string, not the raw bytes.

@@ -3,7 +3,7 @@ using System;
 
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using GateWay.Localization;
+using Apps.Localization;
 using GateWay.FrameworkEditor.Localization;
 using GateWayServer.GatewaySdkDefine;
 using GateWayServer;

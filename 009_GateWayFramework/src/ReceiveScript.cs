@@ -1,15 +1,16 @@
 using System;
 using System.Linq;
-using GateWay.Base.Xml;
+using Dorderix.Xml;
 using GateWay.Data.Common;
 using GateWay.XmlParser.ParamTab;
 using GateWayServer.GatewaySdkDefine;
 using GateWayServer;
 using VeldeDor.Controls;
 using System.Windows;
-using GateWay.Localization;
+using Apps.Localization;
 using GateWay.FrameworkEditor.Localization;
 using GateWayCommonLib;
+using Apps.ErrorCode;
 
 namespace GateWayFramework
 {

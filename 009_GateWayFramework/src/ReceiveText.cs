@@ -2,7 +2,7 @@ using GateWayFramework;
 using GateWayServer;
 using System.Linq;
 using GateWay.XmlParser;
-using GateWay.Localization;
+using Apps.Localization;
 using VeldeDor.Controls;
 namespace GateWayFramework
 {

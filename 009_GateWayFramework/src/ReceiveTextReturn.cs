@@ -1,4 +1,4 @@
-using GateWay.Localization;
+using Apps.Localization;
 using GateWayServer;
 using System;
 using System.Linq;

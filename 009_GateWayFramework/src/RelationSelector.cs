@@ -1,5 +1,5 @@
 using GateWay.Data.Common;
-using GateWay.Localization;
+using Apps.Localization;
 using Mvvm.Commands;
 using System;
 using System.Collections.Generic;

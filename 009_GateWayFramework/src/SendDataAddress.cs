@@ -1,5 +1,5 @@
 using GateWay.Data;
-using GateWay.Localization;
+using Apps.Localization;
 using GateWayServer;
 using VeldeDor.Controls;
 using log4net;
@@ -183,7 +183,7 @@ namespace GateWayFramework
             // An empty text is rejected before the address or connection state is checked.
             if (string.IsNullOrEmpty(SendText))
             {
-                DorderixMessageBox.Show( "Lang_InfoTips", AppLocalizationService.GetLang("Lang_SentEmpty"), MessageButtons.OK, MessageIcons.Warning);
+                DorderixMessageBox.Show( "Lang_InfoTips", AppLocalizationService.GetLang("Lang_SentEmpty"), MessageButtons.Normal, MessageIcons.Warning);
                 return;
             }
             int ret = 0;
@@ -197,7 +197,7 @@ namespace GateWayFramework
                 }
                 if (!device.IsConnected)
                 {
-                    DorderixMessageBox.Show("Lang_InfoTips", "Lang_OpenCommDev", MessageButtons.OK, MessageIcons.Warning);
+                    DorderixMessageBox.Show("Lang_InfoTips", "Lang_OpenCommDev", MessageButtons.Normal, MessageIcons.Warning);
                     return;
                 }
                 if (SelectedType == (int)SendType.Int)
@@ -212,7 +212,7 @@ namespace GateWayFramework
                     }
                     else
                     {
-                        DorderixMessageBox.Show("Lang_SendTextIllegal", MessageButtons.OK, MessageIcons.Warning);
+                        DorderixMessageBox.Show("Lang_SendTextIllegal", MessageButtons.Normal, MessageIcons.Warning);
                         return;
                     }
                 }
@@ -226,7 +226,7 @@ namespace GateWayFramework
                       }
                       else
                       {
-                        DorderixMessageBox.Show("Lang_SendTextIllegal", MessageButtons.OK, MessageIcons.Warning);
+                        DorderixMessageBox.Show("Lang_SendTextIllegal", MessageButtons.Normal, MessageIcons.Warning);
                         return;
                       }
 
@@ -240,16 +240,16 @@ namespace GateWayFramework
                 // reported without anything being sent.
                 if (ret!=0)
                 {
-                    DorderixMessageBox.Show("Lang_InfoTips", AppLocalizationService.GetLang("发送失败"), MessageButtons.OK, MessageIcons.Warning);
+                    DorderixMessageBox.Show("Lang_InfoTips", AppLocalizationService.GetLang("发送失败"), MessageButtons.Normal, MessageIcons.Warning);
                 }
                 else
                 {
-                    DorderixMessageBox.Show("Lang_InfoTips", AppLocalizationService.GetLang("Lang_SendSucceed"), MessageButtons.OK, MessageIcons.Succ);
+                    DorderixMessageBox.Show("Lang_InfoTips", AppLocalizationService.GetLang("Lang_SendSucceed"), MessageButtons.Normal, MessageIcons.Ok);
                 }         
             }
             else
             {
-                DorderixMessageBox.Show("Lang_InfoTips", AppLocalizationService.GetLang("Lang_AddressError"), MessageButtons.OK, MessageIcons.Warning);
+                DorderixMessageBox.Show("Lang_InfoTips", AppLocalizationService.GetLang("Lang_AddressError"), MessageButtons.Normal, MessageIcons.Warning);
             }
         }
 

@@ -5,6 +5,7 @@ using System.Windows;
 using GateWayServer;
 using VeldeDor.Controls;
 using GateWayCommonLib;
+using Dorderix.Util;
 using System.IO;
 
 namespace GateWayFramework

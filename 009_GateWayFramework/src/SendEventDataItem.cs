@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Linq;
 using VeldeDor.Controls;
-using GateWay.Localization;
+using Apps.Localization;
 using GateWay.XmlParser.ParamTab;
 using GateWayServer;
 
@@ -159,7 +159,7 @@ namespace GateWayFramework
                 {
                     // A failed load clears the outputs so they cannot stay tied to a script that
                     // did not load.
-                    DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_SetScriptError") + " ErrorCode:" + GateWayCommonLib.ErrorCodeInfo.GetErrorInfo(result1));
+                    DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_SetScriptError") + " ErrorCode:" + Apps.ErrorCode.ErrorCodeInfo.GetErrorInfo(result1));
                     //脚本加载出错，清空输出参数
                     if (OutputParams.Count > 0)
                     {

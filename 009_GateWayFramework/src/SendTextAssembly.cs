@@ -1,4 +1,4 @@
-using GateWay.Localization;
+using Apps.Localization;
 using GateWay.XmlParser;
 using System.Collections.Generic;
 using System.Linq;

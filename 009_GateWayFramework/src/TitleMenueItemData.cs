@@ -1,10 +1,12 @@
 namespace GateWayFramework
 {
-    using GateWay.Base.Xml;
+    using Dorderix.Xml;
     using GateWay.Control.FrameworkInterface;
     using GateWay.Data;
-    using GateWay.Localization;
+    using Apps.Localization;
     using GateWayCommonLib;
+    using Apps.ErrorCode;
+    using Apps.Log;
     using GateWayServer;
     using VeldeDor.Controls;
     using Microsoft.Win32;
@@ -182,7 +184,7 @@ namespace GateWayFramework
             //带处理的参数信息
             if (CommunicationDeviceMgr.Instance.ItemsA.Count > 0 && GatewaySdkManager.Instance.ParamSeted)
             {
-                DialogResult dialogResult = DorderixMessageBox.Show("Lang_SolSave", "Lang_SolCurSave", MessageButtons.YesNo, MessageIcons.Question);
+                DialogResult dialogResult = DorderixMessageBox.Show("Lang_SolSave", "Lang_SolCurSave", MessageButtons.YesOrNo, MessageIcons.Question);
                 if (dialogResult == DialogResult.Yes)
                 {
                     isClose = true;
@@ -234,7 +236,7 @@ namespace GateWayFramework
             //带处理的参数信息
             if (CommunicationDeviceMgr.Instance.ItemsA.Count > 0 && GatewaySdkManager.Instance.ParamSeted)
             {
-                DialogResult dialogResult = DorderixMessageBox.Show("Lang_SolSave", "Lang_SolCurSave", MessageButtons.YesNo, MessageIcons.Question);
+                DialogResult dialogResult = DorderixMessageBox.Show("Lang_SolSave", "Lang_SolCurSave", MessageButtons.YesOrNo, MessageIcons.Question);
                 if (dialogResult == DialogResult.Yes)
                 {
                     if (string.IsNullOrEmpty(savePath))
@@ -299,7 +301,7 @@ namespace GateWayFramework
                         // still counts as unsaved.
                         if (ret != 0)
                         {
-                            DorderixMessageBox.Show("保存配置失败! ErrorCode:" + ErrorCodeInfo.GetErrorInfo(ret), MessageButtons.OK, MessageIcons.Error);
+                            DorderixMessageBox.Show("保存配置失败! ErrorCode:" + ErrorCodeInfo.GetErrorInfo(ret), MessageButtons.Normal, MessageIcons.Error);
                             return;
                         }
                         savePath = saveFileDialog.ShellFile.Path;
@@ -327,7 +329,7 @@ namespace GateWayFramework
             //存在未保存的数据
             if (CommunicationDeviceMgr.Instance.ItemsA.Count > 0 && GatewaySdkManager.Instance.ParamSeted)
             {
-                DialogResult ds = DorderixMessageBox.Show("Lang_SolSave", "Lang_SolCurSave", MessageButtons.YesNo,MessageIcons.Question);
+                DialogResult ds = DorderixMessageBox.Show("Lang_SolSave", "Lang_SolCurSave", MessageButtons.YesOrNo,MessageIcons.Question);
 
                 switch (ds)
                 {
@@ -378,7 +380,7 @@ namespace GateWayFramework
                     if (nRet != 0)
                     {
                         LogHelper.objLog.Error(string.Format("LoadConfigure:SolutionPath:{0},ErrorCode:{1}",solutionPath, ErrorCodeInfo.GetErrorInfo(nRet)));
-                        DorderixMessageBox.Show("载入配置失败! ErrorCode:" + ErrorCodeInfo.GetErrorInfo(nRet), MessageButtons.OK, MessageIcons.Error);
+                        DorderixMessageBox.Show("载入配置失败! ErrorCode:" + ErrorCodeInfo.GetErrorInfo(nRet), MessageButtons.Normal, MessageIcons.Error);
                         return nRet;
                     }
                     // savePath is set only on a successful load; on a failed load it keeps the

@@ -53,10 +53,10 @@ namespace GateWayFramework
             InitializeComponent();
             // The width is chosen from the localized "Language" string, so 440 for English, else
             // 370.
-            Width = GateWay.Localization.AppLocalizationService.GetLang("Language") == "English"? CustomParamENWidth : CustomParamCHWidth;
+            Width = Apps.Localization.AppLocalizationService.GetLang("Language") == "English"? CustomParamENWidth : CustomParamCHWidth;
             // Inner area is 50 narrower than the window: 440 gives 390, 370 gives 320.
-            CustomParamsWidth = (GateWay.Localization.AppLocalizationService.GetLang("Language") == "English" ? CustomParamENWidth : CustomParamCHWidth) - 50;
-            ChildLeftWidth = GateWay.Localization.AppLocalizationService.GetLang("Language") == "English" ? CustomChileLeftENWidth : CustomChileLeftCHWidth;
+            CustomParamsWidth = (Apps.Localization.AppLocalizationService.GetLang("Language") == "English" ? CustomParamENWidth : CustomParamCHWidth) - 50;
+            ChildLeftWidth = Apps.Localization.AppLocalizationService.GetLang("Language") == "English" ? CustomChileLeftENWidth : CustomChileLeftCHWidth;
         }
         /// <summary>
         /// Scrolls the list by half the wheel delta unless the pointer is over a combo box or a

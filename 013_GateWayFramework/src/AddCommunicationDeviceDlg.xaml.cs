@@ -53,11 +53,11 @@ namespace GateWayFramework
             // "Language" setting, which is read once here at construction. English gets 440/390
             // less 50/160 and any other value gets 370/320/89, so a language change only applies
             // to dialogs opened afterwards.
-            this.Width = GateWay.Localization.AppLocalizationService.GetLang("Language") == "English" ? CustomParamENWidth : CustomParamCHWidth;
+            this.Width = Apps.Localization.AppLocalizationService.GetLang("Language") == "English" ? CustomParamENWidth : CustomParamCHWidth;
             // The parameter area is kept 50 narrower than the window, e.g. 440 - 50 = 390 in
             // English and 370 - 50 = 320 otherwise.
-            this.CustomParamsWidth = (GateWay.Localization.AppLocalizationService.GetLang("Language") == "English" ? CustomParamENWidth : CustomParamCHWidth) - 50;
-            this.ChildLeftWidth = GateWay.Localization.AppLocalizationService.GetLang("Language") == "English" ? CustomChileLeftENWidth : CustomChileLeftCHWidth;
+            this.CustomParamsWidth = (Apps.Localization.AppLocalizationService.GetLang("Language") == "English" ? CustomParamENWidth : CustomParamCHWidth) - 50;
+            this.ChildLeftWidth = Apps.Localization.AppLocalizationService.GetLang("Language") == "English" ? CustomChileLeftENWidth : CustomChileLeftCHWidth;
         }
 
         private void DlgAdd_Loaded(object sender, RoutedEventArgs e)

@@ -45,8 +45,8 @@ namespace GateWayFramework
             // The window width and the label column width are chosen from the "Language" setting
             // once, at construction. English gives 390/110 and any other value gives 370/89.
             // CustomWidth is not set here, so it keeps its default of 370.
-            this.Width = GateWay.Localization.AppLocalizationService.GetLang("Language") == "English" ? CustomParamENWidth : CustomParamCHWidth;
-            this.ChildLeftWidth = GateWay.Localization.AppLocalizationService.GetLang("Language") == "English" ? CustomChileLeftENWidth : CustomChileLeftCHWidth;
+            this.Width = Apps.Localization.AppLocalizationService.GetLang("Language") == "English" ? CustomParamENWidth : CustomParamCHWidth;
+            this.ChildLeftWidth = Apps.Localization.AppLocalizationService.GetLang("Language") == "English" ? CustomChileLeftENWidth : CustomChileLeftCHWidth;
 
         }
 

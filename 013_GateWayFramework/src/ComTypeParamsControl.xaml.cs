@@ -1,10 +1,10 @@
 using GateWay.Control.DynamicForm;
 using GateWay.Core.BasicAbstracts;
-using GateWay.Localization;
+using Apps.Localization;
 using GateWayFramework.Common;
 using GateWayFrameworkData;
 using VeldeDor.Controls;
-using VeldeDor.Log4Net;
+using Apps.Log;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

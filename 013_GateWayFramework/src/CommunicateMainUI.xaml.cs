@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using GateWayFramework.Common;
-using VeldeDor.Log4Net;
+using Apps.Log;
 
 namespace GateWayFramework
 {

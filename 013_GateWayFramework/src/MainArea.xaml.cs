@@ -1,5 +1,6 @@
-using GateWay.Localization;
+using Apps.Localization;
 using GateWayCommonLib;
+using Apps.Log;
 using GateWayCommonLib.Module;
 using GateWayData.DataServices;
 using GateWayFramework.Module;

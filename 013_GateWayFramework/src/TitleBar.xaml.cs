@@ -93,7 +93,7 @@ namespace GateWayFramework
             // Always true here since other ids returned above.
             if ((int)EventHelper.MainWindowEventId.MainWindowEvent_Save == nEventType)
             {
-                DorderixMessageBox.Show("保存成功！", MessageButtons.OK, MessageIcons.Success);
+                DorderixMessageBox.Show("保存成功！", MessageButtons.Normal, MessageIcons.Ok);
 
                 // Closing goes through the dispatcher because this handler may run off the UI
                 // thread.

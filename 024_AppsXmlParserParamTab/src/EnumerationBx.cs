@@ -50,7 +50,7 @@ namespace Apps.XmlParser.ParamTab
 
                     try
                     {
-                        ((LanvoTo.Commom.CurrentUIHelper.Instance)).Dispatcher.Invoke(new Action(() =>
+                        ((GateWayCommonLib.CurrentUIHelper.Instance)).Dispatcher.Invoke(new Action(() =>
                         {
                             // 关闭触发事件
                             isTriggerSelectChange = false;

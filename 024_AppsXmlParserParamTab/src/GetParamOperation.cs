@@ -68,7 +68,7 @@ namespace Apps.XmlParser.ParamTab
                     Thread nextThread = new Thread(() =>
                     {
                         Thread.Sleep(500);
-                        CurrentUIHelper.Instance.Dispatcher.Invoke(new Action(() =>
+                        GateWayCommonLib.CurrentUIHelper.Instance.Dispatcher.Invoke(new Action(() =>
                         {
                             (TargetObj as NameValueItem).GetParamUnit();
                         }));

@@ -933,7 +933,7 @@ namespace Apps.XmlParser.ParamTab
                 // The log entry and the static change event run on the UI thread and block until
                 // done. They read the old value from the store before the write below, so the
                 // change is logged even if the write then fails.
-                LanvoTo.Commom.CurrentUIHelper.Instance.Dispatcher.Invoke(new Action(() =>
+                GateWayCommonLib.CurrentUIHelper.Instance.Dispatcher.Invoke(new Action(() =>
                 {
                     //入日志
                     string oldValue = ConvertEscape((parent == null)

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using GateWay.Localization;
+using Apps.Localization;
 
 namespace GateWay.ParamTab
 {

@@ -1,11 +1,12 @@
 using GateWay.XmlUI.ParamTab;
 using VeldeDor.Controls;
 using GateWayCommonLib;
+using Apps.Log;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using GateWayServer;
-using GateWay.Localization;
+using Apps.Localization;
 
 namespace GateWay.XmlParser.ParamTab
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;
-using GateWay.Localization;
+using Apps.Localization;
 using Mvvm.Commands;
 using GateWay.XmlUI.ParamTab;
 namespace GateWay.XmlParser.ParamTab

@@ -2,9 +2,9 @@ using System;
 using System.Linq;
 
 using System.ComponentModel;
-using GateWay.Base.Xml;
+using Dorderix.Xml;
 using System.Collections.ObjectModel;
-using GatwWay.Interface;
+using Apps.Interface;
 using System.Xml;
 
 namespace GateWay.XmlParser.ParamTab

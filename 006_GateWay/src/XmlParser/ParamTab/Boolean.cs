@@ -1,4 +1,4 @@
-using GateWay.Base.Xml;
+using Dorderix.Xml;
 using GateWay.Data;
 using VeldeDor.Controls;
 using Mvvm.Commands;
@@ -124,19 +124,19 @@ namespace GateWay.XmlParser.ParamTab
         {
             // State is set to success first, so only an exception marks failure. The field is
             // assigned directly, so no CurValueA notification is raised.
-            MyItemState = ItemState.ObtainSuccess;
+            MyItemState = ItemState.Normal;
             try
             {
                CurValue = Operation.GetPropertyValueByName<bool>(Name);      
             }
             catch (Exception e)
             {
-                MyItemState = ItemState.ObtainFail;
+                MyItemState = ItemState.Error;
                 OnGetValueCompleted(false);
-                var lang = Localization.AppLocalizationService.GetLang("Lang_ParamGet");
+                var lang = Apps.Localization.AppLocalizationService.GetLang("Lang_ParamGet");
                 if (IsGetShowError)
                 {
-                    DorderixMessageBox.Show(lang + e.Message, MessageIcons.Warn);
+                    DorderixMessageBox.Show(lang + e.Message, MessageIcons.Warning);
                 }
             }
         }

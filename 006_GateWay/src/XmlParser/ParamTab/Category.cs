@@ -1,4 +1,4 @@
-using GateWay.Base.Xml;
+using Dorderix.Xml;
 using System.Collections.ObjectModel;
 using System.Xml.Serialization;
 using System.ComponentModel;
@@ -18,7 +18,7 @@ namespace GateWay.XmlParser.ParamTab
         public string Name;
         #endregion
 
-        [field: XmlIgnore]
+        [field: System.Xml.Serialization.XmlIgnore]
         public event PropertyChangedEventHandler PropertyChanged;
         public void OnPropertyChanged(string name)
         {

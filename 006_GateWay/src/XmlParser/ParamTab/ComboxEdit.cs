@@ -1,6 +1,6 @@
-using GateWay.Base.Xml;
+using Dorderix.Xml;
 using VeldeDor.Controls;
-using GateWay.Localization;
+using Apps.Localization;
 using Mvvm.Commands;
 using System;
 using System.Linq;

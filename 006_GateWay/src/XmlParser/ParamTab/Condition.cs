@@ -4,7 +4,7 @@ namespace GateWay.XmlParser.ParamTab
     /// Holds a property name and a value as read from XML. Neither setter raises a change
     /// notification.
     /// </summary>
-    public class Condition : GateWay.Base.Xml.BaseNode
+    public class Condition : Dorderix.Xml.BaseNode
     {
         public string Property;
         public string PropertyA

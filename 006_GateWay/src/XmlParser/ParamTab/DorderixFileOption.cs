@@ -1,4 +1,4 @@
-using GateWay.Base.Xml;
+using Dorderix.Xml;
 
 namespace GateWay.XmlParser.ParamTab
 {

@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using GateWay.Base.Xml;
-using GateWay.Localization;
+using Dorderix.Xml;
+using Apps.Localization;
 
 namespace GateWay.XmlParser.ParamTab
 {

@@ -1,4 +1,4 @@
-using GateWay.Base.Xml;
+using Dorderix.Xml;
 using GateWay.Data.Common;
 using Mvvm.Commands;
 using System;
@@ -7,8 +7,9 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
 using GateWay.Data;
-using GateWay.Localization;
+using Apps.Localization;
 using GateWayCommonLib;
+using Apps.Log;
 using System.IO.Ports;
 using VeldeDor.Controls;
 

@@ -6,7 +6,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO.Ports;
 using System.Linq;
-using GateWay.Localization;
+using Apps.Localization;
 using VeldeDor.Controls;
 using Mvvm.Commands;
 
@@ -167,7 +167,7 @@ namespace GateWay.XmlParser.ParamTab
 
         public override void GetParamValue()
         {
-            MyItemState = ItemState.StateNormal;
+            MyItemState = ItemState.Normal;
             try
             {
                 if (!string.IsNullOrEmpty(EnumName))
@@ -180,7 +180,7 @@ namespace GateWay.XmlParser.ParamTab
             }
             catch (Exception ex)
             {
-                MyItemState = ItemState.GetStateError;
+                MyItemState = ItemState.Error;
                 OnGetValueCompleted(false);
                 string strPromotion = AppLocalizationService.GetLang("Lang_ParamGet");
                 if(IsGetShowError)
@@ -251,7 +251,7 @@ namespace GateWay.XmlParser.ParamTab
             }
             catch (Exception ex)
             {
-                GateWayCommonLib.LogHelper.objLog.Debug(ex.Message);
+                Apps.Log.LogHelper.objLog.Debug(ex.Message);
                 // Callers get a plain Exception carrying only the message. The message is logged
                 // at Debug level first.
                 throw new Exception(ex.Message);
@@ -293,7 +293,7 @@ namespace GateWay.XmlParser.ParamTab
             }
             catch (Exception ex)
             {
-                GateWayCommonLib.LogHelper.objLog.Debug(ex.Message);
+                Apps.Log.LogHelper.objLog.Debug(ex.Message);
                 throw new Exception(ex.Message);
             }
         }

@@ -1,6 +1,6 @@
 using System.ComponentModel;
-using GateWay.Base.Xml;
-using GateWay.Localization;
+using Dorderix.Xml;
+using Apps.Localization;
 
 namespace GateWay.XmlParser.ParamTab
 {

@@ -1,4 +1,4 @@
-using GateWay.Localization;
+using Apps.Localization;
 using Mvvm.Commands;
 using System;
 using System.Collections.ObjectModel;

@@ -1,5 +1,5 @@
 using System.ComponentModel;
-using GateWay.Base.Xml;
+using Dorderix.Xml;
 
 namespace GateWay.XmlParser.ParamTab
 {

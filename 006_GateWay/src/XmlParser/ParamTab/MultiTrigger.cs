@@ -1,4 +1,4 @@
-using GateWay.Base.Xml;
+using Dorderix.Xml;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -7,13 +7,13 @@ using System.Reflection;
 using System.Text;
 using System.Windows;
 using System.Xml;
-using GateWay.Base.Xml;
+using Dorderix.Xml;
 using GateWay.Data;
 using GateWay.Data.Common;
-using GatwWay.Interface;
+using Apps.Interface;
 using GateWayServer;
 using VeldeDor.Controls;
-using GateWay.Localization;
+using Apps.Localization;
 
 namespace GateWay.XmlParser.ParamTab
 {

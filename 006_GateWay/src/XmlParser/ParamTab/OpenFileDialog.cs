@@ -1,6 +1,7 @@
-using GateWay.Base.Xml;
+using Dorderix.Xml;
 using VeldeDor.Controls;
 using GateWay.Localization;
+using Apps.Localization;
 using Mvvm.Commands;
 using GateWayCommonLib;
 using System;
@@ -131,7 +132,7 @@ namespace GateWay.XmlParser.ParamTab
             }
             catch (Exception e)
             {
-                DorderixMessageBox.Show(e.Message, MessageButtons.OK, MessageIcons.Warn);
+                DorderixMessageBox.Show(e.Message, MessageButtons.Normal, MessageIcons.Warning);
             }
         }
         private void ValueChangedCmdExecute()
@@ -143,11 +144,11 @@ namespace GateWay.XmlParser.ParamTab
                 
             }else if (SetParamUnit() != 0)
             {
-                DorderixMessageBox.Show("Lang_DrOpenFileFail", MessageButtons.OK, MessageIcons.Warn);
+                DorderixMessageBox.Show("Lang_DrOpenFileFail", MessageButtons.Normal, MessageIcons.Warning);
                 
             }
             else
-                DorderixMessageBox.Show("Lang_DrOpenFileOk", MessageButtons.OK, MessageIcons.Ok);
+                DorderixMessageBox.Show("Lang_DrOpenFileOk", MessageButtons.Normal, MessageIcons.Ok);
         }
 
 
@@ -156,19 +157,19 @@ namespace GateWay.XmlParser.ParamTab
         {
             // Same pattern as Boolean: success is assumed first, and the field is set directly
             // without notification.
-            MyItemState = ItemState.ObtainSuccess;
+            MyItemState = ItemState.Normal;
             try
             {
                 CurValue = Operation.GetPropertyValueByName<string>(Name);
             }
             catch (Exception e)
             {
-                MyItemState = ItemState.ObtainFail;
+                MyItemState = ItemState.Error;
                 OnGetValueCompleted(false);
-                var lang = Localization.AppLocalizationService.GetLang("Lang_ParamGet");
+                var lang = Apps.Localization.AppLocalizationService.GetLang("Lang_ParamGet");
                 if (IsGetShowError)
                 {
-                    DorderixMessageBox.Show(lang + e.Message, MessageIcons.Warn);
+                    DorderixMessageBox.Show(lang + e.Message, MessageIcons.Warning);
                 }
             }
         }

@@ -1,7 +1,8 @@
 using GateWay.Data;
-using GateWay.Localization;
+using Apps.Localization;
 using GateWay.Util;
 using GateWayCommonLib;
+using Apps.Log;
 using VeldeDor.Controls;
 using Mvvm.Commands;
 using System;
@@ -47,7 +48,7 @@ namespace GateWay.XmlParser.ParamTab
                 // previous path is kept.
                 if (string.IsNullOrWhiteSpace(value))
                 {
-                    DorderixMessageBox.Show("Lang_FilePathEptErr", MessageButtons.OK, MessageIcons.Error);
+                    DorderixMessageBox.Show("Lang_FilePathEptErr", MessageButtons.Normal, MessageIcons.Error);
                     return;
                 }
                 if (CurValue != value)
@@ -57,12 +58,12 @@ namespace GateWay.XmlParser.ParamTab
                     // vertical tab.
                     if (!IsCorrectDir(value))
                     {
-                        DorderixMessageBox.Show("Lang_FilePathFmtErr", MessageButtons.OK, MessageIcons.Error);
+                        DorderixMessageBox.Show("Lang_FilePathFmtErr", MessageButtons.Normal, MessageIcons.Error);
                         return;
                     }
                     if (value.Length > MaxFileDirLength)
                     {
-                        DorderixMessageBox.Show("Lang_FilePathLenErr", MessageButtons.OK, MessageIcons.Error);
+                        DorderixMessageBox.Show("Lang_FilePathLenErr", MessageButtons.Normal, MessageIcons.Error);
                         return;
                     }
                     // The first three characters, for example C:\ from C:\Data, are the drive
@@ -73,7 +74,7 @@ namespace GateWay.XmlParser.ParamTab
                         string s = value.Substring(0, 3);
                         if (!Directory.Exists(s))
                         {
-                            DorderixMessageBox.Show("Lang_FilePathErr", MessageButtons.OK, MessageIcons.Error);
+                            DorderixMessageBox.Show("Lang_FilePathErr", MessageButtons.Normal, MessageIcons.Error);
                             return;
                         }
                     }
@@ -87,7 +88,7 @@ namespace GateWay.XmlParser.ParamTab
                         }
                         catch
                         {
-                            DorderixMessageBox.Show("Lang_FilePathCharErr", MessageButtons.OK, MessageIcons.Error);
+                            DorderixMessageBox.Show("Lang_FilePathCharErr", MessageButtons.Normal, MessageIcons.Error);
                             return;
                         }
                     }
@@ -95,7 +96,7 @@ namespace GateWay.XmlParser.ParamTab
                     // folder that can be listed may still refuse new files.
                     if (!IsHaveRWAccess(value, false))
                     {
-                        DorderixMessageBox.Show("Lang_FileRdOnly", MessageButtons.OK, MessageIcons.Error);
+                        DorderixMessageBox.Show("Lang_FileRdOnly", MessageButtons.Normal, MessageIcons.Error);
                         return;
                     }
                     // CurValue is stored and the device is written only after every check has
@@ -158,7 +159,7 @@ namespace GateWay.XmlParser.ParamTab
             }
             catch (Exception ex)
             {
-                DorderixMessageBox.Show(ex.Message, MessageButtons.OK, MessageIcons.Error);
+                DorderixMessageBox.Show(ex.Message, MessageButtons.Normal, MessageIcons.Error);
             }
             finally { ofd.Dispose(); }
             
@@ -175,10 +176,10 @@ namespace GateWay.XmlParser.ParamTab
             // negative results as failures.
             if (ret != 0)
             {
-                DorderixMessageBox.Show("Lang_DrOpenFail", MessageButtons.OK, MessageIcons.Error);
+                DorderixMessageBox.Show("Lang_DrOpenFail", MessageButtons.Normal, MessageIcons.Error);
                 return;
             }
-            DorderixMessageBox.Show("Lang_DrOpenSuc", MessageButtons.OK, MessageIcons.Success);
+            DorderixMessageBox.Show("Lang_DrOpenSuc", MessageButtons.Normal, MessageIcons.Ok);
         }
         #endregion
 
@@ -237,14 +238,14 @@ namespace GateWay.XmlParser.ParamTab
         #region Get params
         public override void GetParamValue()
         {
-            MyItemState = ItemState.normal;
+            MyItemState = ItemState.Normal;
             try
             {
                 CurValue = (string)Operation.GetPropertyValueByName(Name);
             }
             catch (Exception ex)
             {
-                MyItemState = ItemState.error;
+                MyItemState = ItemState.Error;
                 OnGetValueCompleted(false);
                 string msg = AppLocalizationService.GetLang("Lang_ParamGet");
                 if (IsGetShowError)
@@ -379,14 +380,14 @@ namespace GateWay.XmlParser.ParamTab
         #region Get params
         public override void GetParamValue()
         {
-            MyItemState = ItemState.normal;
+            MyItemState = ItemState.Normal;
             try
             {
                 CurValue = (string)Operation.GetPropertyValueByName(Name);
             }
             catch (Exception ex)
             {
-                MyItemState = ItemState.error;
+                MyItemState = ItemState.Error;
                 OnGetValueCompleted(false);
                 string msg = AppLocalizationService.GetLang("Lang_ParamGet");
                 if (IsGetShowError)
@@ -532,7 +533,7 @@ namespace GateWay.XmlParser.ParamTab
 
         public override void GetParamValue()
         {
-            MyItemState = ItemState.normal;
+            MyItemState = ItemState.Normal;
             try
             {
                 // The entry list is reloaded only when EnumName names a list property; otherwise
@@ -547,7 +548,7 @@ namespace GateWay.XmlParser.ParamTab
             }
             catch (Exception ex)
             {
-                MyItemState = ItemState.error;
+                MyItemState = ItemState.Error;
                 OnGetValueCompleted(false);
                 string msg = AppLocalizationService.GetLang("Lang_ParamGet");
                 if (IsGetShowError)
@@ -732,7 +733,7 @@ namespace GateWay.XmlParser.ParamTab
 
         public override void GetParamValue()
         {
-            MyItemState = ItemState.normal;
+            MyItemState = ItemState.Normal;
             try
             {
                 CurValue = (double)Operation.GetPropertyValueByName(Name);
@@ -740,7 +741,7 @@ namespace GateWay.XmlParser.ParamTab
             catch (Exception ex)
             {
 
-                MyItemState = ItemState.error;
+                MyItemState = ItemState.Error;
                 OnGetValueCompleted(false);
                 string msg = AppLocalizationService.GetLang("Lang_ParamGet");
                 if (IsGetShowError)
@@ -865,7 +866,7 @@ namespace GateWay.XmlParser.ParamTab
         public override int SetParamUnit()
         {
             NameValueItem param;
-            MyItemState = ItemState.normal;
+            MyItemState = ItemState.Normal;
             // Only the first two children, the lower and the upper value, are written; any further
             // entries in Floats are ignored, and fewer than two means nothing is written and 0 is
             // returned.
@@ -895,7 +896,7 @@ namespace GateWay.XmlParser.ParamTab
         private void SetChildState(ItemState itemState)
         {
             // A normal child state never clears an error already on this item.
-            if (itemState != ItemState.normal)
+            if (itemState != ItemState.Normal)
                 this.MyItemState = itemState;
 
         }
@@ -1133,7 +1134,7 @@ namespace GateWay.XmlParser.ParamTab
         #region Get Params
         public override void GetParamValue()
         {
-            MyItemState = ItemState.normal;
+            MyItemState = ItemState.Normal;
             try
             {
                 CurValue = GetIntParam();
@@ -1141,7 +1142,7 @@ namespace GateWay.XmlParser.ParamTab
             catch (Exception ex)
             {
 
-                MyItemState = ItemState.error;
+                MyItemState = ItemState.Error;
                 OnGetValueCompleted(false);
                 string msg = AppLocalizationService.GetLang("Lang_ParamGet");
                 if (IsGetShowError)
@@ -1154,14 +1155,14 @@ namespace GateWay.XmlParser.ParamTab
 
         public override void SetParamValue(string value)
         {
-            MyItemState = ItemState.normal;
+            MyItemState = ItemState.Normal;
             try
             {
                 SetIntParam(int.Parse(value));
             }
             catch (Exception)
             {
-                MyItemState = ItemState.error;
+                MyItemState = ItemState.Error;
                 OnGetValueCompleted(false);
             }
         }
@@ -1237,7 +1238,7 @@ namespace GateWay.XmlParser.ParamTab
         public override int SetParamUnit()
         {
             NameValueItem param;
-            MyItemState = ItemState.normal;
+            MyItemState = ItemState.Normal;
             // Only the minimum and maximum children, the first two entries, are sent; the pair
             // item itself holds no value of its own to write.
             if (Integers != null && Integers.Count > 1)
@@ -1264,7 +1265,7 @@ namespace GateWay.XmlParser.ParamTab
 
         private void SetChildState(ItemState itemState)
         {
-            if (itemState != ItemState.normal)
+            if (itemState != ItemState.Normal)
                 this.MyItemState = itemState;
 
         } 
@@ -1519,7 +1520,7 @@ namespace GateWay.XmlParser.ParamTab
                 {
                     // The owner is two levels up: the setter's parent node, then that node's
                     // parent, taken as a NameValueItem.
-                    OwnerObj = (SetOwner as GateWay.Base.Xml.BaseNode).GetParentNode() as NameValueItem;
+                    OwnerObj = (SetOwner as Dorderix.Xml.BaseNode).GetParentNode() as NameValueItem;
                 }
             }
         }
@@ -1713,7 +1714,7 @@ namespace GateWay.XmlParser.ParamTab
                         //注意要初始化控制那个参数，request那个参数
                         Array.ForEach(ExtraParams, x =>
                         {
-                            GateWay.Base.Xml.BaseNode n = Root.FindBaseNodeByName(x);
+                            Dorderix.Xml.BaseNode n = Root.FindBaseNodeByName(x);
                             (n as NameValueItem).SetParamUnit();
                         });
                     }

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using GateWay.Base.Xml;
+using Dorderix.Xml;
 
 namespace GateWay.XmlParser.ParamTab
 {

@@ -1,11 +1,12 @@
 using GateWay.Data.Common;
 using GateWayCommonLib;
+using Dorderix.Util;
 using VeldeDor.Controls;
 using Mvvm.Commands;
 using System;
 using System.Windows.Input;
 using GateWay.Data;
-using GateWay.Localization;
+using Apps.Localization;
 
 namespace GateWay.XmlParser.ParamTab
 {

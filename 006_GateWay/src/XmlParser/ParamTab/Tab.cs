@@ -1,4 +1,4 @@
-using GateWay.Base.Xml;
+using Dorderix.Xml;
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
@@ -7,7 +7,7 @@ using System.Diagnostics;
 using VeldeDor.Controls;
 using System.Linq;
 using System.Xml;
-using GateWay.Localization;
+using Apps.Localization;
 
 namespace GateWay.XmlParser.ParamTab
 {

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Globalization;
-using GateWay.Base.Xml;
-using GateWay.Util;
+using Dorderix.Xml;
+using Dorderix.Util;
 
 namespace GateWay.XmlParser.ParamTab
 {

@@ -45,7 +45,7 @@ namespace GateWay.XmlUI.ParamTab
                     // The last column is the 15-wide row-number strip, so it is excluded from the
                     // divisor.
                     int realColCount = mainGrid.ColumnDefinitions.Count - 1;
-                    double oldWidth = Localization.AppLocalizationService.GetLang("Language") == "English" ? GridENWidth - 15 : GridCHWidth - 15;//15行号占的宽度
+                    double oldWidth = Apps.Localization.AppLocalizationService.GetLang("Language") == "English" ? GridENWidth - 15 : GridCHWidth - 15;//15行号占的宽度
                     gridWidth = oldWidth / realColCount;
                 }
                 return gridWidth;
@@ -454,7 +454,7 @@ namespace GateWay.XmlUI.ParamTab
                 {
                     if (item.AddressRow < 0 || item.AddressRow >= GridItems.Count)
                     {
-                        GateWayCommonLib.LogHelper.objLog.Error("info.AddressRow is outofrange:" + item.AddressRow);
+                        Apps.Log.LogHelper.objLog.Error("info.AddressRow is outofrange:" + item.AddressRow);
                         continue;
                     }
 
@@ -470,7 +470,7 @@ namespace GateWay.XmlUI.ParamTab
 
             // Folding is applied only in grid-show mode; the other mode only refreshes whether
             // rows can be hidden.
-            if (Owner.ShowType == Localization.AppLocalizationService.GetLang("Lang_GridShow"))
+            if (Owner.ShowType == Apps.Localization.AppLocalizationService.GetLang("Lang_GridShow"))
             {
                 Owner.FoldAction();
             }

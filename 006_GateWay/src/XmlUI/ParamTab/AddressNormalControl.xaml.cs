@@ -4,7 +4,7 @@ using GateWay.XmlParser.ParamTab;
 using System.Windows;
 using System.Windows.Controls;
 using AddressDataSet = GateWay.XmlParser.ParamTab.AddressDataSet;
-using GateWay.Localization;
+using Apps.Localization;
 
 
 namespace GateWay.XmlUI.ParamTab

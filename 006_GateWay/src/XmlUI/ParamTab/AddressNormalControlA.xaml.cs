@@ -29,7 +29,7 @@ namespace GateWay.XmlUI.ParamTab
             AddressDataSetA data = this.DataContext as AddressDataSetA;
             if (data != null)
             {
-                data.ItemWidthA = Localization.AppLocalizationService.GetLang("Language") == "English" ? CustomParamENWidth : CustomParamCHWidth;
+                data.ItemWidthA = Apps.Localization.AppLocalizationService.GetLang("Language") == "English" ? CustomParamENWidth : CustomParamCHWidth;
                 data.AddressWidthA = data.ItemWidthA - 8;//减去Item的左右边距
             }
         }

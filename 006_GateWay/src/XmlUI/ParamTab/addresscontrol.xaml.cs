@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using GatwWay.Interface;
+using Apps.Interface;
 using GateWay.XmlParser.ParamTab;
 using GateWay.Data.Common;
 

@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Apps.Log;
+using Dorderix.Util;
+using Mvvm.Commands;
+using Xunit;
+
+namespace GateWay.Tests
+{
+    public class DelegateCommandTests
+    {
+        [Fact]
+        public void CanExecuteFollowsTheCheck()
+        {
+            bool allowed = false;
+            string received = null;
+            DelegateCommand command = new DelegateCommand(() => { }, () => allowed);
+            DelegateCommand<string> typed = new DelegateCommand<string>(p => received = p, p => p == "go");
+
+            Assert.False(command.CanExecute(null));
+            allowed = true;
+            Assert.True(command.CanExecute(null));
+            Assert.True(new DelegateCommand(() => { }).CanExecute(null));
+            Assert.True(typed.CanExecute("go"));
+            Assert.False(typed.CanExecute("stop"));
+            typed.Execute("go");
+            Assert.Equal("go", received);
+        }
+    }
+
+    public class StringUtilTests
+    {
+        [Fact]
+        public void ParsesDecimalAndHexText()
+        {
+            Assert.Equal(26, StringUtil.ParseInt(" 26 "));
+            Assert.Equal(26, StringUtil.ParseInt("0x1A"));
+            Assert.Equal(-1, StringUtil.ParseInt("0xFFFFFFFF"));
+            Assert.Equal(4294967295u, StringUtil.ParseUInt("0xFFFFFFFF"));
+            Assert.Equal((byte)255, StringUtil.ParseByte("255"));
+            Assert.Throws<OverflowException>(() => StringUtil.ParseByte("256"));
+            Assert.Throws<FormatException>(() => StringUtil.ParseUInt("1.5"));
+        }
+
+        [Fact]
+        public void ConvertsZeroTerminatedUtf8Buffers()
+        {
+            byte[] buffer = new byte[8];
+            Encoding.UTF8.GetBytes("ab").CopyTo(buffer, 0);
+            buffer[3] = (byte)'x';
+
+            Assert.Equal("ab", StringUtil.UTF8GetString(buffer));
+            Assert.Equal("参数", StringUtil.UTF8GetString(StringUtil.UTF8GetBytesPadZero("参数")));
+            Assert.Equal(7, StringUtil.UTF8GetBytesPadZero("参数").Length);
+            Assert.Equal(6, StringUtil.ByteCount("参数"));
+            byte[] fixedBytes = StringUtil.UTF8GetFixLenBytes("abcdef", 4);
+            Assert.Equal(new byte[] { (byte)'a', (byte)'b', (byte)'c', 0 }, fixedBytes);
+        }
+    }
+
+    public class LogHelperTests
+    {
+        [Fact]
+        public void InfoIsWrittenToTheLoggersFile()
+        {
+            string marker = "gateway log test " + Guid.NewGuid();
+            LogHelper.Info(marker);
+
+            string path = LogHelper.GetLogPath("DefaultUI");
+            Assert.NotNull(path);
+            string text = "";
+            for (int i = 0; i < 50 && !text.Contains(marker); i++)
+            {
+                Thread.Sleep(100);
+                if (File.Exists(path))
+                    using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                        text = reader.ReadToEnd();
+            }
+            Assert.Contains("INFO ProcessID-", text);
+            Assert.Contains("LogHelperTests::InfoIsWrittenToTheLoggersFile] " + marker, text);
+        }
+    }
+}

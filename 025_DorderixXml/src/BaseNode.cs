@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Reflection;
 using System.Xml;
@@ -63,7 +64,9 @@ namespace Dorderix.Xml
                 return ConvertText(element.InnerText, fieldType);
             if (typeof(IList).IsAssignableFrom(fieldType) && !fieldType.IsArray)
             {
-                IList list = current as IList ?? (IList)Activator.CreateInstance(fieldType);
+                IList list = current as IList;
+                if (list == null)
+                    list = fieldType.IsInterface ? new ObservableCollection<object>() : (IList)Activator.CreateInstance(fieldType);
                 foreach (XmlElement child in ChildElements(element))
                 {
                     BaseNode item = CreateChild(child);
@@ -134,8 +137,8 @@ namespace Dorderix.Xml
                         break;
                     found = assembly.GetType(fullName);
                 }
-                if (found != null && (!typeof(BaseNode).IsAssignableFrom(found) || found.IsAbstract))
-                    found = null;
+                if (found == null || !typeof(BaseNode).IsAssignableFrom(found) || found.IsAbstract)
+                    return null;
                 typeCache[fullName] = found;
                 return found;
             }

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Apps.Localization;
-using GateWay.FrameworkEditor.Localization;
 using GateWayCommonLib;
 using Boolean = GateWay.XmlParser.ParamTab.Boolean;
 

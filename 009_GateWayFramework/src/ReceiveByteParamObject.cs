@@ -1,7 +1,6 @@
 using GateWay.XmlParser.ParamTab;
 using System.Collections.Generic;
 using Apps.Localization;
-using GateWay.FrameworkEditor.Localization;
 
 namespace GateWayFramework
 {

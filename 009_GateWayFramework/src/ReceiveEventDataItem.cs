@@ -4,7 +4,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using Apps.Localization;
-using GateWay.FrameworkEditor.Localization;
 using GateWayServer.GatewaySdkDefine;
 using GateWayServer;
 using Boolean = GateWay.XmlParser.ParamTab.Boolean;

@@ -8,7 +8,6 @@ using GateWayServer;
 using VeldeDor.Controls;
 using System.Windows;
 using Apps.Localization;
-using GateWay.FrameworkEditor.Localization;
 using GateWayCommonLib;
 using Apps.ErrorCode;
 

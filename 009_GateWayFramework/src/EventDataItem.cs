@@ -1,4 +1,4 @@
-using GateWay.Control.Messagebox;
+using VeldeDor.Controls;
 using Apps.Localization;
 using GateWay.XmlParser.ParamTab;
 using GateWayServer.GatewaySdkDefine;

@@ -1,7 +1,6 @@
 using GateWay.XmlParser.ParamTab;
 using System.Collections.Generic;
-using GateWay.Localization;
-using GateWay.FrameworkEditor.Localization;
+using Apps.Localization;
 
 namespace GateWayFramework
 {

@@ -3,8 +3,7 @@ using System;
 
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using GateWay.Localization;
-using GateWay.FrameworkEditor.Localization;
+using Apps.Localization;
 using GateWayServer.GatewaySdkDefine;
 using GateWayServer;
 using Boolean = GateWay.XmlParser.ParamTab.Boolean;

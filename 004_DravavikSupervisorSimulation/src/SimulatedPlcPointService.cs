@@ -1,18 +1,21 @@
 using Dravavik.Supervisor.Application;
 using Dravavik.Supervisor.Domain;
+using Dravavik.Supervisor.Infrastructure;
 
 namespace Dravavik.Supervisor.Simulation;
 
-public sealed class SimulatedPlcPointService : IPlcPointService, IPlcPointMapUpdater, IPlcDebugWriter
+public sealed class SimulatedPlcPointService : IPlcPointService, IPlcPointMapUpdater, IPlcDebugWriter, IPlcCommunicationTimingSource, IPlcHeartbeatSource
 {
     private readonly object _sync = new();
+    private readonly PlcTimingRecorder _frame = new();
+    private readonly PlcTimingRecorder _snapshot = new();
     private DateTimeOffset? _yArrivalAt;
     private IReadOnlyList<PlcPointDefinition> _definitions = new[]
     {
         Coil("MachineStartRequest", "PLC 上电自动初始化", 50, "R"), Coil("EmergencyStop", "急停状态", 51, "R"), Coil("InPosition", "Y 轴到达目标位置", 56, "R"),
         Coil("StopRobotRequest", "机械臂停止请求", 53, "RW"), Coil("StopRequest", "移动轴停止请求", 54, "RW"), Coil("SafetyReady", "安全回路就绪", 55, "R"),
         Coil("AtHome", "模拟回零基准有效（非现场点）", 1000, "R"), Coil("AxisMoving", "移动轴运行中", 57, "R"), Coil("RobotReady", "机械臂就绪", 58, "R"),
-        Coil("AxisAlarm", "模拟移动轴报警（非现场点）", 1001, "R"), Coil("AxisStopped", "移动轴已停止", 60, "R"), Coil("AutoMode", "自动模式", 61, "R"),
+        Coil("YAxisAlarm", "Y 轴报警", 70, "R"), Coil("XAxisAlarm", "X 轴报警", 71, "R"), Coil("ZAxisAlarm", "Z 轴报警", 72, "R"), Coil("AxisStopped", "移动轴已停止", 60, "R"), Coil("AutoMode", "自动模式", 61, "R"),
         Coil("PlcHeartbeat", "PLC 心跳", 82, "R"), Coil("AllAxisStopRequest", "停止所有轴", 75, "RW"), Coil("ProgramStartRequest", "开始程序运行", 79, "RW"), Coil("AllAxisEnableRequest", "所有轴使能初始化", 86, "RW"), Coil("UnloadRequest", "下料请求（自复位）", 77, "RW"),
         Coil("Pressing", "正在压合", 63, "R"), Coil("MotionEnabled", "Y 轴互锁运动许可（PLC 控制，只读）", 64, "R"), Coil("MachineStarted", "PLC 上电初始化完成", 65, "R"),
         Coil("ProductionStartRequest", "自动生产启动请求", 189, "RW"), Coil("ZAxisSafe", "模拟 Z 轴安全条件（非现场点）", 1002, "R"), Coil("XAxisInPosition", "X 轴点位到位", 66, "R"),
@@ -39,7 +42,7 @@ public sealed class SimulatedPlcPointService : IPlcPointService, IPlcPointMapUpd
     private readonly Dictionary<string, object> _values = new(StringComparer.OrdinalIgnoreCase)
     {
         ["MachineStartRequest"] = false, ["MachineStarted"] = true, ["ProductionStartRequest"] = false, ["EmergencyStop"] = false, ["InPosition"] = true, ["StopRobotRequest"] = false, ["StopRequest"] = false, ["SafetyReady"] = true, ["AtHome"] = true,
-        ["AxisMoving"] = false, ["RobotReady"] = true, ["AxisAlarm"] = false, ["AxisStopped"] = true, ["AutoMode"] = true,
+        ["AxisMoving"] = false, ["RobotReady"] = true, ["YAxisAlarm"] = false, ["XAxisAlarm"] = false, ["ZAxisAlarm"] = false, ["AxisStopped"] = true, ["AutoMode"] = true,
         ["PlcHeartbeat"] = false, ["AllAxisStopRequest"] = false, ["ProgramStartRequest"] = false, ["AllAxisEnableRequest"] = false, ["UnloadRequest"] = false, ["Pressing"] = false, ["MotionEnabled"] = false,
         ["ZAxisSafe"] = true, ["XAxisInPosition"] = true, ["ZAxisInPosition"] = true, ["AlarmResetRequest"] = false, ["HomeRequest"] = false,
         ["MoveRequest"] = false, ["XAxisMoveRequest"] = false, ["ZAxisMoveRequest"] = false, ["YAxisEnable"] = 0, ["ZAxisEnable"] = 0, ["XAxisEnable"] = 0, ["CurrentPositionIndex"] = 0, ["SingleTrayCompleted"] = 0, ["CompletedTrayCount"] = 0, ["StoredTrayCount"] = 0,
@@ -79,6 +82,33 @@ public sealed class SimulatedPlcPointService : IPlcPointService, IPlcPointMapUpd
 
     public IReadOnlyList<PlcPointDefinition> PointDefinitions => _definitions;
 
+    /// <summary>
+    /// Only point reads and full reads are timed: the simulated PLC has no line to queue for, and
+    /// selected reads go through the interface's default one point at a time, so those two
+    /// series hold no samples.
+    /// </summary>
+    public PlcCommunicationTiming GetTiming() => new(new PlcTimingSeries(0, 0, 0), _frame.Series, new PlcTimingSeries(0, 0, 0), _snapshot.Series);
+
+    public PlcPointValue HeartbeatSample
+    {
+        get
+        {
+            lock (_sync)
+            {
+                var now = DateTimeOffset.Now;
+                UpdateFeedback(now);
+                return new PlcPointValue(_definitions.First(point => point.Key == "PlcHeartbeat"), _values["PlcHeartbeat"], now, IsConnected);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The heartbeat flips at every wall-clock second, so while connected it last changed when the
+    /// current second began.
+    /// </summary>
+    public DateTimeOffset? HeartbeatLastChangedAt =>
+        IsConnected ? DateTimeOffset.FromUnixTimeSeconds(DateTimeOffset.Now.ToUnixTimeSeconds()).ToLocalTime() : null;
+
     public Task UpdatePointDefinitionsAsync(IReadOnlyList<PlcPointDefinition> definitions, CancellationToken cancellationToken = default)
     {
         ArgumentNullException.ThrowIfNull(definitions);
@@ -117,7 +147,10 @@ public sealed class SimulatedPlcPointService : IPlcPointService, IPlcPointMapUpd
         return Task.CompletedTask;
     }
 
-    public Task<PlcSnapshot> ReadSnapshotAsync(CancellationToken cancellationToken = default)
+    public Task<PlcSnapshot> ReadSnapshotAsync(CancellationToken cancellationToken = default) =>
+        _snapshot.TimeAsync(() => ReadSnapshot());
+
+    private Task<PlcSnapshot> ReadSnapshot()
     {
         DateTimeOffset now;
         lock (_sync)
@@ -132,7 +165,10 @@ public sealed class SimulatedPlcPointService : IPlcPointService, IPlcPointMapUpd
         }
     }
 
-    public Task<PlcPointValue> ReadPointAsync(PlcPointDefinition definition, CancellationToken cancellationToken = default)
+    public Task<PlcPointValue> ReadPointAsync(PlcPointDefinition definition, CancellationToken cancellationToken = default) =>
+        _frame.TimeAsync(() => ReadPoint(definition));
+
+    private Task<PlcPointValue> ReadPoint(PlcPointDefinition definition)
     {
         lock (_sync)
         {
@@ -270,15 +306,16 @@ public sealed class SimulatedPlcPointService : IPlcPointService, IPlcPointMapUpd
             }
             else if (key.Equals("MoveRequest", StringComparison.OrdinalIgnoreCase) && Convert.ToBoolean(value))
             {
-                var target = Convert.ToInt32(_values["TargetPositionIndex"]);
+                var target = Convert.ToInt32(_values["CurrentPositionIndex"]);
                 var commandSeq = Convert.ToInt32(_values["MoveCommandSeq"]);
                 _values["MachineState"] = 4;
                 _values["AxisMoving"] = true;
                 _values["AxisStopped"] = false;
                 _values["InPosition"] = false;
+                // The target is CurrentPositionIndex, the TargetPositionPoint of AbProtocolSettings.
                 // Y targets outside 1..20 still complete: the completed sequence number echoes the
-                // command one, LastCommandResult is 2001, CurrentPositionIndex is left unchanged,
-                // and MachineState ends at 6 with InPosition false.
+                // command one, LastCommandResult is 2001, and MachineState ends at 6 with
+                // InPosition false.
                 if (target is < 1 or > 20)
                 {
                     _values["LastCommandResult"] = 2001;
@@ -341,7 +378,9 @@ public sealed class SimulatedPlcPointService : IPlcPointService, IPlcPointMapUpd
             }
             else if (key.Equals("AlarmResetRequest", StringComparison.OrdinalIgnoreCase) && Convert.ToBoolean(value))
             {
-                _values["AxisAlarm"] = false;
+                _values["YAxisAlarm"] = false;
+                _values["XAxisAlarm"] = false;
+                _values["ZAxisAlarm"] = false;
                 _values["AlarmCode"] = 0;
                 _values["PlcRawAlarmCode"] = 0;
             }

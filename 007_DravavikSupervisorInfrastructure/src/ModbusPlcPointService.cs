@@ -29,10 +29,10 @@ public abstract class ModbusPlcPointService : IPlcPointService, IPlcPointMapUpda
     private IReadOnlyList<PlcPointDefinition> _pointDefinitions;
     private IModbusMaster? _master;
     private byte _unitId = 1;
-    private PlcPointValue _heartbeatSample = new(
+    /// <summary>Replaced as a whole, so readers on other threads see a sample and its change time together.</summary>
+    private HeartbeatState _heartbeat = new(new PlcPointValue(
         new PlcPointDefinition(HeartbeatPointKey, "PLC 心跳", PlcAddressArea.Coil, 0, PlcValueType.Boolean, "R"),
-        null, DateTimeOffset.MinValue, false, "尚未读取 PLC 心跳");
-    private DateTimeOffset? _heartbeatLastChangedAt;
+        null, DateTimeOffset.MinValue, false, "尚未读取 PLC 心跳"), null);
 
     /// <summary>
     /// A null I/O timeout takes the read timeout of the connection options at each connect.
@@ -47,8 +47,8 @@ public abstract class ModbusPlcPointService : IPlcPointService, IPlcPointMapUpda
     public abstract string DriverName { get; }
     public bool IsConnected => LineConnected && _master is not null;
     public IReadOnlyList<PlcPointDefinition> PointDefinitions => _pointDefinitions;
-    public PlcPointValue HeartbeatSample => Volatile.Read(ref _heartbeatSample);
-    public DateTimeOffset? HeartbeatLastChangedAt => _heartbeatLastChangedAt;
+    public PlcPointValue HeartbeatSample => Volatile.Read(ref _heartbeat).Sample;
+    public DateTimeOffset? HeartbeatLastChangedAt => Volatile.Read(ref _heartbeat).LastChangedAt;
 
     protected abstract bool LineConnected { get; }
 
@@ -275,11 +275,12 @@ public abstract class ModbusPlcPointService : IPlcPointService, IPlcPointMapUpda
         var value = await _frame.TimeAsync(() => ReadRegisterValueAsync(definition, cancellationToken));
         if (definition.Key.Equals(HeartbeatPointKey, StringComparison.OrdinalIgnoreCase))
         {
-            var previous = _heartbeatSample;
+            var previous = _heartbeat;
+            var now = DateTimeOffset.Now;
             // The first valid sample only sets the baseline; a change is a value that differs from
             // the previous valid sample.
-            if (previous.IsValid && !Equals(previous.Value, value)) _heartbeatLastChangedAt = DateTimeOffset.Now;
-            Volatile.Write(ref _heartbeatSample, new PlcPointValue(definition, value, DateTimeOffset.Now, true));
+            var changed = previous.Sample.IsValid && !Equals(previous.Sample.Value, value);
+            Volatile.Write(ref _heartbeat, new HeartbeatState(new PlcPointValue(definition, value, now, true), changed ? now : previous.LastChangedAt));
         }
         return value;
     }
@@ -334,4 +335,6 @@ public abstract class ModbusPlcPointService : IPlcPointService, IPlcPointMapUpda
         // Diagnostics failures are swallowed so logging can never break a PLC exchange.
         try { _diagnostics?.Write("PLC 通讯", message, exception); } catch { }
     }
+
+    private sealed record HeartbeatState(PlcPointValue Sample, DateTimeOffset? LastChangedAt);
 }

@@ -1,3 +1,4 @@
+using Apps.BaseData;
 using Dorderix.Xml;
 using GateWay.Data;
 using VeldeDor.Controls;
@@ -127,7 +128,7 @@ namespace GateWay.XmlParser.ParamTab
             MyItemState = ItemState.Normal;
             try
             {
-               CurValue = Operation.GetPropertyValueByName<bool>(Name);      
+               CurValue = (bool)Operation.GetPropertyValueByName(Name);      
             }
             catch (Exception e)
             {

@@ -1,3 +1,4 @@
+using Apps.BaseData;
 using Dorderix.Xml;
 using GateWay.Data.Common;
 using Mvvm.Commands;

@@ -1,3 +1,4 @@
+using Apps.BaseData;
 using GateWay.Data;
 using GateWayServer;
 using System;

@@ -1,4 +1,6 @@
+using Apps.BaseData;
 using Dorderix.Xml;
+using GateWay.Data;
 using VeldeDor.Controls;
 using GateWay.Localization;
 using Apps.Localization;
@@ -111,7 +113,7 @@ namespace GateWay.XmlParser.ParamTab
                 var op = new DirectoryInfo(CurrentPathHelper.Instance.GetCurrentPath());
                 // The library is looked up in myLibs one level above the current path's directory.
                 string path = op.Parent.FullName + "\\myLibs\\DirectoryBrowser.dll";
-                var result1 = ReflectionFuncHelper.ExecuteFunc(path, "DirectoryBrowser.FileDlgHelper", "OpenFileDialog", true, FileOption.FilterName);
+                var result1 = ReflectionFuncHelper.ExecuteFunc(path, "DirectoryBrowser.FileDlgHelper", "OpenFileDialog", new object[] { true, FileOption.FilterName });
                 // Any non-null return from the library is taken as the chosen file path.
                 if (result1 != null)
                 {
@@ -160,7 +162,7 @@ namespace GateWay.XmlParser.ParamTab
             MyItemState = ItemState.Normal;
             try
             {
-                CurValue = Operation.GetPropertyValueByName<string>(Name);
+                CurValue = (string)Operation.GetPropertyValueByName(Name);
             }
             catch (Exception e)
             {

@@ -1,6 +1,8 @@
+using Apps.BaseData;
 using GateWay.Data;
 using Apps.Localization;
 using GateWay.Util;
+using Dorderix.Util;
 using GateWayCommonLib;
 using Apps.Log;
 using VeldeDor.Controls;
@@ -152,7 +154,7 @@ namespace GateWay.XmlParser.ParamTab
             {
                  // Any dialog result other than Cancel is taken as a choice; the selected path is
                  // trimmed and goes through the full validation in CurValueA.
-                 if(ofd.ShowDialog()!=DialogResult.Cancel)
+                 if(ofd.ShowDialog()!=System.Windows.Forms.DialogResult.Cancel)
                  {
                      CurValueA = ofd.SelectedPath.Trim();
                  }                

@@ -1,3 +1,4 @@
+using Apps.BaseData;
 using GateWay.Data.Common;
 using GateWayCommonLib;
 using Dorderix.Util;

@@ -102,7 +102,7 @@ namespace GateWay.XmlParser.ParamTab
 
         private ObservableCollection<object> _Collection = new ObservableCollection<object>();
 
-        public int TabType = (int)TabTypeEnum.Normal;
+        public int TabType = (int)TabTypeEnum.List;
         #endregion
 
         private bool isVisible = true;
@@ -324,9 +324,9 @@ namespace GateWay.XmlParser.ParamTab
             {
                 if(Collection.Count > 0)
                 {
-                    // True only for Normal tabs that have at least one item with CustomVisibleA
+                    // True only for List tabs that have at least one item with CustomVisibleA
                     // set.
-                    return TabTypeA == TabTypeEnum.Normal && Collection.OfType<NameValueItem>().FirstOrDefault(p => p.CustomVisibleA) != null;
+                    return TabTypeA == TabTypeEnum.List && Collection.OfType<NameValueItem>().FirstOrDefault(p => p.CustomVisibleA) != null;
                 }
                 else
                   return false;
@@ -338,7 +338,7 @@ namespace GateWay.XmlParser.ParamTab
             get
             {
                 // Checks the categories rather than the flattened Collection.
-                return TabTypeA == TabTypeEnum.Normal && CategorysA != null && CategorysA.OfType<Category>().FirstOrDefault(p => p.IsContainDisplayItem) != null;
+                return TabTypeA == TabTypeEnum.List && CategorysA != null && CategorysA.OfType<Category>().FirstOrDefault(p => p.IsContainDisplayItem) != null;
             }
         }
     }

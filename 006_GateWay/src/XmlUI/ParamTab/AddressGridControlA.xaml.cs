@@ -34,7 +34,7 @@ namespace GateWay.XmlUI.ParamTab
         /// </summary>
         public static readonly DependencyProperty MyBordBrushProperty =
                   DependencyProperty.Register("MyBordBrush",
-                                              typeof(Boolean),
+                                              typeof(bool),
                                               typeof(AddressGridControlA),
                                               //绑定数据对象
                                               new PropertyMetadata(false));

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Data;
 using static GateWay.XmlUI.ParamTab.AddressRowControl;
-using GateWay.Begin.XMLControl;
 using GateWayCommonLib;
 using GateWay.XmlParser;
 using VeldeDor.Controls;

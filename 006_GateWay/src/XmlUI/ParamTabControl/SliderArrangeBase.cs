@@ -1,5 +1,4 @@
 using GateWay.Control;
-using GateWay.Xml.Model;
 using System;
 using System.ComponentModel;
 using System.Windows;

@@ -8,6 +8,7 @@ namespace GateWay.XmlUI.ParamTabControl
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Data;
+    using GateWay.Control;
     
     
     public partial class SliderArrangeFloat : SliderArrangeBase, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector

@@ -60,6 +60,32 @@ namespace GateWay.Tests
         }
     }
 
+    /// <summary>An operation class as XML setters name it: created with the setter's target name.</summary>
+    public class NamedOperation
+    {
+        public string TargetName;
+
+        public NamedOperation(string targetName)
+        {
+            TargetName = targetName;
+        }
+    }
+
+    public class ActivatorWrapTests
+    {
+        [Fact]
+        public void CreatesALoadedTypeByFullNameAndRefusesAnUnknownName()
+        {
+            string name = typeof(NamedOperation).FullName;
+
+            Assert.True(ActivatorWrap.TypeTable.Contains(name));
+            var operation = (NamedOperation)ActivatorWrap.CreateInstance(name, new object[] { "Exposure" });
+            Assert.Equal("Exposure", operation.TargetName);
+            Assert.False(ActivatorWrap.TypeTable.Contains("GateWay.Tests.NoSuchOperation"));
+            Assert.ThrowsAny<Exception>(() => ActivatorWrap.CreateInstance("GateWay.Tests.NoSuchOperation"));
+        }
+    }
+
     public class LogHelperTests
     {
         [Fact]

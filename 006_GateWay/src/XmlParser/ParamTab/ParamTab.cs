@@ -278,9 +278,9 @@ namespace GateWay.XmlParser.ParamTab
             {
                 if (MaxLen > 0)
                 {
-                    // The limit is counted in bytes through Base64Helper rather than in
+                    // The limit is counted in UTF-8 bytes through StringUtil rather than in
                     // characters; a MaxLen of zero or less turns the check off.
-                    if (Base64Helper.ByteCount(value) > MaxLen)
+                    if (StringUtil.ByteCount(value) > MaxLen)
                     {
                         DorderixMessageBox.Show("Lang_ParamErr", "Lang_ContentLong", MessageIcons.Warning);
                         return;

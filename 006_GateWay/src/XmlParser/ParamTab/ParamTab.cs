@@ -1,6 +1,8 @@
+using Apps.BaseData;
 using GateWay.Data;
 using Apps.Localization;
 using GateWay.Util;
+using Dorderix.Util;
 using GateWayCommonLib;
 using Apps.Log;
 using VeldeDor.Controls;
@@ -152,7 +154,7 @@ namespace GateWay.XmlParser.ParamTab
             {
                  // Any dialog result other than Cancel is taken as a choice; the selected path is
                  // trimmed and goes through the full validation in CurValueA.
-                 if(ofd.ShowDialog()!=DialogResult.Cancel)
+                 if(ofd.ShowDialog()!=System.Windows.Forms.DialogResult.Cancel)
                  {
                      CurValueA = ofd.SelectedPath.Trim();
                  }                
@@ -276,9 +278,9 @@ namespace GateWay.XmlParser.ParamTab
             {
                 if (MaxLen > 0)
                 {
-                    // The limit is counted in bytes through Base64Helper rather than in
+                    // The limit is counted in UTF-8 bytes through StringUtil rather than in
                     // characters; a MaxLen of zero or less turns the check off.
-                    if (Base64Helper.ByteCount(value) > MaxLen)
+                    if (StringUtil.ByteCount(value) > MaxLen)
                     {
                         DorderixMessageBox.Show("Lang_ParamErr", "Lang_ContentLong", MessageIcons.Warning);
                         return;

@@ -132,7 +132,16 @@ public partial class App : System.Windows.Application
             // The orchestrator follows the same driver prefix test as the point service, so a
             // simulated driver always pairs the simulated orchestrator with the simulated point
             // service.
-            if (startupSettings.Plc.Driver.StartsWith("Simulation", StringComparison.OrdinalIgnoreCase)) services.AddSingleton<IProductionOrchestrator, SimulatedProductionOrchestrator>();
+            if (startupSettings.Plc.Driver.StartsWith("Simulation", StringComparison.OrdinalIgnoreCase))
+            {
+                services.AddSingleton<IProductionOrchestrator, SimulatedProductionOrchestrator>();
+                // Registered after the device adapters above, so these are the ones resolved and
+                // simulation mode needs no camera, vision host or robot.
+                services.AddSingleton<ICameraAdapter, SimulatedCameraAdapter>();
+                services.AddSingleton<IVisionMasterAdapter, SimulatedVisionMasterAdapter>();
+                services.AddSingleton<IRobotPositionAdapter, SimulatedRobotPositionAdapter>();
+                services.AddSingleton<IDeviceRegistry, SimulatedDeviceRegistry>();
+            }
             else services.AddSingleton<IProductionOrchestrator, ExternalAbProductionOrchestrator>();
             services.AddSingleton(plcPointService);
             services.AddSingleton<IMainWorkspaceFactory, MainWorkspaceFactory>();

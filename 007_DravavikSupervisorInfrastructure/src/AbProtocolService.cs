@@ -181,6 +181,10 @@ public sealed class AbProtocolService : IAbProtocolService, IDisposable
 
         CancelPointTimeout();
         CancelMotion();
+        // A stop queued for B's power-off confirmation ends with the session; left set, it would
+        // refuse every point result of the next move.
+        _pendingStopRequestId = null;
+        _pendingStopEquipmentTask = null;
         try { await _equipment.StopAsync(cancellationToken); } catch { }
         // A disconnect while a point result is pending means B may not have switched the channel
         // off. The station therefore locks, and only safety.confirmPowerOff can unlock it.

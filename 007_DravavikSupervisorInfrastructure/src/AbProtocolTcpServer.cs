@@ -132,14 +132,13 @@ public sealed class AbProtocolTcpServer : BackgroundService
     private async Task<string> ReadLoopAsync(NetworkStream stream, ChannelWriter<AbProtocolEnvelope> outgoing, CancellationToken cancellationToken)
     {
         var header = new byte[4];
-        var silence = (long)_settings.HeartbeatMilliseconds * _settings.MissedHeartbeatLimit;
         while (true)
         {
             byte[] body;
             using (var heartbeat = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken))
             {
                 // Any frame counts as a beat; the limit covers the header and the body together.
-                heartbeat.CancelAfter(TimeSpan.FromMilliseconds(silence));
+                heartbeat.CancelAfter(TimeSpan.FromMilliseconds((long)_settings.HeartbeatMilliseconds * _settings.MissedHeartbeatLimit));
                 try
                 {
                     if (await stream.ReadAtLeastAsync(header, 4, false, heartbeat.Token) < 4) return "B 关闭连接";

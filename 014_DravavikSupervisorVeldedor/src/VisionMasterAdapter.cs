@@ -254,10 +254,12 @@ public sealed class VisionMasterAdapter : IVisionMasterAdapter
         }
         else
         {
-            _hostFailed = true;
+            // The message is set before the failure flag, so whoever sees IsSdkAvailable drop
+            // also reads why.
             _hostStatus = null;
             if (process.WaitForExit(1000)) message += $"，退出码 {process.ExitCode}";
             _status = message;
+            _hostFailed = true;
         }
         foreach (long id in _pending.Keys)
         {

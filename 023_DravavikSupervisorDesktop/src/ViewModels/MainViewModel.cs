@@ -1,11 +1,6 @@
 using System.Text.Json;
 using System.Windows;
-using Dravavik.Supervisor.Application.Commands;
-using Dravavik.Supervisor.Application.Logging;
-using Dravavik.Supervisor.Application.Services;
 using Dravavik.Supervisor.Desktop.Services;
-using Dravavik.Supervisor.Desktop.Services.Updates;
-using Dravavik.Supervisor.Domain.Results;
 
 namespace Dravavik.Supervisor.Desktop.ViewModels;
 

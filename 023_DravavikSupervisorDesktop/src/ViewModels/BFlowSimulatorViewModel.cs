@@ -13,7 +13,6 @@ namespace Dravavik.Supervisor.Desktop.ViewModels;
 /// </summary>
 public sealed class BFlowSimulatorViewModel : ObservableObject, IDisposable
 {
-    private const int PollMilliseconds = 200;
     private readonly IPlcProductionCycleService _productionCycle;
     private readonly IAbEquipmentController _equipmentController;
     private readonly AbProtocolSettings _settings;
@@ -93,12 +92,7 @@ public sealed class BFlowSimulatorViewModel : ObservableObject, IDisposable
                 await _productionCycle.StartAsync(token);
             }
             Step("等待 PLC 自动压合 D456=1");
-            var deadline = DateTimeOffset.Now.AddMilliseconds(_settings.PressTimeoutMilliseconds);
-            while (!(await _equipmentController.GetHandoverStatusAsync(token)).EquipmentReady)
-            {
-                if (DateTimeOffset.Now > deadline) throw new TimeoutException($"{_settings.PressTimeoutMilliseconds} ms 内未收到 D456=1。");
-                await Task.Delay(PollMilliseconds, token);
-            }
+            await _equipmentController.PressAsync(null, token);
             for (var position = StartPosition; position <= EndPosition; position++)
             {
                 var channel = _settings.PositionChannels.FirstOrDefault(item => item.PositionIndex == position)?.Channel ?? $"CH{position:00}";

@@ -321,7 +321,7 @@ public sealed class CommunicationViewModel : ObservableObject, IAsyncInitializab
             if (!snapshot.IsConnected)
             { SetOffline("Modbus 通讯中断", snapshot.Error ?? "全部点位读取失败"); FillInvalidPoints(snapshot.Error ?? "PLC 通讯中断"); UpdateRuntimeViews(settings, snapshot); return; }
             // The link counts as Online only when every row is valid. A stale or never-sampled
-            // point drops it to Warning.
+            // point drops it to Degraded.
             var valid = PointValues.Count(point => point.IsValid);
             PlcConnectionState = valid == PointValues.Count ? ConnectionState.Online : ConnectionState.Degraded;
             PlcStatusText = PlcConnectionState == ConnectionState.Online ? "JMC101 在线" : "JMC101 部分点位异常";

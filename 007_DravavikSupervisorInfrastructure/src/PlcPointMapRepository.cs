@@ -24,14 +24,8 @@ public sealed class PlcPointMapRepository
     {
         var directory = Path.GetDirectoryName(path);
         if (!string.IsNullOrWhiteSpace(directory)) Directory.CreateDirectory(directory);
-        // Written to a temporary file first and then moved over the map, so an interrupted save
-        // leaves the previous map whole.
-        var temporaryPath = path + ".tmp";
-        await using (var stream = new FileStream(temporaryPath, FileMode.Create, FileAccess.Write, FileShare.None))
-        {
-            await JsonSerializer.SerializeAsync(stream, points, Options, cancellationToken);
-        }
-        File.Move(temporaryPath, path, overwrite: true);
+        await using var stream = File.Create(path);
+        await JsonSerializer.SerializeAsync(stream, points, Options, cancellationToken);
     }
 
     private static readonly JsonSerializerOptions Options = new()

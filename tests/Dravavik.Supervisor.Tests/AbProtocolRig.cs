@@ -80,6 +80,19 @@ internal sealed class AbProtocolRig : IDisposable
     }
 }
 
+internal static class TestHelpers
+{
+    /// <summary>Waits up to five seconds for the condition, then asserts it.</summary>
+    public static async Task WaitUntilAsync(Func<bool> condition)
+    {
+        for (var waited = 0; !condition() && waited < 5_000; waited += 20) await Task.Delay(20);
+        Assert.True(condition());
+    }
+
+    public static async Task<int> ReadIntAsync(this SimulatedPlcPointService plc, string key) =>
+        Convert.ToInt32((await plc.ReadPointAsync(plc.PointDefinitions.Single(point => point.Key == key))).Value);
+}
+
 internal sealed class FaultRecorder : IApplicationFaultSink
 {
     public List<ApplicationFault> Faults { get; } = [];

@@ -62,12 +62,6 @@ public sealed class AbProtocolTcpServerTests : IAsyncLifetime
 
     private async Task<AbProtocolEnvelope> ReadFrameAsync() => await ReadFrameOrEndAsync() ?? throw new EndOfStreamException();
 
-    private async Task WaitUntilAsync(Func<bool> condition)
-    {
-        for (var waited = 0; !condition() && waited < 5_000; waited += 20) await Task.Delay(20);
-        Assert.True(condition());
-    }
-
     [Fact]
     public async Task Serves_hello_and_a_move_pushes_its_events_and_handles_a_drop()
     {
@@ -85,7 +79,7 @@ public sealed class AbProtocolTcpServerTests : IAsyncLifetime
         Assert.Equal(("motion.statusChanged", "CH03"), (arrived.Event, arrived.Payload.GetProperty("channel").GetString()));
 
         _client.Close();
-        await WaitUntilAsync(() => _rig.Service.Snapshot is { SessionEstablished: false, SafetyLocked: true, SafetyLockReason: "AB_DISCONNECTED_DURING_POINT_TEST" });
+        await TestHelpers.WaitUntilAsync(() => _rig.Service.Snapshot is { SessionEstablished: false, SafetyLocked: true, SafetyLockReason: "AB_DISCONNECTED_DURING_POINT_TEST" });
     }
 
     [Fact]
@@ -114,6 +108,6 @@ public sealed class AbProtocolTcpServerTests : IAsyncLifetime
         _rig.Settings.AbProtocol.MissedHeartbeatLimit = 2;
         Assert.Equal("completed", (await RequestAsync("session.hello", AbProtocolRig.Hello())).Status);
         Assert.Null(await ReadFrameOrEndAsync());
-        await WaitUntilAsync(() => !_rig.Service.Snapshot.SessionEstablished);
+        await TestHelpers.WaitUntilAsync(() => !_rig.Service.Snapshot.SessionEstablished);
     }
 }

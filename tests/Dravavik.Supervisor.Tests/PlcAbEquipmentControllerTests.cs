@@ -11,9 +11,6 @@ public sealed class PlcAbEquipmentControllerTests
     private readonly AppSettings _settings = new() { AbProtocol = { CommandPulseMilliseconds = 20 } };
     private PlcAbEquipmentController Controller => new(_plc, _settings);
 
-    private async Task<int> ReadIntAsync(string key) =>
-        Convert.ToInt32((await _plc.ReadPointAsync(_plc.PointDefinitions.Single(point => point.Key == key))).Value);
-
     [Fact]
     public async Task Moves_homes_and_stops_through_the_plc_handshakes()
     {
@@ -24,14 +21,14 @@ public sealed class PlcAbEquipmentControllerTests
         await controller.MoveAsync(5);
         status = await controller.GetStatusAsync();
         Assert.Equal((5, true), (status.PositionIndex, status.InPosition));
-        Assert.Equal(await ReadIntAsync("MoveCommandSeq"), await ReadIntAsync("MoveCompletedSeq"));
+        Assert.Equal(await _plc.ReadIntAsync("MoveCommandSeq"), await _plc.ReadIntAsync("MoveCompletedSeq"));
 
         await controller.HomeAsync();
         status = await controller.GetStatusAsync();
         Assert.Equal((true, 0, 3), (status.Homed, status.PositionIndex, status.HomePhase));
 
         await controller.StopAsync();
-        Assert.Equal(1, await ReadIntAsync("StopCompletedSeq"));
+        Assert.Equal(1, await _plc.ReadIntAsync("StopCompletedSeq"));
     }
 
     [Fact]

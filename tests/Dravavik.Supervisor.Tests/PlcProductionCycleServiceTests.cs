@@ -11,26 +11,23 @@ public sealed class PlcProductionCycleServiceTests
 
     public PlcProductionCycleServiceTests() => _cycle = new PlcProductionCycleService(_plc, new AppSettings());
 
-    private async Task<int> ReadIntAsync(string key) =>
-        Convert.ToInt32((await _plc.ReadPointAsync(_plc.PointDefinitions.Single(point => point.Key == key))).Value);
-
     [Fact]
     public async Task Runs_a_batch_of_two_trays_and_acknowledges_each_completion()
     {
         await _cycle.PrepareStoredTrayCountAsync(2);
         await _cycle.StartAsync();
         Assert.True(_cycle.Snapshot.StartSent);
-        Assert.Equal(1, await ReadIntAsync("Pressed"));
+        Assert.Equal(1, await _plc.ReadIntAsync("Pressed"));
 
         await _cycle.RequestUnloadAsync();
         await _cycle.PollAsync();
         Assert.Equal((1, 1, false), (_cycle.Snapshot.SingleTrayAcknowledgements, _cycle.Snapshot.CompletedTrayCount, _cycle.Snapshot.BatchCompleted));
-        Assert.Equal(0, await ReadIntAsync("SingleTrayCompleted"));
+        Assert.Equal(0, await _plc.ReadIntAsync("SingleTrayCompleted"));
 
         await _cycle.RequestUnloadAsync();
         await _cycle.PollAsync();
         Assert.Equal((2, 2, true), (_cycle.Snapshot.SingleTrayAcknowledgements, _cycle.Snapshot.CompletedTrayCount, _cycle.Snapshot.BatchCompleted));
-        Assert.Equal(0, await ReadIntAsync("CompletedTrayCount"));
+        Assert.Equal(0, await _plc.ReadIntAsync("CompletedTrayCount"));
     }
 
     [Fact]
@@ -40,7 +37,7 @@ public sealed class PlcProductionCycleServiceTests
         await _cycle.PrepareStoredTrayCountAsync(2);
         await _cycle.PrepareStoredTrayCountAsync(2);
         await Assert.ThrowsAsync<InvalidOperationException>(() => _cycle.PrepareStoredTrayCountAsync(1));
-        Assert.Equal(2, await ReadIntAsync("StoredTrayCount"));
+        Assert.Equal(2, await _plc.ReadIntAsync("StoredTrayCount"));
     }
 
     [Fact]
@@ -81,6 +78,6 @@ public sealed class PlcProductionCycleServiceTests
         await _plc.WriteDebugAsync("SingleTrayCompleted", 5);
         await _cycle.PollAsync();
         Assert.Contains("未写入清零", _cycle.Snapshot.Message);
-        Assert.Equal(5, await ReadIntAsync("SingleTrayCompleted"));
+        Assert.Equal(5, await _plc.ReadIntAsync("SingleTrayCompleted"));
     }
 }

@@ -18,12 +18,6 @@ public sealed class PlcProductionMonitorTests
         _monitor = new PlcProductionMonitor(_cycle, _settings, _faults);
     }
 
-    private static async Task WaitUntilAsync(Func<bool> condition)
-    {
-        for (var waited = 0; !condition() && waited < 5_000; waited += 20) await Task.Delay(20);
-        Assert.True(condition());
-    }
-
     private int FaultCount { get { lock (_faults.Faults) return _faults.Faults.Count; } }
 
     [Fact]
@@ -31,7 +25,7 @@ public sealed class PlcProductionMonitorTests
     {
         await _monitor.StartAsync(CancellationToken.None);
         await _plc.WriteDebugAsync("SingleTrayCompleted", 1);
-        await WaitUntilAsync(() => _cycle.Snapshot.SingleTrayAcknowledgements == 1);
+        await TestHelpers.WaitUntilAsync(() => _cycle.Snapshot.SingleTrayAcknowledgements == 1);
 
         await _monitor.StopAsync(CancellationToken.None);
         Assert.True(_monitor.ExecuteTask!.IsCompletedSuccessfully);
@@ -46,14 +40,14 @@ public sealed class PlcProductionMonitorTests
         var point = _settings.AbProtocol.InitializationCompletePoint;
         _settings.AbProtocol.InitializationCompletePoint = "NotInTheMap";
         await _monitor.StartAsync(CancellationToken.None);
-        await WaitUntilAsync(() => FaultCount == 1);
+        await TestHelpers.WaitUntilAsync(() => FaultCount == 1);
         await Task.Delay(100);
         Assert.Equal(1, FaultCount);
 
         _settings.AbProtocol.InitializationCompletePoint = point;
-        await WaitUntilAsync(() => _cycle.Snapshot.Initialized);
+        await TestHelpers.WaitUntilAsync(() => _cycle.Snapshot.Initialized);
         _settings.AbProtocol.InitializationCompletePoint = "NotInTheMap";
-        await WaitUntilAsync(() => FaultCount == 2);
+        await TestHelpers.WaitUntilAsync(() => FaultCount == 2);
         Assert.False(_monitor.ExecuteTask!.IsCompleted);
         await _monitor.StopAsync(CancellationToken.None);
     }

@@ -49,7 +49,7 @@ public sealed class PlcProductionCycleService : IPlcProductionCycleService
         {
             try
             {
-                var initialized = await ReadBoolAsync(_settings.InitializationCompletePoint, cancellationToken);
+                var initialized = await _plc.ReadBoolAsync(_settings.InitializationCompletePoint, cancellationToken);
                 if (initialized is null)
                 {
                     Publish(_snapshot with { Connected = false, Initialized = false, Message = "M65 无有效读值" });
@@ -68,8 +68,8 @@ public sealed class PlcProductionCycleService : IPlcProductionCycleService
 
                 Publish(_snapshot with { Connected = true, Initialized = true, Message = "PLC 初始化完成" });
 
-                var done = await ReadIntAsync(_settings.SingleTrayCompletedPoint, cancellationToken);
-                var completed = await ReadIntAsync(_settings.CompletedTrayCountPoint, cancellationToken);
+                var done = await _plc.ReadIntAsync(_settings.SingleTrayCompletedPoint, cancellationToken);
+                var completed = await _plc.ReadIntAsync(_settings.CompletedTrayCountPoint, cancellationToken);
                 if (done is null || completed is null)
                 {
                     Publish(_snapshot with { Message = "D200/D201 读取失败，未清除完成标志" });
@@ -89,7 +89,7 @@ public sealed class PlcProductionCycleService : IPlcProductionCycleService
                     // The clear is read back, and a value other than 0 throws, so a lost write is
                     // never counted as an acknowledgement.
                     await _plc.WriteAsync(_settings.SingleTrayCompletedPoint, 0, cancellationToken);
-                    var ack = await ReadIntAsync(_settings.SingleTrayCompletedPoint, cancellationToken);
+                    var ack = await _plc.ReadIntAsync(_settings.SingleTrayCompletedPoint, cancellationToken);
                     if (ack != 0) throw new InvalidOperationException($"D200 清零读回为 {ack?.ToString() ?? "无效"}。");
                     Publish(_snapshot with { SingleTrayAcknowledgements = _snapshot.SingleTrayAcknowledgements + 1, Message = "收到单盘完成 D200=1，已清 0" });
                     Log("D200=1 已确认并清 0。");
@@ -101,7 +101,7 @@ public sealed class PlcProductionCycleService : IPlcProductionCycleService
                 if (completed == expected)
                 {
                     await _plc.WriteAsync(_settings.CompletedTrayCountPoint, 0, cancellationToken);
-                    var ack = await ReadIntAsync(_settings.CompletedTrayCountPoint, cancellationToken);
+                    var ack = await _plc.ReadIntAsync(_settings.CompletedTrayCountPoint, cancellationToken);
                     if (ack != 0) throw new InvalidOperationException($"D201 清零读回为 {ack?.ToString() ?? "无效"}。");
                     Publish(_snapshot with { CompletedTrayCount = expected, BatchCompleted = true, Message = $"{expected} 盘完成 D201={expected}，已清 0" });
                     Log($"D201={expected}，本轮 {expected} 盘完成，已确认并清 0。");
@@ -154,10 +154,10 @@ public sealed class PlcProductionCycleService : IPlcProductionCycleService
             if (_storedTrayCount == trayCount) return;
             if (_storedTrayCount is not null) throw new InvalidOperationException($"本次初始化已写 D202={_storedTrayCount}，不能再次改为 {trayCount}。");
             if (_startSentForInitialization && !_snapshot.BatchCompleted) throw new InvalidOperationException("本轮已启动，不能修改 D202 当前存放料盘数。");
-            var initialized = await ReadBoolAsync(_settings.InitializationCompletePoint, cancellationToken);
+            var initialized = await _plc.ReadBoolAsync(_settings.InitializationCompletePoint, cancellationToken);
             if (initialized != true) throw new InvalidOperationException("PLC 尚未完成 M65 初始化，暂不能写 D202；请稍后重新连接 B。");
             await _plc.WriteAsync(_settings.StoredTrayCountPoint, trayCount, cancellationToken);
-            var read = await ReadIntAsync(_settings.StoredTrayCountPoint, cancellationToken);
+            var read = await _plc.ReadIntAsync(_settings.StoredTrayCountPoint, cancellationToken);
             if (read != trayCount) throw new InvalidOperationException($"D202 写入 {trayCount} 后读回为 {read?.ToString() ?? "无效"}。");
             _storedTrayCount = trayCount;
             Publish(_snapshot with { StoredTrayCount = trayCount, Message = $"B 已连接，D202 当前存放料盘数已写入 {trayCount}（本轮仅写一次）" });
@@ -171,7 +171,7 @@ public sealed class PlcProductionCycleService : IPlcProductionCycleService
         await _gate.WaitAsync(cancellationToken);
         try
         {
-            var initialized = await ReadBoolAsync(_settings.InitializationCompletePoint, cancellationToken);
+            var initialized = await _plc.ReadBoolAsync(_settings.InitializationCompletePoint, cancellationToken);
             if (initialized != true) throw new InvalidOperationException("M65 未报告初始化完成，不能请求下料。");
             await _plc.WriteAsync(_settings.UnloadRequestPoint, true, cancellationToken);
             Publish(_snapshot with { Message = "已向 PLC 写 M77=1，请求当前料盘下料" });
@@ -189,43 +189,20 @@ public sealed class PlcProductionCycleService : IPlcProductionCycleService
     /// </summary>
     private async Task StartCoreAsync(CancellationToken cancellationToken)
     {
-        var initialized = await ReadBoolAsync(_settings.InitializationCompletePoint, cancellationToken);
+        var initialized = await _plc.ReadBoolAsync(_settings.InitializationCompletePoint, cancellationToken);
         if (initialized != true) throw new InvalidOperationException("M65 未报告初始化完成，不能写入 M189。");
         if (_storedTrayCount is null) throw new InvalidOperationException("尚未连接 B 并写入 D202，不能写入 M189。");
         if (_storedTrayCount == 0) throw new InvalidOperationException("D202=0，没有待处理料盘，不能写入 M189。");
         if (_startSentForInitialization && !_snapshot.BatchCompleted) throw new InvalidOperationException("本轮已写入 M189，正在等待料盘处理完成。");
 
-        var done = await ReadIntAsync(_settings.SingleTrayCompletedPoint, cancellationToken);
+        var done = await _plc.ReadIntAsync(_settings.SingleTrayCompletedPoint, cancellationToken);
         // The second read only happens when D200 is 0, since || short-circuits.
-        if (done != 0 || await ReadIntAsync(_settings.CompletedTrayCountPoint, cancellationToken) != 0) throw new InvalidOperationException("D200/D201 尚未清零或 PLC 已在执行批次，不能重复写入 M189。");
+        if (done != 0 || await _plc.ReadIntAsync(_settings.CompletedTrayCountPoint, cancellationToken) != 0) throw new InvalidOperationException("D200/D201 尚未清零或 PLC 已在执行批次，不能重复写入 M189。");
 
         await _plc.WriteAsync(_settings.ProductionStartRequestPoint, true, cancellationToken);
         _startSentForInitialization = true;
         Publish(_snapshot with { Connected = true, Initialized = true, StartSent = true, CompletedTrayCount = 0, BatchCompleted = false, Message = $"D202={_storedTrayCount} 已确认；已向 PLC 写 M189=1，等待自动上料/压合" });
         Log("M65=1 后已写 M189=1；PLC 将自行复位 M189。");
-    }
-
-    private async Task<bool?> ReadBoolAsync(string key, CancellationToken cancellationToken)
-    {
-        var value = await ReadAsync(key, cancellationToken);
-        // An invalid or null reading becomes null, which callers treat as "no valid value", not as
-        // false.
-        return value?.IsValid == true ? Convert.ToBoolean(value.Value) : null;
-    }
-
-    private async Task<int?> ReadIntAsync(string key, CancellationToken cancellationToken)
-    {
-        var value = await ReadAsync(key, cancellationToken);
-        return value?.IsValid == true ? Convert.ToInt32(value.Value) : null;
-    }
-
-    private Task<PlcPointValue?> ReadAsync(string key, CancellationToken cancellationToken)
-    {
-        // Point keys are matched case-insensitively, and a missing key throws instead of returning
-        // null.
-        var point = _plc.PointDefinitions.FirstOrDefault(point => point.Key.Equals(key, StringComparison.OrdinalIgnoreCase))
-            ?? throw new InvalidOperationException($"PLC 点表缺少 {key}。");
-        return _plc.ReadPointAsync(point, cancellationToken);
     }
 
     private void Publish(PlcProductionCycleSnapshot snapshot) => Volatile.Write(ref _snapshot, snapshot);
@@ -234,5 +211,34 @@ public sealed class PlcProductionCycleService : IPlcProductionCycleService
     {
         // Diagnostics failures are swallowed so logging can never break a controller cycle.
         try { _diagnostics?.Write("PLC 生产循环", message); } catch { }
+    }
+}
+
+/// <summary>
+/// Reads one point of the map by its key, for the services that drive the PLC by point name.
+/// </summary>
+internal static class PlcPointReads
+{
+    public static async Task<bool?> ReadBoolAsync(this IPlcPointService plc, string key, CancellationToken cancellationToken)
+    {
+        var value = await plc.ReadAsync(key, cancellationToken);
+        // An invalid or null reading becomes null, which callers treat as "no valid value", not as
+        // false.
+        return value?.IsValid == true ? Convert.ToBoolean(value.Value) : null;
+    }
+
+    public static async Task<int?> ReadIntAsync(this IPlcPointService plc, string key, CancellationToken cancellationToken)
+    {
+        var value = await plc.ReadAsync(key, cancellationToken);
+        return value?.IsValid == true ? Convert.ToInt32(value.Value) : null;
+    }
+
+    private static Task<PlcPointValue?> ReadAsync(this IPlcPointService plc, string key, CancellationToken cancellationToken)
+    {
+        // Point keys are matched case-insensitively, and a missing key throws instead of returning
+        // null.
+        var point = plc.PointDefinitions.FirstOrDefault(point => point.Key.Equals(key, StringComparison.OrdinalIgnoreCase))
+            ?? throw new InvalidOperationException($"PLC 点表缺少 {key}。");
+        return plc.ReadPointAsync(point, cancellationToken);
     }
 }

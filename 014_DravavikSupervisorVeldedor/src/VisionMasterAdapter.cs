@@ -16,7 +16,8 @@ public sealed class VisionMasterAdapter : IVisionMasterAdapter
     private readonly string? _hostExecutable;
     /// <summary>Starting the host and writing a request take this gate, so lines never interleave.</summary>
     private readonly SemaphoreSlim _gate = new(1, 1);
-    private readonly ConcurrentDictionary<long, TaskCompletionSource<HostReply>> _pending = new();
+    /// <summary>The requests waiting on the running host; each host started gets its own.</summary>
+    private ConcurrentDictionary<long, TaskCompletionSource<HostReply>> _pending = new();
     private Process? _process;
     private bool _shutdownRequested;
     private bool _hostFailed;
@@ -142,12 +143,14 @@ public sealed class VisionMasterAdapter : IVisionMasterAdapter
     {
         TaskCompletionSource<HostReply> waiter = new(TaskCreationOptions.RunContinuationsAsynchronously);
         long id;
+        ConcurrentDictionary<long, TaskCompletionSource<HostReply>> pending;
         await _gate.WaitAsync(cancellationToken);
         try
         {
             Process process = StartHostIfNeeded();
+            pending = _pending;
             id = ++_lastRequestId;
-            _pending[id] = waiter;
+            pending[id] = waiter;
             try
             {
                 await process.StandardInput.WriteLineAsync(JsonSerializer.Serialize(request with { Id = id }, JsonOptions));
@@ -155,7 +158,7 @@ public sealed class VisionMasterAdapter : IVisionMasterAdapter
             }
             catch (IOException exception)
             {
-                _pending.TryRemove(id, out _);
+                pending.TryRemove(id, out _);
                 throw new VeldedorSdkException("无法向 VisionMaster Host 发送请求：" + exception.Message, exception);
             }
         }
@@ -172,7 +175,7 @@ public sealed class VisionMasterAdapter : IVisionMasterAdapter
         catch (OperationCanceledException)
         {
             // A reply that comes after the caller stopped waiting finds no waiter and is dropped.
-            _pending.TryRemove(id, out _);
+            pending.TryRemove(id, out _);
             throw;
         }
         _hostStatus = ToStatus(reply);
@@ -216,7 +219,10 @@ public sealed class VisionMasterAdapter : IVisionMasterAdapter
         _shutdownRequested = false;
         _hostFailed = false;
         _hostStatus = null;
-        _ = Task.Run(() => ReadRepliesAsync(process));
+        // A host started after one died gets new waiters, so the dead host's reader, failing its
+        // own, never fails a request sent to this one.
+        ConcurrentDictionary<long, TaskCompletionSource<HostReply>> pending = _pending = new();
+        _ = Task.Run(() => ReadRepliesAsync(process, pending));
         return process;
     }
 
@@ -224,7 +230,7 @@ public sealed class VisionMasterAdapter : IVisionMasterAdapter
     /// Hands each reply line to the request waiting for its id. When the host's output ends
     /// without a shutdown request, the host is reported dead and every waiting request fails.
     /// </summary>
-    private async Task ReadRepliesAsync(Process process)
+    private async Task ReadRepliesAsync(Process process, ConcurrentDictionary<long, TaskCompletionSource<HostReply>> pending)
     {
         try
         {
@@ -239,7 +245,7 @@ public sealed class VisionMasterAdapter : IVisionMasterAdapter
                 {
                     continue;
                 }
-                if (reply is not null && _pending.TryRemove(reply.Id, out TaskCompletionSource<HostReply>? waiter))
+                if (reply is not null && pending.TryRemove(reply.Id, out TaskCompletionSource<HostReply>? waiter))
                     waiter.TrySetResult(reply);
             }
         }
@@ -261,9 +267,9 @@ public sealed class VisionMasterAdapter : IVisionMasterAdapter
             _status = message;
             _hostFailed = true;
         }
-        foreach (long id in _pending.Keys)
+        foreach (long id in pending.Keys)
         {
-            if (_pending.TryRemove(id, out TaskCompletionSource<HostReply>? waiter))
+            if (pending.TryRemove(id, out TaskCompletionSource<HostReply>? waiter))
                 waiter.TrySetException(new VeldedorSdkException(message));
         }
     }

@@ -1,6 +1,3 @@
-using GateWay.Base.DataBase;
-using GateWay.Base.DataBase.DBStruct;
-using GateWay.CostomDialog;
 using GateWay.Data;
 using GateWayServer;
 using Apps.Localization;

@@ -293,7 +293,7 @@ namespace GateWayFramework
             if (isVisible)
             {
                 //将szl制表的元素个数添加到子设备的元素个数参数中
-                CommunicationDeviceMgr.Instance.SetPlcParamEvent(root);
+                CommunicationDeviceMgr.Instance.SetPlcParamEvent(root, false, 0, 0);
             }
         }
 

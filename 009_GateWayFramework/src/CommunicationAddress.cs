@@ -12,7 +12,6 @@ using System.Reflection;
 using GateWayCommonLib;
 using Apps.Log;
 using static GateWayFramework.CommunicationAddress;
-using GateWay.Base.Data;
 
 namespace GateWayFramework
 {

@@ -16,7 +16,6 @@ using GateWay.Localization;
 using Apps.Localization;
 using GateWay.XmlUI.ParamTab;
 using GateWay.XmlParser;
-using GateWay.XmlAccess;
 using System.Windows;
 using System.Diagnostics;
 using System.ComponentModel;
@@ -912,8 +911,8 @@ namespace GateWayFramework
             int tempId = -1;
             AddCommunicateAddress devAddress = new AddCommunicateAddress();
 
-            String stdModuleName = ModuleName;
-            String stdModulePath = CurrentPathHelper.Instance.GetCurrentPath() + "\\Module\\" + stdModuleName + "\\" + stdModuleName + "AddressAlgorithmTab.xml";
+            string stdModuleName = ModuleName;
+            string stdModulePath = CurrentPathHelper.Instance.GetCurrentPath() + "\\Module\\" + stdModuleName + "\\" + stdModuleName + "AddressAlgorithmTab.xml";
             if (!File.Exists(stdModulePath))
             {
                 stdModulePath = CurrentPathHelper.Instance.GetCurrentPath() + "\\GateWay\\Module\\" + stdModuleName + "\\" + stdModuleName + "AddressAlgorithmTab.xml";

@@ -24,15 +24,13 @@ using VeldeDor.Controls;
 using System.Windows.Threading;
 using System.Windows.Controls.Primitives;
 using System.Windows.Controls;
-using GateWayServer.GatewaySdkDefine;
+using static GateWayServer.GatewaySdkDefine;
 using System.Xml.Schema;
 using GateWay.Localization;
 using Apps.Localization;
 
 namespace GateWayFramework
 {
-    public delegate void UpdateCommDeviceDelegate(int deviceIndex, int addressIndex, CommDeviceOperate deviceOperate);
-
     /// <summary>
     /// Communication device manager.
     /// </summary>

@@ -1,7 +1,7 @@
 using VeldeDor.Controls;
 using Apps.Localization;
 using GateWay.XmlParser.ParamTab;
-using GateWayServer.GatewaySdkDefine;
+using static GateWayServer.GatewaySdkDefine;
 using Mvvm.Commands;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using System.Text;
 using System.Windows;
 using GateWayCommonLib;
 using Apps.ErrorCode;
-using CommDataInterface;
 using VeldeDor.Controls;
 using GateWayServer;
 using GateWay.Data;
@@ -193,7 +192,16 @@ namespace GateWayFramework
             }
         }
 
-        public int EventType
+        /// <summary>
+        /// Which events the manager holds: recieve (0) or send (1).
+        /// </summary>
+        public enum eventType
+        {
+            recieve = 0,
+            send = 1
+        }
+
+        public eventType EventType
         {
             get;
             set;
@@ -314,7 +322,7 @@ namespace GateWayFramework
                 obj.IsReceiveType = true;
                 IsReceiveVisiable = true;
             }
-            else if (EventType == 1)
+            else if (EventType == eventType.send)
             {
                 obj.NameA = obj.NameA;
                 obj.ItemIndex = ItemsA.Count();

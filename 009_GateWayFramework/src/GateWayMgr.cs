@@ -1,4 +1,3 @@
-using GateWay.Base.DataBase;
 using log4net;
 
 namespace GateWayFramework

@@ -1,7 +1,5 @@
 using Apps.Localization;
-using GwFramwork;
 using VeldeDor.Controls;
-using Mvvm.Function;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +9,6 @@ using GateWay.XmlParser;
 using GateWay.XmlParser.ParamTab;
 using GateWay.Xml;
 using System.IO;
-using GateWay.Xml.FileEx;
 using Mvvm;
 using Mvvm.Commands;
 using GateWayCommonLib;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Mvvm.Commands;
 using System.Windows.Input;
 using GateWay.XmlParser.ParamTab;
-using GateWay.Base;
 using GateWayServer;
 using GateWayCommonLib;
 using Apps.ErrorCode;
@@ -14,7 +13,6 @@ using System.Linq;
 using Apps.Localization;
 using VeldeDor.Controls;
 using Dorderix.Xml;
-using GateWay.CostomDialog;
 using GateWay.Data;
 using String = GateWay.XmlParser.ParamTab.String;
 

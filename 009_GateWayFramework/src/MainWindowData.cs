@@ -4,14 +4,12 @@ using Mvvm.Commands;
 using System.Windows.Input;
 using System.Windows;
 using System.Windows.Controls;
-using GateWay.Base;
 using GateWayCommonLib;
 using GateWay.Control;
 using GateWayServer;
 using GateWay.XmlParser;
 using System.Windows.Threading;
 using VeldeDor.Controls;
-using GateWay.CostomDialog;
 using Apps.Localization;
 
 namespace GateWayFramework

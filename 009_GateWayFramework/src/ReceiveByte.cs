@@ -1,7 +1,7 @@
 using GateWay.Data.Common;
 using GateWay.XmlParser.ParamTab;
 using GateWayServer;
-using GateWayServer.GatewaySdkDefine;
+using static GateWayServer.GatewaySdkDefine;
 using VeldeDor.Controls;
 using System;
 using System.Collections.Generic;

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GateWay.XmlParser;
+using GateWay.XmlParser.ParamTab;
 using GateWayServer;
 using static GateWayServer.GatewaySdkDefine;
 using System.IO;

@@ -4,7 +4,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using Apps.Localization;
-using GateWayServer.GatewaySdkDefine;
+using static GateWayServer.GatewaySdkDefine;
 using GateWayServer;
 using Boolean = GateWay.XmlParser.ParamTab.Boolean;
 
@@ -43,7 +43,7 @@ namespace GateWayFramework
                         DescriptionA = AppLocalizationService.GetLang("Lang_Delimiter"),
                         AccessModeA = "O",
                         CurValueA = ";",
-                        RejectType = ComboxEdit.InputLimitType.ConstInput
+                        RejectType = ComboxEdit.InputLimitType.Ch
                     };
                     delimiter.EnumEntrysA = new ObservableCollection<object>(){ 
                         new EnumEntryStr(){Description =",", DisplayName =",", Value=","} , 
@@ -178,7 +178,7 @@ namespace GateWayFramework
                         DescriptionA = AppLocalizationService.GetLang("Lang_Delimiter"),
                         AccessModeA = "O",
                         CurValueA = ";",
-                        RejectType = ComboxEdit.InputLimitType.ConstInput
+                        RejectType = ComboxEdit.InputLimitType.Ch
                     };
                     returndlimiter.EnumEntrysA = new ObservableCollection<object>(){ 
                         new EnumEntryStr(){Description =",", DisplayName =",", Value=","} , 

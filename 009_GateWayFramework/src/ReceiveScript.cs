@@ -3,7 +3,7 @@ using System.Linq;
 using Dorderix.Xml;
 using GateWay.Data.Common;
 using GateWay.XmlParser.ParamTab;
-using GateWayServer.GatewaySdkDefine;
+using static GateWayServer.GatewaySdkDefine;
 using GateWayServer;
 using VeldeDor.Controls;
 using System.Windows;

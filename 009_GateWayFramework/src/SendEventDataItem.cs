@@ -32,7 +32,7 @@ namespace GateWayFramework
                         DescriptionA = AppLocalizationService.GetLang("Lang_Delimiter"),
                         AccessModeA = "O",
                         CurValueA = ";",
-                        RejectType = ComboxEdit.InputLimitType.HexOnly,
+                        RejectType = ComboxEdit.InputLimitType.Ch,
                     };
                     // The \r and \n entries hold the two-character escape text, not control
                     // characters.

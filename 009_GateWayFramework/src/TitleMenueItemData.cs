@@ -1,7 +1,6 @@
 namespace GateWayFramework
 {
     using Dorderix.Xml;
-    using GateWay.Control.FrameworkInterface;
     using GateWay.Data;
     using Apps.Localization;
     using GateWayCommonLib;
@@ -11,7 +10,6 @@ namespace GateWayFramework
     using VeldeDor.Controls;
     using Microsoft.Win32;
     using Mvvm.Commands;
-    using starshipxac.Windows.Shell.Dialogs;
     using System;
     using System.Collections.Generic;
     using System.Globalization;
@@ -282,21 +280,17 @@ namespace GateWayFramework
                     return;
                 }
 
-                var saveFileDialog = new FileSaveDialog()
+                var saveFileDialog = new SaveFileDialog()
                 {
-                    FileTypeFilters = new FileTypeFilterCollection()
-                    {
-                        new FileTypeFilter("网关方案", ".gw")
-                    },
+                    Filter = "网关方案 (*.gw)|*.gw",
                     RestoreDirectory = true,
-                    DefaultFileExtension = ".gw"
+                    DefaultExt = ".gw"
                 };
 
-                using (saveFileDialog)
                 {
-                    if (saveFileDialog.Show() == FileDialogResult.OK)
+                    if (saveFileDialog.ShowDialog() == true)
                     {
-                        ret = GatewaySdkManager.Instance.GW_AnotherSaveSolution(saveFileDialog.ShellFile.Path);
+                        ret = GatewaySdkManager.Instance.GW_AnotherSaveSolution(saveFileDialog.FileName);
                         // On failure savePath and ParamSeted are left as they were, so the data
                         // still counts as unsaved.
                         if (ret != 0)
@@ -304,7 +298,7 @@ namespace GateWayFramework
                             DorderixMessageBox.Show("保存配置失败! ErrorCode:" + ErrorCodeInfo.GetErrorInfo(ret), MessageButtons.Normal, MessageIcons.Error);
                             return;
                         }
-                        savePath = saveFileDialog.ShellFile.Path;
+                        savePath = saveFileDialog.FileName;
 
                         //标记为未设置过
                         GatewaySdkManager.Instance.ParamSeted = false;
@@ -359,6 +353,7 @@ namespace GateWayFramework
             {
              ret =   OpenLoadFile();
             }
+            isNeedSave = false;
         }
 
 

@@ -1,6 +1,4 @@
 using GateWayCommonLib;
-using GateWayData.DataServices;
-using GateWayFrameworkData.FrameworkService;
 using VeldeDor.Controls;
 using System;
 using System.Linq;

@@ -1,6 +1,4 @@
-using GateWayFrameworkData;
 using GateWay.Control;
-using GateWayFramework.Common;
 using VeldeDor.Controls;
 using System;
 using System.Linq;

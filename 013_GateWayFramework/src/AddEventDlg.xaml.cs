@@ -1,14 +1,9 @@
-using GateWayFrameworkData;
 using GateWay.Control;
 using VeldeDor.Controls;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using GateWayFramework.Common;
-using GateWayFramework.BaseDialog;
-using GateWay.Core.Service;
 
-using GateWay.Core.BasicAbstracts;
 
 namespace GateWayFramework
 {

@@ -1,4 +1,3 @@
-using GateWayFrameworkData;
 using GateWay.Control;
 using VeldeDor.Controls;
 using System.Windows;

@@ -1,5 +1,3 @@
-using GateWayFrameworkData;
-using GateWayFramework.Common;
 using VeldeDor.Controls;
 using System.Windows;
 using System.Windows.Controls;

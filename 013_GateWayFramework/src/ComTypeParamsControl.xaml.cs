@@ -1,8 +1,4 @@
-using GateWay.Control.DynamicForm;
-using GateWay.Core.BasicAbstracts;
 using Apps.Localization;
-using GateWayFramework.Common;
-using GateWayFrameworkData;
 using VeldeDor.Controls;
 using Apps.Log;
 using System.Windows;

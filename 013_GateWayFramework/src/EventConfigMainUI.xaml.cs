@@ -1,4 +1,3 @@
-using GateWayFrameworkData;
 using GateWay.Control;
 using VeldeDor.Controls;
 using System;
@@ -6,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using GateWayFramework.Common;
 
 namespace GateWayFramework
 {

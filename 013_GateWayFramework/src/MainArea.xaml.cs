@@ -1,9 +1,6 @@
 using Apps.Localization;
 using GateWayCommonLib;
 using Apps.Log;
-using GateWayCommonLib.Module;
-using GateWayData.DataServices;
-using GateWayFramework.Module;
 using GateWayServer;
 using System;
 using System.IO;

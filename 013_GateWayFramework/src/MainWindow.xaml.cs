@@ -1,4 +1,6 @@
+using Apps.Log;
 using VeldeDor.Controls;
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -25,9 +27,23 @@ namespace GateWayFramework
             this.DataContext = CurMainWidowData;
             InitializeComponent();
 
+            m_TitleMy.WindowOwner = this;
             SetWindowSize();
-            // 初始化资源
-            mainArea.InitSource();
+            // 初始化资源: starts the gateway SDK at the address the settings name (App.config), as a
+            // hosting program does; a failed start is reported and the window still opens.
+            GateWayParams gateWayParams = new GateWayParams { SdkIP = ConfigurationHelper.GetConfig("SdkIP") ?? "127.0.0.1" };
+            int.TryParse(ConfigurationHelper.GetConfig("SdkPort"), out gateWayParams.SdkPort);
+            int.TryParse(ConfigurationHelper.GetConfig("ThirdOwnr"), out gateWayParams.ThirdOwnr);
+            int.TryParse(ConfigurationHelper.GetConfig("RemoteMode"), out gateWayParams.RemoteMode);
+            try
+            {
+                mainArea.InitSource(gateWayParams);
+            }
+            catch (Exception ex)
+            {
+                LogHelper.objLog.Error("InitSource failed," + ex.ToString());
+                DorderixMessageBox.Show("Gateway SDK: " + ex.Message, MessageButtons.Normal, MessageIcons.Error);
+            }
             this.Loaded += MainWindow_Loaded;
         }
 

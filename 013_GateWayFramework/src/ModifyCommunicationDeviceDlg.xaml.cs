@@ -1,10 +1,8 @@
-using GateWayFrameworkData;
 using GateWay.Control;
 using VeldeDor.Controls;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using GateWay.Core.BasicAbstracts;
 
 namespace GateWayFramework
 {

@@ -18,6 +18,8 @@ namespace GateWayFramework
         public TitleBar()
         {
             InitializeComponent();
+            // A save made on closing reports here when it has finished.
+            EventHelper.MainWindowEvent += SaveExecute;
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)

@@ -11,9 +11,10 @@ namespace GateWayFramework
     public partial class TitleMenueItemData
     {
         /// <summary>
-        /// A solution the gateway has loaded (from the load menu or by the program hosting it)
-        /// fills the device, event and heartbeat lists and counts as saved. A save that finishes
-        /// while closing is told to the main window; one made before loading opens the file to load.
+        /// Once connected, and after each solution the gateway has loaded (from the load menu or
+        /// by the program hosting it), the device, event and heartbeat lists are read again from the
+        /// gateway, which counts as saved. A save that finishes while closing is told to the main
+        /// window; one made before loading opens the file to load.
         /// </summary>
         public void EventStatusExecute(eEVENT_TYPE eventType, EVENT_STATUS eventStatus)
         {
@@ -21,9 +22,11 @@ namespace GateWayFramework
             {
                 switch (eventType)
                 {
+                    case eEVENT_TYPE.EVENT_CONNECT:
                     case eEVENT_TYPE.EVENT_LOAD_SOLUTION_FINISHED:
                         if (eventStatus.stLoadParam.nErrCode == 0)
                         {
+                            ClearAll();
                             GetAllParams();
                             ResetParamFlag();
                         }

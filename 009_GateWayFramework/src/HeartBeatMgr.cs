@@ -322,9 +322,9 @@ namespace GateWayFramework
         {
             foreach (var item in ItemsA)
             {
-                // The type is read from the label text in either language before the labels are
+                // The type is read from the label text (its key's text, or either language) before the labels are
                 // rebuilt, because the label is about to be replaced with the new language's text.
-                bool IsType = item.HeartTypeA == "单数据" || item.HeartTypeA == "Single Data";
+                bool IsType = item.HeartTypeA == AppLocalizationService.GetLang("SingleData") || item.HeartTypeA == "单数据" || item.HeartTypeA == "Single Data";
                 // The values are saved first and written back after the type list and label are
                 // replaced, so they are not lost when those are reset.
                 string SingleValue = "";

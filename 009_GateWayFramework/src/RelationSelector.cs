@@ -157,9 +157,9 @@ namespace GateWayFramework
         private void ClickCommandCmdExecute(ObjectEventArgs e)
         {
             string displayName = (e.Param as SubTreeNode).DisplayNameA;
-            // Clearing is decided by display text in either language, so these strings must match
-            // the localized none labels.
-            if (displayName == "无" || displayName.ToLower() == "none" || displayName == "订阅通讯输入" || displayName == "Subscription communication input")
+            // Clearing is decided by display text: the none entry's own text, or a none label in
+            // either language.
+            if (displayName == AppLocalizationService.GetLang("RunParam_None") || displayName == "无" || displayName.ToLower() == "none" || displayName == "订阅通讯输入" || displayName == "Subscription communication input")
             {
                 DeleteRelation();
                 IsDropDownOpen = false;

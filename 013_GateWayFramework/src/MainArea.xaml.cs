@@ -203,7 +203,7 @@ namespace GateWayFramework
         /// <summary>
         /// Falls back to "zh-cn" when the file, node or parse fails.
         /// </summary>
-        private string GetLangType()
+        internal string GetLangType()
         {
             string typeNS = "zh-cn".ToString();
             try

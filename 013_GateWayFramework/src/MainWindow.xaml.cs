@@ -44,8 +44,8 @@ namespace GateWayFramework
                 LogHelper.objLog.Error("InitSource failed," + ex.ToString());
                 DorderixMessageBox.Show("Gateway SDK: " + ex.Message, MessageButtons.Normal, MessageIcons.Error);
             }
-            // The language last chosen in the menu (saved as LangSet).
-            mainArea.UpdateLanguage(ConfigurationHelper.GetConfig("LangSet"));
+            // The language last chosen in the menu (saved as LangSet), at first the one MenuItems.xml names.
+            mainArea.UpdateLanguage(ConfigurationHelper.GetConfig("LangSet") ?? mainArea.GetLangType());
             this.Loaded += MainWindow_Loaded;
         }
 

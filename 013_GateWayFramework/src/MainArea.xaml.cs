@@ -1,9 +1,6 @@
 using Apps.Localization;
 using GateWayCommonLib;
 using Apps.Log;
-using GateWayCommonLib.Module;
-using GateWayData.DataServices;
-using GateWayFramework.Module;
 using GateWayServer;
 using System;
 using System.IO;
@@ -206,7 +203,7 @@ namespace GateWayFramework
         /// <summary>
         /// Falls back to "zh-cn" when the file, node or parse fails.
         /// </summary>
-        private string GetLangType()
+        internal string GetLangType()
         {
             string typeNS = "zh-cn".ToString();
             try

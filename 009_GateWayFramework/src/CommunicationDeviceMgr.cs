@@ -251,7 +251,7 @@ namespace GateWayFramework
         /// </summary>
         public void MoveUpCommandExecute()
         {
-
+            MoveCurCommDevice(-1);
         }
         #endregion
 
@@ -274,7 +274,36 @@ namespace GateWayFramework
         /// </summary>
         public void MoveDownCommandExecute()
         {
+            MoveCurCommDevice(1);
+        }
 
+        /// <summary>
+        /// Moves the selected device among the devices, or the selected address among its device's
+        /// addresses, by one place. The SDK has no call that reorders modules or addresses, so the
+        /// order is that of these lists; each Index is renumbered as RemoveDevice does.
+        /// </summary>
+        private void MoveCurCommDevice(int step)
+        {
+            CommunicationDevice dev = CurCommDeviceA as CommunicationDevice;
+            CommunicationAddress address = CurCommDeviceA as CommunicationAddress;
+            if (dev != null)
+            {
+                ItemsA.Move(dev.Index, dev.Index + step);
+                for (int i = 0; i < ItemsA.Count; i++)
+                {
+                    (ItemsA[i] as CommunicationDevice).Index = i;
+                }
+            }
+            else if (address != null)
+            {
+                ObservableCollection<CommunicationAddress> addresses = (address.Parent as CommunicationDevice).EnumEntrysA;
+                addresses.Move(address.Index, address.Index + step);
+                for (int i = 0; i < addresses.Count; i++)
+                {
+                    addresses[i].Index = i;
+                }
+            }
+            UpdateMoveEnable();
         }
         #endregion
 
@@ -670,6 +699,14 @@ namespace GateWayFramework
             {
                 CurCommDevice = value;
                 OnPropertyChanged("CurCommDeviceA");
+                if (value == null)
+                {
+                    DisableMove();
+                }
+                else
+                {
+                    UpdateMoveEnable();
+                }
             }
         }
         #endregion

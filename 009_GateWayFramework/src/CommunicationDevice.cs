@@ -940,6 +940,10 @@ namespace GateWayFramework
                 AddressNameControl addressNameCtr = obj as AddressNameControl;
                 if (addressNameCtr != null)
                 {
+                    // The dialog edits an address of the current device, so the device is selected
+                    // first (a name is clicked in the tree, where the address may be selected).
+                    CommunicationDeviceMgr.Instance.CurCommDeviceA = this;
+                    IsSelected = true;
                     tempId = addressNameCtr.AddressID;
                     devAddress.GetValue(nNodeID, addressNameCtr.AddressID);
                     devAddress.AddressID = addressNameCtr.AddressID;

@@ -64,6 +64,14 @@ namespace GateWayFramework
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            // Unsaved work is offered for saving as the title bar's close does (whose GWClose leaves
+            // nothing unsaved); cancelling keeps the window open.
+            bool isCancel = false;
+            if (TitleMenueItemData.Instance.NeedSave() && !TitleMenueItemData.Instance.GWClose(ref isCancel))
+            {
+                e.Cancel = true;
+                return;
+            }
             // Only MainWindowData is disposed; any other DataContext type is left alone, and a
             // null one is skipped.
             if (DataContext != null)

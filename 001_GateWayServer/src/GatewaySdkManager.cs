@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
+using Dorderix.Util;
 
 namespace GateWayServer
 {
@@ -79,14 +80,6 @@ namespace GateWayServer
             byte[] bytes = Encoding.UTF8.GetBytes(strValue ?? "");
             Array.Copy(bytes, returnBytes, Math.Min(bytes.Length, returnBytes.Length));
             return returnBytes;
-        }
-
-        private static string GetString(byte[] bytes)
-        {
-            if (bytes == null)
-                return "";
-            int len = Array.IndexOf(bytes, (byte)0);
-            return Encoding.UTF8.GetString(bytes, 0, len < 0 ? bytes.Length : len);
         }
 
         private int Changed(int ret)
@@ -220,7 +213,7 @@ namespace GateWayServer
             var dictParams = new Dictionary<string, string>();
             for (int i = 0; list.stModuleParam != null && i < list.nParamNum && i < list.stModuleParam.Length; i++)
             {
-                dictParams[GetString(list.stModuleParam[i].strParamName)] = GetString(list.stModuleParam[i].strParamValue);
+                dictParams[StringUtil.UTF8GetString(list.stModuleParam[i].strParamName)] = StringUtil.UTF8GetString(list.stModuleParam[i].strParamValue);
             }
             return dictParams;
         }
@@ -479,11 +472,11 @@ namespace GateWayServer
         {
             return SetNormalParam(nRecvEventId, new Dictionary<string, string>
             {
-                { GatewaySdkDefine.EventName, GetString(paramInfo.byEventName) },
-                { GatewaySdkDefine.EventMark, GetString(paramInfo.byEventType) },
+                { GatewaySdkDefine.EventName, StringUtil.UTF8GetString(paramInfo.byEventName) },
+                { GatewaySdkDefine.EventMark, StringUtil.UTF8GetString(paramInfo.byEventType) },
                 { GatewaySdkDefine.EventType, ((int)paramInfo.eRecvEventType).ToString() },
                 { GatewaySdkDefine.HandleType, ((int)paramInfo.eHandleType).ToString() },
-                { GatewaySdkDefine.AnalysisSeparator, GetString(paramInfo.bySeparator) },
+                { GatewaySdkDefine.AnalysisSeparator, StringUtil.UTF8GetString(paramInfo.bySeparator) },
                 { GatewaySdkDefine.CompareSize, paramInfo.nCompareSize.ToString() },
                 { GatewaySdkDefine.SelectDeviceID, paramInfo.nModuleId.ToString() },
                 { GatewaySdkDefine.SelectAddressID, paramInfo.nAddressId.ToString() },
@@ -496,7 +489,7 @@ namespace GateWayServer
         {
             return SetNormalParam(nSendEventId, new Dictionary<string, string>
             {
-                { GatewaySdkDefine.EventName, GetString(paramInfo.bySendEventName) },
+                { GatewaySdkDefine.EventName, StringUtil.UTF8GetString(paramInfo.bySendEventName) },
                 { GatewaySdkDefine.EventType, ((int)paramInfo.eSendEventType).ToString() },
                 { GatewaySdkDefine.HandleType, ((int)paramInfo.eHandleType).ToString() },
                 { GatewaySdkDefine.SelectDeviceID, paramInfo.nModuleId.ToString() },
@@ -604,7 +597,7 @@ namespace GateWayServer
             byte[] buffer = new byte[GatewaySdkDefine.GW_MAX_PATH_LEN];
             int ret = NativeMethods.GW_PF_GetSendEventSrciptPath((uint)nSendEventId, ref buffer[0]);
             if (ret == GW_PF_SUCCESS)
-                strScriptPath = GetString(buffer);
+                strScriptPath = StringUtil.UTF8GetString(buffer);
             return ret;
         }
         #endregion

@@ -594,11 +594,7 @@ namespace GateWayServer
 
         public int GW_GetSendEventSrciptPath(int nSendEventId, ref string strScriptPath)
         {
-            byte[] buffer = new byte[GatewaySdkDefine.GW_MAX_PATH_LEN];
-            int ret = NativeMethods.GW_PF_GetSendEventSrciptPath((uint)nSendEventId, ref buffer[0]);
-            if (ret == GW_PF_SUCCESS)
-                strScriptPath = StringUtil.UTF8GetString(buffer);
-            return ret;
+            return GetNormalParam(nSendEventId, GatewaySdkDefine.SrciptPath, ref strScriptPath);
         }
         #endregion
     }

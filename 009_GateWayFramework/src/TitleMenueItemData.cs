@@ -252,6 +252,7 @@ namespace GateWayFramework
                 else if (dialogResult == DialogResult.No)
                 {
                     this.CloseSolution();
+                    savePath = "";
                     return;
                 }
                 else

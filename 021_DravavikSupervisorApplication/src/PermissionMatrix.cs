@@ -23,17 +23,7 @@ public static class PermissionMatrix
             Permission.ManualControl,
             Permission.EditPositions,
             Permission.ViewDiagnostics),
-        [UserRole.Engineer]=Set(
-            Permission.ViewDashboard,
-            Permission.RunAutomatic,
-            Permission.PauseAutomatic,
-            Permission.AcknowledgeAlarm,
-            Permission.ManualControl,
-            Permission.EditPositions,
-            Permission.ViewDiagnostics,
-            Permission.EditRecipes,
-            Permission.EditCommunication,
-            Permission.ExportTraceability),
+        [UserRole.Engineer]=Set(Enum.GetValues<Permission>()),
         [UserRole.Administrator]=Set(Enum.GetValues<Permission>())
     };
 

@@ -45,6 +45,17 @@ namespace Dorderix.Util
         }
 
         /// <summary>
+        /// Loads the assembly file (isSafe false: with UnsafeLoadFrom, as a file from another
+        /// machine) and adds its public types to TypeTable, also when it was loaded before.
+        /// </summary>
+        public static Assembly LoadAssembly(string path, bool isSafe)
+        {
+            Assembly assembly = isSafe ? Assembly.LoadFrom(path) : Assembly.UnsafeLoadFrom(path);
+            AddTypes(assembly);
+            return assembly;
+        }
+
+        /// <summary>
         /// Creates the type of that full name with the constructor that takes args; an unknown
         /// name throws.
         /// </summary>

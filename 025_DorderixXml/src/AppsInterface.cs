@@ -31,4 +31,10 @@ namespace Apps.Interface
 
         object GetPropertyValueByName(string Name);
     }
+
+    /// <summary>An entry that releases what it holds when its row is deleted.</summary>
+    public interface IDelete
+    {
+        void Delete();
+    }
 }

@@ -26,6 +26,13 @@ namespace Apps.Localization
             return key;
         }
 
+        /// <summary>The text for the key in the current language; the fallback when it has none.</summary>
+        public static string GetLang(string key, string fallback)
+        {
+            string text = GetLang(key);
+            return text == key ? fallback : text;
+        }
+
         /// <summary>The current language's name in lower case, for example "en-us".</summary>
         public static string GetLangParm()
         {

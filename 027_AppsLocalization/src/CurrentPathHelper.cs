@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 
 namespace GateWay.Localization
 {
@@ -15,10 +14,14 @@ namespace GateWay.Localization
 
         CurrentPathHelper() { }
 
-        /// <summary>The program folder without a trailing separator, so callers append "\\Module\\...".</summary>
+        /// <summary>
+        /// The program folder as BaseDirectory gives it, trailing separator kept: most callers
+        /// append a name directly (@"GlobalScript\..."); those that add "\\Module..." get a
+        /// doubled separator, which Windows reads as one.
+        /// </summary>
         public string GetCurrentPath()
         {
-            return AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            return AppDomain.CurrentDomain.BaseDirectory;
         }
     }
 }

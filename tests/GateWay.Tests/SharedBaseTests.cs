@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
 using System.Text;
 using System.Threading;
 using Apps.Log;
@@ -83,6 +85,23 @@ namespace GateWay.Tests
             Assert.Equal("Exposure", operation.TargetName);
             Assert.False(ActivatorWrap.TypeTable.Contains("GateWay.Tests.NoSuchOperation"));
             Assert.ThrowsAny<Exception>(() => ActivatorWrap.CreateInstance("GateWay.Tests.NoSuchOperation"));
+        }
+
+        [Fact]
+        public void LoadAssemblyMakesTheTypesOfAFileCreatableByName()
+        {
+            // A library file no one has loaded yet, as a tool's myLibs\<name>.dll.
+            string name = "Plugin" + Guid.NewGuid().ToString("N");
+            string path = Path.Combine(Path.GetTempPath(), name + ".dll");
+            PersistedAssemblyBuilder builder = new PersistedAssemblyBuilder(new AssemblyName(name), typeof(object).Assembly);
+            TypeBuilder type = builder.DefineDynamicModule(name).DefineType(name + ".Operation", TypeAttributes.Public);
+            type.DefineDefaultConstructor(MethodAttributes.Public);
+            type.CreateType();
+            builder.Save(path);
+
+            Assert.False(ActivatorWrap.TypeTable.Contains(name + ".Operation"));
+            ActivatorWrap.LoadAssembly(path, true);
+            Assert.Equal(name + ".Operation", ActivatorWrap.CreateInstance(name + ".Operation").GetType().FullName);
         }
     }
 

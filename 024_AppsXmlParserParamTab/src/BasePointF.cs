@@ -1,4 +1,5 @@
 using Apps.Data;
+using Apps.BaseData;
 using VM.Core;
 
 namespace Apps.XmlParser.ParamTab

@@ -1,5 +1,6 @@
 using Apps.BaseData.Extern;
 using Apps.Data;
+using Apps.BaseData;
 using Apps.Localization;
 using Apps.Log;
 using Apps.UIHelper.Extern;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 
 using Apps.Data;
+using Apps.BaseData;
 using Apps.Localization;
 using Enterprise;
 using VM.Controls;

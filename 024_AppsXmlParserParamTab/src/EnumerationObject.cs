@@ -7,6 +7,7 @@ using Enterprise;
 using Apps.Localization;
 using VM.Controls;
 using Apps.Data;
+using Apps.BaseData;
 
 
 namespace Apps.XmlParser.ParamTab

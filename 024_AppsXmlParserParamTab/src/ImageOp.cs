@@ -1,6 +1,7 @@
 using System;
 
 using Apps.Data;
+using Apps.BaseData;
 using Apps.Localization;
 using VM.Controls;
 

@@ -1,4 +1,5 @@
 using Apps.Data;
+using Apps.BaseData;
 using Apps.ErrorCode;
 using Apps.Interface;
 using Apps.Localization;

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Apps.Data;
+using Apps.BaseData;
 using Apps.Localization;
 using Enterprise;
 using VM.Controls;

@@ -286,7 +286,7 @@ namespace FrontendUI.WPF.Controls
 
                 // A type name of "int" limits input to integers. Every other type name gets the
                 // double pattern.
-                NumbericTextBox.CurrentPattern = (temp as ITypeName).TypeName == "int" ? Frontend.Base.Utility.Resource.Pattern.Int : Frontend.Base.Utility.Resource.Pattern.Double;
+                NumbericTextBox.CurrentPattern = (temp as ITypeName).TypeName == "int" ? Frontend.Base.Utility.Resource.Pattern.Int : Frontend.Base.Utility.Resource.Pattern.Float;
 
                 if (string.IsNullOrWhiteSpace(BindingPath))
                 {

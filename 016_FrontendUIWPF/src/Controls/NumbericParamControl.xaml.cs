@@ -1064,11 +1064,11 @@ namespace FrontendUI.WPF.Controls
         /// <param name="inputValue"></param>
         private string SwitchValue(Frontend.Base.Utility.Resource.Pattern paramType, string inputValue)
         {
-            // "0" is returned when parsing fails and for any pattern other than Integer or Float.
+            // "0" is returned when parsing fails and for any pattern other than Int or Float.
             string returvalue = "0";
             switch (paramType)
             {
-                case Frontend.Base.Utility.Resource.Pattern.Integer:
+                case Frontend.Base.Utility.Resource.Pattern.Int:
                     int valueLong = 0;
                     // Text such as "3.0", or a number outside the int range, fails here and gives
                     // "0".

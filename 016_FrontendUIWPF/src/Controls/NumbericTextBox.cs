@@ -41,7 +41,7 @@ namespace FrontendUI.WPF.Controls
         /// </summary>
         public static readonly DependencyProperty CurrentPatternProperty =
             DependencyProperty.Register("CurrentPattern", typeof(Pattern), typeof(NumbericTextBox),
-                new PropertyMetadata(Pattern.Integer, CurrentPatternCallBack));
+                new PropertyMetadata(Pattern.Int, CurrentPatternCallBack));
 
         /// <summary>
         ///     判断是否合法
@@ -100,7 +100,7 @@ namespace FrontendUI.WPF.Controls
                 {
                     // The step is 1 in integer mode and 0.1 otherwise. It starts from Value, not
                     // Text, so with Value "3" and text "3a" the up button yields "4".
-                    bool isIntger = (CurrentPattern == Pattern.Integer);
+                    bool isIntger = (CurrentPattern == Pattern.Int);
                     double interval = isIntger ? 1d : 0.1;
                     // A parse failure is logged and Text is left as it was. For example, Value
                     // "1.5" left over from decimal mode fails int.Parse after switching to integer
@@ -120,7 +120,7 @@ namespace FrontendUI.WPF.Controls
                 //减少按钮事件
                 _numDownButton.Click += (s, e) =>
                 {
-                    bool isIntger = (CurrentPattern == Pattern.Integer);
+                    bool isIntger = (CurrentPattern == Pattern.Int);
                     double interval = isIntger ? 1d : 0.1;
                     try
                     {
@@ -180,7 +180,7 @@ namespace FrontendUI.WPF.Controls
         {
             if (string.IsNullOrEmpty(input))
                 return false;
-            var isIntger = (CurrentPattern == Pattern.Integer);
+            var isIntger = (CurrentPattern == Pattern.Int);
             string pattern = isIntger ? Integerpattern : Floatpattern;
             if (!System.Text.RegularExpressions.Regex.IsMatch(input, pattern))
                 return false;

@@ -104,29 +104,29 @@ namespace FrontendUI.WPF.Editors
         public override object ConvertTo(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value,
             Type destinationType)
         {
-            // Param shows the parameter-set text and every other member shows the reset text;
+            // ParameterConfiguration shows the parameter-set text and every other member shows the reset text;
             // destinationType is ignored.
             var cmd = (CommandType)value;
-            if (cmd != CommandType.Param)
+            if (cmd != CommandType.ParameterConfiguration)
                 return _paramReSet;
             return _paramCfg;
         }
 
         /// <summary>
-        /// Display texts map back to Param or Reset; other text is parsed as a member name. A
+        /// Display texts map back to ParameterConfiguration or ParameterReset; other text is parsed as a member name. A
         /// failed parse gives the member with value 0.
         /// </summary>
         public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
         {
             string result = string.Format("{0}", value);
-            CommandType cmd = CommandType.Param;
+            CommandType cmd = CommandType.ParameterConfiguration;
             if (result != _paramCfg && result != _paramReSet)
             {
                 System.Enum.TryParse(result, out cmd);
             }
             else if (result == _paramReSet)
             {
-                cmd = CommandType.Reset;
+                cmd = CommandType.ParameterReset;
             }
             return cmd;
         }

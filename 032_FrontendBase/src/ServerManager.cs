@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using Frontend.Base.Interface;
+
+namespace Frontend.Base
+{
+    /// <summary>
+    /// What the hosting vision platform offers the designer: the data sources of its nodes and its
+    /// tool functions (login, save, solution actions). No platform registers any here, so both lists
+    /// are empty: bindings find no source and the designer runs without the host's actions.
+    /// </summary>
+    public class ServerManager
+    {
+        public static ServerManager Instance { get; } = new ServerManager();
+
+        public DataSourceHost[] GetDataSources()
+        {
+            return Array.Empty<DataSourceHost>();
+        }
+
+        public ToolFunctionSourceModle[] GetToolFunctionSources()
+        {
+            return Array.Empty<ToolFunctionSourceModle>();
+        }
+    }
+
+    /// <summary>A host node (a module of a process) and the data sources it offers.</summary>
+    public class DataSourceHost
+    {
+        /// <summary>Listed and bound up to its first '_'.</summary>
+        public string Name { get; set; }
+        public string ProcessName { get; set; }
+        public int nNodeID { get; set; }
+        public List<IDataSource> DataSources { get; } = new List<IDataSource>();
+
+        public override string ToString()
+        {
+            return Name;
+        }
+    }
+
+    /// <summary>A group of host functions ("tool"), each an IDataSource whose Value is the delegate or command.</summary>
+    public class ToolFunctionSourceModle
+    {
+        public string strPubAddress { get; set; }
+        public List<IDataSource> FunctionInfos { get; } = new List<IDataSource>();
+    }
+}

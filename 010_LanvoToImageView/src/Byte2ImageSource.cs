@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Threading.Tasks;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using VM.Utility;
 using Color = System.Drawing.Color;
 
 namespace LanvoTo.ImageView

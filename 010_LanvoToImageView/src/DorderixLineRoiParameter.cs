@@ -1,8 +1,4 @@
-using PcClient.Common.Drawing.Tools.Shape;
 using System;
-using VisionBank.Common;
-using VisionBank.MVBControlLibrary;
-using VisionBank.Structure;
 using System.Windows;
 
 namespace LanvoTo.ImageView

@@ -1,9 +1,5 @@
 using System;
-using VisionBank.Common;
-using VisionBank.MVBControlLibrary;
-using VisionBank.Structure;
 using System.Windows;
-using PcClient.Common.Drawing.Tools.Shape;
 using Windows = System.Windows;
 
 namespace LanvoTo.ImageView

@@ -394,7 +394,7 @@ namespace LanvoTo.ImageView
                             //生成
                             if (IsMoved && (PointNum > 2))
                             {
-                                DorderixPolygonRoiParameter preg = Owner.DoGetExtendROIParam(RoiUIType.DorderixPolygonRoi) as DorderixPolygonRoiParameter;
+                                DorderixPolygonRoiParameter preg = Owner.DoGetExtendROIParam(RoiUIType.Polygon) as DorderixPolygonRoiParameter;
                                 if (preg == null)
                                 {
                                     preg = new DorderixPolygonRoiParameter();

@@ -22,6 +22,8 @@ namespace LanvoTo.ImageView
 
         public DorderixROIBase()
         {
+            // Selecting an ROI focuses it, so that Delete and Ctrl+C reach it.
+            Focusable = true;
             // The binding is per instance and fires only while this control has keyboard focus.
             KeyBinding CtrlCkeyBinding = new KeyBinding(CtrlCCommand, new KeyGesture(Key.C, ModifierKeys.Control, "Ctrl+C"));
             this.InputBindings.Add(CtrlCkeyBinding);

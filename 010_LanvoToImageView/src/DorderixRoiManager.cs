@@ -4,11 +4,7 @@ using System.Windows;
 using Dorderix.Xml;
 using System.Xml.Serialization;
 using System.Xml;
-using Dorderix.Wpf.ImageViewRtspExample.Interface;
 using System.Windows.Media;
-using VM.Xml.Node.RenderInterface;
-using VM.Xml.Base;
-using LanvoTo.View;
 using VMControls.RenderInterface;
 using System.Collections.ObjectModel;
 
@@ -467,6 +463,12 @@ namespace LanvoTo.ImageView
                 // Point is a struct, so each element is replaced rather than mutated. The
                 // collection then raises a Replace change for each point.
                 temp[i] = new Point(temp[i].X + movec.X, temp[i].Y + movec.Y);
+                // The drawn vertices move with it.
+                if (i < _PolygonPoints.Count)
+                {
+                    _PolygonPoints[i].X = (float)temp[i].X;
+                    _PolygonPoints[i].Y = (float)temp[i].Y;
+                }
             }
         }
     }

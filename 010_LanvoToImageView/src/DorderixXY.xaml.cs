@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using DorderixCover;
 
 
 namespace LanvoTo.ImageView
@@ -15,6 +14,8 @@ namespace LanvoTo.ImageView
     /// </summary>
     public partial class DorderixXY : DorderixROIBase, RectangleRoi, System.ComponentModel.INotifyPropertyChanged
     {
+        public delegate void SizeChange(object Param);
+
         #region 依赖属性
 
         #region 原点
@@ -466,7 +467,7 @@ namespace LanvoTo.ImageView
         public static void DoFinishSubstitute()
         {
             Owner.IsDrawRoi = false;
-            Owner.RemoveChild(substitute);
+            Owner.RemoveROIChild(substitute);
             Owner.SourceImage.ReleaseMouseCapture();
             Owner.OnScaleChange -= OnScaleChangeSubstitute;
             Owner.OnDrawRoi_MouseUpChange -= OnDrawROISubstitute_MouseUp;

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using Apps.PcUI.ROIEditor;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media;

@@ -5,7 +5,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml;
-using VM.Xml;
 using VMControls.RenderInterface;
 
 namespace LanvoTo.ImageView
@@ -39,7 +38,7 @@ namespace LanvoTo.ImageView
 
         IROI IROIClone.Clone()
         {
-            return Clone<IROI>();
+            return Clone() as IROI;
         }
 
         /// <summary>

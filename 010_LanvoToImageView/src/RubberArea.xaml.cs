@@ -13,8 +13,6 @@ namespace LanvoTo.ImageView
     using System.Windows.Input;
     using System.Windows.Shapes;
 
-    using Dorderix.Controls;
-    using Dorderix.Media;
     using Apps.Localization;
 
     /// <summary>

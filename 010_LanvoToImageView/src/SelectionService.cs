@@ -1,15 +1,9 @@
-using PcClient.Common.Drawing.Tools.Shape;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LanvoTo.ImageView.Extensions;
-using PcUI;
-using VisionBank.Structure;
 using System.Windows.Documents;
 using System.Windows;
 using System.Windows.Input;
-using PcClient.Common.Drawing.Common;
-using PcClient.ViewModel;
 namespace LanvoTo.ImageView
 {
     /// <summary>

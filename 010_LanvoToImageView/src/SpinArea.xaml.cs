@@ -7,7 +7,6 @@ namespace LanvoTo.ImageView
     using System.Windows.Input;
     using System.Windows.Media;
 
-    using Dorderix.Controls;
 
 
     using Apps.Localization;

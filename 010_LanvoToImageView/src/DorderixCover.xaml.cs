@@ -42,6 +42,7 @@ namespace LanvoTo.ImageView
         private readonly List<IArea> handles = new List<IArea>();
         private double _recWidth;
         private double _textSize;
+        private double scale = 1;
         // The shape as shown, in the canvas's units: centre, size and angle.
         private Point centre;
         private double width;
@@ -63,6 +64,8 @@ namespace LanvoTo.ImageView
             foreach (IArea handle in handles)
             {
                 handle.Container = this;
+                // A handle's own Loaded sizes its view from its scale; the sizes here win.
+                (handle as FrameworkElement).Loaded += (s, e) => SizeHandles();
             }
             ApplyStyle();
         }
@@ -132,14 +135,20 @@ namespace LanvoTo.ImageView
         /// <summary>Keeps the border one screen pixel and the handles recWidth screen pixels at any zoom.</summary>
         public void OnScaleChange(object sender, object Tag)
         {
-            double scale = (sender as ScaleTransform).ScaleX * (Tag is double ? (double)Tag : 1);
-            if (!(scale > 0))
+            double newScale = (sender as ScaleTransform).ScaleX * (Tag is double ? (double)Tag : 1);
+            if (!(newScale > 0))
             {
                 return;
             }
-            double size = recWidth / scale;
+            scale = newScale;
             bd.BorderThickness = new Thickness(1 / scale);
             bottomText.FontSize = textSize / scale;
+            SizeHandles();
+        }
+
+        private void SizeHandles()
+        {
+            double size = recWidth / scale;
             foreach (IArea handle in handles)
             {
                 RectangleArea area = handle as RectangleArea;

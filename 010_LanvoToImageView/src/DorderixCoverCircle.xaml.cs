@@ -59,6 +59,9 @@ namespace LanvoTo.ImageView
             {
                 handle.Container = this;
             }
+            // A handle's own Loaded sizes its view from its scale; the sizes here win.
+            radius.Loaded += (s, e) => Show();
+            minRadius.Loaded += (s, e) => Show();
             ApplyStyle();
         }
 
@@ -133,14 +136,6 @@ namespace LanvoTo.ImageView
             scale = newScale;
             circlePath.StrokeThickness = 1 / scale;
             bottomText.FontSize = textSize / scale;
-            double size = recWidth / scale;
-            foreach (RectangleArea area in new[] { radius, minRadius })
-            {
-                area.Width = size;
-                area.Height = size;
-                area.view.Width = size;
-                area.view.Height = size;
-            }
             Show();
         }
 
@@ -170,6 +165,13 @@ namespace LanvoTo.ImageView
             Canvas.SetLeft(this, centre.X - outer);
             Canvas.SetTop(this, centre.Y - outer);
             double size = recWidth / scale;
+            foreach (RectangleArea area in new[] { radius, minRadius })
+            {
+                area.Width = size;
+                area.Height = size;
+                area.view.Width = size;
+                area.view.Height = size;
+            }
             radius.Margin = new Thickness(0, 0, -size / 2, 0);
             minRadius.Margin = new Thickness(outer + inner - size / 2, 0, 0, 0);
             minRadius.Visibility = outer > 0 ? Visibility.Visible : Visibility.Collapsed;

@@ -87,6 +87,14 @@ namespace LanvoTo.ImageView
             SizePanel.Opacity = 0.6;
             // Each view gets its own list; the metadata default is one list shared by all views.
             SetCurrentValue(RoiListProperty, new ObservableCollection<object>());
+            // The image's menu (Paste) opens only on the empty image, where mView_MouseRightButtonUp fills it.
+            VGrid.ContextMenuOpening += (s, e) =>
+            {
+                if (e.OriginalSource != mView)
+                {
+                    VGrid.ContextMenu.Items.Clear();
+                }
+            };
             InputBindings.Add(new KeyBinding(new DelegateCommand(() => Paste(MousePointOnImage())), Key.V, ModifierKeys.Control));
         }
 

@@ -7,11 +7,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
-using Apps.Json;
+using Newtonsoft.Json;
 using Microsoft.Win32;
 using VM.Controls;
 using VM.PlatformSDKCS;
-using VM.Utility.SingleInstance;
+using GateWay.Localization;
 using PasswordWindowUI;
 using System.Windows.Input;
 using System.Windows.Controls;
@@ -19,8 +19,8 @@ using System.Windows.Markup;
 using System.Text;
 using System.Windows.Threading;
 using System.Xml;
-using Apps.UIHelper.Extern;
-using VM.Controls.Control;
+using Apps.Localization;
+using Apps.Log;
 using System.Xml.Linq;
 using VM.Utility;
 using ICSharpCode.AvalonEdit.Document;
@@ -166,6 +166,7 @@ namespace GlobalScriptUI
                 }
             }
             // py文件存在编码格式问题，暂时使用GB2312编码打开
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             this.tbPyContent.Encoding = Encoding.GetEncoding("GB2312");
         }
         /// <summary>
@@ -252,7 +253,7 @@ namespace GlobalScriptUI
                         {
                             if (resultInfo.Contains(x))
                             {
-                                resultInfo = resultInfo.Replace(x, LanguageHelper.GetLang(x));
+                                resultInfo = resultInfo.Replace(x, AppLocalizationService.GetLang(x));
                             }
                         });
                         tbResultInfo.Dispatcher.Invoke(new Action(() =>
@@ -347,7 +348,7 @@ namespace GlobalScriptUI
                 {
                     string mFileFullName = "";
                     OpenFileDialog OpenFileDialog = new OpenFileDialog();
-                    string sample = LanguageHelper.GetLang("GloblScript_SampleLang");
+                    string sample = AppLocalizationService.GetLang("GloblScript_SampleLang");
                     if (string.IsNullOrEmpty(sample))
                     {
                         OpenFileDialog.InitialDirectory = CurrentPathHelper.Instance.GetCurrentPath() + "GlobalScript\\Samples";
@@ -368,7 +369,7 @@ namespace GlobalScriptUI
                         // fails.
                         if (FileExternName != temp)
                         {
-                            DorderixMessageBox.Show(LanguageHelper.GetLang("示例代码导入失败") + "!", MessageIcons.Error);
+                            DorderixMessageBox.Show(AppLocalizationService.GetLang("示例代码导入失败") + "!", MessageIcons.Error);
                             return;
                         }
                         try
@@ -385,11 +386,11 @@ namespace GlobalScriptUI
                         }
                         catch (Exception ex)
                         {
-                            DorderixMessageBox.Show(LanguageHelper.GetLang("示例代码导入失败") + ":" + ex.Message, MessageIcons.Error);
+                            DorderixMessageBox.Show(AppLocalizationService.GetLang("示例代码导入失败") + ":" + ex.Message, MessageIcons.Error);
                             LogHelper.objLog.Error(ex.Message);
                             return;
                         }
-                        DorderixMessageBox.Show(LanguageHelper.GetLang("Lang_ExampleCodeLoadSuc"), MessageIcons.Ok);
+                        DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_ExampleCodeLoadSuc"), MessageIcons.Ok);
 
                         // A loaded sample is compiled at once so the result pane reflects it.
                         Compile();
@@ -446,10 +447,10 @@ namespace GlobalScriptUI
                         }
                         catch (Exception ex)
                         {
-                            DorderixMessageBox.Show(LanguageHelper.GetLang("脚本代码导入失败") + ":" + ex.Message, MessageIcons.Error);
+                            DorderixMessageBox.Show(AppLocalizationService.GetLang("脚本代码导入失败") + ":" + ex.Message, MessageIcons.Error);
                             return;
                         }
-                        DorderixMessageBox.Show(LanguageHelper.GetLang("Lang_ShellCodeLoadSuc"), MessageIcons.Ok);
+                        DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_ShellCodeLoadSuc"), MessageIcons.Ok);
 
                         Compile();
                     }
@@ -520,10 +521,10 @@ namespace GlobalScriptUI
                         }
                         catch (Exception ex)
                         {
-                            DorderixMessageBox.Show(LanguageHelper.GetLang("脚本代码导出失败") + ":" + ex.Message, MessageIcons.Error);
+                            DorderixMessageBox.Show(AppLocalizationService.GetLang("脚本代码导出失败") + ":" + ex.Message, MessageIcons.Error);
                             return;
                         }
-                        DorderixMessageBox.Show(LanguageHelper.GetLang("Lang_ShellCodeOutPSuc"), MessageIcons.Ok);
+                        DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_ShellCodeOutPSuc"), MessageIcons.Ok);
                     }
                 }
                 catch (Exception ex)
@@ -1165,7 +1166,7 @@ namespace GlobalScriptUI
                 string notFoundList = tbContent.SetListAssembly(_objShellRun.RefrencesList);
                 if (!string.IsNullOrEmpty(notFoundList))
                 {
-                    DorderixMessageBox.Show(LanguageHelper.GetLang("Lang_AssemblyEmpty") + "\r\n" + notFoundList);
+                    DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_AssemblyEmpty") + "\r\n" + notFoundList);
                 }
             }
         }
@@ -1201,7 +1202,7 @@ namespace GlobalScriptUI
             // zero return code.
             if (SetParameter(info) == 0)
             {
-                DorderixMessageBox.Show(LanguageHelper.GetLang("Lang_SaveSuccess"), MessageIcons.Ok, MessageButtons.None, 1500u);
+                DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_SaveSuccess"), MessageIcons.Ok, MessageButtons.None, 1500u);
             }
         }
 

@@ -15,10 +15,10 @@ using System.Windows.Input;
 using System.Windows.Shapes;
 using VM.CodeCompletion;
 using VM.Controls;
-using VM.Utility.SingleInstance;
+using GateWay.Localization;
 using VM.PlatformSDKCS;
 
-using Id.Localization.Controls;
+using Apps.Localization;
 using ICSharpCode.AvalonEdit.Document;
 
 namespace GlobalScriptUI
@@ -98,7 +98,7 @@ namespace GlobalScriptUI
             var assemblies = GetAssemblies();
             Completion = new CSharpCompletion(assemblies);
 
-            var conMenu = new DorderixContextMenu
+            var conMenu = new ContextMenu
             {
                 StaysOpen = true,
                 Items =
@@ -108,7 +108,7 @@ namespace GlobalScriptUI
                     new MenuItem {Command = ApplicationCommands.Paste},
                     new MenuItem {Command = ApplicationCommands.Undo},
                     new MenuItem {Command = ApplicationCommands.Redo},
-                    new MenuItem {Command = cmdCtrlSpace,Header = LanguageHelper.GetLang("智能感知")}
+                    new MenuItem {Command = cmdCtrlSpace,Header = AppLocalizationService.GetLang("智能感知")}
                 }
             };
             this.TextArea.ContextMenu = conMenu;
@@ -208,8 +208,9 @@ namespace GlobalScriptUI
                     }
                     if(bAdd)
                     {
-                        Assembly reference = System.Reflection.Assembly.LoadFrom(strFullName);
-                        objListAssembly.Add(reference);
+                        // An assembly already loaded under that name is taken as it is: on .NET the
+                        // runtime folder lacks System.Windows.Forms.dll, which this editor has loaded.
+                        LoadAssembly(strFullName, System.IO.Path.GetFileNameWithoutExtension(assembilesName[i].Name));
                     }
                     // The name is recorded even when the custom file was missing. A later call
                     // with the same list then counts as unchanged and does not report it again.
@@ -225,16 +226,17 @@ namespace GlobalScriptUI
 
         private void AddAssemblyTask(List<string> assemblyName)
         {
-            // BeginInvoke runs this on a thread pool thread and returns at once, so the caller
-            // does not wait. AddAssembly may then be called concurrently from several threads.
-            new AsyncTask(() => {
+            // This runs on a thread pool thread and returns at once, so the caller does not wait
+            // (.NET has no delegate BeginInvoke). AddAssembly may then be called concurrently from
+            // several threads.
+            Task.Run(new AsyncTask(() => {
                 Parallel.For(0, assemblyName.Count,
                     i =>
                     {
                         Completion.AddAssembly(assemblyName[i]);
                     });
 
-            }).BeginInvoke(null, null);
+            }).Invoke);
         }
 
         /// <summary>

@@ -104,9 +104,12 @@ public sealed class AbProtocolTcpServerTests : IAsyncLifetime
     [Fact]
     public async Task A_silent_peer_is_dropped_after_the_missed_heartbeats()
     {
-        _rig.Settings.AbProtocol.HeartbeatMilliseconds = 100;
-        _rig.Settings.AbProtocol.MissedHeartbeatLimit = 2;
+        // The short limit is set once the first frame is answered, so a slow first serialization
+        // cannot count as silence; the ping is read under it.
         Assert.Equal("completed", (await RequestAsync("session.hello", AbProtocolRig.Hello())).Status);
+        _rig.Settings.AbProtocol.HeartbeatMilliseconds = 200;
+        _rig.Settings.AbProtocol.MissedHeartbeatLimit = 2;
+        Assert.Equal("completed", (await RequestAsync("session.ping", new { })).Status);
         Assert.Null(await ReadFrameOrEndAsync());
         await TestHelpers.WaitUntilAsync(() => !_rig.Service.Snapshot.SessionEstablished);
     }

@@ -1,0 +1,38 @@
+// Stand-in for the vision platform's VM.Utility.ConfigurationHelper: the folder last opened for
+// a module's files (local and on the remote host), kept per module folder for the session.
+using System.Collections.Generic;
+
+namespace VM.Utility
+{
+    public static class ConfigurationHelper
+    {
+        private static readonly Dictionary<string, string> openPaths = new Dictionary<string, string>();
+        private static readonly Dictionary<string, string> openRemotePaths = new Dictionary<string, string>();
+
+        public static string INIGetDefaultOpenPath(string moduleDir)
+        {
+            return Get(openPaths, moduleDir);
+        }
+
+        public static void INISetDefaultOpenPath(string path, string moduleDir)
+        {
+            openPaths[moduleDir ?? ""] = path;
+        }
+
+        public static string INIGetDefaultOpenRemotePath(string moduleDir)
+        {
+            return Get(openRemotePaths, moduleDir);
+        }
+
+        public static void INISetDefaultOpenRemotePath(string path, string moduleDir)
+        {
+            openRemotePaths[moduleDir ?? ""] = path;
+        }
+
+        private static string Get(Dictionary<string, string> paths, string moduleDir)
+        {
+            string path;
+            return paths.TryGetValue(moduleDir ?? "", out path) ? path : null;
+        }
+    }
+}

@@ -1,0 +1,34 @@
+// Stand-in for the vision platform's VMControls.Interface.IVmModule: a module of the solution as the parameter tabs see it.
+using System.Collections;
+using VMControls.BaseInterface;
+
+namespace VMControls.Interface
+{
+    public interface IVmModule
+    {
+        uint ID { get; }
+
+        string Name { get; }
+
+        string ModuleDir { get; }
+
+        string ModuleTypeName { get; }
+
+        uint ExecuteCount { get; }
+
+        /// <summary>How many display objects of other modules show this module's results.</summary>
+        int SubscribeCount { get; set; }
+
+        object Root { get; }
+
+        IParamsConfig Params { get; }
+
+        IEnumerable Inputs { get; }
+
+        IEnumerable NextModules { get; }
+
+        IUserData UserData { get; }
+
+        IUserData InnerUserData { get; }
+    }
+}

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections.ObjectModel;
 using Dorderix.Xml;
-using VM.Utility;
+using Mvvm.Commands;
 using System.Windows.Input;
 using VM.Controls;
 using Apps.Localization;

@@ -7,8 +7,6 @@ using System.Windows.Input;
 using Apps.Localization;
 using VM.Controls;
 using VM.Core;
-using VM.Util;
-using VM.ExternalCall;
 using System.Windows.Controls;
 using Apps.Data;
 using Apps.BaseData;

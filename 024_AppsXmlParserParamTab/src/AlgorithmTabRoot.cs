@@ -3,6 +3,7 @@ using Apps.XmlParser.ItemInterface;
 using VM.Controls;
 using VM.Core;
 using VM.PlatformSDKCS;
+using Dorderix.Util;
 using Dorderix.Xml;
 using Mvvm.Commands;
 using System;

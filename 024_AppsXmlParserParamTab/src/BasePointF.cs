@@ -1,5 +1,6 @@
 using Apps.Data;
 using VM.Core;
+using Apps.BaseData;
 
 namespace Apps.XmlParser.ParamTab
 {

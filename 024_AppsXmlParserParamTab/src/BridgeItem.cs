@@ -1,11 +1,7 @@
-using Apps.BaseData.Extern;
 using Apps.Data;
 using Apps.Localization;
 using Apps.Log;
 using Apps.UIHelper.Extern;
-using Apps.XmlParser.ParamTab.Edit;
-using LanvoTo.Commom;
-using Dorderix.PropertyParse;
 using Dorderix.Util;
 using log4net.Core;
 using Mvvm.Commands;
@@ -22,10 +18,7 @@ using System.Windows.Threading;
 using VM.Controls;
 using VM.Core;
 using VM.PlatformSDKCS;
-using VmMessageBox = VM.Controls.DorderixMessageBox;
-using VmMessageBoxButtons = VM.Controls.MessageButtons;
-using VmMessageBoxDefaultButton = VM.Controls.MessageDefaultButton;
-using VmMessageBoxIcons = VM.Controls.MessageIcons;
+using Apps.BaseData;
 
 namespace Apps.XmlParser.ParamTab
 {

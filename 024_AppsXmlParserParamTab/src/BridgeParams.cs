@@ -28,7 +28,7 @@ namespace Apps.XmlParser.ParamTab
         {
             // The state is set back to Normal before reading, so a previous failure does not block
             // the next SetParamUnit.
-            MyItemState = Apps.Data.ItemState.ItemState_Normal;
+            MyItemState = Apps.Data.ItemState.Normal;
 
             var curModule = GetVmModule();
             string paramValue = string.Empty;
@@ -40,7 +40,7 @@ namespace Apps.XmlParser.ParamTab
                 }
                 catch
                 {
-                    MyItemState = Apps.Data.ItemState.ItemState_Fail;
+                    MyItemState = Apps.Data.ItemState.Error;
                     return -1;
                 }
             }
@@ -78,7 +78,7 @@ namespace Apps.XmlParser.ParamTab
         {
             // Sending happens only from the Normal state. After a failed read or send it returns
             // -1 until the next successful GetParamUnit.
-            if (this.MyItemState == Apps.Data.ItemState.ItemState_Normal)
+            if (this.MyItemState == Apps.Data.ItemState.Normal)
             {
                 var curModule = GetVmModule();
                 if (curModule != null)
@@ -90,7 +90,7 @@ namespace Apps.XmlParser.ParamTab
                     catch (VM.PlatformSDKCS.VmException ex)
                     {
                         Apps.Log.LogHelper.Error("设置失败：" + Name + " " + ex.errorCode + " " + ex.errorMessage);
-                        MyItemState = Apps.Data.ItemState.ItemState_SetFail;
+                        MyItemState = Apps.Data.ItemState.Error;
                         return -1;
                     }
                 }
@@ -109,7 +109,7 @@ namespace Apps.XmlParser.ParamTab
     {
         public override int SetParamUnit()
         {
-            if (this.MyItemState == Apps.Data.ItemState.ItemState_Normal)
+            if (this.MyItemState == Apps.Data.ItemState.Normal)
             {
                 var curModule = GetVmModule();
 
@@ -118,7 +118,7 @@ namespace Apps.XmlParser.ParamTab
                     // The value is sent as zero-padded UTF-8 under the "ConnectIP" key, waiting up
                     // to 60000 ms. A non-zero result shows a connection error, yet it still
                     // returns 0.
-                    var hr = VM.PlatformSDKCS.ServerSDKManager.serverSDKManager.mModuleManager.SetBinaryData(curModule.ID, "ConnectIP", VM.PlatformSDKCS.StringUtil.UTF8GetBytesPadZero(this.Value), 60000u);
+                    var hr = VM.PlatformSDKCS.ServerSDKManager.serverSDKManager.mModuleManager.SetBinaryData(curModule.ID, "ConnectIP", Dorderix.Util.StringUtil.UTF8GetBytesPadZero(this.Value), 60000u);
                     if (hr != 0)
                     {
                         VM.Controls.DorderixMessageBox.Show(Apps.Localization.AppLocalizationService.GetLang("Lang_CamLinkFail"), VM.Controls.MessageIcons.Error, false);

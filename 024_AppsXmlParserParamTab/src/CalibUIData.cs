@@ -3,8 +3,8 @@ using System.Collections.ObjectModel;
 
 using Apps.Data;
 using Apps.Localization;
-using Enterprise;
 using VM.Controls;
+using Apps.BaseData;
 
 
 namespace Apps.XmlParser.ParamTab
@@ -192,7 +192,7 @@ namespace Apps.XmlParser.ParamTab
             {
                 // Any failure in the steps above marks the item as failed; values already assigned
                 // before the failure stay in place.
-                MyItemState = ItemState.Exception;
+                MyItemState = ItemState.Error;
                 OnGetValueCompleted(false);
                 //提示
                 string strErro = (string)System.Windows.Application.Current.TryFindResource("Lang_ParamGet") ?? "（获取参数）";
@@ -202,7 +202,7 @@ namespace Apps.XmlParser.ParamTab
             }
         }
         /// <summary>标定详情栏</summary>
-        public Object CalibData
+        public object CalibData
         {
             get
             {

@@ -1,4 +1,3 @@
-using Apps.XmlParser.ParamTab.Edit;
 using VM.Core;
 using VM.PlatformSDKCS;
 

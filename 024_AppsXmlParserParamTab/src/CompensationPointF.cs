@@ -1,4 +1,5 @@
 using Apps.Data;
+using Apps.BaseData;
 
 namespace Apps.XmlParser.ParamTab
 {

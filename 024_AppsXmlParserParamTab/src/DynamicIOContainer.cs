@@ -1,6 +1,5 @@
 using Apps.Interface;
 using Apps.Localization;
-using Apps.XmlParser.CommandHelper;
 using Dorderix.Xml;
 using log4net;
 using Mvvm.Commands;
@@ -14,7 +13,6 @@ using System.Windows.Input;
 using VM.Controls;
 using VM.Core;
 using VMControls.Interface;
-using VisionDesigner.ParamTab;
 
 namespace Apps.XmlParser.ParamTab
 {

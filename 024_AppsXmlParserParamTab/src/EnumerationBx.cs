@@ -1,7 +1,5 @@
 using Apps.Data;
 using Apps.Log;
-using LanvoTo.Commom;
-using Dorderix.PropertyParse;
 using Mvvm.Commands;
 using System;
 using System.Collections.ObjectModel;
@@ -9,10 +7,6 @@ using System.Windows.Input;
 using VM.Controls;
 using VM.Core;
 using VM.PlatformSDKCS;
-using VmMessageBox = VM.Controls.DorderixMessageBox;
-using VmMessageBoxButtons = VM.Controls.MessageButtons;
-using VmMessageBoxDefaultButton = VM.Controls.MessageDefaultButton;
-using VmMessageBoxIcons = VM.Controls.MessageIcons;
 
 namespace Apps.XmlParser.ParamTab
 {
@@ -24,7 +18,7 @@ namespace Apps.XmlParser.ParamTab
         /// <returns></returns>
         public override int GetParamUnit()
         {
-            MyItemState = ItemState.ItemState_Normal;
+            MyItemState = ItemState.Normal;
 
             VmModule module = GetVmModule();
             if (module != null)
@@ -37,7 +31,7 @@ namespace Apps.XmlParser.ParamTab
                 }
                 catch (Exception)
                 {
-                    MyItemState = ItemState.ItemState_Fail;
+                    MyItemState = ItemState.Error;
                     return -1;
                 }
 

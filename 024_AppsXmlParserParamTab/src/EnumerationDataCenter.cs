@@ -7,16 +7,13 @@ using System.Runtime.InteropServices;
 using System.Windows.Input;
 using Mvvm.Commands;
 using VM.Core;
-using VM.Xml;
 using Apps.Data;
 using VM.Controls;
 using System.Windows;
-using VM.PcUI;
 using VMControls.BaseInterface;
 using VMControls.Interface;
 using Dorderix.Xml;
 using Apps.Log;
-using VM.Util;
 using Apps.Localization;
 
 namespace Apps.XmlParser.ParamTab
@@ -335,7 +332,7 @@ namespace Apps.XmlParser.ParamTab
         /// </summary>
         public override int GetParamUnit()
         {
-            MyItemState = ItemState.CONNECT;
+            MyItemState = ItemState.Normal;
             string result = string.Empty;
             VmModule module = GetVmModule();
             try
@@ -368,7 +365,7 @@ namespace Apps.XmlParser.ParamTab
             {
                 // Any failure while reading from the module marks the item as disconnected and
                 // returns -1.
-                MyItemState = ItemState.UNCONNECT;
+                MyItemState = ItemState.Error;
                 return -1;
             }
         }

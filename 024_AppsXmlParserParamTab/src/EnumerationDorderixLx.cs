@@ -15,8 +15,8 @@ namespace Apps.XmlParser.ParamTab
     /// </summary>
     public class EnumerationDorderixLx : NameValueItem
     {
-        private ObservableCollection<Object> EnumEntrys;
-        public ObservableCollection<Object> EnumEntrysA
+        private ObservableCollection<object> EnumEntrys;
+        public ObservableCollection<object> EnumEntrysA
         {
             get { return EnumEntrys; }
             set
@@ -143,10 +143,10 @@ namespace Apps.XmlParser.ParamTab
                     System.Threading.Tasks.Task.Run(() =>
                     {
                         VM.Core.VmModule vmObj = GetVmModule();
-                        int nRet = VM.PlatformSDKCS.ServerSDKManager.serverSDKManager.mModuleManager.SetBinaryData(vmObj.ID, "AcquisitionName", VM.PlatformSDKCS.StringUtil.UTF8GetBytesPadZero(CurValueA));
+                        int nRet = VM.PlatformSDKCS.ServerSDKManager.serverSDKManager.mModuleManager.SetBinaryData(vmObj.ID, "AcquisitionName", Dorderix.Util.StringUtil.UTF8GetBytesPadZero(CurValueA));
                         if (nRet != 0)
                         {
-                            LanvoTo.Commom.CurrentUIHelper.Instance.Dispatcher.Invoke(() =>
+                            GateWayCommonLib.CurrentUIHelper.Instance.Dispatcher.Invoke(() =>
                             {
                                 VM.Controls.DorderixMessageBox.Show(Apps.Localization.AppLocalizationService.GetLang("Lang_CamLinkFail"), Apps.Localization.AppLocalizationService.GetLang("Lang_CamUsedorNetErr"), VM.Controls.MessageIcons.Error);
                             });
@@ -178,7 +178,7 @@ namespace Apps.XmlParser.ParamTab
         {
             if (CanClick)
             {
-                if (MyItemState == Apps.Data.ItemState.Valid)
+                if (MyItemState == Apps.Data.ItemState.Normal)
                 {
                     System.Threading.Tasks.Task.Run(() =>
                     {
@@ -190,10 +190,10 @@ namespace Apps.XmlParser.ParamTab
                         {
                             // Writing "1" to "EnumAcquisition" asks the module to enumerate cards
                             // again; the list is then reloaded through GetItemsValueUnit.
-                            int nResult = VM.PlatformSDKCS.ServerSDKManager.serverSDKManager.mModuleManager.SetBinaryData(vmObj.ID, "EnumAcquisition", VM.PlatformSDKCS.StringUtil.UTF8GetBytesPadZero("1"));
+                            int nResult = VM.PlatformSDKCS.ServerSDKManager.serverSDKManager.mModuleManager.SetBinaryData(vmObj.ID, "EnumAcquisition", Dorderix.Util.StringUtil.UTF8GetBytesPadZero("1"));
                             if (nResult != 0)
                             {
-                                LanvoTo.Commom.CurrentUIHelper.Instance.Dispatcher.Invoke(() =>
+                                GateWayCommonLib.CurrentUIHelper.Instance.Dispatcher.Invoke(() =>
                                 {
                                     VM.Controls.DorderixMessageBox.Show("采集卡刷新失败", VM.Controls.MessageIcons.Error);
                                 });
@@ -213,7 +213,7 @@ namespace Apps.XmlParser.ParamTab
 
         public override int GetParamUnit()
         {
-            MyItemState = Apps.Data.ItemState.Valid;
+            MyItemState = Apps.Data.ItemState.Normal;
             VM.Core.VmModule vmObj = GetVmModule();
             if (vmObj == null)
             {
@@ -233,12 +233,12 @@ namespace Apps.XmlParser.ParamTab
                     LogHelper.Error("获取AcquisitionName失败：" + ex.errorCode + " " + ex.errorMessage);
                     throw ex;
                 }
-                vmAlgParam = VM.PlatformSDKCS.StringUtil.UTF8GetString(vmAlgParamList);
+                vmAlgParam = Dorderix.Util.StringUtil.UTF8GetString(vmAlgParamList);
                 strEnum.Append(vmAlgParam);
             }
             catch
             {
-                MyItemState = Apps.Data.ItemState.Invalid;
+                MyItemState = Apps.Data.ItemState.Error;
                 return -1;
             }
 
@@ -257,7 +257,7 @@ namespace Apps.XmlParser.ParamTab
                     // it is.
                     return 0;
                 }
-                LanvoTo.Commom.CurrentUIHelper.Instance.Dispatcher.Invoke(() =>
+                GateWayCommonLib.CurrentUIHelper.Instance.Dispatcher.Invoke(() =>
                 {
 
                     try

@@ -19,7 +19,7 @@ namespace Apps.XmlParser.ParamTab
 
         public override int GetParamUnit()
         {
-            MyItemState = Apps.Data.ItemState.Valid;
+            MyItemState = Apps.Data.ItemState.Normal;
             VM.Core.VmModule vmObj = GetVmModule();
             if(vmObj == null)
             {
@@ -36,7 +36,7 @@ namespace Apps.XmlParser.ParamTab
             }
             catch
             {
-                MyItemState = Apps.Data.ItemState.Invalid;
+                MyItemState = Apps.Data.ItemState.Error;
                 return -1;
             }
 
@@ -49,7 +49,7 @@ namespace Apps.XmlParser.ParamTab
             }
             try
             {
-                LanvoTo.Commom.CurrentUIHelper.Instance.Dispatcher.Invoke(() =>
+                GateWayCommonLib.CurrentUIHelper.Instance.Dispatcher.Invoke(() =>
                 {
                     int i, n;
                     try

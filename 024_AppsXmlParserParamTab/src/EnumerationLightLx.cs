@@ -13,8 +13,8 @@ namespace Apps.XmlParser.ParamTab
 	/// </summary>
 	public class EnumerationLightLx : NameValueItem
     {
-        private ObservableCollection<Object> EnumEntrys;
-        public ObservableCollection<Object> EnumEntrysA
+        private ObservableCollection<object> EnumEntrys;
+        public ObservableCollection<object> EnumEntrysA
         {
             get { return EnumEntrys; }
             set

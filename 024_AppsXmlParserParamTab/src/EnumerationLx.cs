@@ -15,8 +15,8 @@ namespace Apps.XmlParser.ParamTab
     /// </summary>
     public class EnumerationLx : NameValueItem
     {
-        private ObservableCollection<Object> EnumEntrys;
-        public ObservableCollection<Object> EnumEntrysA
+        private ObservableCollection<object> EnumEntrys;
+        public ObservableCollection<object> EnumEntrysA
         {
             get { return EnumEntrys; }
             set
@@ -129,10 +129,10 @@ namespace Apps.XmlParser.ParamTab
                     System.Threading.Tasks.Task.Run(() =>
                     {
                         VM.Core.VmModule vmObj = GetVmModule();
-                        int nRet = VM.PlatformSDKCS.ServerSDKManager.serverSDKManager.mModuleManager.SetBinaryData(vmObj.ID, "CameraName", VM.PlatformSDKCS.StringUtil.UTF8GetBytesPadZero(CurValueA));
+                        int nRet = VM.PlatformSDKCS.ServerSDKManager.serverSDKManager.mModuleManager.SetBinaryData(vmObj.ID, "CameraName", Dorderix.Util.StringUtil.UTF8GetBytesPadZero(CurValueA));
                         if (nRet != 0)
                         {
-                            LanvoTo.Commom.CurrentUIHelper.Instance.Dispatcher.Invoke(() =>
+                            GateWayCommonLib.CurrentUIHelper.Instance.Dispatcher.Invoke(() =>
                             {
                                 VM.Controls.DorderixMessageBox.Show(Apps.Localization.AppLocalizationService.GetLang("Lang_CamLinkFail"), Apps.Localization.AppLocalizationService.GetLang("Lang_CamUsedorNetErr"), VM.Controls.MessageIcons.Error);
                             });
@@ -164,7 +164,7 @@ namespace Apps.XmlParser.ParamTab
         {
             if (CanClick)
             {
-                if (MyItemState == Apps.Data.ItemState.Valid)
+                if (MyItemState == Apps.Data.ItemState.Normal)
                 {
                     System.Threading.Tasks.Task.Run(() =>
                     {
@@ -173,10 +173,10 @@ namespace Apps.XmlParser.ParamTab
                         if (vmObj != null)
                         {
                             // Writing "1" to "EnumCamera" asks the module to list cameras again.
-                            int nResult = VM.PlatformSDKCS.ServerSDKManager.serverSDKManager.mModuleManager.SetBinaryData(vmObj.ID, "EnumCamera", VM.PlatformSDKCS.StringUtil.UTF8GetBytesPadZero("1"));
+                            int nResult = VM.PlatformSDKCS.ServerSDKManager.serverSDKManager.mModuleManager.SetBinaryData(vmObj.ID, "EnumCamera", Dorderix.Util.StringUtil.UTF8GetBytesPadZero("1"));
                             if (nResult != 0)
                             {
-                                LanvoTo.Commom.CurrentUIHelper.Instance.Dispatcher.Invoke(() =>
+                                GateWayCommonLib.CurrentUIHelper.Instance.Dispatcher.Invoke(() =>
                                 {
                                     VM.Controls.DorderixMessageBox.Show(Apps.Localization.AppLocalizationService.GetLang("Lang_RefreshCamFail"), VM.Controls.MessageIcons.Error);
                                 });
@@ -196,7 +196,7 @@ namespace Apps.XmlParser.ParamTab
 
         public override int GetParamUnit()
         {
-            MyItemState = Apps.Data.ItemState.Valid;
+            MyItemState = Apps.Data.ItemState.Normal;
             VM.Core.VmModule vmObj = GetVmModule();
             if (vmObj == null)
             {
@@ -216,12 +216,12 @@ namespace Apps.XmlParser.ParamTab
                     LogHelper.Error("获取CameraName失败：" + ex.errorCode + " " + ex.errorMessage);
                     throw ex;
                 }
-                vmAlgParam = VM.PlatformSDKCS.StringUtil.UTF8GetString(vmAlgParamList);
+                vmAlgParam = Dorderix.Util.StringUtil.UTF8GetString(vmAlgParamList);
                 strEnum.Append(vmAlgParam);
             }
             catch
             {
-                MyItemState = Apps.Data.ItemState.Invalid;
+                MyItemState = Apps.Data.ItemState.Error;
                 return -1;
             }
 
@@ -238,7 +238,7 @@ namespace Apps.XmlParser.ParamTab
                     return 0;
                 }
 
-                LanvoTo.Commom.CurrentUIHelper.Instance.Dispatcher.Invoke(() =>
+                GateWayCommonLib.CurrentUIHelper.Instance.Dispatcher.Invoke(() =>
                 {
                     try
                     {
@@ -308,7 +308,7 @@ namespace Apps.XmlParser.ParamTab
         /// </summary>
         public void ServerManager_OnReportDataToVM(VM.PlatformSDKCS.QualavexSdkDefine.QUALAVEX_ALGORITHM_INIT_RESULT_INFO algResultInfor)
         {
-            LanvoTo.Commom.CurrentUIHelper.Instance.Dispatcher.BeginInvoke((Action)(() =>
+            GateWayCommonLib.CurrentUIHelper.Instance.Dispatcher.BeginInvoke((Action)(() =>
             {
                 AlgorithmTabRoot magic = this.GetTopBaseNode() as AlgorithmTabRoot;
                 // magic and Owner are used here before the null check on the next line.
@@ -325,7 +325,7 @@ namespace Apps.XmlParser.ParamTab
                                 int nRet = VM.PlatformSDKCS.ServerSDKManager.serverSDKManager.mModuleManager.GetBinaryData((magic.Owner as VM.Core.VmModule).ID, this.Name, ref bResult);
                                 if (nRet == 0 && bResult != null)
                                 {
-                                    string tempStr = VM.PlatformSDKCS.StringUtil.UTF8GetString(bResult);
+                                    string tempStr = Dorderix.Util.StringUtil.UTF8GetString(bResult);
                                     string[] info = tempStr.Split('$');
                                     if (info.Length > 1)
                                     {

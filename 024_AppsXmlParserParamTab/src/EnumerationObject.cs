@@ -2,11 +2,11 @@ using System;
 
 using System.Collections;
 using System.ComponentModel.DataAnnotations;
-using Enterprise;
 
 using Apps.Localization;
 using VM.Controls;
 using Apps.Data;
+using Apps.BaseData;
 
 
 namespace Apps.XmlParser.ParamTab
@@ -222,7 +222,7 @@ namespace Apps.XmlParser.ParamTab
             }
             catch (Exception ex)
             {
-                MyItemState = ItemState.Exception;
+                MyItemState = ItemState.Error;
                 // The completion callback is told about failures only; a successful read does not
                 // call it here.
                 OnGetValueCompleted(false);

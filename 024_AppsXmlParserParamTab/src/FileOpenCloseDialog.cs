@@ -1,5 +1,4 @@
 using Apps.Data;
-using Apps.Data.Common;
 using Apps.ErrorCode;
 using Apps.Localization;
 using Apps.Log;
@@ -19,6 +18,7 @@ using System.Windows.Input;
 using VM.Controls;
 using VM.Core;
 using VMControls.Interface;
+using GateWayCommonLib;
 
 namespace Apps.XmlParser.ParamTab
 {   
@@ -275,7 +275,7 @@ namespace Apps.XmlParser.ParamTab
             get { return "Command"; }
         }
 
-        private VM.Utility.DelegateCommand _ClickCommand = null;
+        private Mvvm.Commands.DelegateCommand _ClickCommand = null;
         [System.Xml.Serialization.XmlIgnore]
         public DorderixFileOption FileOption;
         public string FileInitDirectory = null;
@@ -285,7 +285,7 @@ namespace Apps.XmlParser.ParamTab
             get
             {
                 if (this._ClickCommand == null)
-                    this._ClickCommand = new VM.Utility.DelegateCommand(this.ClickCommandCmdExecute);
+                    this._ClickCommand = new Mvvm.Commands.DelegateCommand(this.ClickCommandCmdExecute);
                 return this._ClickCommand;
             }
         }
@@ -621,7 +621,7 @@ namespace Apps.XmlParser.ParamTab
             }
             catch
             {
-                MyItemState = Apps.Data.ItemState.Exception;
+                MyItemState = Apps.Data.ItemState.Error;
                 return -1;
             }
         }

@@ -7,8 +7,8 @@ namespace Apps.XmlParser.ParamTab
 {
     public class FloatBettween : ValueBettween
     {
-        public List<Object> Floats;
-        public List<Object> FloatsA
+        public List<object> Floats;
+        public List<object> FloatsA
         {
             get { return Floats; }
             set

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using Enterprise;
 
 namespace Apps.XmlParser.ParamTab
 {

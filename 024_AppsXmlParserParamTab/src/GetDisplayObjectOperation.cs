@@ -1,13 +1,11 @@
 using System;
 using System.Linq;
 using Apps.Interface;
-using VM.Xml;
 using Apps.Data;
 
 using VM.Core;
 
 using Dorderix.Xml;
-using LanvoTo.Resources;
 using Apps.BaseData;
 using Apps.Localization;
 using VMControls.Interface;

@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using Apps.Interface;
-using VM.Xml;
 using System.Collections;
 using Apps.Data;
 
 using VM.Core;
 
 using Dorderix.Xml;
-using LanvoTo.Resources;
 using Apps.BaseData;
 using Apps.Localization;
 

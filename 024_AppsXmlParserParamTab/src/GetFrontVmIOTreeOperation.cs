@@ -6,7 +6,6 @@ using Apps.Interface;
 using Apps.Localization;
 using Dorderix.Xml;
 using VM.Core;
-using VM.Xml;
 
 namespace Apps.XmlParser.ParamTab
 {

@@ -5,7 +5,6 @@ using Apps.Interface;
 using VMControls.Interface;
 
 
-using VM.Xml;
 using System.Collections.ObjectModel;
 using Apps.BaseData;
 using Apps.Localization;

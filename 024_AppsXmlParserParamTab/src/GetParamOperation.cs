@@ -1,13 +1,10 @@
 using System;
 using Apps.Interface;
-using VM.Xml;
 using Apps.Data;
 
 using VM.Core;
 
 using Dorderix.Xml;
-using LanvoTo.Resources;
-using LanvoTo.Commom;
 using System.Windows.Threading;
 
 using System.Threading;

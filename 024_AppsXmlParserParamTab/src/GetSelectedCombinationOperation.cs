@@ -1,12 +1,10 @@
 using System;
 using Apps.Interface;
-using VM.Xml;
 using Apps.Data;
 
 using VM.Core;
 
 using Dorderix.Xml;
-using LanvoTo.Resources;
 using Apps.BaseData;
 using Apps.Localization;
 

@@ -4,6 +4,7 @@ using Apps.Interface;
 using Apps.XmlParser;
 using Dorderix.Xml;
 using VM.Core;
+using VMControls.Interface;
 
 namespace Apps.XmlParser.ParamTab
 {

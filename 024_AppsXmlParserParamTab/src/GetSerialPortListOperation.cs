@@ -7,7 +7,6 @@ using Apps.Interface;
 using VMControls.Interface;
 
 
-using VM.Xml;
 using System.Collections;
 using System.IO.Ports;
 using Apps.Localization;

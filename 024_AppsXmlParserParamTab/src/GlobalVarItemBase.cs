@@ -13,7 +13,7 @@ namespace Apps.XmlParser.ParamTab
         /// <summary>
         /// 添加未添加Enumeration
         /// </summary>
-        public virtual Boolean IsAddedA
+        public virtual bool IsAddedA
         {
             get
             {
@@ -29,7 +29,7 @@ namespace Apps.XmlParser.ParamTab
         /// <summary>
         /// 是否可被删除(读取配置)
         /// </summary>
-        public virtual Boolean CanDeleteA
+        public virtual bool CanDeleteA
         {
             get
             {

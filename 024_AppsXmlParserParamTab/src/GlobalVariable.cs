@@ -12,13 +12,11 @@ using Dorderix.Util;
 using Dorderix.Xml;
 using VM.Controls;
 using VM.Core;
-using VM.ExternalCall;
 using VM.PlatformSDKCS;
-using VM.PlatformSDKCS.PlatformSDKStruct;
-using VM.Util;
-using VM.Utility.SingleInstance;
+using GateWay.Localization;
 using VMControls.BaseInterface;
 using VMControls.Interface;
+using static VM.PlatformSDKCS.QualavexSdkDefine;
 
 //全局变量中的项
 namespace Apps.XmlParser.ParamTab
@@ -70,7 +68,7 @@ namespace Apps.XmlParser.ParamTab
         /// </summary>
         public static System.Collections.IList GetAllGlobalVars(bool isAllVarType = true, params string[] varTypes)
         {
-            System.Collections.IList list = new List<VMControls.Interface.EnumEntry>();
+            System.Collections.IList list = new List<EnumEntry>();
             //构造下拉选项
             if (!isAllVarType && varTypes == null) return list;
             if (list.Count > 0)
@@ -89,7 +87,7 @@ namespace Apps.XmlParser.ParamTab
         /// <returns></returns>
         public static IList GetSlectGlobalVar()
         {
-            IList list = new List<VMControls.Interface.EnumEntry>();
+            IList list = new List<EnumEntry>();
             QualavexSdkDefine.QUALAVEX_MODULE_BASIC_INFO_LIST stModuleList;
             stModuleList = new QualavexSdkDefine.QUALAVEX_MODULE_BASIC_INFO_LIST();
             try
@@ -166,7 +164,7 @@ namespace Apps.XmlParser.ParamTab
                                 // an entry with a count of zero is skipped.
                                 if (valueList.stGlobalValue[i].nCount > 0)
                                 {
-                                    list.Add(VM.PlatformSDKCS.StringUtil.UTF8GetString(valueList.stGlobalValue[i].chszValueName));
+                                    list.Add(Dorderix.Util.StringUtil.UTF8GetString(valueList.stGlobalValue[i].chszValueName));
                                 }
                             }
                         }
@@ -213,7 +211,7 @@ namespace Apps.XmlParser.ParamTab
                         for (int i = 0; i < list.nCount; i++)
                         {
                             QUALAVEX_GLOBALVALUE item = list.stGlobalValue[i];
-                            string ioName = VM.PlatformSDKCS.StringUtil.UTF8GetString(list.stGlobalValue[i].chszValueName);
+                            string ioName = Dorderix.Util.StringUtil.UTF8GetString(list.stGlobalValue[i].chszValueName);
                             string ioType = list.stGlobalValue[i].chszValueType;
                             // An existing output of the same name is kept as it is, so its type is
                             // not changed to a new chszValueType.

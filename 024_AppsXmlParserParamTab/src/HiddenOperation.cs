@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 
 using Apps.Interface;
 
-using VM.Xml;
 
 namespace Apps.XmlParser.ParamTab
 {

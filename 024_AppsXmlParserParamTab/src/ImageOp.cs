@@ -3,6 +3,7 @@ using System;
 using Apps.Data;
 using Apps.Localization;
 using VM.Controls;
+using Apps.BaseData;
 
 namespace Apps.XmlParser.ParamTab
 {
@@ -104,7 +105,7 @@ namespace Apps.XmlParser.ParamTab
             }
             catch (Exception ex)
             {
-                MyItemState = ItemState.Exception;
+                MyItemState = ItemState.Error;
                 // The error state is set and reported before the user sees any message.
                 OnGetValueCompleted(false);
 

@@ -62,7 +62,7 @@ namespace Apps.XmlParser.ParamTab
 
         public override int GetParamUnit()
         {
-            MyItemState = Apps.Data.ItemState.Valid;
+            MyItemState = Apps.Data.ItemState.Normal;
             VM.Core.VmModule vmObj = GetVmModule();
             if (vmObj == null)
             {
@@ -77,7 +77,7 @@ namespace Apps.XmlParser.ParamTab
             }
             catch
             {
-                MyItemState = Apps.Data.ItemState.Invalid;
+                MyItemState = Apps.Data.ItemState.Error;
                 return -1;
             }
 

@@ -1,7 +1,6 @@
 using Apps.Data;
 using Apps.Localization;
 using VM.Controls;
-using Enterprise;
 
 namespace Apps.XmlParser.ParamTab
 {

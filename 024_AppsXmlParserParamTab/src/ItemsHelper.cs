@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using System.Windows;
 using System.Windows.Data;
 using System.Threading;
-using VisionDesigner.ParamTab;
 
 namespace Apps.XmlParser.ParamTab
 {
@@ -52,7 +51,7 @@ namespace Apps.XmlParser.ParamTab
         /// Reads a value through a WPF binding path on source. A background thread waits for MyObj
         /// to change, then calls action with the value on the element's dispatcher.
         /// </summary>
-        public static void GetBindingProperty(Object source, string BindingPath, Action<Object> action)
+        public static void GetBindingProperty(object source, string BindingPath, Action<object> action)
         {
             BindingObj txt = new BindingObj();
             txt.SetBinding(BindingObj.MyObjProperty, new Binding(BindingPath) { Mode = BindingMode.TwoWay });
@@ -90,7 +89,7 @@ namespace Apps.XmlParser.ParamTab
         /// Writes obj to the source property at BindingPath through a OneWayToSource binding on
         /// Tag.
         /// </summary>
-        public static void SetBindingProperty(Object source, string BindingPath, Object obj)
+        public static void SetBindingProperty(object source, string BindingPath, object obj)
         {
             FrameworkElement txt = new FrameworkElement();
             txt.SetBinding(FrameworkElement.TagProperty, new Binding(BindingPath) { Mode = BindingMode.OneWayToSource });
@@ -116,13 +115,13 @@ namespace Apps.XmlParser.ParamTab
 
         //Dependency [MyObj] is a bridge between the binding source and the caller
         public static readonly DependencyProperty MyObjProperty =
-           DependencyProperty.Register("MyObj", typeof(Object),
+           DependencyProperty.Register("MyObj", typeof(object),
            typeof(BindingObj), new PropertyMetadata(null, new PropertyChangedCallback(MyObjChanged)));
 
         //Gets or sets The Dependency Object
-        public Object MyObj
+        public object MyObj
         {
-            get { return (Object)GetValue(MyObjProperty); }
+            get { return (object)GetValue(MyObjProperty); }
             set
             {
                 SetValue(MyObjProperty, value);

@@ -8,7 +8,6 @@ using Dorderix.Xml;
 using Mvvm.Commands;
 using VM.Controls;
 using VMControls.Interface;
-using VM.Controls.Model;
 using Apps.Localization;
 
 namespace Apps.XmlParser.ParamTab

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Enterprise;
 
 namespace Apps.XmlParser.ParamTab
 {

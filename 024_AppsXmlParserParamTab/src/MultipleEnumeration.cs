@@ -1,6 +1,5 @@
 using Apps.Data;
 using Apps.Localization;
-using Enterprise;
 
 using System.Collections;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using Apps.ErrorCode;
 using Apps.Interface;
 using Apps.Localization;
 using Apps.UIHelper.Extern;
-using LanvoTo.Commom;
 using Dorderix.Util;
 using Dorderix.Xml;
 using log4net;
@@ -24,6 +23,7 @@ using VM.Core;
 using VM.PlatformSDKCS;
 using VMControls.BaseInterface;
 using VMControls.Interface;
+using Apps.BaseData;
 
 namespace Apps.XmlParser.ParamTab
 {
@@ -71,7 +71,7 @@ namespace Apps.XmlParser.ParamTab
         public ObservableCollection<object> DeIniters;
         public string StayName;
 
-        private ItemState _MyItemState = ItemState.normal;
+        private ItemState _MyItemState = ItemState.Normal;
 
         public const uint QUALAVEX_E_MODU_CALLORDER = 0xA0000002;
 
@@ -927,7 +927,7 @@ namespace Apps.XmlParser.ParamTab
                 // later reads and writes.
                 userStringData = (GetTopBaseNode() as AlgorithmTabRoot).UserStringData;
             }
-            MyItemState = ItemState.normal;
+            MyItemState = ItemState.Normal;
             try
             {
                 // The log entry and the static change event run on the UI thread and block until
@@ -969,13 +969,13 @@ namespace Apps.XmlParser.ParamTab
                 }
                 // Every failure leaves the item in the error state and reports failure to
                 // SetValueCompleted listeners.
-                MyItemState = ItemState.error;
+                MyItemState = ItemState.Error;
                 OnSetValueCompleted(false);
                 return -1;
             }
             catch
             {
-                MyItemState = ItemState.error;
+                MyItemState = ItemState.Error;
                 OnSetValueCompleted(false);
                 return -1;
             }
@@ -1099,7 +1099,7 @@ namespace Apps.XmlParser.ParamTab
             {
                 userStringData = root.UserStringData;
             }
-            MyItemState = ItemState.normal;
+            MyItemState = ItemState.Normal;
             string value = string.Empty;
             try
             {
@@ -1139,7 +1139,7 @@ namespace Apps.XmlParser.ParamTab
             catch
             {
                 // Failing to read the store leaves the item in the warning state and returns -1.
-                MyItemState = ItemState.warning;
+                MyItemState = ItemState.Warning;
                 OnGetValueCompleted(false);
                 return -1;
             }

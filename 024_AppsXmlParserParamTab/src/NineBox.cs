@@ -3,8 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using Apps.Data;
 using Apps.Localization;
-using Enterprise;
 using VM.Controls;
+using Apps.BaseData;
 
 namespace Apps.XmlParser.ParamTab
 {
@@ -56,7 +56,7 @@ namespace Apps.XmlParser.ParamTab
             }
             catch (Exception ex)
             {
-                MyItemState = ItemState.Exception;
+                MyItemState = ItemState.Error;
                 // The completion callback is told about failures only.
                 OnGetValueCompleted(false);
 

@@ -9,13 +9,12 @@ using Apps.Log;
 using DirectoryBrowser;
 using Mvvm.Commands;
 using VM.Controls;
-using VM.Platform.Utility;
 using VM.PlatformSDKCS;
 using VM.Utility;
 using Apps.Interface;
-using VmSoftControlInterface;
 using System.Windows.Forms;
-using VM.Core.ParamManager;
+using VMControls.RenderInterface;
+using Dorderix.Xml;
 using Apps.ColorFun;
 
 namespace Apps.XmlParser.ParamTab
@@ -145,7 +144,7 @@ namespace Apps.XmlParser.ParamTab
                 win.Title = AppLocalizationService.GetLang(DisplayNameA);
                 win.FontSize = 14;
                 win.FontWeight = FontWeights.Normal;
-                win.MinButtonVisibility = Visibility.Collapsed;
+                win.MinButtonVisibility = System.Windows.Visibility.Collapsed;
 
                 ColorThemesResourceDictionary.GetInstance(win);
 

@@ -8,18 +8,12 @@ using DirectoryBrowser;
 using Microsoft.Win32;
 using Mvvm.Commands;
 using VM.Core;
-using VM.Core.EventManager;
 using VM.Controls;
-using VM.Platform.Utility;
 using VM.PlatformSDKCS;
 using VM.Utility;
 using VM.Utility.SingleInstance;
-using VmUtility.IO;
-using VMControls.BasicFun;
 using VMControls.Interface;
 using System.IO;
-using VM.Utility.Win32;
-using VMControls.InputInterface;
 
 namespace Apps.XmlParser.ParamTab
 {

@@ -1,5 +1,4 @@
 using System;
-using VMControls.BasicFun;
 using System.ComponentModel;
 using Dorderix.Xml;
 using VMControls.Interface;
@@ -9,7 +8,7 @@ namespace Apps.XmlParser.ParamTab
 {
     public class OpenFileForCNNDialog : OpenFileDialog 
     {
-        private Boolean SetValueRisingEdge;
+        private bool SetValueRisingEdge;
 
         /// <summary>
         /// Reports the name of the runtime type's base class, which is "OpenFileDialog" for this
@@ -27,7 +26,7 @@ namespace Apps.XmlParser.ParamTab
             }
         }
 
-        public Boolean SetValueRisingEdgeA
+        public bool SetValueRisingEdgeA
         {
             get
             {
@@ -50,7 +49,7 @@ namespace Apps.XmlParser.ParamTab
             this.PropertyChanged += new PropertyChangedEventHandler(OpenFileForCNNDialog_PropertyChanged);
         }
 
-        private void OpenFileForCNNDialog_PropertyChanged(Object sender, PropertyChangedEventArgs e)
+        private void OpenFileForCNNDialog_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "CurValueA")
             {
@@ -68,7 +67,7 @@ namespace Apps.XmlParser.ParamTab
         }
 
 
-        private void OpenFileForCNNDialog_SetValueCompleted(Object sender, EventArgs e)
+        private void OpenFileForCNNDialog_SetValueCompleted(object sender, EventArgs e)
         {
             if (e != null)
             {

@@ -4,9 +4,8 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using VM.Core;
-using VM.Core.ParamManager;
-using VM.Platform.Utility;
 using VM.PlatformSDKCS;
+using Dorderix.Util;
 using VM.Utility.SingleInstance;
 using VM.Controls;
 using Apps.Localization;
@@ -15,12 +14,9 @@ using DirectoryBrowser;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Mvvm.Commands;
-using VM.Core.EventManager;
-using VMControls.BasicFun;
 using VM.Utility;
-using VM.Utility.Win32;
-using VmUtility.IO;
 using System.IO;
+using VMControls.Interface;
 
 namespace Apps.XmlParser.ParamTab
 {
@@ -122,7 +118,7 @@ namespace Apps.XmlParser.ParamTab
                         String str = StringUtil.UTF8GetString(data);
                         bool isSub;
                         // Unparsable data leaves IsSub unchanged.
-                        if (Boolean.TryParse(str, out isSub))
+                        if (bool.TryParse(str, out isSub))
                         {
                             IsSubA = isSub;
                         }
@@ -159,18 +155,18 @@ namespace Apps.XmlParser.ParamTab
                     _SubData.DropOpenSetter = new Setter() { TargetName = "EnumEntrys", OperationName = "GetFrontFilterTreeOperation", OperationParams = ComType };
                     _SubData.DropOpenSetter.SetParentNode(_SubData);
 
-                    _SubData.Triggers = new ObservableCollection<Object>();
+                    _SubData.Triggers = new ObservableCollection<object>();
                     Trigger trigger = new Trigger() { Property = "CurValue" };
                     Setter setter = new Setter() { OperationName = "SetModuleParamBindOperation", OperationParams = ComName };
                     setter.CreatOperateInstance();
-                    trigger.Setters = new ObservableCollection<Object>();
+                    trigger.Setters = new ObservableCollection<object>();
                     trigger.Setters.Add(setter);
                     setter.SetParentNode(trigger);
                     _SubData.Triggers.Add(trigger);
                     trigger.SetParentNode(_SubData);
 
 
-                    _SubData.Initers = new ObservableCollection<Object>();
+                    _SubData.Initers = new ObservableCollection<object>();
                     Setter initSetter = new Setter() { TargetName = "CurValue", OperationName = "GetModuleParamBindOperation", OperationParams = ComName };
                     initSetter.CreatOperateInstance();
                     _SubData.Initers.Add(initSetter);

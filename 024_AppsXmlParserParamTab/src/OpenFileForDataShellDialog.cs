@@ -9,8 +9,6 @@ using VM.Controls;
 using VM.Utility.SingleInstance;
 using VM.Utility;
 using VM.Core;
-using VM.Core.EventManager;
-using VmSoftControlInterface;
 
 namespace Apps.XmlParser.ParamTab
 {

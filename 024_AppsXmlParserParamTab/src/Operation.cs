@@ -558,11 +558,11 @@ namespace Apps.XmlParser.ParamTab
                 return null;
             else
             {
-                VMControls.Interface.Display.ParamRoot o = VM.Core.VmSolution.Instance[(node as VMControls.Interface.IVmFullPath).FullPath + ".[Display]"] as VMControls.Interface.Display.ParamRoot;//这里存在加载顺序问题，有的时候会取不到
+                ParamRoot o = VM.Core.VmSolution.Instance[(node as VMControls.Interface.IVmFullPath).FullPath + ".[Display]"] as ParamRoot;//这里存在加载顺序问题，有的时候会取不到
                 if (o == null)
                     return null;
                 // Single throws when there is no display object with that name, or more than one.
-                VMControls.Interface.Display.Object so = o.GetDisplayList().OfType<VMControls.Interface.Display.Object>().Single(p => p.NameA == objectName);
+                Object so = o.GetDisplayList().OfType<Object>().Single(p => p.NameA == objectName);
                 return so.GetFeatureByName(featureName);
             }
         }

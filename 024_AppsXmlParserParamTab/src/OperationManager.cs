@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using Apps.Interface;
-using VM.Xml;
 
 namespace Apps.XmlParser.ParamTab
 {

@@ -13,14 +13,11 @@ using Apps.ErrorCode;
 using Apps.Interface;
 using Apps.Localization;
 using Apps.Log;
-using Apps.XmlParser.GroupDefine;
 using Apps.XmlParser.ItemInterface;
 using Dorderix.Xml;
 using Mvvm.Commands;
 using VM.Controls;
-using VM.Controls.Component.DirectoryBrowser;
 using VM.Core;
-using VM.PcUI.ElementUI.LaserCommon;
 using VM.PlatformSDKCS;
 using VMControls.BaseInterface;
 using VMControls.Interface;
@@ -368,7 +365,7 @@ namespace Apps.XmlParser.ParamTab
             }
             catch (VmException error)
             {
-                MyItemState = ItemState.Uncertain;
+                MyItemState = ItemState.Warning;
 
                 string errInfo = ErrorCodeInfo.GetErrorInfo((int)error.errorCode);
                 VM.Controls.DorderixMessageBox.Show(errInfo, VM.Controls.MessageIcons.Error);
@@ -378,7 +375,7 @@ namespace Apps.XmlParser.ParamTab
             }
             catch (Exception error)
             {
-                MyItemState = ItemState.Uncertain;
+                MyItemState = ItemState.Warning;
                 int tmp = 0;
                 try
                 {

@@ -5,7 +5,6 @@ using VM.Utility;
 using VM.Controls;
 using Apps.Interface;
 using System.Windows;
-using VM.Platform.Utility;
 
 namespace Apps.XmlParser.ParamTab
 {

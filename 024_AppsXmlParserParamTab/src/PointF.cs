@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using Apps.Data;
 using Apps.Localization;
-using Enterprise;
 using VM.Controls;
 
 namespace Apps.XmlParser.ParamTab

@@ -6,8 +6,6 @@ using System.Windows.Input;
 using Apps.Localization;
 using VM.Controls;
 using VM.Core;
-using VM.Util;
-using VM.ExternalCall;
 using System.Windows.Controls;
 using Apps.Data;
 using Apps.BaseData;
@@ -16,7 +14,6 @@ using VMControls.BaseInterface;
 using Apps.Log;
 using Mvvm.Commands;
 using Apps.Interface;
-using Apps.Interface.PropertyConfig;
 
 namespace Apps.XmlParser.ParamTab
 {

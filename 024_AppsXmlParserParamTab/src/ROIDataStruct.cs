@@ -837,7 +837,7 @@ namespace Apps.XmlParser.ParamTab
             using (var stream = new System.IO.MemoryStream())
             {
                 var writer = new System.IO.BinaryWriter(stream);
-                writer.Write((byte)ROIType.Rect2);
+                writer.Write((byte)ROIType.Box);
                 writer.Write(type);
                 writer.Write((float)roi.CenterPoint.X);
                 writer.Write((float)roi.CenterPoint.Y);
@@ -868,7 +868,7 @@ namespace Apps.XmlParser.ParamTab
             }
         }
         /// <summary>
-        /// A circle shares the Sector type and version 0 with ISectorROI. Only the zero start and
+        /// A circle shares the SectorRing type and version 0 with ISectorROI. Only the zero start and
         /// end angles tell it apart, which is the case GetIROI turns back into a circle.
         /// </summary>
         public static byte[] GetNormalizeParseBytes(this ICircleROI roi)
@@ -876,7 +876,7 @@ namespace Apps.XmlParser.ParamTab
             using (var stream = new System.IO.MemoryStream())
             {
                 var writer = new System.IO.BinaryWriter(stream);
-                writer.Write((byte)ROIType.Sector);
+                writer.Write((byte)ROIType.SectorRing);
                 writer.Write((byte)0);
                 writer.Write((float)roi.CenterPoint.X);
                 writer.Write((float)roi.CenterPoint.Y);
@@ -895,7 +895,7 @@ namespace Apps.XmlParser.ParamTab
             using (var stream = new System.IO.MemoryStream())
             {
                 var writer = new System.IO.BinaryWriter(stream);
-                writer.Write((byte)ROIType.Sector);
+                writer.Write((byte)ROIType.SectorRing);
                 // Version 1 makes ROISectorRing.GetIROI build an over-sector model from this
                 // block.
                 writer.Write((byte)1);
@@ -919,7 +919,7 @@ namespace Apps.XmlParser.ParamTab
             using (var stream = new System.IO.MemoryStream())
             {
                 var writer = new System.IO.BinaryWriter(stream);
-                writer.Write((byte)ROIType.Sector);
+                writer.Write((byte)ROIType.SectorRing);
                 writer.Write((byte)0);
                 writer.Write((float)roi.CenterPoint.X);
                 writer.Write((float)roi.CenterPoint.Y);
@@ -940,7 +940,7 @@ namespace Apps.XmlParser.ParamTab
                 var writer = new System.IO.BinaryWriter(stream);
                 // Field order matches ROILineCaliper: start, end, width, height, angle, then
                 // count.
-                writer.Write((byte)ROIType.LineMeasure);
+                writer.Write((byte)ROIType.LineCaliper);
                 writer.Write((byte)0);
                 writer.Write((float)roi.StartPoint.X);
                 writer.Write((float)roi.StartPoint.Y);
@@ -1005,9 +1005,9 @@ namespace Apps.XmlParser.ParamTab
             using (var stream = new System.IO.MemoryStream())
             {
                 var writer = new System.IO.BinaryWriter(stream);
-                // The matrix-circle block is tagged with the Ring type. Its layout is the
+                // The matrix-circle block is tagged with the MatrixCircle type. Its layout is the
                 // rectangle fields, then M and N, then the large and small radii.
-                writer.Write((byte)ROIType.Ring);
+                writer.Write((byte)ROIType.MatrixCircle);
                 writer.Write((byte)0);
                 writer.Write((float)roi.CenterPoint.X);
                 writer.Write((float)roi.CenterPoint.Y);
@@ -1062,9 +1062,9 @@ namespace Apps.XmlParser.ParamTab
             using (var stream = new System.IO.MemoryStream())
             {
                 var writer = new System.IO.BinaryWriter(stream);
-                // Unlike ICircleROI, this circle uses the Circle type and stores a single radius,
+                // Unlike ICircleROI, this circle uses the CircleMes type and stores a single radius,
                 // giving 2 + 3 × 4 = 14 bytes.
-                writer.Write((byte)ROIType.Circle);
+                writer.Write((byte)ROIType.CircleMes);
                 writer.Write((byte)0);
                 writer.Write((float)roi.CenterPoint.X);
                 writer.Write((float)roi.CenterPoint.Y);

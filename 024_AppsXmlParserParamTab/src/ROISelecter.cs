@@ -11,22 +11,14 @@ using System.Xml;
 using Apps.BaseData;
 using Apps.Data;
 using Apps.Log;
-using Apps.Operations;
-using Apps.Serialize;
-using Apps.Setting;
 using Apps.XmlParser;
 using Apps.XmlParser.ItemInterface;
 using DorderixExternalCall.Common;
 using Microsoft.Win32;
 using Mvvm.Commands;
-using SeriLib;
-using VM.Xml;
-using VM.Control.Interface.DataStructure;
 using VMControls.BaseInterface;
 using VMControls.Interface;
 using VMControls.RenderInterface;
-using VMCSPluginOperationLib.Operations;
-using VM.Dallas.SDK.DataStructure;
 using Apps.Localization;
 using VM.Controls;
 
@@ -525,7 +517,7 @@ namespace Apps.XmlParser.ParamTab
             catch (Exception ex)
             {
                 LogHelper.Error("设置参数：" + ComName + "失败：" + ex.Message);
-                MyItemState = ItemState.SetFailed;
+                MyItemState = ItemState.Error;
                 OnSetValueCompleted(false);
                 return -1;
             }
@@ -602,7 +594,7 @@ namespace Apps.XmlParser.ParamTab
             catch (Exception ex)
             {
                 LogHelper.Error("获取参数：" + ComName + "失败：" + ex.Message);
-                MyItemState = ItemState.GetFailed;
+                MyItemState = ItemState.Error;
                 OnGetValueCompleted(false);
                 return -1;
             }
@@ -1254,7 +1246,7 @@ namespace Apps.XmlParser.ParamTab
                 var parentNode = GetModuleTagInfo();
                 byte[] value = NormalizeReversParse(roiInputs);
                 SetImageSize(imageWidth, imageHeight);
-                parentNode[ComName] = value;
+                ((IUserBytesData)parentNode)[ComName] = value;
                 SetRoiSeq(roiInputs);
             }
             catch (Exception)
@@ -1267,7 +1259,7 @@ namespace Apps.XmlParser.ParamTab
             try
             {
                 var parentNode = GetModuleTagInfo();
-                byte[] buffer = parentNode[ComName];
+                byte[] buffer = ((IUserBytesData)parentNode)[ComName];
                 ParseRoiProtocol(buffer, imageWidth, imageHeight, roiResults);
             }
             catch (Exception)
@@ -2758,7 +2750,7 @@ namespace Apps.XmlParser.ParamTab
             ROIDataStore result = new ROIDataStore();
             // The snapshot holds the raw bytes, the stored image size and, when labels are shown,
             // the current labels. SetAllData writes them back without re-parsing.
-            result.Data = this.ParamsSource[ComName];
+            result.Data = ((IUserBytesData)this.ParamsSource)[ComName];
             this.InnerGetImageSize(out int imageWidth, out int imageHeight);
             result.ImageWidth = imageWidth;
             result.ImageHeight = imageHeight;

@@ -2,7 +2,6 @@ using Mvvm.Commands;
 using Apps.Localization;
 using Apps.Log;
 using VM.Controls;
-using VM.Util;
 using LanvoTo.ImageView;
 using System.Windows;
 using VM.Core;

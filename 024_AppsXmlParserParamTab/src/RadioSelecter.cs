@@ -195,7 +195,7 @@ namespace Apps.XmlParser.ParamTab
             IParamsConfig config = GetConfig();
             if (config != null)
             {
-                str = config[Name];
+                str = ((IUserStringData)config)[Name];
             }
             // An empty or missing config entry marks the item NotFound and returns -1; a bad
             // stored value is reported but still returns 0.
@@ -223,7 +223,7 @@ namespace Apps.XmlParser.ParamTab
             }
             else
             {
-                MyItemState = ItemState.NotFound;
+                MyItemState = ItemState.Error;
                 return -1;
             }
         }
@@ -233,7 +233,7 @@ namespace Apps.XmlParser.ParamTab
             // -2 means invalid; 0 means stored or already equal to OldValue.
             if (String.IsNullOrWhiteSpace(value))
             {
-                MyItemState = ItemState.Invalid;
+                MyItemState = ItemState.Error;
                 return -2;
             }
 
@@ -247,12 +247,12 @@ namespace Apps.XmlParser.ParamTab
                 IParamsConfig config = GetConfig();
                 if (config != null)
                 {
-                    config[Name] = value;
+                    ((IUserStringData)config)[Name] = value;
                 }
             }
             catch
             {
-                MyItemState = ItemState.Invalid;
+                MyItemState = ItemState.Error;
                 OnSetValueCompleted(false);
                 return -2;
             }
@@ -294,7 +294,7 @@ namespace Apps.XmlParser.ParamTab
             IParamsConfig config = GetConfig();
             if (config != null)
             {
-                str = config[Name];
+                str = ((IUserStringData)config)[Name];
             }
             if (!string.IsNullOrEmpty(str))
             {
@@ -318,7 +318,7 @@ namespace Apps.XmlParser.ParamTab
             }
             else
             {
-                MyItemState = ItemState.NotFound;
+                MyItemState = ItemState.Error;
                 return -1;
             }
         }
@@ -327,7 +327,7 @@ namespace Apps.XmlParser.ParamTab
             string value = Value;
             if (String.IsNullOrWhiteSpace(value))
             {
-                MyItemState = ItemState.Invalid;
+                MyItemState = ItemState.Error;
                 return -2;
             }
             MyItemState = ItemState.Normal;
@@ -336,12 +336,12 @@ namespace Apps.XmlParser.ParamTab
                 IParamsConfig config = GetConfig();
                 if (config != null)
                 {
-                    config[Name] = value;
+                    ((IUserStringData)config)[Name] = value;
                 }
             }
             catch
             {
-                MyItemState = ItemState.Invalid;
+                MyItemState = ItemState.Error;
                 OnSetValueCompleted(false);
                 return -2;
             }

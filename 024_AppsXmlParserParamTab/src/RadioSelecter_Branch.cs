@@ -90,6 +90,8 @@ namespace Apps.XmlParser.ParamTab
                 CurValueA = Int32.Parse(value);
             }
         }
+        private DelegateCommand<object> _ValueChangedCommand;
+
         public ICommand ValueChangedCommand
         {
             get
@@ -162,7 +164,7 @@ namespace Apps.XmlParser.ParamTab
             }
             catch
             {
-                MyItemState = ItemState.NotFound;
+                MyItemState = ItemState.Error;
                 return -1;
             }
 

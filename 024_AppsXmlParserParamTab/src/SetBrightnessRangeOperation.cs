@@ -1,6 +1,5 @@
 using System;
 using Apps.Interface;
-using VM.Xml;
 using Dorderix.Xml;
 
 namespace Apps.XmlParser.ParamTab

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Apps.Interface;
-using VM.Xml;
 using Dorderix.Xml;
 
 using Apps.Localization;
+using VM.Core;
 
 namespace Apps.XmlParser.ParamTab
 {

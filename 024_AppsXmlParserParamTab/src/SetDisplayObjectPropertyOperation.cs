@@ -3,6 +3,7 @@ using System.Linq;
 using Dorderix.Xml;
 using VM.Core;
 using VMControls.Interface;
+using Apps.BaseData;
 
 namespace Apps.XmlParser.ParamTab
 {

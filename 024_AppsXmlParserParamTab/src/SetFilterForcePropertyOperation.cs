@@ -1,7 +1,6 @@
 using VM.Core;
 using VMControls.Interface;
 using Dorderix.Xml;
-using VMControls.Interface.Logic.FilterLink;
 
 namespace Apps.XmlParser.ParamTab
 {

@@ -5,7 +5,6 @@ using VM.Core;
 using VMControls.Interface;
 using Dorderix.Xml;
 using Apps.Log;
-using VMControls.Interface.Logic.FilterLink;
 using DirectoryBrowser;
 using VM.Controls;
 using Apps.Localization;

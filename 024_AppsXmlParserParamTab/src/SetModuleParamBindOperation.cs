@@ -84,12 +84,12 @@ namespace Apps.XmlParser.ParamTab
                         bool IsConstNumber = (MathHelper.IsNumber(curFilterName) || MathHelper.IsConst(curFilterName)) && curFilterName != "TRIGGER_STRING" && curFilterName != "TRIGGER_STRING[]";
                         if (IsConstNumber)
                         {
-                            DelSubOK = node.ParamSubManager.SetModuleParamBinding(ioItemPathName, oldIOname, VM.PlatformSDKCS.QualavexSdkDefine.QUALAVEX_ENUM_SUBSCRIBE_VAR_TYPE.QUALAVEX_ENUM_SUBSCRIBE_VAR_CONST, curFilterName);                            
+                            DelSubOK = node.ParamSubManager.SetModuleParamBinding(ioItemPathName, oldIOname, VM.PlatformSDKCS.QualavexSdkDefine.QUALAVEX_ENUM_SUBSCRIBE_VAR_TYPE.QUALAVEX_SUBSCRIBE_VAR_CONST, curFilterName);                            
                         }
                         else if (curFilterName.Equals(VmSolution.ExternIO.Name + "[]") || curFilterName == VmSolution.ExternIO.Name)
                         {
                             DelSubOK = node.ParamSubManager.SetModuleParamBinding(ioItemPathName, oldIOname, 
-                                QualavexSdkDefine.QUALAVEX_ENUM_SUBSCRIBE_VAR_TYPE.QUALAVEX_ENUM_SUBSCRIBE_VAR_EXTERN, 
+                                QualavexSdkDefine.QUALAVEX_ENUM_SUBSCRIBE_VAR_TYPE.QUALAVEX_SUBSCRIBE_VAR_EXTERN, 
                                 varName: VmSolution.ExternIO.Name);
                         }
                         else
@@ -129,28 +129,28 @@ namespace Apps.XmlParser.ParamTab
                                     return;
                                 }
                                 DelSubOK = node.ParamSubManager.SetModuleParamBinding(ioItemPathName, oldIOname, 
-                                    QualavexSdkDefine.QUALAVEX_ENUM_SUBSCRIBE_VAR_TYPE.QUALAVEX_ENUM_SUBSCRIBE_VAR_NODE, 
+                                    QualavexSdkDefine.QUALAVEX_ENUM_SUBSCRIBE_VAR_TYPE.QUALAVEX_SUBSCRIBE_VAR_NODE, 
                                     moduleUid: outIo.Root.ID,
                                     varName: outIo.Name,
-                                    indexType: QualavexSdkDefine.QUALAVEX_ENUM_SUBSCRIBE_INDEX_TYPE.QUALAVEX_ENUM_SUBSCRIBE_INDEX_NODE, 
+                                    indexType: QualavexSdkDefine.QUALAVEX_ENUM_SUBSCRIBE_INDEX_TYPE.QUALAVEX_SUBSCRIBE_INDEX_NODE, 
                                     bindName: bindIndex.Name, bindUid: bindIndex.Root.ID);
                             }
                             else if (MathHelper.IsNumber(tempStr))
                             {
                                 DelSubOK = node.ParamSubManager.SetModuleParamBinding(ioItemPathName, oldIOname, 
-                                    QualavexSdkDefine.QUALAVEX_ENUM_SUBSCRIBE_VAR_TYPE.QUALAVEX_ENUM_SUBSCRIBE_VAR_NODE, 
+                                    QualavexSdkDefine.QUALAVEX_ENUM_SUBSCRIBE_VAR_TYPE.QUALAVEX_SUBSCRIBE_VAR_NODE, 
                                     "", outIo.Root.ID,
                                     outIo.Name, 
-                                    QualavexSdkDefine.QUALAVEX_ENUM_SUBSCRIBE_INDEX_TYPE.QUALAVEX_ENUM_SUBSCRIBE_INDEX_CONST,
+                                    QualavexSdkDefine.QUALAVEX_ENUM_SUBSCRIBE_INDEX_TYPE.QUALAVEX_SUBSCRIBE_INDEX_CONST,
                                     tempStr);
                             }
                             else
                             {
                                 DelSubOK = node.ParamSubManager.SetModuleParamBinding(ioItemPathName, oldIOname,
-                                    QualavexSdkDefine.QUALAVEX_ENUM_SUBSCRIBE_VAR_TYPE.QUALAVEX_ENUM_SUBSCRIBE_VAR_NODE, 
+                                    QualavexSdkDefine.QUALAVEX_ENUM_SUBSCRIBE_VAR_TYPE.QUALAVEX_SUBSCRIBE_VAR_NODE, 
                                     "", outIo.Root.ID,
                                     outIo.Name,
-                                    QualavexSdkDefine.QUALAVEX_ENUM_SUBSCRIBE_INDEX_TYPE.QUALAVEX_ENUM_SUBSCRIBE_INDEX_FRONT, 
+                                    QualavexSdkDefine.QUALAVEX_ENUM_SUBSCRIBE_INDEX_TYPE.QUALAVEX_SUBSCRIBE_INDEX_FRONT, 
                                     "All");
                             }                         
                         }

@@ -1,5 +1,6 @@
 using Apps.Interface;
 using VM.Core;
+using Dorderix.Xml;
 
 namespace Apps.XmlParser.ParamTab
 {

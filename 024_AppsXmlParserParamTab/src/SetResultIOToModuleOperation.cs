@@ -6,6 +6,7 @@ using Apps.XmlParser;
 using VM.Core;
 using VM.Controls;
 using VM.PlatformSDKCS;
+using Dorderix.Xml;
 
 namespace Apps.XmlParser.ParamTab
 {

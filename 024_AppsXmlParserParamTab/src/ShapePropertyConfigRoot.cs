@@ -1,6 +1,6 @@
 using System;
 using Dorderix.Xml;
-using VM.Utility.SingleInstance;
+using GateWay.Localization;
 using System.Xml;
 using VM.Core;
 using System.Collections.ObjectModel;
@@ -9,7 +9,7 @@ namespace Apps.XmlParser.ParamTab
 {
     public class ShapePropertyConfigRoot : BaseNode
     {
-        public ObservableCollection<Object> Items = new ObservableCollection<object>();
+        public ObservableCollection<object> Items = new ObservableCollection<object>();
 
         static object syncObj = new object();
         public static ShapePropertyConfigRoot instance = null;

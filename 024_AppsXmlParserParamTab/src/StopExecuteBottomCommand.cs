@@ -3,15 +3,12 @@ using VM.Core;
 using Apps.Localization;
 using VM.Utility.SingleInstance;
 using System.Windows;
-using VM.Core.EventManager;
-using VM.ExternalCall;
 using VM.Controls;
 using VM.PlatformSDKCS;
 using VM.Utility;
 using Apps.Log;
 using Apps.ErrorCode;
 using VMControls.Interface;
-using VMControls.InputInterface;
 
 namespace Apps.XmlParser.ParamTab
 {
@@ -20,7 +17,7 @@ namespace Apps.XmlParser.ParamTab
         /// <summary>
         /// Exposes the VmSolution singleton typed as Object.
         /// </summary>
-        public Object Solution
+        public object Solution
         {
             get { return VmSolution.Instance; }
         }

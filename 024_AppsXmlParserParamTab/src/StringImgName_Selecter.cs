@@ -9,8 +9,6 @@ using System.Windows.Input;
 using Apps.Localization;
 using VM.Controls;
 using VM.Core;
-using VM.Util;
-using VM.ExternalCall;
 using Apps.Log;
 using Apps.Data;
 using Apps.BaseData;
@@ -19,7 +17,6 @@ using Apps.Interface;
 using System.Collections.ObjectModel;
 using VMControls.Interface;
 using VMControls.BaseInterface;
-using VM.Controls.HImagePanel;
 
 namespace Apps.XmlParser.ParamTab
 {
@@ -108,11 +105,11 @@ namespace Apps.XmlParser.ParamTab
                     // The time-format picker is visible only for timestamp naming.
                     if (NameType == NAME_TYPE_TIME)
                     {
-                        TimeVisibility = Visibility.Visible;
+                        TimeVisibility = System.Windows.Visibility.Visible;
                     }
                     else
                     {
-                        TimeVisibility = Visibility.Collapsed;
+                        TimeVisibility = System.Windows.Visibility.Collapsed;
                     }
 
                     ImgName = "%" + GenerateImgName() + "%";
@@ -143,7 +140,7 @@ namespace Apps.XmlParser.ParamTab
                     }
                     catch
                     {
-                        MyItemState = ItemState.NotFound;
+                        MyItemState = ItemState.Error;
                         OnGetValueCompleted(false);
                     }
                     OnGetValueCompleted(true);
@@ -422,7 +419,7 @@ namespace Apps.XmlParser.ParamTab
             }
             catch
             {
-                MyItemState = ItemState.Invalid;
+                MyItemState = ItemState.Error;
                 OnSetValueCompleted(false);
             }
             OnSetValueCompleted(true);

@@ -209,11 +209,11 @@ namespace Apps.XmlParser.ParamTab
         public System.Windows.Input.ICommand ValueChangedCommand
 
         {
-            get { return this._ValueChangedCommand ?? (this._ValueChangedCommand = new VM.Utility.DelegateCommand(this.ValueChangedCmdExecute)); }
+            get { return this._ValueChangedCommand ?? (this._ValueChangedCommand = new Mvvm.Commands.DelegateCommand(this.ValueChangedCmdExecute)); }
 
         }
 
-        VM.Utility.DelegateCommand _ValueChangedCommand = null;
+        Mvvm.Commands.DelegateCommand _ValueChangedCommand = null;
         /// <summary>
         /// OldValue is updated even when the write fails, so the same value is not pushed again.
         /// PreExecuteRun runs only after a successful write.

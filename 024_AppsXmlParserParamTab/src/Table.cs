@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using VM.Core;
 using Dorderix.Xml;
 using Apps.Localization;
 using VM.PlatformSDKCS;
 using Apps.Log;
-using Apps.UIHelper;
 using System.Windows.Markup;
 using System.Windows;
 using System.Collections.ObjectModel;
@@ -116,13 +116,18 @@ namespace Apps.XmlParser.ParamTab
         /// <summary>
         ///     子节点的集合
         /// </summary>
-        public IList<Object> SubChildren
+        public IList<object> SubChildren
         {
             // Returns Columns itself, not a copy. It is null until Columns is assigned.
             get
             {
                 return this.Columns;
             }
+        }
+
+        public NameValueItem GetChildByName(string name)
+        {
+            return SubChildren?.OfType<NameValueItem>().FirstOrDefault(p => p.Name == name);
         }
     }
 }

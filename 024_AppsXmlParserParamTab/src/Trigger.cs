@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using Dorderix.Xml;
-using Dorderix.Log;
 using Apps.Interface;
 using Apps.Localization;
 using System.Xml;

@@ -7,6 +7,7 @@ using System.Windows;
 using VM.Core;
 using VM.Controls;
 using VM.PlatformSDKCS;
+using Dorderix.Util;
 using VMControls.Interface;
 
 namespace Apps.XmlParser.ParamTab

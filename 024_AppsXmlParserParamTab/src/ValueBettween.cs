@@ -159,5 +159,16 @@ namespace Apps.XmlParser.ParamTab
         {
            
         }
+
+        /// <summary>The two ends of the range, start then end; each subclass gives its items.</summary>
+        public virtual IList<object> GetSubChildren()
+        {
+            return null;
+        }
+
+        public NameValueItem GetChildByName(string name)
+        {
+            return SubChildren?.OfType<NameValueItem>().FirstOrDefault(p => p.Name == name);
+        }
     }
 }

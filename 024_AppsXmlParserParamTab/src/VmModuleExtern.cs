@@ -1,14 +1,11 @@
 using Apps.BaseData;
-using Apps.CommonData;
 using Apps.Data;
 using Apps.ErrorCode;
 using Apps.Localization;
 using Apps.Log;
 using Apps.UIHelper.Extern;
-using Dorderix.Common;
 using Dorderix.Xml;
 using log4net;
-using ParamTab;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,12 +14,12 @@ using System.Linq;
 using System.Text;
 using System.Windows.Documents;
 using VM.Core;
-using VM.ExternalCall;
 using VM.PlatformSDKCS;
-using VM.PlatformSDKCS.QualavexSdkDefine;
+using static VM.PlatformSDKCS.QualavexSdkDefine;
 using VMControls.BaseInterface;
 using VMControls.Interface;
 using QUALAVEX_SUBSCRIBE_MODU_PARAM_INFO = VM.PlatformSDKCS.QualavexSdkDefine.QUALAVEX_SUBSCRIBE_MODU_PARAM_INFO;
+using Dorderix.Util;
 
 namespace Apps.XmlParser.ParamTab
 {
@@ -100,6 +97,35 @@ namespace Apps.XmlParser.ParamTab
         {
             var itemResult = new List<VmModule>();
             vmIO.GetFrontOutputItems(itemResult);
+            return itemResult;
+        }
+
+        /// <summary>
+        /// The modules upstream of vmModule, depth first and each once, as for one of its inputs.
+        /// </summary>
+        public static void DeGetFrontOutputItems(this VmModule vmModule, IList allInputDiagramItem)
+        {
+            foreach (VmModule item in vmModule.GetPreModules())
+            {
+                if (!allInputDiagramItem.Contains(item))
+                {
+                    allInputDiagramItem.Add(item);
+                    item.DeGetFrontOutputItems(allInputDiagramItem);
+                }
+            }
+        }
+
+        /// <summary>
+        /// What an input of vmModule may map to: the modules upstream of it, then its parent.
+        /// </summary>
+        public static List<VmModule> GetFrontParamItems(this VmModule vmModule)
+        {
+            var itemResult = new List<VmModule>();
+            vmModule.DeGetFrontOutputItems(itemResult);
+            if (vmModule.Parent != null)
+            {
+                itemResult.Add(vmModule.Parent);
+            }
             return itemResult;
         }
         /// <summary>
@@ -351,7 +377,7 @@ namespace Apps.XmlParser.ParamTab
                     // HeadPathPre + name as UTF-8 "Module.Param". A value without a dot makes
                     // paramStrs[1] throw.
                     byte[] bytesUserData = module.UserData[key];
-                    var paramStrs = VM.PlatformSDKCS.StringUtil.UTF8GetString(bytesUserData).Split('.');
+                    var paramStrs = Dorderix.Util.StringUtil.UTF8GetString(bytesUserData).Split('.');
                     string subParamModuleName = paramStrs[0];
                     string subParamName = paramStrs[1];
                     // Group parameters are listed only when they forward the same module type and

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 
 namespace Apps.XmlParser.ParamTab
@@ -29,6 +30,11 @@ namespace Apps.XmlParser.ParamTab
             {
                 return this.Items;
             }
+        }
+
+        public NameValueItem GetChildByName(string name)
+        {
+            return SubChildren?.OfType<NameValueItem>().FirstOrDefault(p => p.Name == name);
         }
     }
 }

@@ -8,15 +8,13 @@ using System.Windows.Forms;
 using System.Windows.Input;
 using Apps.Data;
 using VM.PlatformSDKCS;
-using VM.Xml;
 using System.Linq;
 using VMControls.Interface;
-using VM.Util;
 using GateWayServer;
-using VM.ExternalCall;
 using System.ComponentModel;
 using VM.Controls;
 using Apps.Localization;
+using static VM.PlatformSDKCS.QualavexSdkDefine;
 
 namespace Apps.XmlParser.ParamTab
 {
@@ -173,7 +171,7 @@ namespace Apps.XmlParser.ParamTab
                     Byte[] data = GetVmModule().UserData[NameA + "CurVal"];
                     if (data != null)
                     {
-                        CurValue = Convert.ToInt32(VM.PlatformSDKCS.StringUtil.UTF8GetString(data));
+                        CurValue = Convert.ToInt32(Dorderix.Util.StringUtil.UTF8GetString(data));
                     }
                 }
                 catch (Exception)
@@ -197,7 +195,7 @@ namespace Apps.XmlParser.ParamTab
                             // The value is written back to user data so the selection survives
                             // outside this item. Failures here are ignored, but the change
                             // notification is still raised.
-                            module.UserData[NameA + "CurVal"] = VM.PlatformSDKCS.StringUtil.UTF8GetBytesPadZero(CurValue.ToString());
+                            module.UserData[NameA + "CurVal"] = Dorderix.Util.StringUtil.UTF8GetBytesPadZero(CurValue.ToString());
                         }
                     }
                     catch (Exception)
@@ -370,7 +368,7 @@ namespace Apps.XmlParser.ParamTab
         public override int GetParamUnit()
         {
 
-            MyItemState = ItemState.CONNECT;
+            MyItemState = ItemState.Normal;
             string result = string.Empty;
             VmModule module = GetVmModule();
             try
@@ -423,7 +421,7 @@ namespace Apps.XmlParser.ParamTab
             }
             catch (Exception)
             {
-                MyItemState = ItemState.UNCONNECT;
+                MyItemState = ItemState.Error;
                 return -1;
             }
 

@@ -14,7 +14,7 @@ namespace Apps.XmlParser.ParamTab
         /// Because the class is marked Serializable, every object placed in valueList must itself
         /// be serializable for binary serialization to succeed.
         /// </summary>
-        public List<Object> valueList = new List<object>();
+        public List<object> valueList = new List<object>();
     }
 
     /// <summary>

@@ -262,8 +262,24 @@ namespace Dorderix.Xml
         {
             if (sourceNode == null)
                 return MemberwiseClone();
-            BaseNode copy = (BaseNode)Activator.CreateInstance(GetType(), true);
+            return CloneAsBase(GetType());
+        }
+
+        /// <summary>
+        /// A node of the given type (this node's type or one of its bases) read again from the
+        /// element this one was read from, under the same parent; a node not read from XML gives
+        /// its public fields to the copy.
+        /// </summary>
+        public object CloneAsBase(Type type)
+        {
+            BaseNode copy = (BaseNode)Activator.CreateInstance(type, true);
             copy.parentNode = parentNode;
+            if (sourceNode == null)
+            {
+                foreach (FieldInfo field in GetMappedFields(type))
+                    field.SetValue(copy, field.GetValue(this));
+                return copy;
+            }
             string nameSpace = defaultNameSpace;
             defaultNameSpace = sourceNameSpace;
             try

@@ -13,6 +13,7 @@ namespace Apps.XmlParser
     using System.Xml;
     using VM.Core;
     using VM.PlatformSDKCS;
+    using Dorderix.Util;
     using VMControls.Interface;
 
     /// <summary>
@@ -383,7 +384,7 @@ namespace Apps.XmlParser
                 {
                     // Key form "[ParamRoot]_Parent.Name.Value"; null data stores null for that
                     // key.
-                    vm.UserData[$"{"[ParamRoot]_"}{parentName}.{this.NameA}.{"Value"}"] = data == null ? null : data.UTF8GetBytesPadZero();
+                    vm.UserData[$"{"[ParamRoot]_"}{parentName}.{this.NameA}.{"Value"}"] = data == null ? null : StringUtil.UTF8GetBytesPadZero(data);
                 }
             }
             catch
@@ -400,7 +401,7 @@ namespace Apps.XmlParser
                 if (vm != null)
                 {
                     // Any non-null data stores the current Mapping field, not the passed string.
-                    vm.UserData[$"{"[ParamRoot]_"}{parentName}.{this.NameA}.{"Mapping"}"] = data == null ? null : this.Mapping.UTF8GetBytesPadZero();
+                    vm.UserData[$"{"[ParamRoot]_"}{parentName}.{this.NameA}.{"Mapping"}"] = data == null ? null : StringUtil.UTF8GetBytesPadZero(this.Mapping);
                 }
             }
             catch

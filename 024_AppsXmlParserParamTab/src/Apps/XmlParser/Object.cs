@@ -9,19 +9,13 @@ using VMControls.Interface;
 using VMControls.RenderInterface;
 using System.Windows;
 using System.ComponentModel;
-using VMControls.Xml;
 using System.Windows.Interop;
-using VMControls.Core;
 using Apps.Log;
 using System.IO;
 using Apps.Localization;
-using VM.PcUI.Utilities;
-using Apps.ColorFun;
-using VM.Utility.COM;
 using Apps.Data;
 using System.Collections.Concurrent;
 using System.Threading;
-using VMControls.Interface.Events;
 using System.Windows.Media;
 using Apps.Data.ShapeDefine;
 using System.Reflection;
@@ -1280,7 +1274,7 @@ namespace Apps.XmlParser
             //如果是某些枚举类型的属性输出，那么这些IO需要“合并”
             List<VM.Core.VmIO> allIO = new List<VM.Core.VmIO>();
             //展开原IO
-            foreach (VM.Core.VmFeature vmfeature in FeaturesB)
+            foreach (FeatureBase vmfeature in FeaturesB)
             {
                 allIO.AddRange(vmfeature.vmIOs);
             }

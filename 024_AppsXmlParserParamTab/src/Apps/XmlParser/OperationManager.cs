@@ -8,22 +8,12 @@ namespace Apps.XmlParser
     public class OperationManager
     {
         /// <summary>
-        /// A setter with no OperationName, or a name the registry cannot create, keeps Operation
-        /// null. Setter.Operate then only writes the target property.
+        /// Hands on to the ParamTab OperationManager, which Setter uses: a setter with no
+        /// OperationName, or a name no operation type has, keeps Operation null.
         /// </summary>
         public static void CreatInstanceBySetter(Setter setter)
         {
-            if (!string.IsNullOrEmpty(setter.OperationName))
-            {
-                IOperation operation = OperationRegistry.CreateInstanceByName(setter.OperationName);
-                if (operation != null)
-                {
-                    // Linked both ways so the operation can read the setter's target and
-                    // parameters.
-                    operation.SetterInfo = setter;
-                    setter.Operation = operation;
-                }
-            }
+            ParamTab.OperationManager.CreatInstanceBySetter(setter);
         }
     }
 }

@@ -1,7 +1,4 @@
-using Apps.UIHelper.ConstInfo;
 using Apps.UIHelper.Extern;
-using Apps.UIHelper.Helper;
-using Apps.Xml;
 using Dorderix.Xml;
 using System;
 using System.Collections;
@@ -12,9 +9,8 @@ using System.Linq;
 using System.Xml;
 using Apps.Interface;
 using VM.PlatformSDKCS;
-using Apps.Localization.Providers;
+using Dorderix.Util;
 using Apps.Log;
-using VMControls.Interface.CustomAttribute;
 using VMControls.Interface;
 
 namespace Apps.XmlParser

@@ -1,6 +1,7 @@
 using Apps.Data;
 using Apps.BaseData;
 using VM.Core;
+using Apps.BaseData;
 
 namespace Apps.XmlParser.ParamTab
 {

@@ -4,6 +4,7 @@ using Apps.Data;
 using Apps.BaseData;
 using Apps.Localization;
 using VM.Controls;
+using Apps.BaseData;
 
 namespace Apps.XmlParser.ParamTab
 {
@@ -105,7 +106,7 @@ namespace Apps.XmlParser.ParamTab
             }
             catch (Exception ex)
             {
-                MyItemState = ItemState.Exception;
+                MyItemState = ItemState.Error;
                 // The error state is set and reported before the user sees any message.
                 OnGetValueCompleted(false);
 

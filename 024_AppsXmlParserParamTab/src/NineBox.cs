@@ -4,8 +4,8 @@ using System.Collections.Generic;
 using Apps.Data;
 using Apps.BaseData;
 using Apps.Localization;
-using Enterprise;
 using VM.Controls;
+using Apps.BaseData;
 
 namespace Apps.XmlParser.ParamTab
 {
@@ -57,7 +57,7 @@ namespace Apps.XmlParser.ParamTab
             }
             catch (Exception ex)
             {
-                MyItemState = ItemState.Exception;
+                MyItemState = ItemState.Error;
                 // The completion callback is told about failures only.
                 OnGetValueCompleted(false);
 

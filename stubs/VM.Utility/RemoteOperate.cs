@@ -1,5 +1,5 @@
-// Stand-in for the vision platform's remote-operation state: whether the program works on a
-// platform on another machine. With no platform it never does.
+// Stand-in for the vision platform's VM.Utility.SingleInstance.RemoteOperate: whether the
+// program works on a vision server on another machine. Here it never does.
 namespace VM.Utility.SingleInstance
 {
     public static class RemoteOperate

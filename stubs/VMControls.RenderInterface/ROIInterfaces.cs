@@ -40,6 +40,7 @@ namespace VMControls.RenderInterface
 
     public interface IROISelectable
     {
+        bool IsSelected { get; set; }
     }
 
     public interface IROIPaste

@@ -121,8 +121,15 @@ namespace Apps.Data.ShapeDefine
         public List<System.Windows.Point> PolygonPoints { get; } = new List<System.Windows.Point>();
     }
 
-    public class Text : Shape
+    /// <summary>A shape numbered among the shapes of one result (from 1).</summary>
+    public interface IIndex
     {
+        int Index { get; set; }
+    }
+
+    public class Text : Shape, IIndex
+    {
+        public int Index { get; set; }
         public string Content { get; set; }
         public float PositionX { get; set; }
         public float PositionY { get; set; }

@@ -1,4 +1,4 @@
-using Apps.Data;
+using GateWay.Data;
 using Mvvm.Commands;
 using System.Windows.Input;
 using VMControls.Interface;

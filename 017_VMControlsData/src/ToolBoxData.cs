@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows.Data;
 using System.Windows.Input;
 using Apps.Data;
+using GateWay.Data;
 using Apps.Log;
 using Mvvm.Commands;
 using VM.AppData;
@@ -195,7 +196,7 @@ namespace VMControls.Data
         {
             get
             {
-                return GetItems(ref this.globleToolSource, true, SingleInstance.RemoteOperate.IsRemoteMode);
+                return GetItems(ref this.globleToolSource, true, RemoteOperate.IsRemoteMode);
             }
         }
 
@@ -204,7 +205,7 @@ namespace VMControls.Data
         {
             get
             {
-                return GetItems(ref this.toolSource, false, SingleInstance.RemoteOperate.IsRemoteMode);
+                return GetItems(ref this.toolSource, false, RemoteOperate.IsRemoteMode);
             }
         }
 

@@ -1,7 +1,6 @@
 using Apps.Data;
 using Dorderix.Util;
 using Mvvm.Commands;
-using Mvvm.Data;
 using System;
 using System.IO;
 using System.Linq;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows.Input;
 using Apps.Log;
 using Mvvm.Commands;
-using VM.Utility.SingleInstance;
+using GateWay.Localization;
 
 namespace VMControls.Data
 {

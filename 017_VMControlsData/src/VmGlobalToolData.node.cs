@@ -6,7 +6,7 @@ using System.Windows.Input;
 using Apps.Data;
 using Apps.Log;
 using Mvvm.Commands;
-using VM.Utility.SingleInstance;
+using GateWay.Localization;
 
 namespace VMControls.Data
 {

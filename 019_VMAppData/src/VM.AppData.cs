@@ -3,7 +3,7 @@ using System;
 using System.Linq;
 using System.Xml.Linq;
 using VM.Utility;
-using VM.Utility.SingleInstance;
+using GateWay.Localization;
 
 namespace VM.AppData
 {

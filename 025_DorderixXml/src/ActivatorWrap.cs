@@ -66,5 +66,11 @@ namespace Dorderix.Util
                 throw new Exception("Unknown type: " + typeName);
             return Activator.CreateInstance(type, args);
         }
+
+        /// <summary>Creates the type with the constructor that takes args, as a tool's module class.</summary>
+        public static object CreateInstance(Type type, params object[] args)
+        {
+            return Activator.CreateInstance(type, args);
+        }
     }
 }

@@ -88,6 +88,14 @@ namespace GateWay.Tests
         }
 
         [Fact]
+        public void CreatesATypeWithTheConstructorItsArgumentsFit()
+        {
+            // As a tool creates the module class it found in its library, passing the module's parameter.
+            var operation = (NamedOperation)ActivatorWrap.CreateInstance(typeof(NamedOperation), "Exposure");
+            Assert.Equal("Exposure", operation.TargetName);
+        }
+
+        [Fact]
         public void LoadAssemblyMakesTheTypesOfAFileCreatableByName()
         {
             // A library file no one has loaded yet, as a tool's myLibs\<name>.dll.

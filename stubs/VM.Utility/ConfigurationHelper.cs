@@ -1,6 +1,8 @@
-// Stand-in for the vision platform's VM.Utility.ConfigurationHelper: the folder last opened for
-// a module's files (local and on the remote host), kept per module folder for the session.
+// Stand-in for the vision platform's VM.Utility.ConfigurationHelper: the appSettings of the running
+// program's .config file (such as ApplicationName and ToolBoxType), and the folder last opened for a
+// module's files (local and on the remote host), kept per module folder for the session.
 using System.Collections.Generic;
+using System.Configuration;
 
 namespace VM.Utility
 {
@@ -8,6 +10,12 @@ namespace VM.Utility
     {
         private static readonly Dictionary<string, string> openPaths = new Dictionary<string, string>();
         private static readonly Dictionary<string, string> openRemotePaths = new Dictionary<string, string>();
+
+        /// <summary>The value saved under the key, or null.</summary>
+        public static string GetConfig(string key)
+        {
+            return ConfigurationManager.AppSettings[key];
+        }
 
         public static string INIGetDefaultOpenPath(string moduleDir)
         {

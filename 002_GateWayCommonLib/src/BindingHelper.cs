@@ -1,5 +1,3 @@
-using System;
-using System.Reflection;
 using System.Windows;
 using System.Windows.Data;
 
@@ -7,33 +5,32 @@ namespace LanvoTo.Models
 {
     /// <summary>
     /// Binds a dependency property, named as a string, of an element to a property of a model
-    /// (the image view's crosshair and the script editor's shell bind this way).
+    /// (the image view's crosshair; it stood in the script editor as BindingHelperShell).
     /// </summary>
     public static class BindingHelper
     {
         /// <summary>
-        /// Binds the static "&lt;dpName&gt;Property" field found on the target's type or a base
-        /// type to the model's path. Returns false, with no binding set, when no such field exists.
+        /// Binds to the static "&lt;dpName&gt;Property" field found on the target's type or a base
+        /// type. Returns false, with no binding set, when no such field exists.
         /// </summary>
         public static bool BindingPath(string path, string dpName, object model, BindingMode bindingMode, FrameworkElement targetElement)
         {
-            DependencyProperty property = null;
-            for (Type type = targetElement.GetType(); type != null && property == null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(dpName + "Property", BindingFlags.Static | BindingFlags.Public);
-                property = field?.GetValue(null) as DependencyProperty;
-            }
-            if (property == null)
+
+            var dpUrl = targetElement.GetDependencyProperty($"{dpName}Property");
+            if (dpUrl == null)
             {
                 return false;
             }
-            targetElement.SetBinding(property, new Binding
+
+            var bindUrl = new Binding
             {
                 Source = model,
                 Path = new PropertyPath(path),
                 Mode = bindingMode,
-            });
+            };
+            targetElement.SetBinding(dpUrl, bindUrl);
             return true;
         }
+
     }
 }

@@ -1,8 +1,10 @@
 // Stand-in for the vision platform's VM.Utility.ConfigurationHelper: the appSettings of the running
-// program's .config file (such as ApplicationName and ToolBoxType), and the folder last opened for a
+// program's .config file (such as ApplicationName and ToolBoxType), the program's settings document
+// (<ApplicationName>.cfg), and the folder last opened for a
 // module's files (local and on the remote host), kept per module folder for the session.
 using System.Collections.Generic;
 using System.Configuration;
+using System.Xml.Linq;
 
 namespace VM.Utility
 {
@@ -15,6 +17,12 @@ namespace VM.Utility
         public static string GetConfig(string key)
         {
             return ConfigurationManager.AppSettings[key];
+        }
+
+        /// <summary>Writes the program's settings document back to its file, the ApplicationName setting's .cfg.</summary>
+        public static void SaveConfig(XDocument config)
+        {
+            config.Save(GetConfig("ApplicationName") + ".cfg");
         }
 
         public static string INIGetDefaultOpenPath(string moduleDir)

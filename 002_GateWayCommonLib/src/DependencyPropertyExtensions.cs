@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using System.Windows;
 
-namespace GlobalScriptUI
+namespace LanvoTo.Models
 {
     public static class DependencyPropertyExtensions
     {

@@ -10,5 +10,10 @@ namespace VM.PlatformSDKCS
         {
             return null;
         }
+
+        /// <summary>Whether a password opens the solution file: no server checks it, so it is refused (isCorrect stays 0).</summary>
+        public void CheckPassword(string solutionPath, string password, ref int isCorrect)
+        {
+        }
     }
 }

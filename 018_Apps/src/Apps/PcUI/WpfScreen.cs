@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Interop;
 
-namespace GateWay.Xml.Controls
+namespace Apps.PcUI
 {
     /// <summary>
     /// The monitor a window stands on, as FullScreen needs it to cover that monitor.

@@ -17,7 +17,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using VM.Util;
 
 namespace Apps.XmlUI
 {

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Apps.UIHelper.BindingAD;
 using Apps.XmlParser.ParamTab;
 
 namespace Apps.XmlUI
@@ -12,7 +11,7 @@ namespace Apps.XmlUI
     {
         private Grid myGrid;
 
-        private TabControlEx tab;
+        private TabControlFx tab;
 
         private Grid imageRec;
 
@@ -86,7 +85,7 @@ namespace Apps.XmlUI
             base.OnApplyTemplate();
             myGrid = Template.FindName("myGrid", this) as Grid;
 
-            tab = Template.FindName("tab", this) as TabControlEx;
+            tab = Template.FindName("tab", this) as TabControlFx;
 
             imageRec = Template.FindName("imageRec", this) as Grid;
 

@@ -61,6 +61,7 @@ namespace VM.Core
         }
 
         object IVmModule.Root => Root;
+        object IVmModule.Parent => Parent;
         IParamsConfig IVmModule.Params => Params;
         IEnumerable IVmModule.Inputs => Inputs;
         IEnumerable IVmModule.NextModules => NextModules;

@@ -3,5 +3,7 @@ namespace VMControls.Interface
 {
     public interface IDecorate
     {
+        /// <summary>The object it decorates (a module, for the run-parameter picker).</summary>
+        object DecorateSource { get; set; }
     }
 }

@@ -21,6 +21,9 @@ namespace VMControls.Interface
 
         object Root { get; }
 
+        /// <summary>The module set (procedure, group or the solution) that holds this module.</summary>
+        object Parent { get; }
+
         IParamsConfig Params { get; }
 
         IEnumerable Inputs { get; }

@@ -1,5 +1,3 @@
-using Apps.XmlUI.XmlModel;
-using Apps.XmlUI.Style;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
@@ -49,6 +47,15 @@ namespace Apps.XmlUI.ParamTabControl
                 // of the property setter.
                 VM.Controls.DorderixMessageBox.Show(ex.Message, VM.Controls.MessageButtons.OK, VM.Controls.MessageIcons.Error);
             }
+        }
+
+        /// <summary>
+        /// Shows each node of views in its parameter view (ParamUserControl, by its DisplayType).
+        /// </summary>
+        public void SetTemple(ObservableCollection<object> views)
+        {
+            ItemTemplate = new DataTemplate { VisualTree = new FrameworkElementFactory(typeof(ParamUserControl)) };
+            ItemsSource = views;
         }
     }
 }

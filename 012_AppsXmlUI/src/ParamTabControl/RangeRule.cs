@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Controls;
 using System.Globalization;
+using GateWay.Control;
 
 namespace Apps.XmlUI.ParamTabControl
 {

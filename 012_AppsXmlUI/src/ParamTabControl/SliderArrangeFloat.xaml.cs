@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
+using GateWay.Control;
 
 namespace Apps.XmlUI.ParamTabControl
 {

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
+using GateWay.Control;
 using System.Windows.Media;
 
 namespace Apps.XmlUI.ParamTabControl

@@ -62,6 +62,23 @@ namespace Apps.XmlUI.ParamTab
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// A click on a node without children in the popup's tree picks it (SingleClickCommand);
+        /// a click on a branch only opens or closes it.
+        /// </summary>
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            if (GetTemplateChild("PART_TreeView") is TreeView treeView)
+            {
+                treeView.PreviewMouseLeftButtonUp += (sender, e) =>
+                {
+                    if (ItemsControl.ContainerFromElement(null, e.OriginalSource as DependencyObject) is TreeViewItem item && !item.HasItems)
+                        SingleClickCommand(treeView, item, this);
+                };
+            }
+        }
         /// <summary>
         /// Closes the drop-down first. Setting ExternSelectedItem then raises the Selected
         /// notification.

@@ -1,20 +1,14 @@
 using System.Collections.ObjectModel;
-using System.Windows.Data;
 
 namespace Apps.Data
 {
     /// <summary>
-    /// An observable list that threads other than the UI's may change, as the log adds lines from
-    /// any thread: each change runs under one lock, which WPF's views of the list also take.
+    /// An observable list that several threads may change, as the log adds lines from any thread:
+    /// each change runs under one lock.
     /// </summary>
     public class LockObservableCollection<T> : ObservableCollection<T>
     {
         private readonly object syncRoot = new object();
-
-        public LockObservableCollection()
-        {
-            BindingOperations.EnableCollectionSynchronization(this, syncRoot);
-        }
 
         protected override void InsertItem(int index, T item)
         {

@@ -23,7 +23,7 @@ namespace Apps.XmlUI.ParamTab
         /// </summary>
         public string ShowGlobalVarSelectDlg(bool isModal, string[] types)
         {
-            VmModule module = ((VmModuleSet)VmSolution.Instance).Modules.FirstOrDefault(x => x.ID == GlobalVariableModuleId);
+            VmModule module = VmSolution.Instance.Modules.FirstOrDefault(x => x.ID == GlobalVariableModuleId);
             var names = module == null ? new string[0] : module.Outputs
                 .Where(io => types == null || types.Contains(io.TypeName, StringComparer.OrdinalIgnoreCase))
                 .Select(io => io.Name).ToArray();

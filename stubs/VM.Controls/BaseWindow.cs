@@ -2,7 +2,7 @@
 // has its own window base in GateWay.Control (015); this one hands on to it.
 namespace VM.Controls
 {
-    public class BaseWindow : VeldeDor.Controls.BaseWindow
+    public partial class BaseWindow : VeldeDor.Controls.BaseWindow
     {
     }
 }

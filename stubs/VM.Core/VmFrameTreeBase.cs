@@ -12,5 +12,11 @@ namespace VM.Core
         {
             get { return Name; }
         }
+
+        /// <summary>A node below this one by its name or path; none for a plain node.</summary>
+        public virtual object this[string name]
+        {
+            get { return null; }
+        }
     }
 }

@@ -5,10 +5,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using VMControls.Interface;
+using VMControls.BaseInterface;
 
 namespace VM.Core
 {
-    public class VmIO : VmFrameTreeBase, IVmIO, IDisposable
+    public class VmIO : VmFrameTreeBase, IVmIO, ITypeName, IDisposable
     {
         public string CustomName { get; set; }
         public string TypeName { get; set; }

@@ -27,6 +27,8 @@ namespace VM.Core
         public uint ExecuteCount { get; set; }
         public int SubscribeCount { get; set; }
         public bool IsEmpty { get; set; }
+        /// <summary>Whether the module makes its inputs and outputs as it is configured.</summary>
+        public bool IsDynamicModu { get; set; }
         public VmModule Parent { get; set; }
         public VmModule Root { get; set; }
         public ModuleParam Params { get; }
@@ -49,7 +51,7 @@ namespace VM.Core
         }
 
         /// <summary>An input or output by name; a module set also finds its modules.</summary>
-        public virtual object this[string name]
+        public override object this[string name]
         {
             get { return GetIO(name); }
         }
@@ -63,6 +65,10 @@ namespace VM.Core
         object IVmModule.Root => Root;
         IParamsConfig IVmModule.Params => Params;
         IEnumerable IVmModule.Inputs => Inputs;
+        IEnumerable IVmModule.Outputs => Outputs;
+        /// <summary>No module is loaded on a platform, so none is ready to run.</summary>
+        bool IVmModule.IsReady => false;
+        public event System.EventHandler ModuleParamChanged;
         IEnumerable IVmModule.NextModules => NextModules;
         IUserData IVmModule.UserData => UserData;
         IUserData IVmModule.InnerUserData => InnerUserData;

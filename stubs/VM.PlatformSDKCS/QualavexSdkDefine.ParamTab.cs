@@ -107,6 +107,8 @@ namespace VM.PlatformSDKCS
             public int nModuleType;
             public uint nNodeID;
             public byte[] strDisplayName;
+            /// <summary>The tool's module name (016 looks up its folder by it).</summary>
+            public byte[] strModuleName;
         }
 
         public struct QUALAVEX_MODULE_INFO_LIST

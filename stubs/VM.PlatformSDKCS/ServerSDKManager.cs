@@ -9,5 +9,6 @@ namespace VM.PlatformSDKCS
         public ModuleManager mModuleManager = new ModuleManager();
         public GlobalModuleManager mGlobalModuleManager = new GlobalModuleManager();
         public SolutionManager mSolutionManager = new SolutionManager();
+        public ProcessManager mProcessManager = new ProcessManager();
     }
 }

@@ -4,5 +4,8 @@ namespace VMControls.BaseInterface
     public interface IParamsConfig : IUserStringData, IUserBytesData
     {
         string XmlPath { get; }
+
+        /// <summary>A parameter's value as text (the bytes through IUserBytesData).</summary>
+        new string this[string key] { get; set; }
     }
 }

@@ -1,9 +1,14 @@
 // Stand-in for the vision platform's VMControls.Interface.IVmIO: an input or output of a module.
+using System;
+
 namespace VMControls.Interface
 {
     public interface IVmIO
     {
         string Name { get; }
+
+        /// <summary>The name shown for it.</summary>
+        string CustomName { get; }
 
         string FullName { get; }
 
@@ -16,5 +21,8 @@ namespace VMControls.Interface
         IVmModule Owner { get; }
 
         void UnBindingGlobalVariable();
+
+        /// <summary>Raised with the values of each run.</summary>
+        event EventHandler<ValueEventArgs> ValueChanged;
     }
 }

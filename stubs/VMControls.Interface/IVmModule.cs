@@ -1,4 +1,5 @@
 // Stand-in for the vision platform's VMControls.Interface.IVmModule: a module of the solution as the parameter tabs see it.
+using System;
 using System.Collections;
 using VMControls.BaseInterface;
 
@@ -24,6 +25,14 @@ namespace VMControls.Interface
         IParamsConfig Params { get; }
 
         IEnumerable Inputs { get; }
+
+        IEnumerable Outputs { get; }
+
+        /// <summary>Whether the module has what it needs to run.</summary>
+        bool IsReady { get; }
+
+        /// <summary>Raised when the module's parameters change on the platform.</summary>
+        event EventHandler ModuleParamChanged;
 
         IEnumerable NextModules { get; }
 

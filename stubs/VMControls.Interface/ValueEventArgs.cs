@@ -8,5 +8,8 @@ namespace VMControls.Interface
         public uint ExecuteCount { get; set; }
 
         public object Value { get; set; }
+
+        /// <summary>The type of the value ("path", "polygon", "int", ...).</summary>
+        public string ValueType { get; set; }
     }
 }

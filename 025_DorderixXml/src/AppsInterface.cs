@@ -30,6 +30,9 @@ namespace Apps.Interface
         int SetParamUnit();
 
         object GetPropertyValueByName(string Name);
+
+        /// <summary>Tells the item's bindings that a property changed.</summary>
+        void OnPropertyChanged(string proName);
     }
 
     /// <summary>An entry that releases what it holds when its row is deleted.</summary>

@@ -9,8 +9,9 @@ namespace Apps.Data
     /// </summary>
     public class ImageData
     {
-        /// <summary>The protocol code of RGB8 (GigE Vision pixel format names); Mono8 is 0x01080001.</summary>
+        /// <summary>The protocol codes of RGB8 and Mono8 (GigE Vision pixel format names).</summary>
         const uint Rgb24ProtocolCode = 0x02180014;
+        const uint Gray8ProtocolCode = 0x01080001;
 
         public int Width { get; set; }
 
@@ -35,6 +36,12 @@ namespace Apps.Data
         public static PixelFormat GetPixelFormatByProtocol(uint code)
         {
             return code == Rgb24ProtocolCode ? PixelFormats.Rgb24 : PixelFormats.Gray8;
+        }
+
+        /// <summary>The protocol code of a pixel format: RGB8 for Rgb24, Mono8 for any other.</summary>
+        public static uint GetPixelFormatProtocolCode(PixelFormat pixelFormat)
+        {
+            return pixelFormat == PixelFormats.Rgb24 ? Rgb24ProtocolCode : Gray8ProtocolCode;
         }
     }
 }

@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using VMControls.RenderInterface;
 
 // The shapes a module's results are drawn as (024's display model fills them from the result
 // values of the same names). Coordinates are image pixels, angles degrees.
@@ -29,8 +32,33 @@ namespace Apps.Data.ShapeDefine
     {
     }
 
+    /// <summary>A line through points in order, with arrows between them.</summary>
     public class Path : Shape
     {
+        public List<System.Windows.Point> PathPoints { get; } = new List<System.Windows.Point>();
+
+        /// <summary>The arrow path of a path result: through the centres of its shapes in order, in the first shape's colour.</summary>
+        public static Path GetArrowPath(List<object> shapes)
+        {
+            var points = shapes.OfType<Shape>().ToList();
+            var path = new Path();
+            path.PathPoints.AddRange(points.Select(p => new System.Windows.Point(p.CenterX, p.CenterY)));
+            if (points.Count > 0)
+            {
+                path.Color = points[0].Color;
+                path.Opacity = points[0].Opacity;
+                path.StrokeThickness = points[0].StrokeThickness;
+            }
+            return path;
+        }
+    }
+
+    /// <summary>The one holder per drawing of the outline points, micro points and rectangles of its results.</summary>
+    public class MultiPoint : Shape, IMultiPoint
+    {
+        public ObservableCollection<IOutlinePoint> OutlinePoints { get; set; }
+        public ObservableCollection<IMicroPoint> MicroPoints { get; set; }
+        public ObservableCollection<IRectangle> Rectangles { get; set; }
     }
 
     /// <summary>Outline points, drawn in Color where they pass and NgColorA where they fail.</summary>

@@ -152,7 +152,7 @@ namespace GateWay.XmlParser.ParamTab
         /// suppressed. Exceptions from triggers and from OnCurValueChanged are swallowed here, so
         /// the setter that raised the change still completes.
         /// </summary>
-        protected virtual void OnPropertyChanged(string proName)
+        public virtual void OnPropertyChanged(string proName)
         {
             if (PropertyChanged != null)
             {

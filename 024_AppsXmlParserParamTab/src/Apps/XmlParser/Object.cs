@@ -25,7 +25,7 @@ namespace Apps.XmlParser
     /// <summary>
     /// 对象类，用于保存对象
     /// </summary>
-    public class Object : ObjectBase, IVmFullPath
+    public class Object : ObjectBase, IVmFullPath, IVmDisplayObject
     {
 
         private static int ImageStrCode;
@@ -485,6 +485,12 @@ namespace Apps.XmlParser
         {
             value = new List<object>();
             valueExecuteCount = 0;
+        }
+
+        /// <summary>The value last built from the features (the shapes of the last run).</summary>
+        public object GetValue()
+        {
+            return value;
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using GateWay.Util;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -35,6 +36,7 @@ using VM.Controls;
 using VM.Core;
 using VM.User;
 using VM.Utility;
+using Mvvm.Commands;
 using VMControls.Interface;
 
 namespace FrontendUI.WPF
@@ -229,7 +231,7 @@ namespace FrontendUI.WPF
 
         public bool IsRemoteMode
         {
-            get { return SingleInstance.RemoteOperate.IsRemoteMode; }
+            get { return VM.Utility.SingleInstance.RemoteOperate.IsRemoteMode; }
         }
 
         public bool IsSDKMode
@@ -263,7 +265,7 @@ namespace FrontendUI.WPF
 
         public FrontendWindow(bool showInpreview = false)
         {
-            LanvoTo.Commom.CurrentUIHelper.Instance.Dispatcher.Invoke(new Action(() => { }));
+            GateWayCommonLib.CurrentUIHelper.Instance.Dispatcher.Invoke(new Action(() => { }));
             DocumentManager.Instance().isSolutionDesignerBuffer_Loaded = false;
             _showInpreview = showInpreview;
 
@@ -394,7 +396,7 @@ namespace FrontendUI.WPF
             {
                 CloseHost(false);
                 IsShowProgressMask = true;
-                MaskMessage = ResourceBinding.FindResoure("方案加载中");
+                MaskMessage = AppLocalizationService.GetLang("方案加载中");
             });
         }
 
@@ -458,7 +460,7 @@ namespace FrontendUI.WPF
                 return;
             Dispatcher.Invoke(() =>
             {
-                MaskMessage = ResourceBinding.FindResoure("方案保存中");
+                MaskMessage = AppLocalizationService.GetLang("方案保存中");
                 IsShowProgressMask = true;
             });
         }
@@ -496,7 +498,7 @@ namespace FrontendUI.WPF
                 if (e.Items.Any(p => p.ComponentType == typeof(SubWindow)))
                 {
                     if (DorderixMessageBox.Show("Lang_Notice", "Lang_FrontendDeleteSubWindow", MessageButtons.OKCancel,
-                        MessageIcons.Questoin) != DialogResult.OK)
+                        MessageIcons.Questoin) != VM.Controls.DialogResult.OK)
                     {
                         e.Cancel = true;
                         return;
@@ -584,7 +586,7 @@ namespace FrontendUI.WPF
             if (errresult && isSolution)
             {
                 if (DorderixMessageBox.Show("界面设计不兼容", "显示异常:界面设计版本不兼容!是否将界面初始化?", MessageButtons.OKCancel,
-                    MessageIcons.Error) == DialogResult.OK)
+                    MessageIcons.Error) == VM.Controls.DialogResult.OK)
                 {
                     DocumentManager.Instance().Init(true);
                 }
@@ -652,8 +654,8 @@ namespace FrontendUI.WPF
                         double height = frontRoot.Height;
                         double width = frontRoot.Width;
                         Size size = BaseControl.GetMaxSize();
-                        Height = (height + 34 <= Convert.ToDouble(size.Height)) ? (height + 34) : Convert.ToDouble(size.Height);
-                        Width = (width + 4 <= Convert.ToDouble(size.Width)) ? (width + 4) : Convert.ToDouble(size.Width);
+                        Height = (height + 34 <= System.Convert.ToDouble(size.Height)) ? (height + 34) : System.Convert.ToDouble(size.Height);
+                        Width = (width + 4 <= System.Convert.ToDouble(size.Width)) ? (width + 4) : System.Convert.ToDouble(size.Width);
                         this.SizeAble = false;
                         BorderBrush = new SolidColorBrush(Color.FromRgb(33, 33, 33));
                         if (frontRoot.HeaderBrush != null)
@@ -696,8 +698,8 @@ namespace FrontendUI.WPF
                         double previewheight = previewroot.Height;
                         double previewwidth = previewroot.Width;
                         Size previewsize = BaseControl.GetMaxSize();
-                        Height = (previewheight + 34 + TitleBar.ActualHeight + 2 <= Convert.ToDouble(previewsize.Height)) ? (previewheight + 34+TitleBar.ActualHeight+2) : Convert.ToDouble(previewsize.Height);
-                        Width = (previewwidth + 4 <= Convert.ToDouble(previewsize.Width)) ? (previewwidth + 4) : Convert.ToDouble(previewsize.Width);
+                        Height = (previewheight + 34 + TitleBar.ActualHeight + 2 <= System.Convert.ToDouble(previewsize.Height)) ? (previewheight + 34+TitleBar.ActualHeight+2) : System.Convert.ToDouble(previewsize.Height);
+                        Width = (previewwidth + 4 <= System.Convert.ToDouble(previewsize.Width)) ? (previewwidth + 4) : System.Convert.ToDouble(previewsize.Width);
                         this.SizeAble = false;
 
                         if (previewroot.HeaderBrush != null)
@@ -810,7 +812,7 @@ namespace FrontendUI.WPF
                 if (isSolution)
                 {
                     if (DorderixMessageBox.Show("界面设计不兼容", "显示异常:界面设计版本不兼容!是否将界面初始化?", MessageButtons.OKCancel,
-                        MessageIcons.Error) == DialogResult.OK)
+                        MessageIcons.Error) == VM.Controls.DialogResult.OK)
                     {
                         DocumentManager.Instance().Init(true);
                     }
@@ -826,7 +828,7 @@ namespace FrontendUI.WPF
         {
             if(SolutionFileHelper.GetInstance().IsConvertFromVMDoing)
             {
-                DorderixMessageBox.Show(ResourceBinding.FindResoure("正在加载数据"), MessageIcons.Info,
+                DorderixMessageBox.Show(AppLocalizationService.GetLang("正在加载数据"), MessageIcons.Info,
                         MessageButtons.None, 1000);
             }
             lock (SolutionFileHelper.GetInstance()._Lock)
@@ -838,7 +840,7 @@ namespace FrontendUI.WPF
                 return;
             }
             if (DorderixMessageBox.Show("Lang_LogTips", "检测到修改:是否同步主界面修改?", MessageButtons.OKCancel,
-                        MessageIcons.Questoin) == DialogResult.OK)
+                        MessageIcons.Questoin) == VM.Controls.DialogResult.OK)
             {
                 SolutionFileHelper.GetInstance().SaveDesingerBuffer();
                 DocumentManager.Instance().isSolutionDesignerBuffer_Loaded = false;
@@ -894,8 +896,8 @@ namespace FrontendUI.WPF
             catch (Exception exception)
             {
                 LogHelper.frontedLog.Error(exception);
-                DorderixMessageBox.Show(ResourceBinding.FindResoure("Lang_DsgnErr"),
-                    string.Format("{0}! {1}", ResourceBinding.FindResoure("Lang_FileSaveFail"), exception.Message),
+                DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_DsgnErr"),
+                    string.Format("{0}! {1}", AppLocalizationService.GetLang("Lang_FileSaveFail"), exception.Message),
                     MessageIcons.Error, false);
             }
         }
@@ -903,7 +905,7 @@ namespace FrontendUI.WPF
         #region 操作
         private bool CloseHost(bool dosave)
         {
-            if (dosave && IsVisible && DoSave() == DialogResult.Cancel)
+            if (dosave && IsVisible && DoSave() == VM.Controls.DialogResult.Cancel)
                 return false;
             if (DisplayMode == DisplayModeEnum.Editing)
                 CloseDesigner();
@@ -1008,13 +1010,13 @@ namespace FrontendUI.WPF
                     this.UserName = string.Empty;
                     break;
                 case 1:
-                    this.UserName = ResourceBinding.FindResoure("Lang_Role_Admin");
+                    this.UserName = AppLocalizationService.GetLang("Lang_Role_Admin");
                     break;
                 case 2:
-                    this.UserName = ResourceBinding.FindResoure("Lang_Role_Tech");
+                    this.UserName = AppLocalizationService.GetLang("Lang_Role_Tech");
                     break;
                 case 3:
-                    this.UserName = ResourceBinding.FindResoure("Lang_Role_Operator");
+                    this.UserName = AppLocalizationService.GetLang("Lang_Role_Operator");
 
                     DisplayMode = DisplayModeEnum.Running;
                     _hideMain();
@@ -1048,47 +1050,47 @@ namespace FrontendUI.WPF
         private DialogResult DoSave(bool isShowCancelBtn = true)
         {
             if (DisplayMode != DisplayModeEnum.Editing)
-                return DialogResult.OK;
+                return VM.Controls.DialogResult.OK;
             Save(false);
             if (!DocumentManager.Instance().NeedSave())
-                return DialogResult.OK;
+                return VM.Controls.DialogResult.OK;
 
             var result = DorderixMessageBox.Show("Lang_Notice", _loadnew ?  "当前设计与新方案不一致，是否将当前设计文档替换到新方案中？" : "Lang_IfDesignSave",
                 isShowCancelBtn ? MessageButtons.YesNo : MessageButtons.OKCancel, MessageIcons.Info);
             _loadnew = false;
             switch (result)
             {
-                case DialogResult.OK:
+                case VM.Controls.DialogResult.OK:
                     Save(true, null, false);
                     SolutionFileHelper.GetInstance().IsSolutionDesignerModified = true;
-                    return DialogResult.OK;
-                case DialogResult.No:
+                    return VM.Controls.DialogResult.OK;
+                case VM.Controls.DialogResult.No:
                     ResetBuffer();
-                    return DialogResult.No;
+                    return VM.Controls.DialogResult.No;
                 default:
-                    return DialogResult.Cancel;
+                    return VM.Controls.DialogResult.Cancel;
             }
         }
 
         private DialogResult DoSave2Design()
         {
             if (DisplayMode != DisplayModeEnum.Editing)
-                return DialogResult.OK;
+                return VM.Controls.DialogResult.OK;
             Save(false);
             if (!DocumentManager.Instance().NeedSaveForDesigner())
-                return DialogResult.OK;
+                return VM.Controls.DialogResult.OK;
 
             var result = DorderixMessageBox.Show("Lang_Notice", "Lang_IfDesignSave2DesignBuffer", MessageButtons.YesNo,
                 MessageIcons.Info);
             switch (result)
             {
-                case DialogResult.OK:
+                case VM.Controls.DialogResult.OK:
                     Save(false,null, true, true);
-                    return DialogResult.OK;
-                case DialogResult.No:
-                    return DialogResult.No;
+                    return VM.Controls.DialogResult.OK;
+                case VM.Controls.DialogResult.No:
+                    return VM.Controls.DialogResult.No;
                 default:
-                    return DialogResult.Cancel;
+                    return VM.Controls.DialogResult.Cancel;
             }
         }
 
@@ -1107,21 +1109,21 @@ namespace FrontendUI.WPF
         {
             if (DisplayMode == DisplayModeEnum.Editing && !_isOpenMainWindow && !_showInpreview)
             {
-                string message = ResourceBinding.FindResoure("是否") + ResourceBinding.FindResoure("Open") +
-                                 ResourceBinding.FindResoure("Lang_MainWindow") + "?";
+                string message = AppLocalizationService.GetLang("是否") + AppLocalizationService.GetLang("Open") +
+                                 AppLocalizationService.GetLang("Lang_MainWindow") + "?";
                 MessageButtons button = MessageButtons.YesNo;
                 if (UserType == 3)
                 {
-                    message = ResourceBinding.FindResoure("Lang_Sure") + ResourceBinding.FindResoure("Off") + "?";
+                    message = AppLocalizationService.GetLang("Lang_Sure") + AppLocalizationService.GetLang("Off") + "?";
                     button = MessageButtons.YesNoCancel;
                 }
                 switch (DorderixMessageBox.Show(message, button, MessageIcons.Questoin))
                 {
-                    case DialogResult.No:
+                    case VM.Controls.DialogResult.No:
                         break;
-                    case DialogResult.Yes:
+                    case VM.Controls.DialogResult.Yes:
                         break;
-                    case DialogResult.OK:
+                    case VM.Controls.DialogResult.OK:
                         Login(false);
                         break;
                     default:
@@ -1237,7 +1239,7 @@ namespace FrontendUI.WPF
         {
             if (IsVisible)
             {
-                if (DoSave() == DialogResult.Cancel)
+                if (DoSave() == VM.Controls.DialogResult.Cancel)
                     return false;
             }
             return true;
@@ -1741,7 +1743,7 @@ namespace FrontendUI.WPF
 
         private void SolPath_OnClick(object sender, RoutedEventArgs e)
         {
-            if (SingleInstance.RemoteOperate.IsRemoteMode)
+            if (VM.Utility.SingleInstance.RemoteOperate.IsRemoteMode)
             {
                 return;
             }
@@ -1824,8 +1826,8 @@ namespace FrontendUI.WPF
         {
             using (var ofd = new System.Windows.Forms.OpenFileDialog())
             {
-                ofd.Title = ResourceBinding.FindResoure("打开设计");
-                ofd.Filter = string.Format("{0}.vmd|*.vmd", ResourceBinding.FindResoure("设计文件"));
+                ofd.Title = AppLocalizationService.GetLang("打开设计");
+                ofd.Filter = string.Format("{0}.vmd|*.vmd", AppLocalizationService.GetLang("设计文件"));
                 var path = GetInitPath("OpenSol");
                 if (path != null)
                     ofd.InitialDirectory = path;
@@ -1839,7 +1841,7 @@ namespace FrontendUI.WPF
                     return;
                 }
                 SaveInitPath("OpenSol", filename);
-                if (DoSave2Design() == DialogResult.Cancel)
+                if (DoSave2Design() == VM.Controls.DialogResult.Cancel)
                     return;
                 string fileStr = File.ReadAllText(filename);
                 byte[] buffer = Encoding.UTF8.GetBytes(fileStr);
@@ -1858,9 +1860,9 @@ namespace FrontendUI.WPF
             {
                 using (var sfd = new System.Windows.Forms.SaveFileDialog())
                 {
-                    sfd.Title = ResourceBinding.FindResoure("Lang_DesignSave");
+                    sfd.Title = AppLocalizationService.GetLang("Lang_DesignSave");
                     sfd.OverwritePrompt = true;
-                    sfd.Filter = string.Format("{0}.vmd|*.vmd", ResourceBinding.FindResoure("设计文件"));
+                    sfd.Filter = string.Format("{0}.vmd|*.vmd", AppLocalizationService.GetLang("设计文件"));
                     var path = GetInitPath("OpenSol");
                     if (path != null)
                         sfd.InitialDirectory = path;
@@ -1891,8 +1893,8 @@ namespace FrontendUI.WPF
             catch (Exception exception)
             {
                 LogHelper.frontedLog.Error(exception);
-                DorderixMessageBox.Show(ResourceBinding.FindResoure("Lang_DesignSave"),
-                    string.Format("{0} {1}", ResourceBinding.FindResoure("Savefailed"), exception.Message),
+                DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_DesignSave"),
+                    string.Format("{0} {1}", AppLocalizationService.GetLang("Savefailed"), exception.Message),
                     MessageIcons.Error, false);
                 return;
             }

@@ -6,11 +6,9 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Apps.UIHelper.Extern;
 using VM.Controls;
-using VM.PcUI;
 using VM.PlatformSDKCS;
 using VMControls.Interface;
 using VM.Core;
-using VM.Controls.WindowUI;
 using Apps.Localization;
 
 using System.Windows.Forms;
@@ -85,7 +83,7 @@ namespace FrontendUI.WPF
             //配置过滤器
             Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
             //custom filter for images
-            openFileDialog.Filter = ResourceBinding.FindResoure("Icon").ToString() + "|*.ico*";
+            openFileDialog.Filter = AppLocalizationService.GetLang("Icon").ToString() + "|*.ico*";
             //若载入了图片则展示出来
             if (true == openFileDialog.ShowDialog() )
             {
@@ -200,7 +198,7 @@ namespace FrontendUI.WPF
         {
             if (name.Length == 0)
             {
-                tbErrorTips.Text = ResourceBinding.FindResoure("Lang_Err") + ":" + ResourceBinding.FindResoure("Lang_Name") + " " + ResourceBinding.FindResoure("Lang_PmNameEmpty");
+                tbErrorTips.Text = AppLocalizationService.GetLang("Lang_Err") + ":" + AppLocalizationService.GetLang("Lang_Name") + " " + AppLocalizationService.GetLang("Lang_PmNameEmpty");
                 tbErrorTips.Visibility = System.Windows.Visibility.Visible;
                 return false;
             }
@@ -208,7 +206,7 @@ namespace FrontendUI.WPF
             #region 含有非法字符
             if (name.EndsWith(".", StringComparison.Ordinal))
             {
-                tbErrorTips.Text = ResourceBinding.FindResoure("Lang_Err") + ":" + ResourceBinding.FindResoure("Lang_Name") + " " + ResourceBinding.FindResoure("格式错误");
+                tbErrorTips.Text = AppLocalizationService.GetLang("Lang_Err") + ":" + AppLocalizationService.GetLang("Lang_Name") + " " + AppLocalizationService.GetLang("格式错误");
                 tbErrorTips.Visibility = System.Windows.Visibility.Visible;
                 return false;
             }
@@ -216,14 +214,14 @@ namespace FrontendUI.WPF
 
             if (!IsValidDirectoryEntryName(name))
             {
-                tbErrorTips.Text = ResourceBinding.FindResoure("Lang_Err") + ":" + ResourceBinding.FindResoure("Lang_Name") + " " + ResourceBinding.FindResoure("格式错误");
+                tbErrorTips.Text = AppLocalizationService.GetLang("Lang_Err") + ":" + AppLocalizationService.GetLang("Lang_Name") + " " + AppLocalizationService.GetLang("格式错误");
                 tbErrorTips.Visibility = System.Windows.Visibility.Visible;
                 return false;
             }
 
             if (string.IsNullOrWhiteSpace(iconPath))
             {
-                tbErrorTips.Text = ResourceBinding.FindResoure("Lang_Err") + ":" + ResourceBinding.FindResoure("Icon") + " " + ResourceBinding.FindResoure("不能为空");
+                tbErrorTips.Text = AppLocalizationService.GetLang("Lang_Err") + ":" + AppLocalizationService.GetLang("Icon") + " " + AppLocalizationService.GetLang("不能为空");
                 tbErrorTips.Visibility = System.Windows.Visibility.Visible;
                 return false;
             }
@@ -231,7 +229,7 @@ namespace FrontendUI.WPF
 
             if (!IsValidPath(location) || !Path.IsPathRooted(location))
             {
-                tbErrorTips.Text = ResourceBinding.FindResoure("Lang_Err") + ":" + ResourceBinding.FindResoure("StoragePath") + " " + ResourceBinding.FindResoure("格式错误");
+                tbErrorTips.Text = AppLocalizationService.GetLang("Lang_Err") + ":" + AppLocalizationService.GetLang("StoragePath") + " " + AppLocalizationService.GetLang("格式错误");
                 tbErrorTips.Visibility = System.Windows.Visibility.Visible;
                 return false;
             }

@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 using System.Reflection;
 using ICSharpCode.WpfDesign;
 using ICSharpCode.WpfDesign.Designer.Services;
-using VM.Utility.SingleInstance;
+using GateWay.Localization;
 using VM.Utility;
 using Apps.UIHelper.Extern;
 

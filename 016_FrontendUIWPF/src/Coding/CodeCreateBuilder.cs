@@ -1,3 +1,4 @@
+using Apps.Localization;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,19 +13,17 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Xml;
 using Apps.Data;
-using Apps.Localization.XmlControls.Shape.Model;
 using Apps.Log;
 using Frontend.Base.Interface;
 using Frontend.Base.Utility;
 using FrontendUI.WPF.Controls;
 using FrontendUI.WPF.Helper;
 using Dorderix.Util;
+using GateWay.Data;
 using VM.CodeBuild;
 using VM.Controls;
 using VM.Core;
 using VM.PlatformSDKCS;
-using VM.Util.SingleInstance;
-using VmServerInvoke;
 
 namespace FrontendUI.WPF.Coding
 {
@@ -224,7 +223,7 @@ namespace FrontendUI.WPF.Coding
             catch (Exception ex)
             {
                 LogHelper.frontedLog.Error(ex);
-                DorderixMessageBox.Show(ResourceBinding.FindResoure("Lang_CopyFolderFail") + Environment.NewLine + ex.Message);
+                DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_CopyFolderFail") + Environment.NewLine + ex.Message);
                 // If the module copy fails, the whole export is abandoned, because the generated
                 // solution would be missing its algorithm modules.
                 return;
@@ -296,7 +295,7 @@ namespace FrontendUI.WPF.Coding
                 path = VmSolution.ModulePathList[name];
             else
             {
-                DirectoryInfo di = new DirectoryInfo(VM.Utility.SingleInstance.CurrentPathHelper.Instance.GetCurrentPath() + "\\Module(sp)\\x64");
+                DirectoryInfo di = new DirectoryInfo(GateWay.Localization.CurrentPathHelper.Instance.GetCurrentPath() + "\\Module(sp)\\x64");
                 foreach (DirectoryInfo fi in di.GetDirectories())
                 {
                     if (fi.GetDirectories().Select(p => p.Name).Contains(name))
@@ -348,7 +347,7 @@ namespace FrontendUI.WPF.Coding
         {
             if (!Directory.Exists(from))
             {
-                throw new Exception(ResourceBinding.FindResoure("Lang_Path") + ResourceBinding.FindResoure("不存在") + ":" + from);
+                throw new Exception(AppLocalizationService.GetLang("Lang_Path") + AppLocalizationService.GetLang("不存在") + ":" + from);
             }
             if (!Directory.Exists(to))
             {
@@ -373,7 +372,7 @@ namespace FrontendUI.WPF.Coding
         internal static void CopyFolder(string from, string to)
         {
             if (!Directory.Exists(from))
-                throw new Exception(ResourceBinding.FindResoure("Lang_Path") + ResourceBinding.FindResoure("不存在") + ":" + from);
+                throw new Exception(AppLocalizationService.GetLang("Lang_Path") + AppLocalizationService.GetLang("不存在") + ":" + from);
             if (!Directory.Exists(to))
             {
                 Directory.CreateDirectory(to);
@@ -501,7 +500,7 @@ namespace FrontendUI.WPF.Coding
 
                     // The generated project's language follows the designer's current language
                     // resource: Chinese for DefaultCH, English for anything else.
-                    codeCreateManager.AddFileStringParser("LanguageDefine", ResourceBinding.FindResoure("Language") == "DefaultCH" ? "Chinese" : "English");
+                    codeCreateManager.AddFileStringParser("LanguageDefine", AppLocalizationService.GetLang("Language") == "DefaultCH" ? "Chinese" : "English");
                     // The code placeholders are registered empty first and then overwritten with
                     // the generated text once the window has been processed.
                     codeCreateManager.AddFileStringParser("MainWindow_CS_Part1", "");
@@ -537,7 +536,7 @@ namespace FrontendUI.WPF.Coding
                                 // 编译解决方案
                                 if (!codeCreateManager.CompileCode(path))
                                 {
-                                    throw new Exception(ResourceBinding.FindResoure(_CompileDefeatedTipsKey));
+                                    throw new Exception(AppLocalizationService.GetLang(_CompileDefeatedTipsKey));
                                 }
 
                                 try
@@ -578,11 +577,11 @@ namespace FrontendUI.WPF.Coding
                             {
                                 if (!codeCreateManager.CompileCode(path))
                                 {
-                                    throw new Exception(ResourceBinding.FindResoure(_CompileDefeatedTipsKey));
+                                    throw new Exception(AppLocalizationService.GetLang(_CompileDefeatedTipsKey));
                                 }
                             }
 
-                            DorderixMessageBox.Show(ResourceBinding.FindResoure("导出") + ResourceBinding.FindResoure("成功"));
+                            DorderixMessageBox.Show(AppLocalizationService.GetLang("导出") + AppLocalizationService.GetLang("成功"));
                             // 唤起文件管理器打开生成的解决方案
                             System.Diagnostics.Process.Start("explorer.exe", Path.Combine(solutionPath, solutionName));
                         }
@@ -1333,7 +1332,7 @@ namespace FrontendUI.WPF.Coding
                     DesignerContent0 = new StringBuilder();
                     DesignerContent1 = new StringBuilder();
 
-                    codeCreateManager.AddFileStringParser("LanguageDefine", ResourceBinding.FindResoure("Language") == "DefaultCH" ? "Chinese" : "English");
+                    codeCreateManager.AddFileStringParser("LanguageDefine", AppLocalizationService.GetLang("Language") == "DefaultCH" ? "Chinese" : "English");
                     codeCreateManager.AddFileStringParser("Form1_CS_Part0", "");
                     codeCreateManager.AddFileStringParser("Designer_Part0", "");
                     codeCreateManager.AddFileStringParser("Designer_Part1", "");
@@ -1363,7 +1362,7 @@ namespace FrontendUI.WPF.Coding
                                 // 编译解决方案
                                 if (!codeCreateManager.CompileCode(path))
                                 {
-                                    throw new Exception(ResourceBinding.FindResoure(_CompileDefeatedTipsKey));
+                                    throw new Exception(AppLocalizationService.GetLang(_CompileDefeatedTipsKey));
                                 }
 
                                 try
@@ -1404,11 +1403,11 @@ namespace FrontendUI.WPF.Coding
                             {
                                 if (!codeCreateManager.CompileCode(path))
                                 {
-                                    throw new Exception(ResourceBinding.FindResoure(_CompileDefeatedTipsKey));
+                                    throw new Exception(AppLocalizationService.GetLang(_CompileDefeatedTipsKey));
                                 }
                             }
 
-                            DorderixMessageBox.Show(ResourceBinding.FindResoure("导出") + ResourceBinding.FindResoure("成功"));
+                            DorderixMessageBox.Show(AppLocalizationService.GetLang("导出") + AppLocalizationService.GetLang("成功"));
                             // 唤起文件管理器打开生成的解决方案
                             System.Diagnostics.Process.Start("explorer.exe", Path.Combine(solutionPath, solutionName));
                         }

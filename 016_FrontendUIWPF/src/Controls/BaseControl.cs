@@ -81,7 +81,7 @@ namespace FrontendUI.WPF.Controls
         {
             get
             {
-                return _rootControl ?? (_rootControl = UIHelper.GetParent<RootControl>(this));
+                return _rootControl ?? (_rootControl = VisualHelper.FindVisualTreeFrontendRoot(this));
             }
         }
 
@@ -734,7 +734,7 @@ namespace FrontendUI.WPF.Controls
                     {
                         // Six decimals with group separators in the current culture. For example,
                         // 1234.5 gives "1,234.500000". A null element gives 0 with six decimals.
-                        return Convert.ToDouble(mValueEX[0]).ToString("N6");
+                        return System.Convert.ToDouble(mValueEX[0]).ToString("N6");
                     }
                 }
             }

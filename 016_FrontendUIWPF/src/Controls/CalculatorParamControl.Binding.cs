@@ -1,7 +1,6 @@
 using Apps.Interface;
 using Apps.Log;
 using VM.Core;
-using VM.Util;
 using VMControls.BaseInterface;
 using VMControls.Interface;
 using System;

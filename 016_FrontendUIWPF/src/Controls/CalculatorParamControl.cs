@@ -1,4 +1,3 @@
-using FrontendUI.WPF.Servers;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -8,13 +7,10 @@ using System.Windows.Markup;
 using System.Windows.Input;
 using VMControls.Interface;
 using VM.Controls;
-using VM.Util;
 using VMControls.BaseInterface;
 using Apps.Data;
 using Apps.Interface;
-using Apps.Interface.Data;
 using VM.Core;
-using VM.File;
 
 using VMControls.RenderInterface;
 using Frontend.Base.Utility;
@@ -358,7 +354,7 @@ namespace FrontendUI.WPF.Controls
             {
                 return string.Empty;
             }
-            return Convert.ToDouble(inputStr).ToString();
+            return System.Convert.ToDouble(inputStr).ToString();
         }
 
         private void VmIO_OnGetAllData(object sender, EventArgs e)

@@ -428,8 +428,8 @@ namespace FrontendUI.WPF.Controls
 
                 // Convert.ToInt32 throws on values above int.MaxValue; the catch below then drops
                 // the frame with a log entry.
-                int tempLostPackgeNum = Convert.ToInt32(pFrameInfo.nLostPacket);
-                int tempImageNum = Convert.ToInt32(pFrameInfo.nFrameNum);
+                int tempLostPackgeNum = System.Convert.ToInt32(pFrameInfo.nLostPacket);
+                int tempImageNum = System.Convert.ToInt32(pFrameInfo.nFrameNum);
 
                 // The callback runs on a camera thread, so bound properties are set through the
                 // dispatcher. BeginInvoke queues without waiting, so each frame gets its own

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using VM.Controls;
 using VM.Core;
 using VM.Utility;
+using Mvvm.Commands;
 using VMControls.Interface;
 
 

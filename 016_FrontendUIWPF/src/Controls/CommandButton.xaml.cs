@@ -1,3 +1,4 @@
+using Apps.Localization;
 using ICSharpCode.WpfDesign.XamlDom;
 using System;
 using System.Windows;
@@ -305,7 +306,7 @@ namespace FrontendUI.WPF.Controls
                     if (curVmModule == null)
                     {
                         // The message closes on its own after 1000 ms.
-                        DorderixMessageBox.Show("模块不存在".FindResoure(), MessageIcons.Error, MessageButtons.OK, 1000u);
+                        DorderixMessageBox.Show(AppLocalizationService.GetLang("模块不存在"), MessageIcons.Error, MessageButtons.OK, 1000u);
                         return;
                     }
                     // Only one parameter window is kept at a time. Close() runs before the handler
@@ -340,7 +341,7 @@ namespace FrontendUI.WPF.Controls
                     VmModule curVmModule = VmSolution.Instance[moduleFullName] as VmModule;
                     if (curVmModule == null)
                     {
-                        DorderixMessageBox.Show("模块不存在".FindResoure(), MessageIcons.Error, MessageButtons.OK, 1000u);
+                        DorderixMessageBox.Show(AppLocalizationService.GetLang("模块不存在"), MessageIcons.Error, MessageButtons.OK, 1000u);
                         return;
                     }
                     // The reset goes through the module's "CalculatorPro" node. If that node is

@@ -17,7 +17,6 @@ using System.Windows.Media;
 using VM.Controls;
 using VM.Core;
 using VM.PlatformSDKCS;
-using VM.Util.Helper;
 using VMControls.Interface;
 
 namespace FrontendUI.WPF.Controls
@@ -723,7 +722,7 @@ namespace FrontendUI.WPF.Controls
 			try
 			{
 				SignalLightContent = stempValue;
-				double num = Convert.ToDouble(stempValue);
+				double num = System.Convert.ToDouble(stempValue);
 				if (num > GreaterThanTheValueThreshold)
 				{
 					NGBackColor = GreaterThanTheValueColor;

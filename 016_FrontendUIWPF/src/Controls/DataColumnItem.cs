@@ -1,3 +1,5 @@
+using GateWay.Util;
+using Apps.Localization;
 using FrontendUI.WPF.Editors;
 using FrontendUI.WPF.Helper;
 using FrontendUI.WPF.Utility;
@@ -14,6 +16,7 @@ using System.Xml.Serialization;
 using VM.Controls;
 using VM.Core;
 using VM.Utility;
+using Mvvm.Commands;
 using VMControls.Interface;
 
 namespace FrontendUI.WPF.Controls
@@ -177,7 +180,7 @@ namespace FrontendUI.WPF.Controls
                     DorderixMessageBox.Show("Lang_ParamErr", "Lang_ClmHeadLong", MessageIcons.Warning, true);
                     return;
                 }
-                if (value == ResourceBinding.FindResoure("行号"))
+                if (value == AppLocalizationService.GetLang("行号"))
                 {
                     return;
                 }

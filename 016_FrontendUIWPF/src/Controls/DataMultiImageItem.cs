@@ -1,7 +1,9 @@
+using GateWay.Util;
 using System;
 using System.Linq;
 using System.Windows.Input;
 using VM.Utility;
+using Mvvm.Commands;
 using System.ComponentModel;
 using System.Drawing.Design;
 using System.Text.RegularExpressions;

@@ -9,7 +9,6 @@ using System.Windows.Markup;
 using VM.Controls;
 using Apps.Log;
 using FrontendUI.WPF.Extension;
-using FrontendUI.WPF.MoveResize.Interfaces;
 using System.Windows.Media.Animation;
 using VM.Utility;
 using VM.Core;

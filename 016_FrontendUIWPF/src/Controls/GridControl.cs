@@ -1,8 +1,8 @@
+using Apps.Localization;
 using FrontendUI.WPF.Convert;
 using FrontendUI.WPF.Editors;
 using FrontendUI.WPF.Helper;
 using FrontendUI.WPF.Utility;
-using VM.CommonData;
 using VM.Core;
 using VM.PlatformSDKCS;
 using VMControls.Interface;
@@ -399,11 +399,11 @@ namespace FrontendUI.WPF.Controls
                     else if (x > 0 && y == 0)
                     {//列号
                         TextBlock textBlock = new TextBlock();
-                        textBlock.Text = ResourceBinding.FindResoure("列名") + x.ToString();
+                        textBlock.Text = AppLocalizationService.GetLang("列名") + x.ToString();
                         userGrid.Children.Add(textBlock);
                         Grid.SetRow(textBlock, y);
                         Grid.SetColumn(textBlock, x);
-                        GridDataItems.Add(new GridDataItem() { X = y, Y = x, ColumnName = ResourceBinding.FindResoure("列名") + x.ToString() });
+                        GridDataItems.Add(new GridDataItem() { X = y, Y = x, ColumnName = AppLocalizationService.GetLang("列名") + x.ToString() });
                     }
                     else
                         GridDataItems.Add(new GridDataItem() { X = y, Y = x });
@@ -477,7 +477,7 @@ namespace FrontendUI.WPF.Controls
 
                                 //列号
                                 TextBlock textBlock = new TextBlock();
-                                textBlock.Text = ResourceBinding.FindResoure("列名") + x.ToString();
+                                textBlock.Text = AppLocalizationService.GetLang("列名") + x.ToString();
                                 textBlock.VerticalAlignment = System.Windows.VerticalAlignment.Center;
                                 textBlock.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                                 userGrid.Children.Add(textBlock);
@@ -572,7 +572,7 @@ namespace FrontendUI.WPF.Controls
                 for (int i = 0; i < _columnCount - Ycount; i++)
                 {
                     int Y = Ycount + i + 1;//原先的索引后面再跟着i+1
-                    GridDataItems.Add(new GridDataItem() { X = 0, Y = Y, ColumnName = ResourceBinding.FindResoure("列名") + Y.ToString() });
+                    GridDataItems.Add(new GridDataItem() { X = 0, Y = Y, ColumnName = AppLocalizationService.GetLang("列名") + Y.ToString() });
 
                     for (int j = 0; j < Xcount; j++)
                     {

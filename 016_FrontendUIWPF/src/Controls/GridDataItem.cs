@@ -1,7 +1,9 @@
+using GateWay.Util;
 using System;
 using System.ComponentModel;
 using System.Windows.Input;
 using VM.Utility;
+using Mvvm.Commands;
 using FrontendUI.WPF.Utility;
 using System.Collections.ObjectModel;
 using System.Xml.Serialization;

@@ -6,10 +6,8 @@ using System.Windows.Media;
 using ICSharpCode.WpfDesign.XamlDom;
 using System.ComponentModel;
 using System.Windows.Markup;
-using FrontendUI.WPF.Property;
 using FrontendUI.WPF.Editors;
 using FrontendUI.WPF.Extension;
-using FrontendUI.WPF.PropertyGridx.Helper;
 using FrontendUI.WPF.Helper;
 namespace FrontendUI.WPF.Controls
 {

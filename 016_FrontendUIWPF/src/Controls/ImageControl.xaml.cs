@@ -22,10 +22,8 @@ using System.Windows.Threading;
 using VM.Core;
 using VM.Controls;
 using VMBaseControls;
-using VMBaseControls.Base.ImageView.Shape;
 using VMControls.Interface;
 using VMControls.RenderInterface;
-using VMControls.WPF.DataForUI;
 
 namespace FrontendUI.WPF.Controls
 {
@@ -1656,7 +1654,7 @@ namespace FrontendUI.WPF.Controls
                 nameof(Size),
                 nameof(Background),
                 nameof(BorderBrush),
-                nameof(GraphicsBinding),
+                "GraphicsBinding",
                 nameof(FitSize),
                 nameof(ShowCross),
                 nameof(CrossThickness),

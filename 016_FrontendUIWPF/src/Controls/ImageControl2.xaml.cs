@@ -13,36 +13,24 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using System.Xml.Serialization;
-using Apps.Converters;
 using Apps.Data;
 using Apps.Data.ShapeDefine;
 using Apps.Log;
 using Apps.XmlParser;
 using Apps.XmlParser.ParamTab;
 using FrontendUI.WPF.Convert;
-using FrontendUI.WPF.DataForUI;
 using FrontendUI.WPF.Editors;
 using LanvoTo.Controls;
 using LanvoTo.ImageView;
 using Mvvm.Commands;
 using Path = Apps.Data.ShapeDefine.Path;
 using Point = Apps.Data.ShapeDefine.Point;
-using Rectangle = Apps.Data.ShapeDefine.Rectangle;
 using Object = Apps.XmlParser.Object;
 using VM.Controls;
 using VM.Core;
 using VM.PlatformSDKCS;
-using VMBaseControls.Base.ImageView.Shape;
-using VMBaseControls.Common;
 using VMControls.Interface;
 using VMControls.RenderInterface;
-using VMControls.Zlog;
-using VMControls.WPF;
-using VMControls.WPF.DataForUI;
-using VMControls.WPF.ShapeHelper;
-using VMControls.WPF.ToolWindow;
-using VMControls.WPF.Windows;
-using VM.Util.Zlog.Base;
 using LogHelper = Apps.Log.LogHelper;
 using ImageData = Apps.Data.ImageData;
 using ValueEventArgs = VMControls.Interface.ValueEventArgs;
@@ -103,11 +91,11 @@ namespace FrontendUI.WPF.Controls
         private ConcurrentDictionary<string, object> tempCheckImages = new ConcurrentDictionary<string, object>();
         #endregion
         private ConcurrentDictionary<string, ImageData> displayImageStore = new ConcurrentDictionary<string, ImageData>();
-        private ConcurrentDictionary<Object, object> displayShapeStore = new ConcurrentDictionary<object, object>();
+        private ConcurrentDictionary<object, object> displayShapeStore = new ConcurrentDictionary<object, object>();
         private ConcurrentDictionary<string, ImageData> bufferImageStore = new ConcurrentDictionary<string, ImageData>();
-        private ConcurrentDictionary<Object, object> bufferShapeStore = new ConcurrentDictionary<object, object>();
+        private ConcurrentDictionary<object, object> bufferShapeStore = new ConcurrentDictionary<object, object>();
         private ConcurrentDictionary<string, ImageData> spareImageStore = new ConcurrentDictionary<string, ImageData>();
-        private ConcurrentDictionary<Object, object> spareShapeStore = new ConcurrentDictionary<object, object>();
+        private ConcurrentDictionary<object, object> spareShapeStore = new ConcurrentDictionary<object, object>();
 
         public ImageControl2()
         {

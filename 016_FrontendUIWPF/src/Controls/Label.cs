@@ -1,3 +1,4 @@
+using Apps.Localization;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,8 +17,6 @@ using ICSharpCode.WpfDesign.XamlDom;
 using VM.Core;
 using VMControls.BaseInterface;
 using VMControls.Interface;
-using VMControls.WPF;
-using VMControls.WPF.Base;
 
 namespace FrontendUI.WPF.Controls
 {
@@ -141,7 +140,7 @@ namespace FrontendUI.WPF.Controls
             Format = string.Empty;
             if (BindingDataContext != null)
             {
-                Format = ResourceBinding.FindResoure(BindingDataContext.FilterName) + ":";
+                Format = AppLocalizationService.GetLang(BindingDataContext.FilterName) + ":";
                 switch (BindingDataContext.Type)
                 {
                     case "int":
@@ -188,7 +187,7 @@ namespace FrontendUI.WPF.Controls
                 }
                 else if (bingdingPath.Contains(solutionPathKey))
                 {
-                    Format = ResourceBinding.FindResoure("Lang_SolutionPath") + ":";
+                    Format = AppLocalizationService.GetLang("Lang_SolutionPath") + ":";
                 }
                 else
                 {
@@ -202,7 +201,7 @@ namespace FrontendUI.WPF.Controls
                     {
                         return;
                     }
-                    Format = ResourceBinding.FindResoure(Frontend.Base.Utility.DataSourceHelper.RemoveExternParentheses(strs[len - 1])) + ":";
+                    Format = AppLocalizationService.GetLang(Frontend.Base.Utility.DataSourceHelper.RemoveExternParentheses(strs[len - 1])) + ":";
                 }
                 switch (ValueType)
                 {
@@ -248,7 +247,7 @@ namespace FrontendUI.WPF.Controls
                 msg = string.Empty;
                 if (string.IsNullOrEmpty(format) || format.Trim() == string.Empty)
                 {
-                    msg = string.Format("{0}:{1}!", ResourceBinding.FindResoure("Lang_Err"), ResourceBinding.FindResoure("Lang_InputEpt"));
+                    msg = string.Format("{0}:{1}!", AppLocalizationService.GetLang("Lang_Err"), AppLocalizationService.GetLang("Lang_InputEpt"));
                     return false;
                 }
                 this._outputFormat = format;
@@ -257,7 +256,7 @@ namespace FrontendUI.WPF.Controls
                 // the display paths unescape "{{n}}", so it is refused.
                 if (Regex.IsMatch(format, @"\{\d+\}"))
                 {
-                    msg = string.Format("{0}:{1}!", ResourceBinding.FindResoure("Lang_Err"), ResourceBinding.FindResoure("Lang_UnSptChar"));
+                    msg = string.Format("{0}:{1}!", AppLocalizationService.GetLang("Lang_Err"), AppLocalizationService.GetLang("Lang_UnSptChar"));
                     return false;
                 }
                 bool longnum = false;
@@ -290,7 +289,7 @@ namespace FrontendUI.WPF.Controls
                 // default built for a value type other than int, float or string.
                 if (_formatters.Count <= 0)
                 {
-                    msg = string.Format("{0}:{1}!", ResourceBinding.FindResoure("Lang_Err"), ResourceBinding.FindResoure("无效的格式化字符串"));
+                    msg = string.Format("{0}:{1}!", AppLocalizationService.GetLang("Lang_Err"), AppLocalizationService.GetLang("无效的格式化字符串"));
                     return false;
                 }
                 // Each "<%...>" token becomes a positional placeholder in match order, so
@@ -370,7 +369,7 @@ namespace FrontendUI.WPF.Controls
                                 : string.Format(format,
                                     Frontend.Base.Utility.Resource.EnumValueTypeConvertsToString(_vtype) == "string" || string.IsNullOrWhiteSpace(tempValue)
                                         ? tempValue
-                                        : DecimalFormatter.toString(Convert.ToDouble(tempValue), _formatters[0].Format));
+                                        : DecimalFormatter.toString(System.Convert.ToDouble(tempValue), _formatters[0].Format));
                     }
                     catch (Exception ex)
                     {
@@ -407,7 +406,7 @@ namespace FrontendUI.WPF.Controls
                     _formatters.Count == 0
                         ? _outputFormat
                         : string.Format(format,
-                            Frontend.Base.Utility.Resource.EnumValueTypeConvertsToString(_vtype) == "string" || string.IsNullOrWhiteSpace(tempValue) ? tempValue : DecimalFormatter.toString(Convert.ToDouble(tempValue), _formatters[0].Format));
+                            Frontend.Base.Utility.Resource.EnumValueTypeConvertsToString(_vtype) == "string" || string.IsNullOrWhiteSpace(tempValue) ? tempValue : DecimalFormatter.toString(System.Convert.ToDouble(tempValue), _formatters[0].Format));
             }
         }
 
@@ -440,7 +439,7 @@ namespace FrontendUI.WPF.Controls
                             : string.Format(format,
                                 Frontend.Base.Utility.Resource.EnumValueTypeConvertsToString(_vtype) == "string" || string.IsNullOrWhiteSpace(tempValue)
                                     ? tempValue
-                                    : DecimalFormatter.toString(Convert.ToDouble(tempValue), _formatters[0].Format));
+                                    : DecimalFormatter.toString(System.Convert.ToDouble(tempValue), _formatters[0].Format));
                     return;
                 }
                 // Text is read as "name:value" or "name:k1:v1;k2:v2;". A single value is looked up
@@ -1131,7 +1130,7 @@ namespace FrontendUI.WPF.Controls
                                 : string.Format(format,
                                     Frontend.Base.Utility.Resource.EnumValueTypeConvertsToString(_vtype) == "string" || string.IsNullOrWhiteSpace(tempValue)
                                         ? tempValue
-                                        : DecimalFormatter.toString(Convert.ToDouble(tempValue), _formatters[0].Format));
+                                        : DecimalFormatter.toString(System.Convert.ToDouble(tempValue), _formatters[0].Format));
                     }
                     catch (Exception ex)
                     {
@@ -1229,7 +1228,7 @@ namespace FrontendUI.WPF.Controls
                                         : string.Format(format,
                                             Frontend.Base.Utility.Resource.EnumValueTypeConvertsToString(_vtype) == "string" || string.IsNullOrWhiteSpace(tempValue)
                                                 ? tempValue
-                                                : DecimalFormatter.toString(Convert.ToDouble(tempValue), _formatters[0].Format));
+                                                : DecimalFormatter.toString(System.Convert.ToDouble(tempValue), _formatters[0].Format));
                             }
                             else
                             {
@@ -1249,7 +1248,7 @@ namespace FrontendUI.WPF.Controls
                                             if (item != null)
                                             {
                                                 stringBuilder.Append(
-                                                    DecimalFormatter.toString(Convert.ToDouble(item.ToString()),
+                                                    DecimalFormatter.toString(System.Convert.ToDouble(item.ToString()),
                                                         _formatters[0].Format)).Append(";");
                                             }
                                         }

@@ -1,4 +1,4 @@
-using Apps.Localization.XmlLoc;
+using Apps.Localization;
 using Apps.Log;
 using Apps.PcUI;
 using FrontendUI.WPF.Editors;
@@ -13,7 +13,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using VM.Utility;
-using VM.Xml;
 using static FrontendUI.WPF.Controls.MultiImageControl;
 
 namespace FrontendUI.WPF.Controls
@@ -126,8 +125,8 @@ namespace FrontendUI.WPF.Controls
         /// </summary>
         private List<ImageInfo> _imageNameList = new List<ImageInfo>
         {
-            new ImageInfo(){ImageName = ResourceBinding.FindResoure("Lang_AllScreens")},
-            new ImageInfo(){ImageName = ResourceBinding.FindResoure("Lang_Screen")+1.ToString() }
+            new ImageInfo(){ImageName = AppLocalizationService.GetLang("Lang_AllScreens")},
+            new ImageInfo(){ImageName = AppLocalizationService.GetLang("Lang_Screen")+1.ToString() }
         };
         private int _curSelectedIndex = -1;
 
@@ -217,7 +216,7 @@ namespace FrontendUI.WPF.Controls
             {
                 return;
             }
-            _curSelectedImageName = new ImageInfo() { ImageName = ResourceBinding.FindResoure("Lang_AllScreens") };
+            _curSelectedImageName = new ImageInfo() { ImageName = AppLocalizationService.GetLang("Lang_AllScreens") };
             RecoverShowSingelPage();
         }
         /// <summary>
@@ -602,7 +601,7 @@ namespace FrontendUI.WPF.Controls
                 }
                 for (int j = 0; j < OriginalGrid.Children.Count; j++)
                 {
-                    string imageName = ResourceBinding.FindResoure("Lang_Screen") + (j + 1).ToString();
+                    string imageName = AppLocalizationService.GetLang("Lang_Screen") + (j + 1).ToString();
                     MultiImageSources.Add(new DataMultiImageItem { ImageName = imageName });
                 }
                 InitImageControl();
@@ -711,7 +710,7 @@ namespace FrontendUI.WPF.Controls
                 {
                     return;
                 }
-                if (!_curSelectedImageName.ImageName.Equals(ResourceBinding.FindResoure("Lang_AllScreens")))
+                if (!_curSelectedImageName.ImageName.Equals(AppLocalizationService.GetLang("Lang_AllScreens")))
                 {
                     // Any screen already taken out goes back first, so only one control is ever
                     // out of the grid and every child index stays valid.
@@ -843,7 +842,7 @@ namespace FrontendUI.WPF.Controls
                 if (_multiImageSources != null)
                 {
                     var imageNames = new List<ImageInfo>(){
-                        new ImageInfo { ImageName = ResourceBinding.FindResoure("Lang_AllScreens") }
+                        new ImageInfo { ImageName = AppLocalizationService.GetLang("Lang_AllScreens") }
                     };
 
                     imageNames.AddRange(from s in _multiImageSources

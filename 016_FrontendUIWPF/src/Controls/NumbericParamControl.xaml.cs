@@ -1,3 +1,4 @@
+using Apps.Localization;
 using Apps.Data;
 using Apps.Interface;
 using Apps.Log;
@@ -590,11 +591,11 @@ namespace FrontendUI.WPF.Controls
                                     curValue = float.Parse(NumbericTextBox.Value);
                                     if (curValue > maxValue)
                                     {
-                                        throw new Exception(ResourceBinding.FindResoure("Lang_OutOfRang"));
+                                        throw new Exception(AppLocalizationService.GetLang("Lang_OutOfRang"));
                                     }
                                     if (curValue < minValue)
                                     {
-                                        throw new Exception(ResourceBinding.FindResoure("Lang_OutOfRang"));
+                                        throw new Exception(AppLocalizationService.GetLang("Lang_OutOfRang"));
                                     }
                                 }
                             }
@@ -607,11 +608,11 @@ namespace FrontendUI.WPF.Controls
                                     curValue = float.Parse(NumbericTextBox.Value);
                                     if (curValue > maxValue)
                                     {
-                                        throw new Exception(ResourceBinding.FindResoure("Lang_OutOfRang"));
+                                        throw new Exception(AppLocalizationService.GetLang("Lang_OutOfRang"));
                                     }
                                     if (curValue < minValue)
                                     {
-                                        throw new Exception(ResourceBinding.FindResoure("Lang_OutOfRang"));
+                                        throw new Exception(AppLocalizationService.GetLang("Lang_OutOfRang"));
                                     }
                                 }
                             }
@@ -648,7 +649,7 @@ namespace FrontendUI.WPF.Controls
                                         if (curValue > curMax)
                                         {
 
-                                            throw new Exception(ResourceBinding.FindResoure("Lang_OutOfRang"));
+                                            throw new Exception(AppLocalizationService.GetLang("Lang_OutOfRang"));
                                         }
                                     }
                                     else if (indexCur == 1)
@@ -656,18 +657,18 @@ namespace FrontendUI.WPF.Controls
                                         var curMin = float.Parse((((vm as IVmModule).Params as IUserStringData)[((integerBette.IntegersA as List<object>)[0] as Integer).NameA]));
                                         if (curValue < curMin)
                                         {
-                                            throw new Exception(ResourceBinding.FindResoure("Lang_OutOfRang"));
+                                            throw new Exception(AppLocalizationService.GetLang("Lang_OutOfRang"));
                                         }
 
                                     }
 
                                     if (curValue > maxValue)
                                     {
-                                        throw new Exception(ResourceBinding.FindResoure("Lang_OutOfRang"));
+                                        throw new Exception(AppLocalizationService.GetLang("Lang_OutOfRang"));
                                     }
                                     if (curValue < minValue)
                                     {
-                                        throw new Exception(ResourceBinding.FindResoure("Lang_OutOfRang"));
+                                        throw new Exception(AppLocalizationService.GetLang("Lang_OutOfRang"));
                                     }
                                 }
                             }
@@ -697,7 +698,7 @@ namespace FrontendUI.WPF.Controls
                                         if (curValue > curMax)
                                         {
 
-                                            throw new Exception(ResourceBinding.FindResoure("Lang_OutOfRang"));
+                                            throw new Exception(AppLocalizationService.GetLang("Lang_OutOfRang"));
                                         }
                                     }
                                     else if (indexCur == 1)
@@ -705,18 +706,18 @@ namespace FrontendUI.WPF.Controls
                                         var curMin = float.Parse((((vm as IVmModule).Params as IUserStringData)[((integerBette.FloatsA as List<object>)[0] as Float).NameA]));
                                         if (curValue < curMin)
                                         {
-                                            throw new Exception(ResourceBinding.FindResoure("Lang_OutOfRang"));
+                                            throw new Exception(AppLocalizationService.GetLang("Lang_OutOfRang"));
                                         }
 
                                     }
 
                                     if (curValue > maxValue)
                                     {
-                                        throw new Exception(ResourceBinding.FindResoure("Lang_OutOfRang"));
+                                        throw new Exception(AppLocalizationService.GetLang("Lang_OutOfRang"));
                                     }
                                     if (curValue < minValue)
                                     {
-                                        throw new Exception(ResourceBinding.FindResoure("Lang_OutOfRang"));
+                                        throw new Exception(AppLocalizationService.GetLang("Lang_OutOfRang"));
                                     }
                                 }
                             }
@@ -735,7 +736,7 @@ namespace FrontendUI.WPF.Controls
                             var curMax = float.Parse((((vm as IVmModule).Params as IUserStringData)[maxkey]));
                             if (curValue > curMax)
                             {
-                                throw new Exception(ResourceBinding.FindResoure("Lang_OutOfRang"));
+                                throw new Exception(AppLocalizationService.GetLang("Lang_OutOfRang"));
                             }
                         }
                         else if (paths[paths.Length - 1].EndsWith("_Max"))
@@ -744,7 +745,7 @@ namespace FrontendUI.WPF.Controls
                             var curMin = float.Parse((((vm as IVmModule).Params as IUserStringData)[minkey]));
                             if (curValue < curMin)
                             {
-                                throw new Exception(ResourceBinding.FindResoure("Lang_OutOfRang"));
+                                throw new Exception(AppLocalizationService.GetLang("Lang_OutOfRang"));
                             }
                         }
                         // Integers are limited to ±999999999, and floats below to ±10^5, i.e.
@@ -753,22 +754,22 @@ namespace FrontendUI.WPF.Controls
                         {
                             if (curValue > 999999999)
                             {
-                                throw new Exception(ResourceBinding.FindResoure("Lang_OutOfRang"));
+                                throw new Exception(AppLocalizationService.GetLang("Lang_OutOfRang"));
                             }
                             if (curValue < -999999999)
                             {
-                                throw new Exception(ResourceBinding.FindResoure("Lang_OutOfRang"));
+                                throw new Exception(AppLocalizationService.GetLang("Lang_OutOfRang"));
                             }
                         }
                         else if (this.ValueType.Equals("float"))
                         {
                             if (curValue > (Math.Pow(10, 5)))
                             {
-                                throw new Exception(ResourceBinding.FindResoure("Lang_OutOfRang"));
+                                throw new Exception(AppLocalizationService.GetLang("Lang_OutOfRang"));
                             }
                             if (curValue < -(Math.Pow(10, 5)))
                             {
-                                throw new Exception(ResourceBinding.FindResoure("Lang_OutOfRang"));
+                                throw new Exception(AppLocalizationService.GetLang("Lang_OutOfRang"));
                             }
                         }
                     }
@@ -780,7 +781,7 @@ namespace FrontendUI.WPF.Controls
             {
                 LogHelper.frontedLog.Error(ex);
                 DorderixMessageBox.Show("值错误",
-                    ex == null ? "设置数值错误" : string.Format(ResourceBinding.FindResoure("Lang_ErrorInfo"), ex.Message),
+                    ex == null ? "设置数值错误" : string.Format(AppLocalizationService.GetLang("Lang_ErrorInfo"), ex.Message),
                     MessageIcons.Error, true);
             }
         }

@@ -7,7 +7,7 @@ using System.Windows.Input;
 using Apps.Log;
 using FrontendUI.WPF.Editors;
 using FrontendUI.WPF.Extension;
-using Frontend.Base.Utility.Resource;
+using static Frontend.Base.Utility.Resource;
 using Pattern = Frontend.Base.Utility.Resource.Pattern;
 
 namespace FrontendUI.WPF.Controls

@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.Drawing.Design;
 using Drawing = System.Drawing;
 using VMControls.Interface;
-using VM.Controls.Win;
 using VM.Core;
 using FrontendUI.WPF.Helper;
 using VM.Controls;

@@ -1,16 +1,14 @@
+using Apps.Localization;
 using FrontendUI.WPF.Editors;
 using FrontendUI.WPF.Helper;
 using ICSharpCode.WpfDesign.XamlDom;
-using ICSharpCode.WpfDesign.Designer.OutlineWindow;
 using System;
 using Apps;
 using Microsoft.Win32;
 using System.Windows;
 using System.Windows.Controls;
 using VMControls.Interface;
-using VMControls.Enum;
 using VM.Core;
-using VMControls.Interface.Enum;
 using System.Drawing.Design;
 using System.Drawing;
 using WFormsPoint = System.Windows.Point;
@@ -37,7 +35,7 @@ namespace FrontendUI.WPF.Controls
                     // leaves Title null.
                     if (Title == null)
                     {
-                        this.Title = ResourceBinding.FindResoure("Lang_RunSet") as string;
+                        this.Title = AppLocalizationService.GetLang("Lang_RunSet") as string;
                     }
                 };
         }

@@ -1,3 +1,4 @@
+using Apps.Localization;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -230,7 +231,7 @@ namespace FrontendUI.WPF.Controls
         #region 窗口管理
         private static string ChildInterface
         {
-            get { return ResourceBinding.FindResoure("Lang_ChildInterface"); }
+            get { return AppLocalizationService.GetLang("Lang_ChildInterface"); }
         }
 
         internal string GenrateSubWindowName()

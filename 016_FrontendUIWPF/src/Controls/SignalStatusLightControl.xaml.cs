@@ -8,7 +8,6 @@ using System.Drawing.Design;
 using Drawing = System.Drawing;
 using Apps.Localization;
 using VMControls.Interface;
-using VM.Controls.Win;
 using VM.Core;
 using FrontendUI.WPF.Helper;
 using VM.Controls;

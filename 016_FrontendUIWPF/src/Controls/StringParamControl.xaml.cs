@@ -1,18 +1,13 @@
+using Apps.Localization;
 using Apps.Data;
 using Apps.ErrorCode;
 using Apps.Interface;
-using Apps.Locale;
 using Apps.Log;
-using Apps.Xml.Operation;
 using Frontend.Base;
 using Frontend.Base.Interface;
-using Frontend.Base.SelectResource;
 using Frontend.Base.Utility;
-using FrontendUI.WPF.CustomControls;
 using FrontendUI.WPF.Extension;
 using FrontendUI.WPF.Helper;
-using FrontendUI.WPF.ModuleBase;
-using FrontendUI.WPF.Resource;
 using ICSharpCode.WpfDesign.XamlDom;
 using System;
 using System.Linq;
@@ -466,7 +461,7 @@ namespace FrontendUI.WPF.Controls
                     Exception ex = null;
                     if (!isvalid)
                     {
-                        DorderixMessageBox.Show("值错误", ex == null ? "设置数值错误" : string.Format(ResourceBinding.FindResoure("Lang_ErrorInfo"), ex.Message), MessageIcons.Error, true);
+                        DorderixMessageBox.Show("值错误", ex == null ? "设置数值错误" : string.Format(AppLocalizationService.GetLang("Lang_ErrorInfo"), ex.Message), MessageIcons.Error, true);
                         return;
                     }
                     if (string.IsNullOrWhiteSpace(this.BindingPath))

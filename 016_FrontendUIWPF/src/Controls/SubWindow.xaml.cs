@@ -50,7 +50,7 @@ namespace FrontendUI.WPF.Controls
         {
             InitializeComponent();
             ValueType = ReadOnly;
-            RemoveCommand = new VM.Utility.DelegateCommand(RemoveControl);
+            RemoveCommand = new Mvvm.Commands.DelegateCommand(RemoveControl);
         }
 
         public ICommand RemoveCommand

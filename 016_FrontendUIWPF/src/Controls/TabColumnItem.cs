@@ -1,3 +1,4 @@
+using GateWay.Util;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -11,7 +12,6 @@ using ICSharpCode.WpfDesign.XamlDom;
 using VM.Controls;
 using System.Text.RegularExpressions;
 using ICSharpCode.WpfDesign;
-using VM.Util;
 using VM.Utility;
 
 namespace FrontendUI.WPF.Controls

@@ -1,3 +1,4 @@
+using Apps.Localization;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -302,7 +303,7 @@ namespace FrontendUI.WPF.Controls
                         {
                             // New columns get the localized column-name text plus their 1-based
                             // position, so the third column ends in 3.
-                            this.Columns.Add(new DataColumnItem() { ColumnName = string.Format("{0}{1}", ResourceBinding.FindResoure("列名"), this.Columns.Count + 1) });
+                            this.Columns.Add(new DataColumnItem() { ColumnName = string.Format("{0}{1}", AppLocalizationService.GetLang("列名"), this.Columns.Count + 1) });
                         }
                         //如果集合列数比大于最新设置列数,移除列
                         while (this._columenCount < this.Columns.Count)
@@ -757,7 +758,7 @@ namespace FrontendUI.WPF.Controls
             }
         }
 
-        private string _rowTitleName = ResourceBinding.FindResoure("行号");
+        private string _rowTitleName = AppLocalizationService.GetLang("行号");
 
         /// <summary>
         /// 获取或设置列集合

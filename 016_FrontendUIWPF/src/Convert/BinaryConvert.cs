@@ -1,3 +1,4 @@
+using Apps.Localization;
 using FrontendUI.WPF.Helper;
 using System;
 using System.ComponentModel;
@@ -15,7 +16,7 @@ namespace FrontendUI.WPF.Convert
             // Null maps to the "无" resource and anything else to "二进制", shown in brackets whatever
             // destinationType asks for.
             var val = value == null ? "无" : "二进制";
-            return string.Format("[{0}]", ResourceBinding.FindResoure(val));
+            return string.Format("[{0}]", AppLocalizationService.GetLang(val));
         }
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
         {

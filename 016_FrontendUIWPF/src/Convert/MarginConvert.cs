@@ -1,3 +1,4 @@
+using Apps.Localization;
 using System;
 using System.ComponentModel;
 using System.Windows;
@@ -38,7 +39,7 @@ namespace FrontendUI.WPF.Convert
 
             if (a.Length != 2 && a.Length != 4)
             {
-                throw new FormatException(ResourceBinding.FindResoure("格式错误"));
+                throw new FormatException(AppLocalizationService.GetLang("格式错误"));
             }
             bool parseSuccess = true;
             for (int i = 0; i < a.Length; i++)
@@ -55,7 +56,7 @@ namespace FrontendUI.WPF.Convert
             }
             if (!parseSuccess)
             {
-                throw new FormatException(ResourceBinding.FindResoure("格式错误"));
+                throw new FormatException(AppLocalizationService.GetLang("格式错误"));
             }
             return new Thickness(tmp[0], tmp[1], 0, 0);
         }

@@ -1,3 +1,4 @@
+using Apps.Localization;
 using System;
 using System.Windows.Data;
 using FrontendUI.WPF.Helper;
@@ -24,7 +25,7 @@ namespace FrontendUI.WPF.Convert
             {
                 showValue = "Binary";
             }
-            return string.Format("[{0}]", ResourceBinding.FindResoure(showValue));
+            return string.Format("[{0}]", AppLocalizationService.GetLang(showValue));
         }
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {

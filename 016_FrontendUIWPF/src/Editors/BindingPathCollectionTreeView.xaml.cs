@@ -1,13 +1,12 @@
+using Apps.Localization;
 using FrontendUI.WPF.Helper;
 using ICSharpCode.WpfDesign;
-using Mvvm.Services.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using VM.Controls;
-using VM.CommonData;
 using FrontendUI.WPF.Controls;
 using System.Windows.Controls;
 using VM.Core;
@@ -284,42 +283,42 @@ namespace FrontendUI.WPF.Editors
                 {
                     DataSourceEditorType cameraSetting = new DataSourceEditorType()
                     {
-                        Id = ResourceBinding.FindResoure("Lang_CameraSet"),
+                        Id = AppLocalizationService.GetLang("Lang_CameraSet"),
                         ParentId = null,
                         BindingPathString = "GlobalCameraManager",
-                        ShowName = ResourceBinding.FindResoure("Lang_CameraSet"),
+                        ShowName = AppLocalizationService.GetLang("Lang_CameraSet"),
                         IsCanSelected = true
                     };
                     DataSourceEditorType CommSetting = new DataSourceEditorType()
                     {
-                        Id = ResourceBinding.FindResoure("Lang_CommSet"),
+                        Id = AppLocalizationService.GetLang("Lang_CommSet"),
                         ParentId = null,
                         BindingPathString = "GlobalCommunicationManager",
-                        ShowName = ResourceBinding.FindResoure("Lang_CommSet"),
+                        ShowName = AppLocalizationService.GetLang("Lang_CommSet"),
                         IsCanSelected = true
                     };
                     DataSourceEditorType LightSetting = new DataSourceEditorType()
                     {
-                        Id = ResourceBinding.FindResoure("Lang_LightSet"),
+                        Id = AppLocalizationService.GetLang("Lang_LightSet"),
                         ParentId = null,
                         BindingPathString = "GlobalLightSourceManagement",
-                        ShowName = ResourceBinding.FindResoure("Lang_LightSet"),
+                        ShowName = AppLocalizationService.GetLang("Lang_LightSet"),
                         IsCanSelected = true
                     };
                     DataSourceEditorType GobalVariable = new DataSourceEditorType()
                     {
-                        Id = ResourceBinding.FindResoure("Lang_GlobalVariable"),
+                        Id = AppLocalizationService.GetLang("Lang_GlobalVariable"),
                         ParentId = null,
                         BindingPathString = "GlobalVariableManagement",
-                        ShowName = ResourceBinding.FindResoure("Lang_GlobalVariable"),
+                        ShowName = AppLocalizationService.GetLang("Lang_GlobalVariable"),
                         IsCanSelected = true
                     };
                     DataSourceEditorType Log = new DataSourceEditorType()
                     {
-                        Id = ResourceBinding.FindResoure("Lang_Log"),
+                        Id = AppLocalizationService.GetLang("Lang_Log"),
                         ParentId = null,
                         BindingPathString = "UILogManager",
-                        ShowName = ResourceBinding.FindResoure("Lang_Log"),
+                        ShowName = AppLocalizationService.GetLang("Lang_Log"),
                         IsCanSelected = true
                     };
                     bindSources.Add(cameraSetting);
@@ -332,26 +331,26 @@ namespace FrontendUI.WPF.Editors
                 {
                     DataSourceEditorType calculator = new DataSourceEditorType()
                     {
-                        Id = ResourceBinding.FindResoure("RunParam_SelectAll") + ResourceBinding.FindResoure("Tab_Calculator"),
+                        Id = AppLocalizationService.GetLang("RunParam_SelectAll") + AppLocalizationService.GetLang("Tab_Calculator"),
                         ParentId = null,
                         BindingPathString = "AllCalculators",
-                        ShowName = ResourceBinding.FindResoure("RunParam_SelectAll") + ResourceBinding.FindResoure("Tab_Calculator"),
+                        ShowName = AppLocalizationService.GetLang("RunParam_SelectAll") + AppLocalizationService.GetLang("Tab_Calculator"),
                         IsCanSelected = true
                     };
                     DataSourceEditorType dataQueu = new DataSourceEditorType()
                     {
-                        Id = ResourceBinding.FindResoure("RunParam_SelectAll") + ResourceBinding.FindResoure("Lang_DataQueue"),
+                        Id = AppLocalizationService.GetLang("RunParam_SelectAll") + AppLocalizationService.GetLang("Lang_DataQueue"),
                         ParentId = null,
                         BindingPathString = "AllDataQueueModules",
-                        ShowName = ResourceBinding.FindResoure("RunParam_SelectAll") + ResourceBinding.FindResoure("Lang_DataQueue"),
+                        ShowName = AppLocalizationService.GetLang("RunParam_SelectAll") + AppLocalizationService.GetLang("Lang_DataQueue"),
                         IsCanSelected = true
                     };
                     DataSourceEditorType SolutionSaveAs = new DataSourceEditorType()
                     {
-                        Id = ResourceBinding.FindResoure("Lang_SaveSol"),
+                        Id = AppLocalizationService.GetLang("Lang_SaveSol"),
                         ParentId = null,
                         BindingPathString = "SaveSolution",
-                        ShowName = ResourceBinding.FindResoure("Lang_SaveSol"),
+                        ShowName = AppLocalizationService.GetLang("Lang_SaveSol"),
                         IsCanSelected = true
                     };
                     bindSources.Add(calculator);
@@ -381,10 +380,10 @@ namespace FrontendUI.WPF.Editors
                 {
                     DataSourceEditorType solutionPath = new DataSourceEditorType()
                     {
-                        Id = ResourceBinding.FindResoure("Lang_SolutionPath"),
+                        Id = AppLocalizationService.GetLang("Lang_SolutionPath"),
                         ParentId = null,
                         BindingPathString = "SolutionPath",
-                        ShowName = ResourceBinding.FindResoure("Lang_SolutionPath"),
+                        ShowName = AppLocalizationService.GetLang("Lang_SolutionPath"),
                         IsCanSelected = true
                     };
                     bindSources.Add(solutionPath);
@@ -478,17 +477,17 @@ namespace FrontendUI.WPF.Editors
             {
                 // The binding path is the module full name followed directly by "ParameterSetting"
                 // with no separator, and the reset command below has the same form.
-                DataSourceEditorType pramSet = new DataSourceEditorType() { Id = module.FullName + ResourceBinding.FindResoure("Lang_ParamSet"), ParentId = module.ID.ToString(), BindingPathString = module.FullName + "ParameterSetting", ShowName = module.Name + ResourceBinding.FindResoure("Lang_ParamSet"), IsCanSelected = true };
+                DataSourceEditorType pramSet = new DataSourceEditorType() { Id = module.FullName + AppLocalizationService.GetLang("Lang_ParamSet"), ParentId = module.ID.ToString(), BindingPathString = module.FullName + "ParameterSetting", ShowName = module.Name + AppLocalizationService.GetLang("Lang_ParamSet"), IsCanSelected = true };
                 bindSources.Add(pramSet);
             }
             else if (strFilterType.Equals("command2"))
             {
-                DataSourceEditorType pramRest = new DataSourceEditorType() { Id = module.FullName + ResourceBinding.FindResoure("参数重置"), ParentId = module.ID.ToString(), BindingPathString = module.FullName + "ParameterReset", ShowName = module.Name + ResourceBinding.FindResoure("参数重置"), IsCanSelected = true };
+                DataSourceEditorType pramRest = new DataSourceEditorType() { Id = module.FullName + AppLocalizationService.GetLang("参数重置"), ParentId = module.ID.ToString(), BindingPathString = module.FullName + "ParameterReset", ShowName = module.Name + AppLocalizationService.GetLang("参数重置"), IsCanSelected = true };
                 bindSources.Add(pramRest);
             }
             else if (strFilterType.Equals("ModuleStatus") && !(module is IVmProcedure))
             {
-                DataSourceEditorType status = new DataSourceEditorType() { Id = module.FullName + "." + ResourceBinding.FindResoure("Status"), ParentId = module.ID.ToString(), BindingPathString = module.FullName + "." + ResourceBinding.FindResoure("Status"), ShowName = module.Name + "." + ResourceBinding.FindResoure("信号灯"), IsCanSelected = true };
+                DataSourceEditorType status = new DataSourceEditorType() { Id = module.FullName + "." + AppLocalizationService.GetLang("Status"), ParentId = module.ID.ToString(), BindingPathString = module.FullName + "." + AppLocalizationService.GetLang("Status"), ShowName = module.Name + "." + AppLocalizationService.GetLang("信号灯"), IsCanSelected = true };
                 bindSources.Add(status);
             }
 
@@ -507,7 +506,7 @@ namespace FrontendUI.WPF.Editors
                                    Id = s.Name,
                                    ParentId = module.ID.ToString(),
                                    BindingPathString = s.FullName,
-                                   ShowName = ResourceBinding.FindResoure(s.Name),
+                                   ShowName = AppLocalizationService.GetLang(s.Name),
                                    TypeName = s.TypeName,
                                    IsCanSelected = true
                                };
@@ -585,7 +584,7 @@ namespace FrontendUI.WPF.Editors
                             Id = s.Name,
                             ParentId = module.ID.ToString(),
                             BindingPathString = s.FullName,
-                            ShowName = ResourceBinding.FindResoure(s.Name),
+                            ShowName = AppLocalizationService.GetLang(s.Name),
                             TypeName = s.TypeName,
                             IsCanSelected = true
                         };

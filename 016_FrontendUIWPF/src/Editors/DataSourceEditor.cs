@@ -1,3 +1,5 @@
+using GateWay.Util;
+using Apps.Localization;
 using System;
 using System.ComponentModel;
 using System.Drawing.Design;
@@ -9,7 +11,6 @@ using Frontend.Base.Interface;
 using Frontend.Base.Utility;
 using FrontendUI.WPF.Controls;
 using FrontendUI.WPF.Helper;
-using Mvvm.Async;
 using VM.Utility;
 using Action = System.Action;
 using DataGrid = System.Windows.Controls.DataGrid;
@@ -189,7 +190,7 @@ namespace FrontendUI.WPF.Editors
 
                 ImageTreeNode naddata = new ImageTreeNode()
                 {
-                    Text = ResourceBinding.FindResoure("Lang_AllProcess"),
+                    Text = AppLocalizationService.GetLang("Lang_AllProcess"),
                     Tag = "AllProcess",
                     Image = ImageList.Images[1]
                 };
@@ -236,7 +237,7 @@ namespace FrontendUI.WPF.Editors
                                 {
                                     if (resule != SelectedValue?.ToString())
                                     {
-                                        this.SelectedValue = "13000 " + ResourceBinding.FindResoure("Lang_GlobalVariable") + " " + resule;
+                                        this.SelectedValue = "13000 " + AppLocalizationService.GetLang("Lang_GlobalVariable") + " " + resule;
                                     }
                                 }
                             }

@@ -1,3 +1,4 @@
+using Apps.Localization;
 using ICSharpCode.WpfDesign.PropertyGrid;
 using System;
 using System.Windows.Controls;
@@ -47,7 +48,7 @@ namespace FrontendUI.WPF.Editors
         }
         protected static string GetFileDialogDescription()
         {
-            return ResourceBinding.FindResoure("图像文件");
+            return AppLocalizationService.GetLang("图像文件");
         }
         protected static string[] GetExtensions()
         {

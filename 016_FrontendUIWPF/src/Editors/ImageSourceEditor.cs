@@ -1,3 +1,4 @@
+using Apps.Localization;
 using System;
 using System.ComponentModel;
 using System.Drawing.Design;
@@ -96,7 +97,7 @@ namespace FrontendUI.WPF.Editors
         /// </summary>
         protected virtual string GetFileDialogDescription()
         {
-            return Helper.ResourceBinding.FindResoure("图像文件");
+            return AppLocalizationService.GetLang("图像文件");
         }
         protected virtual string[] GetExtensions()
         {

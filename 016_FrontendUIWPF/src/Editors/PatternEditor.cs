@@ -1,3 +1,4 @@
+using Apps.Localization;
 using System;
 using System.ComponentModel;
 using System.Drawing.Design;
@@ -5,10 +6,9 @@ using System.Security.Policy;
 using System.Windows.Forms.Design;
 using Frontend.Base;
 using Frontend.Base.Interface;
-using Frontend.Base.Utility.Resource;
+using static Frontend.Base.Utility.Resource;
 using FrontendUI.WPF.Controls;
 using FrontendUI.WPF.Helper;
-using Mvvm.Async;
 using Action = System.Action;
 using DataGrid = System.Windows.Controls.DataGrid;
 using MessageBox = VM.Controls.DorderixMessageBox;
@@ -36,8 +36,8 @@ namespace FrontendUI.WPF.Editors
         /// </summary>
         public static void Rest()
         {
-            _float = ResourceBinding.FindResoure("float");
-            _int = ResourceBinding.FindResoure("int");
+            _float = AppLocalizationService.GetLang("float");
+            _int = AppLocalizationService.GetLang("int");
         }
 
         public override UITypeEditorEditStyle GetEditStyle(ITypeDescriptorContext context)
@@ -97,8 +97,8 @@ namespace FrontendUI.WPF.Editors
 
         public static void Rest()
         {
-            _float = ResourceBinding.FindResoure("float");
-            _int = ResourceBinding.FindResoure("int");
+            _float = AppLocalizationService.GetLang("float");
+            _int = AppLocalizationService.GetLang("int");
         }
 
         public override object ConvertTo(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value,

@@ -17,7 +17,7 @@ namespace FrontendUI.WPF.Editors
     /// <summary>
     /// ShapeBindingPathEditor.xaml 的交互逻辑
     /// </summary>
-    [PropertyGrid.TypeEditor(typeof(ShapeEditorType))]
+    [TypeEditor(typeof(ShapeEditorType))]
     public partial class ShapeBindingPathEditor : UserControl
     {
         public ShapeBindingPathEditor()

@@ -10,14 +10,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms.Design;
 using VM.Controls;
-using VMControls.Interface.Designer;
 
 namespace FrontendUI.WPF.Editors
 {
     /// <summary>
     /// SubWindowBindingPathEditor.xaml 的交互逻辑
     /// </summary>
-    [PropertyGrid.TypeEditor(typeof(SubWindowEditorType))]
+    [TypeEditor(typeof(SubWindowEditorType))]
     public partial class SubWindowBindingPathEditor : UserControl
     {
         public SubWindowBindingPathEditor()

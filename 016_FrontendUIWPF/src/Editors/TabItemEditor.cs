@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
-using VMControls.Interface.Designer;
 
 
 namespace FrontendUI.WPF.Editors

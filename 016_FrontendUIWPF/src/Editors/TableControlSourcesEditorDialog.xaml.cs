@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using VM.Controls;
-using VM.Utility.Win32;
 
 namespace FrontendUI.WPF.Editors
 {

@@ -1,3 +1,4 @@
+using Dorderix.Util;
 using Apps.Log;
 using System;
 using System.IO;
@@ -6,7 +7,7 @@ using System.Xml;
 using VM.Core;
 using VM.PlatformSDKCS;
 using VM.Utility;
-using VM.Utility.SingleInstance;
+using GateWay.Localization;
 
 namespace FrontendUI.WPF.Helper
 {

@@ -1,8 +1,8 @@
+using Dorderix.Util;
 using Apps.Data;
 using Apps.Log;
 using Apps.UIHelper.Extern;
 using FrontendUI.WPF.Controls;
-using FrontendUI.WPF.Designer;
 using FrontendUI.WPF.Utility;
 using ICSharpCode.WpfDesign;
 using ICSharpCode.WpfDesign.PropertyGrid;

@@ -11,6 +11,7 @@ using FrontendUI.WPF.Helper;
 using ICSharpCode.WpfDesign;
 using ICSharpCode.WpfDesign.Designer;
 using VM.Controls;
+using Mvvm.Commands;
 using VM.Utility;
 
 namespace FrontendUI.WPF.Controls.Design
@@ -382,7 +383,10 @@ namespace FrontendUI.WPF.Controls.Design
 
             if (DesignSurface.GetErrorsMessage(true))
             {
-                FillData();
+                // A document that does not load gives way to the default sub-window layout; loading
+                // the same document again would fail again without end.
+                if (buffer != DocumentManager.Instance().DefaultSubBuffer)
+                    InitSurface(DocumentManager.Instance().DefaultSubBuffer);
             }
             else
             {

@@ -85,6 +85,10 @@ namespace PlatformHostExample
                 editor.GetShellParamer();
                 editor.Show();
             }
+            else if (function == "EditFrontendUI")
+            {
+                new FrontendUI.WPF.FrontendWindow().Show();
+            }
         }
 
         private void Encryption_Click(object sender, RoutedEventArgs e)

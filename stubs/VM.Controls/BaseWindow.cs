@@ -5,7 +5,7 @@ using System.Windows;
 
 namespace VM.Controls
 {
-    public class BaseWindow : VeldeDor.Controls.BaseWindow
+    public partial class BaseWindow : VeldeDor.Controls.BaseWindow
     {
         public BaseWindow()
         {

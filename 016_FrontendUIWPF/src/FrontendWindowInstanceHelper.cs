@@ -1,15 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows;
-using Frontend.Base;
+using Apps.XmlUI.ParamTab;
 
 namespace FrontendUI.WPF
 {
     /// <summary>
     /// The one designer window of the process (FrontendWindow opened for editing; a preview window
     /// is not kept here), the module parameter window a command button opened, the run screens hosted
-    /// in the platform's windows, and the platform's global variable dialog.
+    /// in the platform's windows, and the global variable dialog.
     /// </summary>
     public static class FrontendWindowInstanceHelper
     {
@@ -19,7 +18,7 @@ namespace FrontendUI.WPF
         /// <summary>The module parameter window last opened by a command button.</summary>
         public static Window _paramsTabControl;
 
-        /// <summary>Picks a global variable of a value type and gives its name; null without the platform's dialog.</summary>
+        /// <summary>Picks a global variable of a value type and gives its name (set when the designer is made).</summary>
         public static Func<string, string> _globalvariableselectdlgFunction;
 
         /// <summary>Set while a preview window is shown.</summary>
@@ -72,13 +71,12 @@ namespace FrontendUI.WPF
         }
 
         /// <summary>
-        /// The platform's global variable dialog, which it hands in among its tool functions as a
-        /// Func from a value type to the chosen name; null when the platform offers none.
+        /// The global variable dialog (012's GlobalVarDlgHelper, as the parameter items open it): from a
+        /// value type to the name of the variable chosen, or null.
         /// </summary>
         public static Func<string, string> GetFuncGlobalVariableSelectDlg()
         {
-            return ServerManager.Instance.GetToolFunctionSources().SelectMany(p => p.FunctionInfos)
-                .Select(p => p.Value).OfType<Func<string, string>>().FirstOrDefault();
+            return type => new GlobalVarDlgHelper().ShowGlobalVarSelectDlg(true, new[] { type });
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Frontend.Base.Interface;
 
@@ -6,21 +5,26 @@ namespace Frontend.Base
 {
     /// <summary>
     /// What the hosting vision platform offers the designer: the data sources of its nodes and its
-    /// tool functions (login, save, solution actions). No platform registers any here, so both lists
-    /// are empty: bindings find no source and the designer runs without the host's actions.
+    /// tool functions (login, save, solution actions). The host fills both lists before it opens the
+    /// designer; with nothing handed in they are empty: bindings find no source and the designer
+    /// runs without the host's actions.
     /// </summary>
     public class ServerManager
     {
         public static ServerManager Instance { get; } = new ServerManager();
 
+        public List<DataSourceHost> DataSources { get; } = new List<DataSourceHost>();
+
+        public List<ToolFunctionSourceModle> ToolFunctionSources { get; } = new List<ToolFunctionSourceModle>();
+
         public DataSourceHost[] GetDataSources()
         {
-            return Array.Empty<DataSourceHost>();
+            return DataSources.ToArray();
         }
 
         public ToolFunctionSourceModle[] GetToolFunctionSources()
         {
-            return Array.Empty<ToolFunctionSourceModle>();
+            return ToolFunctionSources.ToArray();
         }
     }
 

@@ -8,10 +8,15 @@ using Apps.PcUI;
 using Apps.XmlParser.ParamTab;
 using Apps.XmlUI;
 using Apps.XmlUI.ParamTab;
+using Frontend.Base;
+using FrontendUI.WPF;
+using FrontendUI.WPF.Helper;
 using LanvoTo.Controls;
 using LanvoTo.ImageView;
+using Mvvm.Commands;
 using VisionMaster.ParamTab;
 using VM.Core;
+using VM.PlatformSDKCS;
 using VMControls.Data;
 
 namespace PlatformHostExample
@@ -33,6 +38,9 @@ namespace PlatformHostExample
 
         private readonly VmGlobalToolData globalToolData = new VmGlobalToolData();
 
+        /// <summary>The example's request to run the global script once (the platform's own number is not known here).</summary>
+        private const int RunGlobalScriptCommand = 4025;
+
         public MainWindow()
         {
             InitializeComponent();
@@ -41,6 +49,50 @@ namespace PlatformHostExample
             globalTools.ItemsSource = (IEnumerable)globalToolData.DecorateSource;
             globalToolData.Init();
             globalToolData.FunctionExecuteEvent += GlobalTool_Execute;
+            ServerManager.Instance.ToolFunctionSources.Add(DesignerTools());
+        }
+
+        /// <summary>
+        /// The functions the platform hands the designer (FrontendWindow reads each by name). This
+        /// window stands for the platform's main window; the saves go to the solution, which answers
+        /// its refusal's code; nobody is signed in (VM.User); the platform's user manager, solution
+        /// manager and open-solution windows are not rebuilt, so they do nothing.
+        /// </summary>
+        private ToolFunctionSourceModle DesignerTools()
+        {
+            Action none = () => { };
+            Func<string, int> save = path =>
+            {
+                try
+                {
+                    VmSolution.Save();
+                    return 0;
+                }
+                catch (VmException ex)
+                {
+                    return ex.errorCode;
+                }
+            };
+            var functions = new Dictionary<string, object>
+            {
+                ["usermanagercommand"] = new DelegateCommand(none),
+                ["userlogincommand"] = new Func<bool?>(() => false),
+                ["codemanager"] = VM.User.CodeManager.Instance,
+                ["doclose"] = new Action(Close),
+                ["getrecentlysolution"] = new Func<List<SolutionFileInfo>>(() => new List<SolutionFileInfo>()),
+                ["solutionActions"] = new object[] { none, new Func<string, bool>(path => false), null, null, none, none },
+                ["solutionManager"] = none,
+                ["getloginuser"] = new Func<int>(() => 0),
+                ["hidewindow"] = new Action(Hide),
+                ["showwindow"] = new Action(Show),
+                ["savesolution"] = save,
+                ["saveremotesolution"] = save,
+                ["savelocalsolution"] = save,
+            };
+            var tool = new ToolFunctionSourceModle { strPubAddress = "tool" };
+            foreach (var function in functions)
+                tool.FunctionInfos.Add(new HostFunction(function.Key, function.Value));
+            return tool;
         }
 
         private void ParamTabs_Click(object sender, RoutedEventArgs e)
@@ -67,8 +119,33 @@ namespace PlatformHostExample
             {
                 Source = new BitmapImage(new Uri(dialog.FileName)),
                 RoiList = new ModuleResultViewData().ROIItemsData,
+                // A drawn ROI is one the user may delete and copy, as a module's ROI list (Mul) makes it.
+                OnGetExtendROIParam = (s, type) => Tagged(type switch
+                {
+                    RoiUIType.Rect => new DorderixCoverRoiParameter(),
+                    RoiUIType.Circle => new DorderixCoverCircleRoiParameter(),
+                    RoiUIType.Polygon => new DorderixPolygonRoiParameter(),
+                    RoiUIType.DorderixXY => new DorderixXYParameter(),
+                    _ => null,
+                }),
             };
-            new Window { Title = dialog.FileName, Content = view, Width = 800, Height = 600 }.Show();
+            // The ROI type the next press on the image draws.
+            var draw = new StackPanel { Orientation = Orientation.Horizontal };
+            foreach (var (name, type) in new[] { ("Rectangle", RoiUIType.Rect), ("Circle", RoiUIType.Circle), ("Polygon", RoiUIType.Polygon), ("Frame", RoiUIType.DorderixXY) })
+            {
+                var button = new Button { Content = name, Margin = new Thickness(2) };
+                button.Click += (s, args) => view.DrawRoiUIType = type;
+                draw.Children.Add(button);
+            }
+            DockPanel.SetDock(draw, Dock.Top);
+            new Window { Title = dialog.FileName, Content = new DockPanel { Children = { draw, view } }, Width = 800, Height = 600 }.Show();
+        }
+
+        private static RoiParameter Tagged(RoiParameter roi)
+        {
+            if (roi != null)
+                roi.Tag = CustomROITypeUIEnum.Mul;
+            return roi;
         }
 
         private void ToolBox_Click(object sender, RoutedEventArgs e)
@@ -82,12 +159,32 @@ namespace PlatformHostExample
             if (function == "GlobalScriptSet")
             {
                 var editor = new GlobalScriptUI.MainWindow();
+                editor.ExcuteEvent += RunGlobalScript;
                 editor.GetShellParamer();
                 editor.Show();
             }
             else if (function == "EditFrontendUI")
             {
-                new FrontendUI.WPF.FrontendWindow().Show();
+                // One designer per process: a second click brings the open one forward.
+                var designer = FrontendWindowInstanceHelper.GetWindow() ?? new FrontendWindow();
+                designer.Show();
+                designer.Activate();
+            }
+        }
+
+        /// <summary>
+        /// The script editor's Execute: the platform runs the global script module once. The request
+        /// goes to the platform SDK, which with no platform refuses it; the refusal is shown.
+        /// </summary>
+        private void RunGlobalScript()
+        {
+            try
+            {
+                ServerSDKManager.serverSDKManager.mGlobalModuleManager.GlobalSetParams("{\"head\":{\"command\":" + RunGlobalScriptCommand + ",\"type\":\"request\"}}");
+            }
+            catch (VmException ex)
+            {
+                ex.ShowVmExceptionMessage();
             }
         }
 

@@ -1,7 +1,7 @@
 // Stand-in for the vision platform's VM.Core.ModuleParam: a module's parameters on the vision
 // server, as text and as bytes, with the file of its parameter tabs (XmlPath) and a slot for the
-// tab object model the tabs build (Data). With no server, reads find nothing and writes are
-// refused.
+// tab object model the tabs build (Data). With no server, a text read answers an empty string
+// (nothing set), a byte read nothing, and writes are refused.
 using VMControls.BaseInterface;
 using VMControls.Interface;
 using VM.PlatformSDKCS;
@@ -30,7 +30,7 @@ namespace VM.Core
 
         public string this[string key]
         {
-            get { return null; }
+            get { return string.Empty; }
             set { throw new VmException(ModuleManager.NotConnected); }
         }
 

@@ -15,6 +15,12 @@ namespace Apps.PcUI.Common
             DefaultStyleKeyProperty.OverrideMetadata(typeof(ConfirmBaseWindow), new FrameworkPropertyMetadata(typeof(ConfirmBaseWindow)));
         }
 
+        public ConfirmBaseWindow()
+        {
+            // Not a dependency property, so no style can set it.
+            WindowStartupLocation = WindowStartupLocation.CenterOwner;
+        }
+
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();

@@ -88,7 +88,8 @@ namespace PasswordWindowUI
         /// </summary>
         private void btnOk_Click(object sender, RoutedEventArgs e)
         {
-            bool? checkResult = CheckPassword(passwordBox.Password);
+            // The entry is read from the box on show, the text box while "Show" is ticked.
+            bool? checkResult = CheckPassword(IfShowPassword ? tbPassword.Text : passwordBox.Password);
             if (checkResult == null)
             {
                 txtPasswordNull.Visibility = Visibility.Visible;

@@ -131,8 +131,10 @@ namespace PasswordWindowUI
         /// </summary>
         private void btnOk_Click(object sender, RoutedEventArgs e)
         {
-            bool? checkResult = CheckPassword(passwordBox.Password);
-            bool? checkResultNew = CheckPassword(passwordNewBox.Password, passwordBoxRepeat.Password);
+            // Each entry is read from the box on show, the text box while its "Show" is ticked.
+            string pwdNew = IfShowPasswordNew ? tbPasswordNew.Text : passwordNewBox.Password;
+            bool? checkResult = CheckPassword(IfShowPassword ? tbPassword.Text : passwordBox.Password);
+            bool? checkResultNew = CheckPassword(pwdNew, IfShowPasswordRepeat ? tbPasswordRepeat.Text : passwordBoxRepeat.Password);
             if (checkResult == null || checkResultNew == null)
             {
                 txtPasswordNull.Visibility = Visibility.Visible;
@@ -146,7 +148,7 @@ namespace PasswordWindowUI
                 isPasswordOK = true;
                 // The new password is taken only when the old one matched and both new entries
                 // agree.
-                this.ModifiedPassword = passwordNewBox.Password;
+                this.ModifiedPassword = pwdNew;
                 this.Close();
             }
             else

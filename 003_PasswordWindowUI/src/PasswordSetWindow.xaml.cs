@@ -121,7 +121,9 @@ namespace PasswordWindowUI
         /// </summary>
         private void btnOk_Click(object sender, RoutedEventArgs e)
         {
-            bool? checkResult = CheckPassword(passwordBox.Password, passwordBoxRepeat.Password);
+            // Each entry is read from the box on show, the text box while "Show" is ticked.
+            string pwd = IfShowPassword ? tbPassword.Text : passwordBox.Password;
+            bool? checkResult = CheckPassword(pwd, IfShowPasswordRepeat ? tbPasswordRepeat.Text : passwordBoxRepeat.Password);
             if (checkResult == null)
             {
                 txtPasswordNull.Visibility = Visibility.Visible;
@@ -132,7 +134,7 @@ namespace PasswordWindowUI
             if (checkResult == true)
             {
                 isPasswordOK = true;
-                Password = passwordBox.Password;
+                Password = pwd;
                 this.Close();
             }
             else

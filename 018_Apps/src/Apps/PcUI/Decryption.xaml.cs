@@ -93,9 +93,11 @@ namespace Apps.PcUI
         private void ApplyButtonClick(object sender, RoutedEventArgs e)
         {
             int isCorrect = 0;
+            // The code is read from the box on show, the text box while "Show" is ticked.
+            string code = IfShowCode ? passwordSet.Text : textCodeSet.Password;
             // A non-zero isCorrect means the password matched. Zero shows the error and keeps the
             // dialog open.
-            ServerSDKManager.serverSDKManager.mSolutionManager.CheckPassword(SolutionPath, textCodeSet.Password, ref isCorrect);
+            ServerSDKManager.serverSDKManager.mSolutionManager.CheckPassword(SolutionPath, code, ref isCorrect);
             if (isCorrect == 0)
             {
                 txtCodeErrorTips.Text = AppLocalizationService.GetLang("密码输入错误");
@@ -104,7 +106,7 @@ namespace Apps.PcUI
             else
             {
                 // The code is stored only after the check passes.
-                this._accessAdministatorCode = textCodeSet.Password;
+                this._accessAdministatorCode = code;
                 DialogResult = true;
             }
         }

@@ -117,13 +117,14 @@ namespace Apps.PcUI
         private void ApplyButtonClick(object sender, RoutedEventArgs e)
         {
             // Order matters: the empty check comes first, then the mismatch check. Both read the
-            // PasswordBox values.
-            if (String.IsNullOrEmpty(this.textCodeSet.Password))
+            // boxes on show, the text boxes while "Show" is ticked.
+            string code = IfShowSetCode ? passwordSet.Text : textCodeSet.Password;
+            if (String.IsNullOrEmpty(code))
             {
                 txtCodeErrorTips.Text = AppLocalizationService.GetLang("密码为空");
                 txtCodeErrorTips.Visibility = Visibility.Visible;
             }
-            else if (this.textCodeSet.Password != this.textCodeCheck.Password)
+            else if (code != (IfShowCheckCode ? passwordCheck.Text : textCodeCheck.Password))
             {
                 txtCodeErrorTips.Text = AppLocalizationService.GetLang("Lang_Err") + ": " + AppLocalizationService.GetLang("两次密码不一致");
                 txtCodeErrorTips.Visibility = Visibility.Visible;
@@ -132,7 +133,7 @@ namespace Apps.PcUI
             {
                 // The code is stored only once both checks pass. Empty or mismatched input keeps
                 // the dialog open with a tip.
-                this._accessAdministatorCode = this.textCodeSet.Password;
+                this._accessAdministatorCode = code;
                 DialogResult = true;
             }
         }

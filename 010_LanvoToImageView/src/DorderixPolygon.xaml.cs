@@ -574,6 +574,7 @@ namespace LanvoTo.ImageView
                 if (min_y > (value.y + 0.5) * owner.Radio) min_y = (value.y + 0.5) * owner.Radio;
                 if (max_y < (value.y + 0.5) * owner.Radio) max_y = (value.y + 0.5) * owner.Radio;
             }
+            OriginPoint = new Point(min_x, min_y);
             foreach (PolygonPoint item in list)
             {
                 Point p = new Point()
@@ -593,9 +594,9 @@ namespace LanvoTo.ImageView
                 area.SetBinding(SquareArea.TXProperty, new Binding("X") { Mode = BindingMode.TwoWay });
                 area.SetBinding(SquareArea.TYProperty, new Binding("Y") { Mode = BindingMode.TwoWay });
                 area.Container = this;
-                area.DataContext = item;
                 // Index ties the handle to its polygon vertex for single-vertex dragging.
                 area.Index = polygon.Points.Count - 1;
+                area.DataContext = item;
                 area.OldRateX = p.X / (max_x - min_x);
                 area.OldRateY = p.Y / (max_y - min_y);
                 // Each handle follows zoom changes. Dispose detaches these same handlers through
@@ -612,7 +613,6 @@ namespace LanvoTo.ImageView
                 WokeView.Children.Add(area);
                 squareAreas.Add(area);
             }
-            OriginPoint = new Point(min_x, min_y);
             ZWidth = max_x - min_x;
             ZHeight = max_y - min_y;
         }

@@ -616,6 +616,7 @@ namespace LanvoTo.ImageView
         /// <param name="rectangleArea">被按下的矩形</param>
         public void Doth(FrameworkElement rectangleArea, MouseEventArgs e)
         {
+            IsParamChanged = false;
             isDragging = true;
             // The handle's Name picks the case in zparent_MouseMove. Only "moveRec", "XRec" and
             // "YRec" have any effect.
@@ -692,6 +693,7 @@ namespace LanvoTo.ImageView
                     default:
                         break;
                 }
+                IsParamChanged = true;
             }
         }
 

@@ -34,8 +34,8 @@ namespace LanvoTo.ImageView
         private const double MaxZoom = 100;
         private const double WheelStep = 1.2;
 
-        public static readonly DependencyProperty SizePanelProperty = DependencyProperty.Register("SizePanel", typeof(object), typeof(DorderixImageView), new PropertyMetadata(null));
-        public static readonly DependencyProperty InfoPanelProperty = DependencyProperty.Register("InfoPanel", typeof(object), typeof(DorderixImageView), new PropertyMetadata(null));
+        public static readonly DependencyProperty SizePanelProperty = DependencyProperty.Register("SizePanel", typeof(object), typeof(DorderixImageView), new PropertyMetadata(null, OnPanelChanged));
+        public static readonly DependencyProperty InfoPanelProperty = DependencyProperty.Register("InfoPanel", typeof(object), typeof(DorderixImageView), new PropertyMetadata(null, OnPanelChanged));
         public static readonly DependencyProperty MousePanelProperty = DependencyProperty.Register("MousePanel", typeof(object), typeof(DorderixImageView), new PropertyMetadata(null));
 
         /// <summary>How the ROI controls are drawn and which of them Delete and Ctrl+C act on.</summary>
@@ -85,6 +85,7 @@ namespace LanvoTo.ImageView
             pointsImage.VerticalAlignment = VerticalAlignment.Top;
             pointsImage.Stretch = Stretch.Fill;
             SizePanel.Opacity = 0.6;
+            SizePanel.Visibility = Visibility.Collapsed;
             // Each view gets its own list; the metadata default is one list shared by all views.
             SetCurrentValue(RoiListProperty, new ObservableCollection<object>());
             // The image's menu (Paste) opens only on the empty image, where mView_MouseRightButtonUp fills it.
@@ -441,6 +442,13 @@ namespace LanvoTo.ImageView
         private void SizePanel_MouseLeave(object sender, MouseEventArgs e)
         {
             SizePanel.Opacity = 0.6;
+        }
+
+        /// <summary>The band at the image's bottom shows only while a size or info panel is set: empty, it would hide those rows and take their presses.</summary>
+        private static void OnPanelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var view = (DorderixImageView)d;
+            view.SizePanel.Visibility = view.GetValue(SizePanelProperty) == null && view.InfoPanel == null ? Visibility.Collapsed : Visibility.Visible;
         }
         #endregion
 

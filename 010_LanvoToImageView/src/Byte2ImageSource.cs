@@ -375,18 +375,17 @@ namespace LanvoTo.ImageView
                 try
                 {
                     // ColorTable is only read here, so the parallel lookups share it without
-                    // locking. A value with no entry (above 32) throws, and the empty catch
-                    // swallows it, leaving the pixels not yet written black.
+                    // locking. A value with no entry (above 32) is drawn as grey.
                     System.Threading.Tasks.Parallel.For(0, len, i =>
                     {
                         byte value = image.ImageBuffer[i];
                         if (value != 0)
                         {
-                            var categoryColor = ColorTable[value];
+                            var categoryColor = GetCategoryColor(value);
                             int x = 3 * i;
-                            allColor[x] = categoryColor.B;
+                            allColor[x] = categoryColor.R;
                             allColor[x + 1] = categoryColor.G;
-                            allColor[x + 2] = categoryColor.R;
+                            allColor[x + 2] = categoryColor.B;
                         }
                     });
 

@@ -596,11 +596,9 @@ namespace Apps.BaseData
                         {
                             var color = GetCategoryColor(gray);
                             int temp = 3 * p;
-                            // Colours are stored B,G,R even though the format is later set to
-                            // Rgb24, so red and blue appear swapped against ColorTable.
-                            newBuffer[temp] = color.B;
+                            newBuffer[temp] = color.R;
                             newBuffer[temp + 1] = color.G;
-                            newBuffer[temp + 2] = color.R;
+                            newBuffer[temp + 2] = color.B;
                         }
                     }
                 });
@@ -672,9 +670,9 @@ namespace Apps.BaseData
                         {
                             var color = GetCategoryColor(gray);
                             int temp = 3 * i;
-                            newBuffer[temp] = color.B;
+                            newBuffer[temp] = color.R;
                             newBuffer[temp + 1] = color.G;
-                            newBuffer[temp + 2] = color.R;
+                            newBuffer[temp + 2] = color.B;
                         }
                     });
                 }

@@ -24,7 +24,7 @@ namespace VM.Controls
 
         public static DialogResult Show(string msg, MessageButtons buttons, MessageIcons icon)
         {
-            return FromBox(Box.Show(msg, ToBox(buttons), ToBox(icon)));
+            return FromBox(Box.Show(msg, ToBox(buttons), ToBox(icon)), buttons);
         }
 
         public static DialogResult Show(string title, string msg, MessageIcons icon, bool is_topmost = true)
@@ -41,7 +41,7 @@ namespace VM.Controls
         /// <param name="flag">A second flag one caller passes (false); 015's box has nothing it could set.</param>
         public static DialogResult Show(string title, string msg, MessageButtons buttons, MessageIcons icon, bool is_topmost = true, bool flag = false)
         {
-            return FromBox(Box.Show(title, msg, ToBox(buttons), ToBox(icon)));
+            return FromBox(Box.Show(title, msg, ToBox(buttons), ToBox(icon)), buttons);
         }
 
         /// <summary>
@@ -104,14 +104,15 @@ namespace VM.Controls
             }
         }
 
-        static DialogResult FromBox(BoxResult result)
+        /// <summary>The Yes of a Yes/No box answers OK, as every caller of that form reads it.</summary>
+        static DialogResult FromBox(BoxResult result, MessageButtons buttons = MessageButtons.OK)
         {
             switch (result)
             {
                 case BoxResult.Ok:
                     return DialogResult.OK;
                 case BoxResult.Yes:
-                    return DialogResult.Yes;
+                    return buttons == MessageButtons.YesNo ? DialogResult.OK : DialogResult.Yes;
                 case BoxResult.No:
                     return DialogResult.No;
                 case BoxResult.Cancel:

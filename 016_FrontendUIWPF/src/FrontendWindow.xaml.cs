@@ -281,6 +281,7 @@ namespace FrontendUI.WPF
             LocalizedHelper.Reset();
             InitializeComponent();
             IsParamsEditState = CodeManager.Instance.IsAdmin;
+            Solution = VmSolution.Instance;
             VmSolution.InstanceChanged += new System.EventHandler(this.VmSolution_InstanceChanged);
 
             VmSolution.OnSolutionLoadBeginCallBack += new ObjectEventHandler(this.VmSolution_OnSolutionLoadBeginCallBack);

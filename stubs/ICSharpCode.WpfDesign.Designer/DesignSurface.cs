@@ -1,6 +1,7 @@
 // Stand-in for the design surface of the WPF designer (ICSharpCode.WpfDesign.Designer, not served):
-// it shows the layout's objects built from its XAML, selects what is clicked, places the current
-// tool's type in the panel clicked, deletes the selection and writes the layout back. No adorners,
+// it shows the layout's objects built from its XAML, selects what is clicked (the objects do not get
+// the click), places the current tool's type in the panel clicked, deletes the selection and writes
+// the layout back. No adorners,
 // undo, snapping or moving by mouse.
 using System;
 using System.Collections.Generic;
@@ -127,14 +128,17 @@ namespace ICSharpCode.WpfDesign.Designer
         }
 
         /// <summary>
-        /// A click selects the designed object under it; with a creation tool it first places a new
-        /// object of the tool's type at that point of the panel clicked, then the pointer tool is current again.
+        /// A click selects the designed object under it (a tab item also becomes its tab control's
+        /// page); with a creation tool it first places a new object of the tool's type at that point of
+        /// the panel clicked, then the pointer tool is current again. The designed objects never get
+        /// the click, so none runs while designed.
         /// </summary>
         protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnPreviewMouseLeftButtonDown(e);
             if (DesignContext == null)
                 return;
+            e.Handled = true;
             DesignItem item = FindItem(e.OriginalSource as DependencyObject);
             IToolService tools = DesignContext.Services.Tool;
             if (tools.CurrentTool is CreateComponentTool tool)
@@ -145,11 +149,19 @@ namespace ICSharpCode.WpfDesign.Designer
                 if (panel != null)
                     item = Place(tool.ComponentType, panel, e.GetPosition(panel.View));
                 tools.CurrentTool = tools.PointerTool;
-                e.Handled = true;
             }
             Focus();
+            if (item?.Component is TabItem tabItem)
+                tabItem.IsSelected = true;
             if (item != null)
                 DesignContext.Services.Selection.SetSelectedComponents(new[] { item });
+        }
+
+        protected override void OnPreviewMouseLeftButtonUp(MouseButtonEventArgs e)
+        {
+            base.OnPreviewMouseLeftButtonUp(e);
+            if (DesignContext != null)
+                e.Handled = true;
         }
 
         private DesignItem Place(Type type, DesignItem panel, Point point)

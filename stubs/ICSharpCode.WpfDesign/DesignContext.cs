@@ -1,13 +1,16 @@
 // Stand-in for the design context and its services of the WPF designer (ICSharpCode.WpfDesign, not
 // served): the layout being designed, the design item of each object, the selection (what it is
-// given) and the current tool. No extension registers defaults or initializers here.
+// given) and the current tool. No extension registers defaults; the one initializer gives a
+// header-and-content control with no content a Grid.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Controls;
 using System.Windows.Markup;
+using System.Windows.Media;
 using System.Xml;
 using ICSharpCode.WpfDesign.XamlDom;
 
@@ -226,8 +229,14 @@ namespace ICSharpCode.WpfDesign
         {
         }
 
+        /// <summary>
+        /// A panel without a background gets a transparent one while designed (not written to the
+        /// layout), so a click on it reaches it.
+        /// </summary>
         internal DesignItem Register(object component, XmlElement element)
         {
+            if (component is Panel panel && panel.Background == null)
+                panel.Background = Brushes.Transparent;
             DesignItem item = new DesignItem(context, component, element);
             items[component] = item;
             if (component is IXamlObjectOwner owner)
@@ -263,9 +272,17 @@ namespace ICSharpCode.WpfDesign
 
     public class ExtensionManager
     {
-        /// <summary>No extension registers default initializers here, so a new item is left as it is.</summary>
+        /// <summary>
+        /// A header-and-content control (group box, tab item) with no content gets a Grid, a design item
+        /// in the layout, to hold what is placed in it; any other item is left as it is.
+        /// </summary>
         public void ApplyDefaultInitializers(DesignItem designItem)
         {
+            if (!(designItem.Component is HeaderedContentControl control) || control.Content != null)
+                return;
+            DesignItem grid = designItem.Services.Component.RegisterComponentForDesigner(new Grid());
+            control.Content = grid.Component;
+            designItem.XmlElement.AppendChild(grid.XmlElement);
         }
     }
 }

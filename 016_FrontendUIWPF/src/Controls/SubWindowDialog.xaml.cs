@@ -14,11 +14,12 @@ namespace FrontendUI.WPF.Controls
         public SubWindowDialog()
         {
             InitializeComponent();
+            VM.Core.VmSolution.OnSolutionLoadEndCallBack += OnSolutionLoadeded;
         }
 
         void OnSolutionLoadeded(object sender, EventArgs e)
         {
-            this.Close();
+            Dispatcher.BeginInvoke(new Action(() => this.Close()));
         }
 
         public override void OnApplyTemplate()
@@ -91,6 +92,7 @@ namespace FrontendUI.WPF.Controls
         protected override void OnClosed(EventArgs e)
         {
             base.OnClosed(e);
+            VM.Core.VmSolution.OnSolutionLoadEndCallBack -= OnSolutionLoadeded;
             var subWindow = this.DataContext as SubWindow;
             if (subWindow != null)
             {

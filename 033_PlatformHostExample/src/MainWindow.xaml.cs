@@ -41,9 +41,13 @@ namespace PlatformHostExample
         /// <summary>The example's request to run the global script once (the platform's own number is not known here).</summary>
         private const int RunGlobalScriptCommand = 4025;
 
+        /// <summary>Set once this window has closed; WPF then closes the designer too.</summary>
+        private bool closed;
+
         public MainWindow()
         {
             InitializeComponent();
+            Closed += (s, e) => closed = true;
             // The parameter items log their changes through the log bridge the platform hands in.
             NameValueItem.logManager = LogUIBridge.GetInstance();
             globalTools.ItemsSource = (IEnumerable)globalToolData.DecorateSource;
@@ -61,6 +65,8 @@ namespace PlatformHostExample
         private ToolFunctionSourceModle DesignerTools()
         {
             Action none = () => { };
+            // Once this window has closed, the designer's close (which asks to show it) finds nothing to act on.
+            Func<Action, Action> onWindow = act => () => { if (!closed) act(); };
             Func<string, int> save = path =>
             {
                 try
@@ -78,13 +84,13 @@ namespace PlatformHostExample
                 ["usermanagercommand"] = new DelegateCommand(none),
                 ["userlogincommand"] = new Func<bool?>(() => false),
                 ["codemanager"] = VM.User.CodeManager.Instance,
-                ["doclose"] = new Action(Close),
+                ["doclose"] = onWindow(Close),
                 ["getrecentlysolution"] = new Func<List<SolutionFileInfo>>(() => new List<SolutionFileInfo>()),
                 ["solutionActions"] = new object[] { none, new Func<string, bool>(path => false), null, null, none, none },
                 ["solutionManager"] = none,
                 ["getloginuser"] = new Func<int>(() => 0),
-                ["hidewindow"] = new Action(Hide),
-                ["showwindow"] = new Action(Show),
+                ["hidewindow"] = onWindow(Hide),
+                ["showwindow"] = onWindow(Show),
                 ["savesolution"] = save,
                 ["saveremotesolution"] = save,
                 ["savelocalsolution"] = save,

@@ -468,7 +468,7 @@ namespace GateWayServer
             public int nNum;
             public int nCompareSize;    //这次最大值，用于截取长度
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
-            public RECV_EVENT_INPUT_BYTES_RULE stRecvInputBytesRuleList;
+            public RECV_EVENT_INPUT_BYTES_RULE[] stRecvInputBytesRuleList;
 
             /// <summary>
             /// Combines the results of the byte rules: 0 means all must match (AND), 1 means any

@@ -13,7 +13,7 @@ namespace GateWay.ParamTab
     public partial class ParamsTabControl : BaseWindow
     {
         /// <summary>
-        /// Shared by every instance. The first load of any window sets it, and nothing shown here
+        /// Shared by every instance. The first load of any window sets it, and closing a window
         /// sets it back to false.
         /// </summary>
         public static bool IsAlive = false;
@@ -35,6 +35,8 @@ namespace GateWay.ParamTab
 
         protected override void OnClosed(EventArgs e)
         {
+            IsAlive = false;
+            base.OnClosed(e);
         }
         
 

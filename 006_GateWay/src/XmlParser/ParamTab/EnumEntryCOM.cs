@@ -230,8 +230,8 @@ namespace GateWay.XmlParser.ParamTab
                     return Items;
                 }
                 // Entries are separated by ';' and empty pieces are skipped. Item values follow
-                // the split position, but name indexes stay packed. For "A;;B" the items get
-                // values 1 and 3, while strComNameList is placeholder, A, B at indexes 0, 1, 2.
+                // the packed name indexes. For "A;;B" the items get values 1 and 2, matching
+                // strComNameList as placeholder, A, B at indexes 0, 1, 2.
                 string[] strComList = strComInfo.Split(';');
                 for (int i = 0; i < strComList.Length; i++)
                 {
@@ -242,7 +242,7 @@ namespace GateWay.XmlParser.ParamTab
                     EnumEntry objEnumEntry = new EnumEntry
                     {
                         DisplayName = strComList[i],
-                        Value = i+1
+                        Value = objListCom.Count
                     };
                     objListCom.Add(strComList[i]);               
                     Items.Add(objEnumEntry);

@@ -872,12 +872,12 @@ namespace GateWay.XmlParser.ParamTab
                 case TypeCode.Int16:
                 case TypeCode.Int32:
                 case TypeCode.Int64:
-                    SetParam(value);
+                    SetParam(Convert.ChangeType(value, NameProA.PropertyType));
                     break;
                 case TypeCode.UInt16:
                 case TypeCode.UInt32:
                 case TypeCode.UInt64:
-                    SetParam((uint)value);
+                    SetParam(Convert.ChangeType((uint)value, NameProA.PropertyType));
                     break;
             }
         }
@@ -893,11 +893,11 @@ namespace GateWay.XmlParser.ParamTab
                 case TypeCode.Int16:
                 case TypeCode.Int32:
                 case TypeCode.Int64:
-                    return (int)GetParam();
+                    return Convert.ToInt32(GetParam());
                 case TypeCode.UInt16:
                 case TypeCode.UInt32:
                 case TypeCode.UInt64:
-                    return (int)((uint)GetParam());
+                    return (int)Convert.ToUInt32(GetParam());
                 default:
 
                     throw new Exception("In_IntFail");
@@ -962,6 +962,7 @@ namespace GateWay.XmlParser.ParamTab
             {
                 MyItemState = GateWay.Data.ItemState.Failed;
 
+                OnSetValueCompleted(false);
                 return ret;
             }
             OldValue = value;
@@ -1038,7 +1039,7 @@ namespace GateWay.XmlParser.ParamTab
                 // true.
                 if (ret != 0)
                 {
-                    OnGetValueCompleted(true);
+                    OnGetValueCompleted(false);
 
                     if (IsGetShowError)
                     {
@@ -1068,6 +1069,7 @@ namespace GateWay.XmlParser.ParamTab
                     {
                         DorderixMessageBox.Show(failedMessage, MessageIcons.Error);
                     }
+                    return -1;
                 }
             }
             OnGetValueCompleted(true);

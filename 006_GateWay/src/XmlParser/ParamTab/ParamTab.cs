@@ -193,10 +193,10 @@ namespace GateWay.XmlParser.ParamTab
             {
                 try
                 {
-                    // The probe file test.txt is created in the chosen folder and deleted again;
+                    // A probe file with a unique name is created in the chosen folder and deleted again;
                     // only UnauthorizedAccessException counts as no access, so other I/O errors
                     // propagate to the caller.
-                    string testFile = dir + "\\test.txt";
+                    string testFile = dir + "\\" + Guid.NewGuid().ToString("N") + ".tmp";
                     FileStream testFileStream = File.Create(testFile);
                     testFileStream.Close();
                     File.Delete(testFile);

@@ -173,7 +173,7 @@ namespace GateWay.XmlParser.ParamTab
         }
         /// <summary>
         /// Converts rule text to the runtime type of obj so both sides print alike. A failed parse
-        /// gives a marker value: MinValue for integer types, NaN for Single and Double,
+        /// gives a marker value: MinValue for signed integer types, NaN for unsigned ones (their MinValue 0 is a real value) and for Single and Double,
         /// DateTime.MinValue for dates. Boolean and Byte parse errors propagate. Other type codes
         /// leave TValue unchanged.
         /// </summary>
@@ -251,7 +251,7 @@ namespace GateWay.XmlParser.ParamTab
                     }
                     catch
                     {
-                        TValue = ushort.MinValue;
+                        TValue = double.NaN;
                     }
                     break;
                 case TypeCode.UInt32:
@@ -261,7 +261,7 @@ namespace GateWay.XmlParser.ParamTab
                     }
                     catch
                     {
-                        TValue = uint.MinValue;
+                        TValue = double.NaN;
                     }
                     break;
                 case TypeCode.Int64:
@@ -281,7 +281,7 @@ namespace GateWay.XmlParser.ParamTab
                     }
                     catch
                     {
-                        TValue = ulong.MinValue;
+                        TValue = double.NaN;
                     }
                     break;
                 case TypeCode.Double:

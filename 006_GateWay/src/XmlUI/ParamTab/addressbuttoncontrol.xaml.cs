@@ -12,7 +12,7 @@ namespace GateWay.XmlUI.ParamTab
     public partial class AddressButtonControl : UserControl
     {
         public static readonly DependencyProperty IsEnableProperty =
-               DependencyProperty.Register("IsEnable", typeof(bool), typeof(AddressRowControl), new PropertyMetadata(true));
+               DependencyProperty.Register("IsEnable", typeof(bool), typeof(AddressButtonControl), new PropertyMetadata(true));
 
         // 是否可用
 		public bool IsEnable

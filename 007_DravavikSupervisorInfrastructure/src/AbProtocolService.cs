@@ -1125,7 +1125,7 @@ public sealed class AbProtocolService : IAbProtocolService, IDisposable
     /// Returns null for missing, non-numeric, fractional or out-of-range values alike.
     /// </summary>
     private static int? OptionalInt(JsonElement payload, string name) =>
-        payload.TryGetProperty(name, out var value) && value.TryGetInt32(out var number) ? number : null;
+        payload.TryGetProperty(name, out var value) && value.ValueKind == JsonValueKind.Number && value.TryGetInt32(out var number) ? number : null;
 
     private static bool? OptionalBool(JsonElement payload, string name) =>
         payload.TryGetProperty(name, out var value) && value.ValueKind is JsonValueKind.True or JsonValueKind.False

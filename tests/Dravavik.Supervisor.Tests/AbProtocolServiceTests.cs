@@ -112,6 +112,7 @@ public sealed class AbProtocolServiceTests : IDisposable
         Assert.Equal(2002, await CodeAsync("motion.moveSphere", new { testId = "T1", mode = "single", positionIndex = 3 }));
         await _rig.Cycle!.StartAsync();
         Assert.Equal(2001, await CodeAsync("motion.moveSphere", new { testId = "T1", mode = "single", positionIndex = 21 }));
+        Assert.Equal(2001, await CodeAsync("motion.moveSphere", new { testId = "T1", mode = "single", positionIndex = "3" }));
         Assert.Equal(2001, await CodeAsync("motion.moveSphere", new { testId = "T1", mode = "single", positionIndex = 3, skipChannels = new[] { "CH03" } }));
         foreach (var skip in new object[] { "CH04", new[] { "CH04", "CH04" }, new[] { "CH09" }, new[] { "CH03", "CH04", "CH05" } })
             Assert.Equal(3205, await CodeAsync("motion.moveSphere", new { testId = "T1", mode = "sequence", startPositionIndex = 5, endPositionIndex = 3, skipChannels = skip }));

@@ -71,9 +71,8 @@ namespace GateWayFramework
                 int nVal = enumentry.CurValue;//选择值
                 if (nVal == (int)ProcessType.String)//文本解析
                 {
-                    // Uses the _eventType field directly, so EventType must have been read first
-                    // or this throws.
-                    _eventType.EnumEntrysA = new ObservableCollection<object>()
+                    // Goes through EventType so the field is created if it has not been read yet.
+                    EventType.EnumEntrysA = new ObservableCollection<object>()
                     {
                         new EnumEntryStr
                         {
@@ -96,7 +95,7 @@ namespace GateWayFramework
                 }
                 else if (nVal == (int)ProcessType.Byte)//字节解析
                 {
-                    _eventType.EnumEntrysA = new ObservableCollection<object>()
+                    EventType.EnumEntrysA = new ObservableCollection<object>()
                     {
                         new EnumEntryStr
                         {

@@ -1452,7 +1452,8 @@ namespace GateWayFramework
                 // 若地址显示类型为LIST样式，不再需要地址高度
                 int headAddress = (style == AddressStyle.LIST_STYLE) ? 0 : addressDataSet.HeadAddress;
 
-                // The info is added to AddressList before the grid has accepted it. The return
+                // The info is added to AddressList before the grid has accepted it, and removed
+                // again if the grid rejects it. The return
                 // value is 0 on success, 1 on a conflict and 2 on an invalid or overflowing
                 // position; AddAddress shows a message for 1 and for 2.
                 addressInfo.RegisterAddress = registerAddress;
@@ -1469,7 +1470,12 @@ namespace GateWayFramework
                 addressInfo.AddressRowSpan = (addressInfo.AddressIndex + addressInfo.AddressNum + 9) / 10;
 
                 addressDataSet.AddressList.Add(addressInfo);
-                return this.addressDataSet.AddAddressInfo(addressInfo);
+                int nGridRet = this.addressDataSet.AddAddressInfo(addressInfo);
+                if (nGridRet != 0)
+                {
+                    addressDataSet.AddressList.Remove(addressInfo);
+                }
+                return nGridRet;
             }
             else
                 return 2;

@@ -1788,9 +1788,9 @@ namespace GateWayFramework
             if (info.RegisterAddress < curMinAddress || tmpMaxAddress > curMaxAddress)
             {
                 device.addressDataSet.HeadAddress = info.RegisterAddress < curMinAddress ? info.RegisterAddress : curMinAddress;
-                // When the end overflows, RegisterNum is set to this address's own length rather
-                // than extended to cover both ranges.
-                device.addressDataSet.RegisterNum = tmpMaxAddress > curMaxAddress ? info.AddressNum : device.addressDataSet.RegisterNum;
+                // When the end overflows, RegisterNum is extended from the head to this
+                // address's end, so the block covers both ranges.
+                device.addressDataSet.RegisterNum = tmpMaxAddress > curMaxAddress ? tmpMaxAddress - device.addressDataSet.HeadAddress : device.addressDataSet.RegisterNum;
 
                 // The new head and size are stored in the service and in the device parameter
                 // page, so both show the same block.

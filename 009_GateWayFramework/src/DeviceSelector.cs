@@ -107,9 +107,9 @@ namespace GateWayFramework
                 }
                 else
                 {
-                    // On failure the text is cleared through the setter, which can call SetBind
-                    // again.
-                    this.CurValueA = "";
+                    // On failure the text is cleared directly, without going through the setter.
+                    this.CurValue = "";
+                    this.OnPropertyChanged("CurValueA");
                     this.CurDevice = null;
                     this.CurAddress = null;
                 }
@@ -340,6 +340,7 @@ namespace GateWayFramework
             {
                 // The IDs are set before CurValueA because its setter binds using them.
                 CurrHeartObject.CurDeviceID = eventDevice.nNodeID;
+                CurrHeartObject.CurAddressId = -1;
                 CurValueA = eventDevice.DisplayNameA;
             }
             else

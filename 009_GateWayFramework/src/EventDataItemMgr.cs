@@ -486,11 +486,15 @@ namespace GateWayFramework
                 }
             }
 
-            // The current item is cleared only when the list becomes empty. Otherwise it still
-            // refers to the removed item.
-            if (ItemsA.Count == 0)
+            // The current item is cleared once it has left the list, and the last remaining event,
+            // if any, becomes current.
+            if (!ItemsA.Contains(CurEventItemA))
             {
                 CurEventItemA = null;
+                if (ItemsA.Count > 0)
+                {
+                    SelectChangedExecute(ItemsA[ItemsA.Count - 1]);
+                }
             }
 
             OnPropertyChanged("IsEmpty");

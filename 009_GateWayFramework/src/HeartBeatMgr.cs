@@ -145,9 +145,8 @@ namespace GateWayFramework
                 List<string> tempList = new List<string>();
                 foreach (string item in BindDeviceItems)
                 {
-                    // This is a substring match, so every bound name containing deviceName is
-                    // collected, not only those that start with it.
-                    if (item.Contains(deviceName))
+                    // Only bound names that start with deviceName followed by a dash are collected.
+                    if (item.StartsWith(deviceName + "-"))
                     {
                         tempList.Add(item);
                     }
@@ -242,7 +241,7 @@ namespace GateWayFramework
                     {
                         heartObject.CurAddressId = tempAddressId;
                         var tempAddress = (tempDev as CommunicationDevice).EnumEntrysA.FirstOrDefault(p => p.nNodeID == tempAddressId);
-                        heartObject.DeviceSelectorA.CurValueA = tempAddress.DisplayNameB;
+                        heartObject.DeviceSelectorA.CurValueA = tempAddress != null ? tempAddress.DisplayNameB : "";
                     }
                     else
                     {

@@ -437,8 +437,8 @@ namespace GateWayFramework
 
         /// <summary>
         /// Sends Enable only if the value differs from the last one applied. If the SDK rejects it,
-        /// the checkbox goes back to the old value. The baseline still moves to the attempted
-        /// value, so trying the same value again is skipped.
+        /// the checkbox goes back to the old value. The baseline moves only when the SDK accepts
+        /// the value, so trying the same value again is sent again.
         /// </summary>
         private void EnableCmdExecute()
         {
@@ -451,7 +451,10 @@ namespace GateWayFramework
                 {
                     IsEnable = (bool)oldEnableStatus;
                 }
-                oldEnableStatus = currentEnable;
+                else
+                {
+                    oldEnableStatus = currentEnable;
+                }
             }
         }
 

@@ -92,9 +92,9 @@ namespace GateWayFramework
                     {
                         // An output param is keyed by its own name in the relation table, so the
                         // entry is taken out and added again under the new name.
-                        if (CurEventDataItem.IsExitRelation(Name))
+                        if (CurEventDataItem.IsExitRelation(OldName))
                         {
-                            CurEventDataItem.DeleteRelation(Name);
+                            CurEventDataItem.DeleteRelation(OldName);
                             CurEventDataItem.AddRelation(Name, RelationSelectorA.CurValueA);
                             ParamResultA = "";
                         }

@@ -107,8 +107,8 @@ namespace GateWayFramework
                     this._byteStartEndValue.Integers = new List<object>();
                     Integer param = new Integer
                     {
-                        MinValueA = this.EndInterMinMax.MinValue,
-                        MaxValueA = this.EndInterMinMax.MaxValue,
+                        MinValueA = this.StartInterMinMax.MinValue,
+                        MaxValueA = this.StartInterMinMax.MaxValue,
                         CurValueA = 0,
                         IncValueA = 1,
                     };

@@ -399,6 +399,8 @@ namespace GateWayFramework
                     childParamObject.IsInput = false;
                     childParamObject.NameA = Dorderix.Util.StringUtil.UTF8GetString(OutputRuleList[i].byParamName);
                     var valueType = eventDataItem.ValueTypeDict.FirstOrDefault(q => q.Value == OutputRuleList[i].eFieldType).Key;
+                    if (valueType == null)
+                        continue;
                     var str = valueType.ToString();
                     childParamObject.ValueTypeA = str;
                     // Byte-typed values that come from the device are shown as hex of exactly

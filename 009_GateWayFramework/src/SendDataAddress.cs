@@ -146,6 +146,7 @@ namespace GateWayFramework
             //构建发送变量初始值
             this.SendText = DefaultsSendText;
             this.SelectedType = 2;
+            this.SelectedAddress = null;
             CurrentWindows = WindowManager.Show("AddressSendDataDlg", this);
         }
 

@@ -69,11 +69,14 @@ namespace GateWayFramework
             param.nModuleId = CurBindDeviceId;
             param.nAddressId = CurBindAddressId;
             param.nEventId = NodeID;
-            // This result is overwritten on the next line, so only the separator call decides
-            // success and the message.
+            // The separator call runs only when the send info is accepted, so either failure
+            // decides success and the message.
             int resultSetInfo = GatewaySdkManager.Instance.GW_SetSendInfo(NodeID, param);
             // The separator is sent again so it is in place right after the send info is set.
-            resultSetInfo = GatewaySdkManager.Instance.GW_SetEventSingleParam(NodeID, "Separator", Delimiter.Value);
+            if (resultSetInfo == GatewaySdkManager.GW_PF_SUCCESS)
+            {
+                resultSetInfo = GatewaySdkManager.Instance.GW_SetEventSingleParam(NodeID, "Separator", Delimiter.Value);
+            }
             if (resultSetInfo != GatewaySdkManager.GW_PF_SUCCESS)
             {
                 DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_WrongParam") + resultSetInfo.ToString());

@@ -174,8 +174,8 @@ namespace GateWayFramework
         }
 
         /// <summary>
-        /// Returns true when the solution was closed; isCancel is set only on the cancel branch and
-        /// left untouched otherwise.
+        /// Returns true when the solution was closed; isCancel is set when the user cancels or the
+        /// save does not complete, and left untouched otherwise.
         /// </summary>
         public bool GWClose(ref bool isCancel)
         {
@@ -194,6 +194,13 @@ namespace GateWayFramework
                     else
                     {
                         this.SaveConfigure();
+                    }
+
+                    if (GatewaySdkManager.Instance.ParamSeted)
+                    {
+                        isClose = false;
+                        isCancel = true;
+                        return false;
                     }
 
                     // Every closing branch unsubscribes the singleton's handler, the one attached
@@ -239,13 +246,17 @@ namespace GateWayFramework
                 {
                     if (string.IsNullOrEmpty(savePath))
                     {
-                        // With no path bound the user picks one; cancelling that dialog still lets
-                        // the close go ahead.
+                        // With no path bound the user picks one; cancelling that dialog keeps
+                        // the current solution open.
                         this.SaveAs();
                     }
                     else
                     {
                         this.SaveConfigure();
+                    }
+                    if (GatewaySdkManager.Instance.ParamSeted)
+                    {
+                        return;
                     }
                     this.CloseSolution();
                 }
@@ -509,7 +520,7 @@ namespace GateWayFramework
                     return;
                 }
                 // With a bound path this saves silently with no dialog; a failed save leaves
-                // ParamSeted set and shows no message.
+                // ParamSeted set and shows an error message.
                 if (!string.IsNullOrEmpty(savePath))
                 {
                     ret = GatewaySdkManager.Instance.GW_SaveSolution(savePath);
@@ -517,6 +528,10 @@ namespace GateWayFramework
                     {
                         //标记为未设置过
                         GatewaySdkManager.Instance.ParamSeted = false;
+                    }
+                    else
+                    {
+                        DorderixMessageBox.Show("保存配置失败! ErrorCode:" + ErrorCodeInfo.GetErrorInfo(ret), MessageButtons.Normal, MessageIcons.Error);
                     }
                 }
                 else

@@ -344,7 +344,7 @@ namespace LanvoTo.ImageView
         /// <summary>
         /// Before saving, the edited Point list is copied back into the serialized PolygonPoint
         /// list. Existing entries are updated in place, and extra ones are appended. Entries past
-        /// temp's length are left as they are.
+        /// temp's length are removed.
         /// </summary>
         protected override void BeforSaveBaseNode()
         {
@@ -366,6 +366,10 @@ namespace LanvoTo.ImageView
                         _PolygonPoints[i].Y = (float)temp[i].Y;
                     }
                 }
+                while (_PolygonPoints.Count > temp.Count)
+                {
+                    _PolygonPoints.RemoveAt(_PolygonPoints.Count - 1);
+                }
             }
         }
 
@@ -379,6 +383,8 @@ namespace LanvoTo.ImageView
                 if (_PolygonPoints != value)
                 {
                     _PolygonPoints = value;
+                    // A new edited copy, not a cleared one: a copy made by Clone shares the old list with its source.
+                    temp = new ObservableCollection<Point>(_PolygonPoints.Select(p => new Point(p.x, p.y)));
                     NotifyPropertyChanged("PolygonPoints");
                 }
             }
@@ -693,6 +699,7 @@ namespace LanvoTo.ImageView
                 // afterwards recomputes EndAngle, so the arc keeps its span and rotates as a
                 // whole.
                 StartAngle = value;
+                _AngleRange = AngleRange;
                 //起始角度变了的话绘制的终止位置也变了。接着重绘获得终止角度
                 AngleRange = temp;
             }

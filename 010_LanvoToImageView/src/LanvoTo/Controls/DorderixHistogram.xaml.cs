@@ -80,8 +80,8 @@ namespace LanvoTo.Controls
             get { return _startPositionX; }
             set
             {
-                // Only 0..255 is kept; anything else falls back to 0. DoDataPointsChanged reads it
-                // once and then resets it to 0.
+                // Only 0..255 is kept; anything else falls back to 0. DoDataPointsChanged resets it
+                // to 0 once it has been applied.
                 if (value >= 0 && value <= 255)
                 {
                     _startPositionX = value;
@@ -163,6 +163,7 @@ namespace LanvoTo.Controls
             // Loads the preselected type now that the template parts exist, because
             // DoDataPointsChanged does nothing before this point.
             cmbHistogramTypes_SelectionChanged();            
+            DoDataPointsChanged();
         }
 
         /// <summary>
@@ -200,10 +201,11 @@ namespace LanvoTo.Controls
 
                 if (maxX > 0)
                 {
-                    // A pending start position is applied once and then cleared, so later data
-                    // changes start from 0.
+                    // A pending start position is cleared once the label is measured and it can be
+                    // applied, so later data changes start from 0.
                     SetPozision(StartPositionX);
-                    StartPositionX = 0;
+                    if (PointLable.ActualHeight > 0)
+                        StartPositionX = 0;
                 }
             }
             else
@@ -283,6 +285,8 @@ namespace LanvoTo.Controls
         #region 初始化和实现Area接口基本方法
         public DorderixHistogram()
         {
+            SetCurrentValue(HistogramTypesProperty, new ObservableCollection<MultiLangItem>());
+            SetCurrentValue(DataPointsCollectionProperty, new Dictionary<string, PointCollection>());
             InitializeComponent();
             Init();
         }
@@ -394,6 +398,8 @@ namespace LanvoTo.Controls
             // Runs once, when the label first gets a real size, then unsubscribes so later resizes
             // do not move the marker.
             SetPozision(StartPositionX);
+            if (InnerData.Count > 0)
+                StartPositionX = 0;
             PointLable.SizeChanged -= PointLable_SizeChanged;
         }
         #endregion

@@ -58,12 +58,12 @@ namespace LanvoTo.ImageView
         }
         /// <summary>
         /// This must follow base.Init, which fills SaveROISign. Any value other than 1 or 2
-        /// restores Sign as true.
+        /// restores Sign as true; without a SaveROISign element the Sign read from _Sign is kept.
         /// </summary>
         public override BaseNode Init(XmlNode node)
         {
             base.Init(node);
-            if (this is IROISign)
+            if (this is IROISign && node["SaveROISign"] != null)
             {
                 var baseParameter = this as IROISign;
                 if (SaveROISign == 1) baseParameter.Sign = false;

@@ -410,7 +410,7 @@ namespace LanvoTo.ImageView
                 {
                     for (int j = 0; j < height - DHeight; j++)
                     {
-                        if ((i - DHeight + 1) * (height - DHeight + 1) > (j + 1) * (width - DWidth + 1))
+                        if ((i - DWidth + 1) * (height - DHeight + 1) > (j + 1) * (width - DWidth + 1))
                         {
                             tempByte[i, j] = 1;
                             tempByte[width - i - 1, height - j - 1] = 1;

@@ -80,8 +80,10 @@ namespace LanvoTo.ImageView
                 if (_CenterPoint != value)
                 {
                     _CenterPoint = value;
-                    // Listeners receive this change under the name OriginPoint, not CenterPoint.
-                    NotifyPropertyChanged("OriginPoint");
+                    // Listeners receive this change under CenterPoint, CenterX and CenterY.
+                    NotifyPropertyChanged("CenterPoint");
+                    NotifyPropertyChanged("CenterX");
+                    NotifyPropertyChanged("CenterY");
                 }
             }
         }

@@ -133,28 +133,16 @@ namespace LanvoTo.ImageView
             if (owner != null)
             {
                 owner.PrepareRawRoi(RoiUIType.DorderixShowTool);
+                owner.OnDrawRoi_MouseUpChange -= new DorderixImageView.DrawRoi_MouseUpChange(owner_OnDrawRoi_MouseUpChange);
                 owner.OnDrawRoi_MouseUpChange += new DorderixImageView.DrawRoi_MouseUpChange(owner_OnDrawRoi_MouseUpChange);
+                owner.OnScaleChange -= new DorderixImageView.ScaleChanged(owner_OnScaleChange);
                 owner.OnScaleChange += new DorderixImageView.ScaleChanged(owner_OnScaleChange);
 
+                owner.MouseLeftButtonUp -= owner_MouseLeftButtonUp;
                 owner.MouseLeftButtonUp += owner_MouseLeftButtonUp;
 
-                owner.MouseMove +=
-                    (s, e) =>
-                    {
-                        // Only moves with the left button down are recorded; plain hover leaves
-                        // the click history unchanged.
-                        if (e.LeftButton == MouseButtonState.Pressed)
-                        {
-                            // Trims to two entries before adding, so the list never holds more
-                            // than three; only the most recent presses decide whether a release
-                            // counts as a drag.
-                            while (dragstatus.Count > 2)
-                            {
-                                dragstatus.RemoveAt(0);
-                            }
-                            dragstatus.Add(true);
-                        }
-                    };
+                owner.MouseMove -= owner_MouseMove;
+                owner.MouseMove += owner_MouseMove;
 
                 // Guards against adding the control to the same viewer twice when registration is
                 // repeated.
@@ -166,9 +154,25 @@ namespace LanvoTo.ImageView
             }
         }
 
+        private void owner_MouseMove(object s, MouseEventArgs e)
+        {
+            // Only moves with the left button down are recorded; plain hover leaves
+            // the click history unchanged.
+            if (e.LeftButton == MouseButtonState.Pressed)
+            {
+                // Trims to two entries before adding, so the list never holds more
+                // than three; only the most recent presses decide whether a release
+                // counts as a drag.
+                while (dragstatus.Count > 2)
+                {
+                    dragstatus.RemoveAt(0);
+                }
+                dragstatus.Add(true);
+            }
+        }
+
         /// <summary>
-        /// Only the mouse-up handler and the raw ROI are detached; the scale, button-up and move
-        /// handlers stay attached.
+        /// Detaches the raw ROI and the mouse-up, scale, button-up and move handlers.
         /// </summary>
         public void UnRegisterRoi()
         {
@@ -176,6 +180,9 @@ namespace LanvoTo.ImageView
             {
                 owner.UnPrepareRawRoi();
                 owner.OnDrawRoi_MouseUpChange -= new DorderixImageView.DrawRoi_MouseUpChange(owner_OnDrawRoi_MouseUpChange);
+                owner.OnScaleChange -= new DorderixImageView.ScaleChanged(owner_OnScaleChange);
+                owner.MouseLeftButtonUp -= owner_MouseLeftButtonUp;
+                owner.MouseMove -= owner_MouseMove;
             }
         }
 

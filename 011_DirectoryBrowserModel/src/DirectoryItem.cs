@@ -323,13 +323,13 @@ namespace DirectoryBrowser.Model
                     }
 
                     // Names are compared exactly and the first match is taken.
-                    var subItems = currentItem.Children.Where(child => child.Name == dirName);
+                    var subItems = (currentItem.Children ?? Enumerable.Empty<DirectoryItem>()).Where(child => child.Name == dirName);
                     if (subItems.Count() > 0)
                     {
                         currentItem = subItems.First();
                         expandItems.Add(currentItem);
                         //如果有正在加载处理占位符结点
-                        if (currentItem.Children.Where(child => child.Name == LOADING_STR).Count() > 0)
+                        if (currentItem.Children != null && currentItem.Children.Where(child => child.Name == LOADING_STR).Count() > 0)
                             currentItem.RefreshChildren();                                       // 刷新子目录
                     }
                     else

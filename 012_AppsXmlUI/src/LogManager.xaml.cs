@@ -217,6 +217,7 @@ namespace Apps.XmlUI
                     }
                     // The default ImmediateChange jumps to the last page, which holds the newest
                     // lines.
+                    tempLogList = sysytemLogList;
                     UpdatePageData(sysytemLogList);
                 }
             }

@@ -48,7 +48,23 @@ namespace Apps.XmlUI.ParamTab
         private static void OnExternSelectedItemChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             TreeViewCombobox treeViewCombobox = d as TreeViewCombobox;
-            treeViewCombobox.RaiseEvent(new SelectionChangedEventArgs(Selector.SelectedEvent, new System.Collections.Generic.List<object>() { e.OldValue }, new System.Collections.Generic.List<object>() { e.NewValue }));
+            treeViewCombobox.RaiseEvent(new SelectedItemEventArgs(Selector.SelectedEvent, new System.Collections.Generic.List<object>() { e.OldValue }, new System.Collections.Generic.List<object>() { e.NewValue }));
+        }
+
+        /// <summary>
+        /// Carries the old and new value to Selected listeners, which use RoutedEventHandler.
+        /// </summary>
+        private class SelectedItemEventArgs : SelectionChangedEventArgs
+        {
+            public SelectedItemEventArgs(RoutedEvent id, System.Collections.IList removedItems, System.Collections.IList addedItems)
+                : base(id, removedItems, addedItems)
+            {
+            }
+
+            protected override void InvokeEventHandler(System.Delegate genericHandler, object genericTarget)
+            {
+                ((RoutedEventHandler)genericHandler)(genericTarget, this);
+            }
         }
 
         /// <summary>

@@ -104,7 +104,7 @@ namespace Apps.XmlUI.ParamTabControl
                         // Finds the entry whose hash equals the DataContext's hash. Point hashes
                         // come from the coordinates, so equal points resolve to the first one. The
                         // result is -1 when OriPoints is null or nothing matches.
-                        int index = list?.OfType<Object>()?.Select(p => p.GetHashCode()).ToList().IndexOf(DataContext.GetHashCode()) ?? -1;
+                        int index = DataContext == null ? -1 : (list?.OfType<Object>()?.Select(p => p.GetHashCode()).ToList().IndexOf(DataContext.GetHashCode()) ?? -1);
                         if (index >= 0)
                         {
                             if (IsX)

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media.Imaging;
 using System.Windows.Interop;
+using System.Runtime.InteropServices;
 using System.Windows.Media;
 using VM.PlatformSDKCS;
 
@@ -16,6 +17,8 @@ namespace Apps.XmlUI
     /// </summary>
     public class BitmapImageConverter : IValueConverter
     {
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             return GetSource(AppDomain.CurrentDomain.BaseDirectory + (string)value);
@@ -37,6 +40,7 @@ namespace Apps.XmlUI
                 WriteableBitmap image;
                 var interopBitmap = Imaging.CreateBitmapSourceFromHBitmap(bitmapHandle, IntPtr.Zero, Int32Rect.Empty,
                                                                          BitmapSizeOptions.FromEmptyOptions());
+                DeleteObject(bitmapHandle);
                 interopBitmap.Freeze();   //这里必须要冻结，要不报错  必须冻结
                 image = new WriteableBitmap(interopBitmap);
                         map.Dispose();    //防止出现进程“VM.exe”中发生类型为“System.AccessViolationException”的未经处理的异常

@@ -45,6 +45,7 @@ namespace VisionMaster.ParamTab
                 lastWnd.Activate();
             }
             if (IsAlive) IsAlive = false;
+            base.OnClosed(e);
         }
 
         private void BaseWindow_Loaded(object sender, RoutedEventArgs e)

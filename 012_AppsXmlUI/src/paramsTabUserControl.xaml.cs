@@ -100,7 +100,9 @@ namespace Apps.XmlUI
                 myGrid.ColumnDefinitions[1].Width = new GridLength(1, GridUnitType.Star);
 
                 // 把绑定的 ROI 内容放到 imageRec 里面
-                imageRec.Children.Add(ROIPartUI as UIElement);
+                UIElement roiElement = ROIPartUI as UIElement;
+                if (roiElement != null)
+                    imageRec.Children.Add(roiElement);
             }
         }
     }

@@ -72,7 +72,7 @@ namespace FrontendUI.WPF.Controls
 
             if (oldvalue != null)
             {
-                tb.RemoveImageSource();
+                WeakEventManager<IVmIO, EventArgs>.RemoveHandler(oldvalue, "ValueChanged", tb.VmIO_OnGetAllData);
             }
 
             if (newvalue != null)

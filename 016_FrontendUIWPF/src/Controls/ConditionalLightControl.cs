@@ -9,6 +9,7 @@ using System.CodeDom.Compiler;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -416,7 +417,7 @@ namespace FrontendUI.WPF.Controls
 			object newValue = e.NewValue;
 			if (oldValue != null)
 			{
-				conditionalLightControl.RemoveSource();
+				conditionalLightControl.RemoveSource(oldValue.ToString());
 			}
 			if (newValue != null)
 			{
@@ -530,7 +531,7 @@ namespace FrontendUI.WPF.Controls
 					WeakEventManager<IVmModule, EventArgs>.AddHandler(vmModule, "ModuleParamChanged", ModuleParamCallBack);
 					if (iTaskCount < 5)
 					{
-						iTaskCount++;
+						Interlocked.Increment(ref iTaskCount);
 						Task.Run(delegate
 						{
 							try
@@ -542,7 +543,7 @@ namespace FrontendUI.WPF.Controls
 							{
 								LogHelper.frontedLog.Error(ex);
 							}
-							iTaskCount--;
+							Interlocked.Decrement(ref iTaskCount);
 						});
 					}
 				}
@@ -609,7 +610,7 @@ namespace FrontendUI.WPF.Controls
 				string paramValue = string.Empty;
 				if (iTaskCount < 5)
 				{
-					iTaskCount++;
+					Interlocked.Increment(ref iTaskCount);
 					Task.Run(delegate
 					{
 						try
@@ -621,7 +622,7 @@ namespace FrontendUI.WPF.Controls
 						{
 							LogHelper.frontedLog.Error(ex);
 						}
-						iTaskCount--;
+						Interlocked.Decrement(ref iTaskCount);
 					});
 				}
 			}
@@ -649,7 +650,7 @@ namespace FrontendUI.WPF.Controls
 				}
 				if (iTaskCount < 5)
 				{
-					iTaskCount++;
+					Interlocked.Increment(ref iTaskCount);
 					Task.Run(delegate
 					{
 						try
@@ -661,7 +662,7 @@ namespace FrontendUI.WPF.Controls
 						{
 							LogHelper.frontedLog.Error(ex);
 						}
-						iTaskCount--;
+						Interlocked.Decrement(ref iTaskCount);
 					});
 				}
 			}
@@ -707,7 +708,12 @@ namespace FrontendUI.WPF.Controls
 
 		private void RemoveSource()
 		{
-			if (!string.IsNullOrWhiteSpace(BindingPath) && VmSolution.Instance?[BindingPath] is IVmIO ioValue && ioValue.Owner != null)
+			RemoveSource(BindingPath);
+		}
+
+		private void RemoveSource(string path)
+		{
+			if (!string.IsNullOrWhiteSpace(path) && VmSolution.Instance?[path] is IVmIO ioValue && ioValue.Owner != null)
 			{
 				if (ioValue.Owner.SubscribeCount > 0)
 				{

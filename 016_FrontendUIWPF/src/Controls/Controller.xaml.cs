@@ -202,9 +202,9 @@ namespace FrontendUI.WPF.Controls
                 IVMRun run = DataSource as IVMRun;
                 if (run != null)
                 {
-                    // The check guards both starting and stopping, so a failing check leaves
-                    // continuous running unchanged either way.
-                    if (CheckRun(DataSource))
+                    // The check guards only starting, so a failing check leaves continuous
+                    // running off; stopping is always allowed.
+                    if (run.ContinuousRunEnable || CheckRun(DataSource))
                         run.ContinuousRunEnable = !run.ContinuousRunEnable;
                 }
             }

@@ -369,7 +369,7 @@ namespace FrontendUI.WPF.Controls
                         return;
                     }
                 }
-                if (DictPanel == null || DictPanel.Count < index)
+                if (DictPanel == null || DictPanel.Count <= index)
                 {
                     return;
                 }
@@ -407,7 +407,7 @@ namespace FrontendUI.WPF.Controls
                         return;
                     }
                 }
-                if (DictPanel == null || DictPanel.Count < index)
+                if (DictPanel == null || DictPanel.Count <= index)
                 {
                     return;
                 }
@@ -440,7 +440,7 @@ namespace FrontendUI.WPF.Controls
                         return;
                     }
                 }
-                if (DictPanel == null || DictPanel.Count < index)
+                if (DictPanel == null || DictPanel.Count <= index)
                 {
                     return;
                 }
@@ -473,7 +473,7 @@ namespace FrontendUI.WPF.Controls
                         return;
                     }
                 }
-                if (DictPanel == null || DictPanel.Count < index)
+                if (DictPanel == null || DictPanel.Count <= index)
                 {
                     return;
                 }
@@ -506,7 +506,7 @@ namespace FrontendUI.WPF.Controls
                         return;
                     }
                 }
-                if (DictPanel == null || DictPanel.Count < index)
+                if (DictPanel == null || DictPanel.Count <= index)
                 {
                     return;
                 }
@@ -625,7 +625,7 @@ namespace FrontendUI.WPF.Controls
                     return;
                 }
             }
-            if (DictPanel == null || DictPanel.Count < index)
+            if (DictPanel == null || DictPanel.Count <= index)
             {
                 return;
             }
@@ -775,7 +775,7 @@ namespace FrontendUI.WPF.Controls
                     return false;
                 }
             }
-            if (DictPanel == null || DictPanel.Count < index)
+            if (DictPanel == null || DictPanel.Count <= index)
             {
                 return false;
             }
@@ -810,7 +810,7 @@ namespace FrontendUI.WPF.Controls
                     return false;
                 }
             }
-            if (DictPanel == null || DictPanel.Count < index)
+            if (DictPanel == null || DictPanel.Count <= index)
             {
                 return false;
             }
@@ -845,7 +845,7 @@ namespace FrontendUI.WPF.Controls
                     return false;
                 }
             }
-            if (DictPanel == null || DictPanel.Count < index)
+            if (DictPanel == null || DictPanel.Count <= index)
             {
                 return false;
             }

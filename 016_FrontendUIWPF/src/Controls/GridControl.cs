@@ -581,7 +581,7 @@ namespace FrontendUI.WPF.Controls
                 }
             }
 
-            // New rows get cells only for the Ycount columns counted before this call; the columns
+            // New rows get cells for every column present after the block above; the columns
             // added just above already created their cells for the old rows only.
             if (_rowCount > Xcount)
             {
@@ -591,7 +591,7 @@ namespace FrontendUI.WPF.Controls
                     int X = Xcount + i + 1;//原先的索引后面再跟着i+1
                     GridDataItems.Add(new GridDataItem() { Y = 0, X = X, RowName = X.ToString() });
 
-                    for (int j = 0; j < Ycount; j++)
+                    for (int j = 0; j < Math.Max(Ycount, _columnCount); j++)
                     {
                         GridDataItems.Add(new GridDataItem() { X = X, Y = j + 1 });
                     }

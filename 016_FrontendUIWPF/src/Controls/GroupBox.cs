@@ -51,7 +51,11 @@ namespace FrontendUI.WPF.Controls
             get
             {
                 if (_size == Size.Empty)
+                {
+                    if (double.IsNaN(this.Width) || double.IsNaN(this.Height))
+                        return new Size((int)this.ActualWidth, (int)this.ActualHeight);
                     _size = new Size((int)this.Width, (int)this.Height);
+                }
                 return _size;
             }
             set

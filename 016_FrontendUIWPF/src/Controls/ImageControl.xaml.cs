@@ -611,6 +611,7 @@ namespace FrontendUI.WPF.Controls
                     int pointIndex = 0;
                     foreach (var shape in shapes)
                     {
+                        pointIndex = 0;
                         var sourcePolygon = shape as Apps.Data.ShapeDefine.Polygon;
                         var polygon = new Apps.Data.ShapeDefine.Polygon();
                         polygon.Opacity = sourcePolygon.Opacity;
@@ -687,7 +688,7 @@ namespace FrontendUI.WPF.Controls
             set { this.SetValue(ImageSourceProperty, value); }
         }
         /// <summary>
-        /// The old source is unregistered using the path still held in imageSourceInfo. The path is
+        /// The old source is unregistered using its own full path. The path is
         /// reset only afterwards and then set from the new object's full path.
         /// </summary>
         private static void OnImageSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -696,7 +697,7 @@ namespace FrontendUI.WPF.Controls
 
             if (e.OldValue is IVmDisplayObject oldImageSource)
             {
-                imageControl.RemoveImageSource();
+                imageControl.RemoveImageSource((oldImageSource as IVmFullPath)?.FullPath, oldImageSource);
             }
 
             imageControl.imageSourceInfo = null;
@@ -972,6 +973,7 @@ namespace FrontendUI.WPF.Controls
             var newImageSource = e.NewValue;
             if (oldImageSource != null)
             {
+                ic.shapeObjectPath = oldImageSource.ToString();
                 ic.RemoveShapeList();
             }
             if (newImageSource != null)
@@ -993,8 +995,9 @@ namespace FrontendUI.WPF.Controls
             get { return shapeObjectPath; }
             set
             {
-                // The field is set before ShapeObjectPathSource, so the change callback and
-                // ShapeList already see the new path. The value is also written back to the XAML.
+                // The field is set before ShapeObjectPathSource; the change callback puts the old
+                // path back to release the old objects, then takes the new one. The value is also
+                // written back to the XAML.
                 var oldValue = shapeObjectPath;
                 if (value == oldValue)
                 {
@@ -1756,7 +1759,10 @@ namespace FrontendUI.WPF.Controls
         }
         public void RemoveImageSource()
         {
-            var iVmFullPath = (this.ImageSourceInfo);
+            RemoveImageSource(this.ImageSourceInfo, this.ImageSource);
+        }
+        private void RemoveImageSource(string iVmFullPath, IVmDisplayObject imageSource)
+        {
             if (!string.IsNullOrWhiteSpace(iVmFullPath))
             {
                 string[] arr = iVmFullPath.Split('.');
@@ -1772,12 +1778,12 @@ namespace FrontendUI.WPF.Controls
                     WeakEventManager<IVmProcedure, EventArgs>.RemoveHandler(flowName, nameof(flowName.AsyncWorkStatusCallBack), new EventHandler<EventArgs>(this.OnPreduceResultCallBackArrived));
                 }
             }
-            if (this.ImageSource == null)
+            if (imageSource == null)
             {
                 return;
             }
-            (this.ImageSource as Apps.XmlParser.Object)?.RemoveOutputFilter();
-            WeakEventManager<IVmDisplayObject, EventArgs>.RemoveHandler(this.ImageSource, "ValueChanged", new EventHandler<EventArgs>(this.P_ValueChanged));
+            (imageSource as Apps.XmlParser.Object)?.RemoveOutputFilter();
+            WeakEventManager<IVmDisplayObject, EventArgs>.RemoveHandler(imageSource, "ValueChanged", new EventHandler<EventArgs>(this.P_ValueChanged));
         }
         #endregion
 

@@ -185,7 +185,11 @@ namespace FrontendUI.WPF.Controls
         /// </summary>
         public void RemoveImageSource()
         {
-            string sourcePath = ImageSourceInfo;
+            RemoveImageSource(ImageSourceInfo, ImageSource);
+        }
+
+        private void RemoveImageSource(string sourcePath, IVmDisplayObject imageSource)
+        {
             if (!string.IsNullOrWhiteSpace(sourcePath))
             {
                 string[] pathParts = sourcePath.Split('.');
@@ -198,10 +202,10 @@ namespace FrontendUI.WPF.Controls
                 }
             }
 
-            if (ImageSource == null) return;
+            if (imageSource == null) return;
 
-            (ImageSource as Object)?.RemoveOutputFilter();
-            WeakEventManager<IVmDisplayObject, EventArgs>.RemoveHandler(ImageSource, "ValueChanged", P_ValueChanged);
+            (imageSource as Object)?.RemoveOutputFilter();
+            WeakEventManager<IVmDisplayObject, EventArgs>.RemoveHandler(imageSource, "ValueChanged", P_ValueChanged);
         }
 
         public static readonly DependencyProperty ShowCrossProperty =
@@ -255,7 +259,7 @@ namespace FrontendUI.WPF.Controls
             var newDispObj = e.NewValue as IVmDisplayObject;
             if (oldDispObj != null)
             {
-                that.RemoveImageSource();
+                that.RemoveImageSource((oldDispObj as IVmFullPath)?.FullPath, oldDispObj);
             }
 
             that.imageSourceInfo = null;
@@ -309,17 +313,17 @@ namespace FrontendUI.WPF.Controls
             set
             {
                 // Old handlers are removed and new ones added even when the value is unchanged.
-                // RemoveShapeList runs after the field is updated, so it works on the list built
-                // from the new path.
+                // RemoveShapeList runs before the field is updated, so it works on the list built
+                // from the old path.
                 string oldShapePath = shapeObjectPath;
                 string newShapePath = value;
+                if (oldShapePath != null)
+                    RemoveShapeList();
                 if (value != shapeObjectPath)
                 {
                     shapeObjectPath = value;
                     this.SetValueToXaml(nameof(ShapeObjectPath), shapeObjectPath);
                 }
-                if (oldShapePath != null)
-                    RemoveShapeList();
                 if (newShapePath != null)
                     UpdateShapeList();
             }

@@ -533,6 +533,7 @@ namespace FrontendUI.WPF.Controls
 
             // The grid is emptied first. Otherwise row and column definitions and children from
             // the old layout would pile up, and a control would be added to the same panel twice.
+            RecoverShowSingelPage();
             this.Clear();
             CreateColumnAndRow(OriginalGrid, row, column);
 
@@ -604,6 +605,12 @@ namespace FrontendUI.WPF.Controls
                     string imageName = AppLocalizationService.GetLang("Lang_Screen") + (j + 1).ToString();
                     MultiImageSources.Add(new DataMultiImageItem { ImageName = imageName });
                 }
+                var imageNames = new List<ImageInfo>(){
+                    new ImageInfo { ImageName = AppLocalizationService.GetLang("Lang_AllScreens") }
+                };
+                imageNames.AddRange(from s in MultiImageSources
+                                    select new ImageInfo { ImageName = s.ImageName });
+                ImageNameList = imageNames;
                 InitImageControl();
                 InitMultiImageSources(MultiImageSources);
             }

@@ -232,6 +232,10 @@ namespace FrontendUI.WPF.Controls
             // longer refresh this box.
             if (olb != null)
             {
+                if (olb is IVmIO oldVmIO)
+                {
+                    WeakEventManager<IVmIO, EventArgs>.RemoveHandler(oldVmIO, "ValueChanged", paramControl.VmIO_OnGetAllData);
+                }
                 paramControl.RemoveSource();
             }
             if (nvb != null)

@@ -113,15 +113,15 @@ namespace FrontendUI.WPF.Controls
         }
 
         /// <summary>
-        /// The old source is released before BindingPath moves, so RemoveImageSource still sees the
-        /// path it was subscribed under.
+        /// A new source is released by the BindingPath setter, which runs below with the new path;
+        /// only a cleared source is released here, while BindingPath still holds its path.
         /// </summary>
         private static void OnOKNGControlSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             OKNGControl controlThis = (OKNGControl)d;
             IVmIO oldStr = e.OldValue as IVmIO;
             IVmIO newStr = e.NewValue as IVmIO;
-            if (oldStr != null)
+            if (oldStr != null && newStr == null)
             {
                 controlThis.RemoveImageSource();
             }

@@ -74,7 +74,7 @@ namespace FrontendUI.WPF.Controls
             {
                 // Until a size is set or rendered, the size is taken from Width and Height cut to
                 // whole numbers. For example, 120.7x80.2 gives 120x80.
-                if (_size == Size.Empty)
+                if (_size == Size.Empty && !double.IsNaN(Width) && !double.IsNaN(Height))
                 {
                     _size = new Size((int) Width, (int) Height); //uniform
                 }

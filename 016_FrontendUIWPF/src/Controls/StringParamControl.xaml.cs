@@ -122,7 +122,7 @@ namespace FrontendUI.WPF.Controls
          
             if (oldVal != null)
             {
-                control.RemoveTextSource();
+                WeakEventManager<IVmIO, EventArgs>.RemoveHandler(oldVal, "ValueChanged", control.VmIO_OnGetAllData);
             }
             if (e.NewValue != null)
             {
@@ -593,6 +593,10 @@ namespace FrontendUI.WPF.Controls
                                 catch (VmException vmex)
                                 {
                                     LogHelper.frontedLog.Error(vmex);
+                                }
+                                catch (Exception ex)
+                                {
+                                    LogHelper.frontedLog.Error(ex);
                                 }
                                 
                                 iTaskCount--;

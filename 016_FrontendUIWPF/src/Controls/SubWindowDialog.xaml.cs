@@ -54,8 +54,8 @@ namespace FrontendUI.WPF.Controls
                 content.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
 
                 var screen = WpfScreen.GetScreenFrom(this);
-                var left = (screen.WorkingArea.Width - this.ActualWidth) / 2 + screen.WorkingArea.Left;
-                var top = (screen.WorkingArea.Height - this.ActualHeight) / 2 + screen.WorkingArea.Top;
+                var left = (screen.WorkingArea.Width - this.Width) / 2 + screen.WorkingArea.Left;
+                var top = (screen.WorkingArea.Height - this.Height) / 2 + screen.WorkingArea.Top;
                 this.Left = left;
                 this.Top = top;
             }

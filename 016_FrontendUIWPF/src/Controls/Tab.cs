@@ -451,9 +451,9 @@ namespace FrontendUI.WPF.Controls
             }
             set
             {
-                // The previous font is disposed, including any instance a caller got from the
-                // getter earlier.
-                if(_font != null)
+                // The previous font is disposed when a different font is assigned, including any
+                // instance a caller got from the getter earlier.
+                if(_font != null && !ReferenceEquals(_font, value))
                 {
                     _font.Dispose();
                 }

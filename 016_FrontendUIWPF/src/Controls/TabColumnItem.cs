@@ -163,7 +163,14 @@ namespace FrontendUI.WPF.Controls
                 {
                     // Saved under the attribute TabItemForeground. Background and BorderBrush
                     // below use the plain WPF property names.
-                    this.XamlObject.XmlElement.SetAttribute("TabItemForeground", string.Empty, _tabItemForeground.ToString());
+                    if (_tabItemForeground == null)
+                    {
+                        this.XamlObject.XmlElement.RemoveAttribute("TabItemForeground", string.Empty);
+                    }
+                    else
+                    {
+                        this.XamlObject.XmlElement.SetAttribute("TabItemForeground", string.Empty, _tabItemForeground.ToString());
+                    }
                 }
             }
         }
@@ -181,7 +188,14 @@ namespace FrontendUI.WPF.Controls
                 this.Background = _tabItemBackground;
                 if (XamlObject != null)
                 {
-                    this.XamlObject.XmlElement.SetAttribute("Background", string.Empty, _tabItemBackground.ToString());
+                    if (_tabItemBackground == null)
+                    {
+                        this.XamlObject.XmlElement.RemoveAttribute("Background", string.Empty);
+                    }
+                    else
+                    {
+                        this.XamlObject.XmlElement.SetAttribute("Background", string.Empty, _tabItemBackground.ToString());
+                    }
                 }
             }
         }
@@ -200,7 +214,14 @@ namespace FrontendUI.WPF.Controls
                 this.BorderBrush = _tabItemBorderBrush;
                 if (XamlObject != null)
                 {
-                    this.XamlObject.XmlElement.SetAttribute("BorderBrush", string.Empty, _tabItemBorderBrush.ToString());
+                    if (_tabItemBorderBrush == null)
+                    {
+                        this.XamlObject.XmlElement.RemoveAttribute("BorderBrush", string.Empty);
+                    }
+                    else
+                    {
+                        this.XamlObject.XmlElement.SetAttribute("BorderBrush", string.Empty, _tabItemBorderBrush.ToString());
+                    }
                 }
             }
         }

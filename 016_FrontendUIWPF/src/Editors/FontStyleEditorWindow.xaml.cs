@@ -40,7 +40,7 @@ namespace FrontendUI.WPF.Editors
            // Checks the combo text itself, because a failing rule stops the binding and
            // model.FontSize keeps its last valid value.
            var result= new FloatRule().Validate(cmbFontSize.Text,null);
-           if (!result.IsValid)
+           if (!result.IsValid || float.Parse(model.FontSize) <= 0)
            {
                return;
            }

@@ -37,7 +37,7 @@ namespace FrontendUI.WPF.Editors
                     foreach (var item in ti.TabColumns)
                     {
                         var edi = new EditTabItem() {
-                          TabItemName= item.Name
+                          TabItemName= item.TabItemName
                         };
                         ti.EditTabItems.Add(edi);
                     }

@@ -15,9 +15,9 @@ namespace FrontendUI.WPF.Helper
             {
                 return 1.0;
             }
-            // The factor is parsed with the thread culture, not cultureInfo. For example, value
+            // The factor is parsed with the invariant culture, not cultureInfo. For example, value
             // 2.0 with "0.5" gives 1.0. A value that is not a boxed double throws on the cast.
-            var c = System.Convert.ToDouble(parameter.ToString());
+            var c = System.Convert.ToDouble(parameter.ToString(), System.Globalization.CultureInfo.InvariantCulture);
             return (double)value * c;
         }
 

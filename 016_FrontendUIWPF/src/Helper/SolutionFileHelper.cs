@@ -252,11 +252,12 @@ namespace FrontendUI.WPF.Helper
             SpecialKeyConvert_ReName(oldName, newName, _Const_Document, ref orgTempStrDesingerBuffer);
 
 
-            if (orgTempStrDesingerBuffer.Contains(oldName))
+            string renamePattern = "(?<!\\w)" + Regex.Escape(oldName) + "(?!\\w)";
+            if (Regex.IsMatch(orgTempStrDesingerBuffer, renamePattern))
             {
-                // Plain substring replace: a name that is part of a longer name is rewritten too,
+                // Whole-name replace: a name that is part of a longer name is left alone,
                 // e.g. "Blob1" inside "Blob10".
-                orgTempStrDesingerBuffer = orgTempStrDesingerBuffer.Replace(oldName, newName);
+                orgTempStrDesingerBuffer = Regex.Replace(orgTempStrDesingerBuffer, renamePattern, m => newName);
                 if (!IsModifyFromVM)
                 {
                     IsModifyFromVM = true;
@@ -275,10 +276,11 @@ namespace FrontendUI.WPF.Helper
             SpecialKeyConvert_DeleteModule(moduleName, _Const_Document, ref orgTempStrDesingerBuffer);
 
             // 删除包含模组路径的字符串
-            while (orgTempStrDesingerBuffer.Contains(moduleName))
+            string wholeName = "(?<!\\w)" + Regex.Escape(moduleName) + "(?!\\w)";
+            while (Regex.IsMatch(orgTempStrDesingerBuffer, wholeName))
             {
                 // Escaped so that regex metacharacters in the module name match literally.
-                string escapedName = Regex.Escape(moduleName);
+                string escapedName = wholeName;
                 string strPattern = "(\\b\\w+=\"[^;\"]*" + escapedName + "[^;\"]*\"(\\s+\\w+=\"[^\"]*\"){0,})|"
                     + "(\\b\\w+=\"[^;\"]*" + escapedName + "[^;\"]*\")" + "|" + "([^;\"]*" + escapedName + "[^;\"]*;?)";
                 orgTempStrDesingerBuffer = Regex.Replace(orgTempStrDesingerBuffer, strPattern, "");
@@ -371,12 +373,13 @@ namespace FrontendUI.WPF.Helper
             // The loop consumes the key/value pairs from this copy, so each encoded value is
             // visited once while the real buffer is edited separately.
             string tempDesignBuffer1 = string.Copy(orgTempStrDesingerBuffer);
+            string wholeName = "(?<!\\w)" + Regex.Escape(moduleName) + "(?!\\w)";
 
-            while (tempDesignBuffer1.Contains(constKey))
+            while (tempDesignBuffer1.Contains(constKey + "=\""))
             {
                 string value = string.Empty;
 
-                int idxStartComponentV = tempDesignBuffer1.IndexOf(constKey);
+                int idxStartComponentV = tempDesignBuffer1.IndexOf(constKey + "=\"");
                 // The +2 skips the '=' and the opening quote, so the value is the text up to the
                 // closing quote.
                 int idxEndComponentV = tempDesignBuffer1.IndexOf("\"", idxStartComponentV + constKey.Length + 2);
@@ -397,7 +400,7 @@ namespace FrontendUI.WPF.Helper
                         {
                             // A deleted image source voids every overlay and shape path on the
                             // item, since they belong to that source.
-                            if (!string.IsNullOrWhiteSpace(dataMultiImageItem.ImageSourceInfo) && dataMultiImageItem.ImageSourceInfo.Contains(moduleName))
+                            if (!string.IsNullOrWhiteSpace(dataMultiImageItem.ImageSourceInfo) && Regex.IsMatch(dataMultiImageItem.ImageSourceInfo, wholeName))
                             {
                                 dataMultiImageItem.ImageSourceInfo = null;
                                 dataMultiImageItem.LayerOverlayInfo1 = null;
@@ -405,22 +408,22 @@ namespace FrontendUI.WPF.Helper
                                 dataMultiImageItem.LayerOverlayInfo3 = null;
                                 dataMultiImageItem.ShapeObjectPath = null;
                             }
-                            if (!string.IsNullOrWhiteSpace(dataMultiImageItem.LayerOverlayInfo1) && dataMultiImageItem.LayerOverlayInfo1.Contains(moduleName))
+                            if (!string.IsNullOrWhiteSpace(dataMultiImageItem.LayerOverlayInfo1) && Regex.IsMatch(dataMultiImageItem.LayerOverlayInfo1, wholeName))
                             {
                                 dataMultiImageItem.LayerOverlayInfo1 = null;
                             }
-                            if (!string.IsNullOrWhiteSpace(dataMultiImageItem.LayerOverlayInfo2) && dataMultiImageItem.LayerOverlayInfo2.Contains(moduleName))
+                            if (!string.IsNullOrWhiteSpace(dataMultiImageItem.LayerOverlayInfo2) && Regex.IsMatch(dataMultiImageItem.LayerOverlayInfo2, wholeName))
                             {
                                 dataMultiImageItem.LayerOverlayInfo2 = null;
                             }
-                            if (!string.IsNullOrWhiteSpace(dataMultiImageItem.LayerOverlayInfo3) && dataMultiImageItem.LayerOverlayInfo3.Contains(moduleName))
+                            if (!string.IsNullOrWhiteSpace(dataMultiImageItem.LayerOverlayInfo3) && Regex.IsMatch(dataMultiImageItem.LayerOverlayInfo3, wholeName))
                             {
                                 dataMultiImageItem.LayerOverlayInfo3 = null;
                             }
                             string objectPath = dataMultiImageItem.ShapeObjectPath;
                             if (!string.IsNullOrWhiteSpace(objectPath))
                             {
-                                if (objectPath.Contains(moduleName))
+                                if (Regex.IsMatch(objectPath, wholeName))
                                 {
                                     // Keeps the ';'-separated shape paths that do not name the
                                     // module. An empty result leaves the property as an empty
@@ -437,7 +440,7 @@ namespace FrontendUI.WPF.Helper
                                                 string objectPathArray1 = objectPathArray[i];
                                                 if (!string.IsNullOrWhiteSpace(objectPathArray1))
                                                 {
-                                                    if (objectPathArray1.Contains(moduleName))
+                                                    if (Regex.IsMatch(objectPathArray1, wholeName))
                                                     {
                                                         objectPathArray[i] = string.Empty;
                                                     }
@@ -469,7 +472,7 @@ namespace FrontendUI.WPF.Helper
                     {
                         foreach (var dataColumnItem in dc)
                         {
-                            if (!string.IsNullOrWhiteSpace(dataColumnItem.BindingPath) && dataColumnItem.BindingPath.Contains(moduleName))
+                            if (!string.IsNullOrWhiteSpace(dataColumnItem.BindingPath) && Regex.IsMatch(dataColumnItem.BindingPath, wholeName))
                             {
                                 dataColumnItem.BindingPath = null;
                             }
@@ -492,13 +495,14 @@ namespace FrontendUI.WPF.Helper
                     {
 
                         LogHelper.frontedLog.Info(ex);
+                        valueConvert = value;
                     }
 
                 }
 
                 // The old encoded text is replaced wherever it occurs; valueConvert stays empty
-                // when decoding yields null or the nested conversion throws, so the value is then
-                // removed.
+                // when decoding yields null, so the value is then removed, and keeps the old value
+                // when the nested conversion throws.
                 orgTempStrDesingerBuffer = orgTempStrDesingerBuffer.Replace(value, valueConvert);
 
                 if (!IsModifyFromVM)
@@ -516,11 +520,11 @@ namespace FrontendUI.WPF.Helper
         private void SpecialKeyConvert_ReName(string oldName, string newName, string constKey, ref string orgTempStrDesingerBuffer)
         {
             string tempDesignBuffer1 = string.Copy(orgTempStrDesingerBuffer);
-            while (tempDesignBuffer1.Contains(constKey))
+            while (tempDesignBuffer1.Contains(constKey + "=\""))
             {
                 string value = string.Empty;
 
-                int idxStartComponentV = tempDesignBuffer1.IndexOf(constKey);
+                int idxStartComponentV = tempDesignBuffer1.IndexOf(constKey + "=\"");
                 int idxEndComponentV = tempDesignBuffer1.IndexOf("\"", idxStartComponentV + constKey.Length + 2);
                 value = tempDesignBuffer1.Substring(idxStartComponentV + constKey.Length + 2, idxEndComponentV - (idxStartComponentV + constKey.Length + 2));
                 string convertValue = Base64Helper.Base64StringToString(value);
@@ -533,7 +537,7 @@ namespace FrontendUI.WPF.Helper
                 }
                 else
                 {
-                    convertValue = convertValue.Replace(oldName, newName);
+                    convertValue = Regex.Replace(convertValue, "(?<!\\w)" + Regex.Escape(oldName) + "(?!\\w)", m => newName);
                 }
 
 
@@ -592,6 +596,7 @@ namespace FrontendUI.WPF.Helper
         /// </summary>
         public void SaveDesingerBuffer()
         {
+            lock (_Lock)
             try
             {
                 if (!IsModifyFromVM)
@@ -624,10 +629,13 @@ namespace FrontendUI.WPF.Helper
         /// </summary>
         private void ReSet()
         {
-            _isLoad = false;
-            IsModifyFromVM = false;
-            _tempStrDesingerBuffer = string.Empty;
-            IsSolutionDesignerModified = false;
+            lock (_Lock)
+            {
+                _isLoad = false;
+                IsModifyFromVM = false;
+                _tempStrDesingerBuffer = string.Empty;
+                IsSolutionDesignerModified = false;
+            }
         } 
         #endregion
     }

@@ -79,6 +79,8 @@ namespace FrontendUI.WPF
                             {
                                 toolServices.CurrentTool = toolServices.PointerTool;
                             }
+                            _currentTool = null;
+                            OnPropertyChange("CurrentTool");
                             return;
                         }
                     }

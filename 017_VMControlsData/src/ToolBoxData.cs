@@ -128,8 +128,16 @@ namespace VMControls.Data
                 // place. Example: [A1, B1, C1] expanding B into B1, B2, B3 inserts at 1, 2 and 3,
                 // then removes the old B1, giving [A1, B1, B2, B3, C1].
                 int t = (this.toolSource as ObservableCollection<ToolBoxItemData>).IndexOf(oNode as ToolBoxItemData);
+                var isRemote = RemoteOperate.IsRemoteMode;
+                if (t < 0)
+                {
+                    this.toolSource = null;
+                    this.OnPropertyChanged("ToolSource");
+                    return;
+                }
                 foreach (var node in groupData.items)
                 {
+                    if (isRemote && RemoteNotToolName.Contains((node as ToolBoxItemData).Info)) continue;
                     (this.toolSource as ObservableCollection<ToolBoxItemData>).Insert(t, node as ToolBoxItemData);
                     t++;
                 }

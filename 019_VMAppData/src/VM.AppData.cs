@@ -404,6 +404,7 @@ namespace VM.AppData
         {
             try
             {
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(AppSavedDataFilePath));
                 // A missing, empty or unreadable settings file is overwritten with defaults.
                 if (!IsDocumentIntegrity(AppDataFilePath))
                 {
@@ -417,14 +418,20 @@ namespace VM.AppData
                     }
                     // The welcome animation backup is refreshed every time the settings are
                     // rebuilt. The overwrite flag is set, unlike the copies below.
-                    System.IO.File.Copy(AppDataGifPath, AppSavedDataGifPath, true);
+                    if (System.IO.File.Exists(AppDataGifPath))
+                    {
+                        System.IO.File.Copy(AppDataGifPath, AppSavedDataGifPath, true);
+                    }
                 }
                 // Creates the settings backup only when none exists yet, so a good backup survives
                 // later runs.
                 if (System.IO.File.Exists(AppDataFilePath) && !System.IO.File.Exists(AppSavedDataFilePath))
                 {
                     System.IO.File.Copy(AppDataFilePath, AppSavedDataFilePath, true);
-                    System.IO.File.Copy(AppDataGifPath, AppSavedDataGifPath, true);
+                    if (System.IO.File.Exists(AppDataGifPath))
+                    {
+                        System.IO.File.Copy(AppDataGifPath, AppSavedDataGifPath, true);
+                    }
                 }
                 if (System.IO.File.Exists(AppLibConfigPath) && !System.IO.File.Exists(AppSaveLibConfigPath))
                 {
@@ -440,8 +447,9 @@ namespace VM.AppData
                 // the in-memory object matches the file.
                 _appData = SerializationHelper.DeSerialization<AppData>(AppDataFilePath);
             }
-            catch
+            catch (Exception ex)
             {
+                System.Diagnostics.Trace.TraceError(ex.ToString());
             }
         }
 

@@ -52,6 +52,19 @@ namespace Apps.Tests
             Assert.False(AppDataFactory.Instance().IsUseCustomName);
         }
 
+        [Fact]
+        public void AMissingWelcomeAnimationStillBacksUpAndLoadsTheSettings()
+        {
+            AppDataFactory.Instance(false);
+            File.Delete(AppDataFactory.AppDataGifPath);
+            Write(new AppData { IsHideLogo = true }, AppDataFactory.AppDataFilePath);
+
+            AppDataFactory.LoadAppData();
+
+            Assert.True(File.Exists(AppDataFactory.AppSavedDataFilePath));
+            Assert.True(AppDataFactory.Instance().IsHideLogo);
+        }
+
         [Theory]
         [InlineData("")]
         [InlineData("<AppData><IsHideLogo>")]

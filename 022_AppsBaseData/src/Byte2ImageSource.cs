@@ -336,6 +336,7 @@ namespace Apps.BaseData
                     if (pPoint != IntPtr.Zero)
                     {
                         MemoryHelper.UnmapViewOfFile(pPoint);
+                        pPoint = IntPtr.Zero;
                     }
                     // A non-zero byte 8 makes the frame be rejected.
                     if (buffer4Len[8] != 0)
@@ -979,6 +980,7 @@ namespace Apps.BaseData
                     if (pPoint != IntPtr.Zero)
                     {
                         MemoryHelper.UnmapViewOfFile(pPoint);
+                        pPoint = IntPtr.Zero;
                     }
                     if (buffer4Len[8] != 0)
                     {
@@ -1055,6 +1057,7 @@ namespace Apps.BaseData
                     if (pPoint != IntPtr.Zero)
                     {
                         MemoryHelper.UnmapViewOfFile(pPoint);
+                        pPoint = IntPtr.Zero;
                     }
                     if (buffer4Len[8] != 0)
                     {
@@ -1156,6 +1159,7 @@ namespace Apps.BaseData
                     if (pPoint != IntPtr.Zero)
                     {
                         MemoryHelper.UnmapViewOfFile(pPoint);
+                        pPoint = IntPtr.Zero;
                     }
                     if (buffer4Len[8] != 0)
                     {

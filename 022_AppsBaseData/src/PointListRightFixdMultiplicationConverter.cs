@@ -35,10 +35,13 @@ namespace Apps.BaseData
             fixedHeight = System.Convert.ToDouble(values[2]);
             if (fixedHeight == 0)
                 return double.NaN;
-            // A new source list gets a fresh copy; the same list only rescales existing items in
-            // place.
+            // A new source list gets a fresh copy; the same list rescales the copy in place and
+            // matches its count.
             if (left == null || left != tempLeft)
             {
+                INotifyCollectionChanged oldSource = left as INotifyCollectionChanged;
+                if (oldSource != null)
+                    CollectionChangedEventManager.RemoveHandler(oldSource, leftCollectionChanged);
                 newList = new ObservableCollection<Point>();
                 left = tempLeft;
                 for (int i = 0; i < left.Count; i++)
@@ -47,15 +50,22 @@ namespace Apps.BaseData
                 }
                 newList.CollectionChanged += NewList_CollectionChanged;
                 // The weak event manager keeps the source list from holding this converter alive.
-                CollectionChangedEventManager.AddHandler(left as INotifyCollectionChanged, leftCollectionChanged);
+                INotifyCollectionChanged newSource = left as INotifyCollectionChanged;
+                if (newSource != null)
+                    CollectionChangedEventManager.AddHandler(newSource, leftCollectionChanged);
             }
             else
             {
-                // Assumes the count has not changed since the copy was built, since adds and
+                // The count may have changed since the copy was built, since adds and
                 // removes are not mirrored.
+                while (newList.Count > left.Count)
+                    newList.RemoveAt(newList.Count - 1);
                 for (int i = 0; i < left.Count; i++)
                 {
-                    newList[i] = new Point(left[i].X * fixedWidth, left[i].Y * fixedHeight);
+                    if (i < newList.Count)
+                        newList[i] = new Point(left[i].X * fixedWidth, left[i].Y * fixedHeight);
+                    else
+                        newList.Add(new Point(left[i].X * fixedWidth, left[i].Y * fixedHeight));
                 }
             }
             return newList;

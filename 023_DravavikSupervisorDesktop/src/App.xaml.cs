@@ -71,7 +71,7 @@ public partial class App : System.Windows.Application
     /// Setting the flag first stops the login loop, safety stops and fault message boxes from
     /// starting while the host is torn down.
     /// </summary>
-    protected override async void OnExit(System.Windows.ExitEventArgs e)
+    protected override void OnExit(System.Windows.ExitEventArgs e)
     {
         _isShuttingDown = true;
         try
@@ -84,9 +84,13 @@ public partial class App : System.Windows.Application
             {
                 // Hosted services such as the production monitor and TCP server get at most five
                 // seconds to stop before disposal.
-                await _host.StopAsync(TimeSpan.FromSeconds(5));
-                if (_host is IAsyncDisposable asyncDisposable) await asyncDisposable.DisposeAsync();
-                else _host.Dispose();
+                var host = _host;
+                Task.Run(async () =>
+                {
+                    await host.StopAsync(TimeSpan.FromSeconds(5));
+                    if (host is IAsyncDisposable asyncDisposable) await asyncDisposable.DisposeAsync();
+                    else host.Dispose();
+                }).GetAwaiter().GetResult();
             }
             _diagnostics?.Write("Lifecycle", $"Application exited with code {e.ApplicationExitCode}.");
         }

@@ -8,10 +8,10 @@ public sealed class LoginViewModel : ObservableObject
     private readonly IAuthenticationService _authenticationService;
     private bool _isBusy;
     /// <summary>
-    /// The fields start with these credentials, so the sign-in form opens already filled in.
+    /// The user name field starts with this value; the password field starts empty.
     /// </summary>
     private string _userName = "engineer";
-    private string _password = "123456";
+    private string _password = string.Empty;
     private string _errorMessage = string.Empty;
 
     public LoginViewModel(

@@ -1076,6 +1076,7 @@ public sealed class ManualControlViewModel : ObservableObject, IAsyncInitializab
         if (definition.Key == _settings.ProductionStartRequestPoint)
         {
             if (value is not true) throw new InvalidOperationException("M189 由 PLC 自复位，A 只写 1。");
+            if (!CanStartProduction) throw new InvalidOperationException("当前账户没有自动生产启动权限或启动条件未满足。");
             await _productionCycle.StartAsync();
         }
         else if (definition.Key == _settings.UnloadRequestPoint)

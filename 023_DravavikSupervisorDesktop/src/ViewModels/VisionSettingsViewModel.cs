@@ -340,10 +340,16 @@ public sealed class VisionSettingsViewModel : ObservableObject, IAsyncInitializa
                 Gain,
                 FrameTimeoutMilliseconds,
                 true));
-            var frame = await _cameraAdapter.TriggerAsync();
-            LastResult = $"MVS 采图成功 · {frame.Width}×{frame.Height} · {frame.PixelFormat} · Frame {frame.FrameNumber}";
-            OperationStatus = $"相机已连接 · 曝光 {frame.ExposureMicroseconds:F0} μs · 增益 {frame.Gain:F2}";
-            await _cameraAdapter.DisconnectAsync();
+            try
+            {
+                var frame = await _cameraAdapter.TriggerAsync();
+                LastResult = $"MVS 采图成功 · {frame.Width}×{frame.Height} · {frame.PixelFormat} · Frame {frame.FrameNumber}";
+                OperationStatus = $"相机已连接 · 曝光 {frame.ExposureMicroseconds:F0} μs · 增益 {frame.Gain:F2}";
+            }
+            finally
+            {
+                await _cameraAdapter.DisconnectAsync();
+            }
         }
         catch (Exception ex)
         {

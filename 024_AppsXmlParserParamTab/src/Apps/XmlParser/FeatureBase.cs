@@ -152,15 +152,17 @@ namespace Apps.XmlParser
             }
             else if (IsColumeMappingFlag)
             {
-                foreach (var map in ValueArray)
+                foreach (var map in ValueArray ?? new string[0])
                 {
                     VmIO vmIO = GetMapIO(map);
                     if (vmIO != null)
                     {
-                        // Unlike the multi-mapping branch, duplicate IOs here throw on the
-                        // dictionary insert.
-                        vmIOs.Add(vmIO);
-                        vmIOKs.Add(vmIO.GetHashCode(), vmIOKs.Count);
+                        // As in the multi-mapping branch, duplicate IOs are registered once.
+                        if (!vmIOKs.ContainsKey(vmIO.GetHashCode()))
+                        {
+                            vmIOs.Add(vmIO);
+                            vmIOKs.Add(vmIO.GetHashCode(), vmIOKs.Count);
+                        }
                     }
                 }
             }
@@ -691,7 +693,7 @@ namespace Apps.XmlParser
             else if (IsColumeMappingFlag)
             {
                 int count = 0;
-                foreach (var map in ValueArray)
+                foreach (var map in ValueArray ?? new string[0])
                 {
                     VmIO vmIO = GetMapIO(map);
                     if (vmIO != null)

@@ -349,9 +349,10 @@ namespace Apps.XmlParser
         void IReload.Reload()
         {
             // IOs are released while the old categories are still reachable. The cached category
-            // is cleared so the next lookup reads the reloaded collection.
+            // and object list are cleared so the next lookup reads the reloaded collection.
             DeInitVmIOs();
             this._DisplayCategory = null;
+            this._displayObjects = null;
             Categorys = new ObservableCollection<object>();
             InitNode(owner);
             OnParamRootReloadEnd();

@@ -756,9 +756,10 @@ namespace Apps.XmlParser.ParamTab
                 //相当于选中一个
                 ClearBetweenBracket();
                 var strNext = (e.Param as VmIO).ModulePathName.ToString();
-                // This throws if CurValueA is null, because ClearBetweenBracket returns early when
-                // it is null.
-                CurValueA = CurValueA.Insert(curSelectionStart, strNext);
+                // Nothing is inserted if CurValueA is null or shorter than the recorded caret,
+                // because ClearBetweenBracket returns early then.
+                if (CurValueA != null && curSelectionStart <= CurValueA.Length)
+                    CurValueA = CurValueA.Insert(curSelectionStart, strNext);
             }
             else if (e.Param is Holder && (e.Param as Holder).HolderTarget != null && (e.Param as Holder).HolderTarget.ToString() == NullSymbol)
             {
@@ -779,7 +780,8 @@ namespace Apps.XmlParser.ParamTab
 
                         ClearBetweenBracket();
                         //相当于选中一个
-                        this.CurValueA = CurValueA.Insert(curSelectionStart, strNext);
+                        if (CurValueA != null && curSelectionStart <= CurValueA.Length)
+                            this.CurValueA = CurValueA.Insert(curSelectionStart, strNext);
                     }
                 }
             }

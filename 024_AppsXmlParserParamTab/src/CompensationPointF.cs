@@ -37,7 +37,7 @@ namespace Apps.XmlParser.ParamTab
             // Only the first three Floats are visited (X, Y, R).
             if (Floats != null && Floats.Count > 1)
             {
-                for (int i = 0; i < 3; i++)
+                for (int i = 0; i < 3 && i < Floats.Count; i++)
                 {
                     param = Floats[i] as NameValueItem;
 

@@ -118,6 +118,10 @@ namespace Apps.XmlParser.ParamTab
         {
             // Recorded before the connection check so SelectedIndex follows the UI even when
             // offline.
+            if (value == null)
+            {
+                return;
+            }
             selectedIndex = (int)value;
             if (IsUnConnect() || !isTriggerCameraSelectChange)
             {

@@ -311,8 +311,8 @@ namespace Apps.XmlParser.ParamTab
             GateWayCommonLib.CurrentUIHelper.Instance.Dispatcher.BeginInvoke((Action)(() =>
             {
                 AlgorithmTabRoot magic = this.GetTopBaseNode() as AlgorithmTabRoot;
-                // magic and Owner are used here before the null check on the next line.
-                if (((algResultInfor.nModuleID == (magic.Owner as VM.Core.VmModule).ID) && (algResultInfor.nType == 3221225472)))
+                // magic and Owner are checked for null before they are used.
+                if ((magic != null) && (magic.Owner != null) && ((algResultInfor.nModuleID == (magic.Owner as VM.Core.VmModule).ID) && (algResultInfor.nType == 3221225472)))
                 {
                     if ((magic != null) && (magic.Owner != null))
                     {

@@ -211,15 +211,18 @@ namespace Apps.XmlParser.ParamTab
             {
                 try
                 {
-                    // Appends "\test.txt" to the folder; an existing file with that name is
-                    // overwritten and then deleted.
-                    string di = dir + "\\test.txt";
-                    FileStream fs = File.Create(di);
+                    // Creates a new, uniquely named file in the folder and then deletes it.
+                    string di = Path.Combine(dir, Guid.NewGuid().ToString("N") + ".tmp");
+                    FileStream fs = new FileStream(di, FileMode.CreateNew);
                     fs.Close();
                     File.Delete(di);
                     return true;
                 }
                 catch (UnauthorizedAccessException)
+                {
+                    return false;
+                }
+                catch (IOException)
                 {
                     return false;
                 }
@@ -671,7 +674,7 @@ namespace Apps.XmlParser.ParamTab
             else
             {
                 device = SelectedItem.ValueA;
-                deviceEqual = (addressDevice == device);
+                deviceEqual = !isBindCom && (addressDevice == device);
             }
 
             // Only a selection on the removed port or address is cleared and pushed to the module
@@ -803,11 +806,12 @@ namespace Apps.XmlParser.ParamTab
                         {
                             // An address of 0 or more selects the child entry under the matching
                             // port; if no child has that value, SelectedItem becomes null and the
-                            // next line throws.
+                            // display name stays empty.
                             if (addressDevice > -1)
                             {
                                 SelectedItem = (item as EnumEntry).EnumEntrysA.FirstOrDefault(x => (x as EnumEntry).Value == addressDevice) as EnumEntry;
-                                displayNameA = (item as EnumEntry).DisplayNameA + "." + SelectedItem.DisplayNameA;
+                                if (SelectedItem != null)
+                                    displayNameA = (item as EnumEntry).DisplayNameA + "." + SelectedItem.DisplayNameA;
                             }
                             else
                             {

@@ -188,7 +188,7 @@ namespace Apps.XmlParser.ParamTab
                             {
                                 // When the upper partner has not been set yet, its value is read
                                 // from the parent item or from the tab's user string data. A parse
-                                // failure leaves 0.
+                                // failure leaves MaxValue.
                                 IUserStringData data = (GetTopBaseNode() as AlgorithmTabRoot).UserStringData;
                                 string valueTmp = null;
                                 if (parent != null)
@@ -199,7 +199,10 @@ namespace Apps.XmlParser.ParamTab
                                 {
                                     valueTmp = data[maxFloat.ComName];
                                 }
-                                Double.TryParse(valueTmp, out maxValueTemp);
+                                if (!Double.TryParse(valueTmp, out maxValueTemp))
+                                {
+                                    maxValueTemp = MaxValue;
+                                }
                             }
                             catch (Exception ex)
                             {

@@ -35,7 +35,7 @@ namespace Apps.XmlParser.ParamTab
         {
             NameValueItem node = Executor.GetParentNode<NameValueItem>();
             int IOType = 0; 
-            // A non-button node keeps type 0 and is treated as an input.
+            // A non-button node keeps type 0.
             if(node is ButtonSelecter)
             {
                 IOType = (node as ButtonSelecter).Type;
@@ -61,22 +61,19 @@ namespace Apps.XmlParser.ParamTab
                         try
                         {
                             VmIO vmIO = null;
-                            // vmIO is only resolved for type 0; any other type leaves it null and
-                            // the dereference below throws into the catch.
-                            if (IOType == 0)//inport 
+                            // vmIO is resolved from the inputs, then the outputs, whatever the
+                            // selector's Type (0 with a button, 1 without), as GetSelectedFilterOperation does.
+                            //找到当前模块输入端的matching
+                            vmIO = vmModule.GetInputIOWithLeafByName(FilterName);
+                            SubAlgorithmTabRoot subTabRoot;
+                            if (vmIO == null && (subTabRoot = obj as SubAlgorithmTabRoot) != null)
                             {
-                                //找到当前模块输入端的matching
-                                vmIO = vmModule.GetInputIOWithLeafByName(FilterName);
-                                SubAlgorithmTabRoot subTabRoot;
-                                if (vmIO == null && (subTabRoot = obj as SubAlgorithmTabRoot) != null)
-                                {
-                                    // Several sub-algorithms share one module, so their inputs are
-                                    // named with a "_<HashCode>" suffix, e.g. "Image_3".
-                                    vmIO = vmModule.GetInputIOWithLeafByName(AppLocalizationService.UnDoTranslate(FilterName + "_" + subTabRoot.HashCode));//多个子算法的兼容              
-                                }
-                                if (vmIO == null)
-                                    vmIO = vmModule.GetOutputIOWithLeafByName(FilterName);
+                                // Several sub-algorithms share one module, so their inputs are
+                                // named with a "_<HashCode>" suffix, e.g. "Image_3".
+                                vmIO = vmModule.GetInputIOWithLeafByName(AppLocalizationService.UnDoTranslate(FilterName + "_" + subTabRoot.HashCode));//多个子算法的兼容              
                             }
+                            if (vmIO == null)
+                                vmIO = vmModule.GetOutputIOWithLeafByName(FilterName);
 
                             ButtonSelecter button = node as ButtonSelecter;
                             if (button != null)

@@ -46,10 +46,11 @@ namespace Apps.XmlParser.ParamTab
         {
             if (Executor != null && Executor.TargetObj != null)
             {
-                // isFirstFlag is only cleared in the else branch it guards, so it stays true and
-                // the saved value is always reset to visible.
+                // isFirstFlag is cleared on the first call, so later calls save the field's
+                // current visibility.
                 if (isFirstFlag)
                 {
+                    isFirstFlag = false;
                     SetOriginalValue(true);
                 }
                 else

@@ -48,8 +48,8 @@ namespace Apps.XmlParser.ParamTab
         }
 
         /// <summary>
-        /// Reads a value through a WPF binding path on source. A background thread waits for MyObj
-        /// to change, then calls action with the value on the element's dispatcher.
+        /// Reads a value through a WPF binding path on source. A background thread waits for the binding
+        /// to transfer MyObj, then calls action with the value on the element's dispatcher.
         /// </summary>
         public static void GetBindingProperty(object source, string BindingPath, Action<object> action)
         {
@@ -62,10 +62,14 @@ namespace Apps.XmlParser.ParamTab
             //Wait for the value to assign to the Binder
             AutoResetEvent _WaitReseter = new AutoResetEvent(false);
             txt.Tag = _WaitReseter;
+            //The binding has transferred the value by now, even when MyObj did not change
+            txt.OnObjChanged -= txt_OnObjChanged;
+            _WaitReseter.Set();
             
             Thread thread = new Thread(delegate ()
             {
                 _WaitReseter.WaitOne();
+                _WaitReseter.Dispose();
                 txt.Dispatcher.Invoke(new Action(() =>
                 {
                     if (action != null)

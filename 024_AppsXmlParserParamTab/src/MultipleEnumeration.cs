@@ -99,10 +99,10 @@ namespace Apps.XmlParser.ParamTab
             // This item reads no value of its own; it only refreshes its children.
             NameValueItem param = null;
 
-            // Needs more than one child; the loop then visits indices 0 to 2.
+            // Needs more than one child; the loop then visits existing indices among 0 to 2.
             if (Enumerations != null && Enumerations.Count > 1)
             {
-                for (int i = 0; i < 3; i++)
+                for (int i = 0; i < 3 && i < Enumerations.Count; i++)
                 {
                     param = Enumerations[i] as NameValueItem;
 

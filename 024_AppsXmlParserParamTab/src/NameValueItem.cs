@@ -387,8 +387,8 @@ namespace Apps.XmlParser.ParamTab
         #region 获取模块算法
 
         /// <summary>
-        /// Shares the _moduleTag cache with ParamsSource. Whichever is read first decides the value
-        /// both return later, even though ParamsSource prefers the owner over UserStringData.
+        /// Returns the _moduleTag cache when ParamsSource has filled it. Otherwise it returns
+        /// UserStringData without caching it, so ParamsSource still prefers the owner.
         /// </summary>
         public IParamsConfig GetModuleTagInfo()
         {
@@ -397,7 +397,7 @@ namespace Apps.XmlParser.ParamTab
 
             AlgorithmTabRoot TabRoot = GetTopBaseNode() as AlgorithmTabRoot;
             if (TabRoot != null)
-                _moduleTag = TabRoot.UserStringData;
+                return TabRoot.UserStringData;
 
             return _moduleTag;
         }
@@ -1028,6 +1028,8 @@ namespace Apps.XmlParser.ParamTab
         /// </summary>
         private string ConvertEscape(string value)
         {
+            if (value == null)
+                return value;
             if (value.Contains("\r\n"))
             {
                 value = value.Replace("\r\n", @"'\r\n'");
@@ -1498,13 +1500,13 @@ namespace Apps.XmlParser.ParamTab
                 case TypeCode.Int16:
                 case TypeCode.Int32:
                 case TypeCode.Int64:
-                    return (int)GetParam();
+                    return unchecked((int)Convert.ToInt64(GetParam()));
                 case TypeCode.UInt16:
                 case TypeCode.UInt32:
                 case TypeCode.UInt64:
-                    // Unsigned values are unboxed as uint and then cast to int. Values above
+                    // Unsigned values are widened and then cast to int. Values above
                     // int.MaxValue come back negative, for example 3000000000 gives -1294967296.
-                    return (int)(uint)GetParam();
+                    return unchecked((int)Convert.ToUInt64(GetParam()));
                 default:
                     throw new Exception("In_IntFail");
             }

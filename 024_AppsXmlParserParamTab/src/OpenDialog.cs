@@ -149,7 +149,8 @@ namespace Apps.XmlParser.ParamTab
                 ColorThemesResourceDictionary.GetInstance(win);
 
                 win.Content = this.CurValueA;
-                (this.CurValueA as IOwner).Owner = win;
+                if (this.CurValueA is IOwner)
+                    (this.CurValueA as IOwner).Owner = win;
 
                 if (this.CurValueA is IParentNode)
                     (this.CurValueA as IParentNode).SetParentNode(this);

@@ -54,8 +54,8 @@ namespace Apps.XmlParser.ParamTab
             if (e.PropertyName == "CurValueA")
             {
                 // The base setter runs ValueChangedCmdExecute before raising CurValueA, so a
-                // failed load has already set IsLoadModelFailed when this check runs. Nothing in
-                // this class resets that flag.
+                // failed load has already set IsLoadModelFailed when this check runs.
+                // ValueChangedCmdExecute clears that flag before each load attempt.
                 if (!string.IsNullOrEmpty(this.CurValueA) && !IsLoadModelFailed) 
                 {
                     // The field is cleared silently and then the property is set to true, so every
@@ -87,6 +87,7 @@ namespace Apps.XmlParser.ParamTab
                 return;
                 try
                 {
+                    IsLoadModelFailed = false;
                     if (this.SetParamUnit() != 0)//设置参数失败
                     {
                         IsLoadModelFailed = true;
@@ -96,6 +97,7 @@ namespace Apps.XmlParser.ParamTab
                 }
                 catch (Exception exception)
                 {
+                    IsLoadModelFailed = true;
                     String[] args = { Localization.AppLocalizationService.GetLang("Lang_SysErr"), ":", exception.Message };
                     VM.Controls.DorderixMessageBox.Show(Localization.AppLocalizationService.GetLang("Lang_FileOpenFail"), args, VM.Controls.MessageIcons.Error);
                 }

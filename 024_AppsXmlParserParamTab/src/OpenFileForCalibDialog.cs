@@ -377,7 +377,7 @@ namespace Apps.XmlParser.ParamTab
                     fileName = fileName.Substring(0, last);
                 }
                 bool isExists = ServerSDKAPI.FtpCheckFileName(CVmObjectBase.mhandle, fileName);
-                if (isExists)
+                if (!isExists)
                 {
                     DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_FileOpenFail"), VM.Controls.MessageIcons.Error);
                     LogHelper.Error(string.Format("文件{0}不存在", fileName));

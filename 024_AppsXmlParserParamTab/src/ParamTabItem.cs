@@ -632,7 +632,7 @@ namespace Apps.XmlParser.ParamTab
                         {
                             CloseTab(_CurItem);
                         }
-                        InitROI();
+                        DelROIAttach(_CurItem);
                     }
 
                     // Handlers are removed from the previous selecter before the new one is

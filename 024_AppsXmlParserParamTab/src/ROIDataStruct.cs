@@ -197,8 +197,9 @@ namespace Apps.XmlParser.ParamTab
                     CenterY = CenterY * curImageHeight,
                     Radius = MaxRadius * curImageWidth,
                     MinRadius = MinRadius * curImageWidth,
-                    _StartAngle = StartAngle,
+                    _StartAngle = Math.Abs(StartAngle),
                     _AngleRange = EndAngle,
+                    IsClockwise = 1 / StartAngle > 0,
                 };
             }
             else
@@ -224,15 +225,15 @@ namespace Apps.XmlParser.ParamTab
             ICircleROI circleROI;
             ISectorROI sectorROI;
             IOverSectorROI overSectorROI;
-            // The first interface that matches wins. A model implementing more than one of these
-            // is updated only as a circle or as a sector, in that order.
+            // The first interface that matches wins, circle before sector. An over-sector model is
+            // also an ISectorROI, so the sector branch leaves it to its own branch below.
             if ((circleROI = roi as ICircleROI) != null)
             {
                 circleROI.CenterPoint = new System.Windows.Point(CenterX, CenterY);
                 circleROI.Radius = MaxRadius;
                 circleROI.MinRadius = MinRadius;
             }
-            else if ((sectorROI = roi as ISectorROI) != null)
+            else if ((sectorROI = roi as ISectorROI) != null && !(roi is IOverSectorROI))
             {
                 sectorROI.CenterPoint = new System.Windows.Point(CenterX, CenterY);
                 sectorROI.Radius = MaxRadius;
@@ -246,12 +247,12 @@ namespace Apps.XmlParser.ParamTab
                 overSectorROI.CenterPoint = new System.Windows.Point(CenterX, CenterY);
                 overSectorROI.Radius = MaxRadius;
                 overSectorROI.MinRadius = MinRadius;
-                overSectorROI.StartAngle = StartAngle;
+                overSectorROI.StartAngle = Math.Abs(StartAngle);
                 // The serializer puts the direction into the sign of the start angle, not into the
-                // range. The range is forced non-negative here, and the direction is always set to
-                // clockwise.
+                // range. The range is forced non-negative here, and the direction is taken from the
+                // sign of the start angle (a negative zero also means counter-clockwise).
                 overSectorROI.AngleRange = Math.Abs(EndAngle);
-                overSectorROI.IsClockwise = true;
+                overSectorROI.IsClockwise = 1 / StartAngle > 0;
             }
         }
 
@@ -965,9 +966,9 @@ namespace Apps.XmlParser.ParamTab
                 writer.Write((float)roi.CenterPoint.X);
                 writer.Write((float)roi.CenterPoint.Y);
                 writer.Write((float)roi.Radius);
-                // These two slots are always zero, so a reader must skip 8 bytes before the
-                // caliper height.
-                writer.Write((float)0.0);
+                // The start angle comes next, then an end angle slot that is always zero, so a
+                // reader finds the caliper height 8 bytes after the radius.
+                writer.Write((float)roi.StartAngle);
                 writer.Write((float)0.0);
                 // Height is written before width here, matching the CaliperHeight then
                 // CaliperWidth field order of ROICircleCaliper.

@@ -2567,11 +2567,11 @@ namespace Apps.XmlParser.ParamTab
         void IROISelecter.DoRoiSelect(IROI roi)
         {
             StopDrawROI();
-            // OldROI acts as a marker meaning "use the selected ROI". SingleOrDefault throws if
-            // more than one ROI is selected.
+            // OldROI acts as a marker meaning "use the selected ROI". When more than one ROI is
+            // selected, the last selected one is used.
             if (roi == OldROI)
             {
-                roi = NormalizeROIList.SingleOrDefault(p => p is IROISelectable a && a.IsSelected);
+                roi = NormalizeROIList.LastOrDefault(p => p is IROISelectable a && a.IsSelected);
             }
             if (roi != null)
             {

@@ -167,8 +167,14 @@ namespace Apps.XmlParser.ParamTab
 
                                 // The source is assigned first and the index second. A null
                                 // outputFilter clears the binding.
+                                var relateIndex = GetBindIndex(rootModule, BindingIndex);
+                                if (!string.IsNullOrEmpty(BindingIndex) && relateIndex == null)
+                                {
+                                    if (selecter != null) selecter.CurValueA = selecter.OldCurValue;
+                                    return;
+                                }
                                 inputFilter.RelateIO = outputFilter;
-                                inputFilter.RelateIndex = GetBindIndex(rootModule, BindingIndex);
+                                inputFilter.RelateIndex = relateIndex;
 
                                 // Only names of the form "prefix_object?" refresh the display. The
                                 // last character of the second part is dropped to get the object

@@ -181,7 +181,7 @@ namespace Apps.XmlParser.ParamTab
                                     {
                                         foreach (object o1 in (o as ISubChild).SubChildren)
                                         {
-                                            if (o1 is NameValueItem && !hashtable.Contains((o1 as NameValueItem).Name))
+                                            if (o1 is NameValueItem && (o1 as NameValueItem).Name != null && !hashtable.Contains((o1 as NameValueItem).Name))
                                             {
                                                 hashtable.Add((o1 as NameValueItem).Name, o1);
                                             }

@@ -122,7 +122,7 @@ namespace Apps.XmlParser.ParamTab
             {
                 if (Value != null)
                 {
-                    GetValue(ref tValue, OriginalValue, Value);
+                    if (OriginalValue != null) GetValue(ref tValue, OriginalValue, Value);
                     if (tValue != null)
                     {
                         // Example: for a string property, Value "1|2" matches a current value of

@@ -86,17 +86,19 @@ namespace Apps.XmlParser.ParamTab
                         IEnumerable<NameValueItem> selectors = algo?.GetModuleSelector();
                         if (selectors != null)
                         {
+                            bool notReady = false;
                             foreach (var selector in selectors)
                             {
                                 selector.GetParamUnit();
                                 // A visible selector with value "-1" marks the module not ready,
-                                // but only when the image source type is "2" and the flag is not
-                                // already "false".
-                                if (selector.Value == "-1" && IsDebugtag != "false" && selector.CustomVisibleA == true && imageSourceType == "2")
+                                // but only when the image source type is "2". Later selectors
+                                // do not clear that mark.
+                                if (selector.Value == "-1" && selector.CustomVisibleA == true && imageSourceType == "2")
                                 {
+                                    notReady = true;
                                     vmModule.UserData["CheckItemParamReady"] = StringUtil.UTF8GetBytes("false");
                                 }
-                                else if ((selector.Value != "-1" && IsDebugtag != "true") || (!selector.CustomVisibleA && IsDebugtag != "true"))
+                                else if (!notReady && ((selector.Value != "-1" && IsDebugtag != "true") || (!selector.CustomVisibleA && IsDebugtag != "true")))
                                 {
                                     vmModule.UserData["CheckItemParamReady"] = StringUtil.UTF8GetBytes("true");
                                 }                                                             

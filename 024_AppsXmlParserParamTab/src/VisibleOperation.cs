@@ -64,6 +64,7 @@ namespace Apps.XmlParser.ParamTab
                 // it.
                 if (isFirstFlag)
                 {
+                    isFirstFlag = false;
                     SetOriginalValue(true);
                 }
                 else

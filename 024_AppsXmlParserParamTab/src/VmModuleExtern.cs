@@ -1326,9 +1326,8 @@ namespace Apps.XmlParser.ParamTab
                     foreach (var cate in categorys)
                     {
                         if (cate.Items == null) { continue; }
-                        // The cast assumes every item is a NameValueItem. Any other item type
-                        // throws here.
-                        var item = cate.Items.FirstOrDefault(f => (f as NameValueItem).NameA.Equals(findByNodeName)) as NameValueItem;
+                        // Items that are not a NameValueItem are skipped.
+                        var item = cate.Items.FirstOrDefault(f => f is NameValueItem nvItem && nvItem.NameA.Equals(findByNodeName)) as NameValueItem;
                         if (item == null) { continue; }
                         result.Add(new VmIO()
                         {

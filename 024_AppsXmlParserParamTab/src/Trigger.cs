@@ -167,7 +167,7 @@ namespace Apps.XmlParser.ParamTab
 
         /// <summary>
         /// Converts Value to the runtime type of obj, so obj must be non-null. Unlisted types leave
-        /// TValue null. Most parse failures become a sentinel (MinValue, 0 or NaN) instead of
+        /// TValue null. Most parse failures become a sentinel (MinValue, or NaN for unsigned, Single and Double) instead of
         /// throwing, but Boolean and Byte conversions propagate their exceptions.
         /// </summary>
         public static void GetValue(ref object TValue, object obj, string Value)
@@ -245,7 +245,7 @@ namespace Apps.XmlParser.ParamTab
                     }
                     catch
                     {
-                        TValue = (ushort)0;
+                        TValue = double.NaN;
                     }
                     break;
                 case TypeCode.UInt32:
@@ -255,7 +255,7 @@ namespace Apps.XmlParser.ParamTab
                     }
                     catch
                     {
-                        TValue = (uint)0;
+                        TValue = double.NaN;
                     }
                     break;
                 case TypeCode.Int64:
@@ -275,7 +275,7 @@ namespace Apps.XmlParser.ParamTab
                     }
                     catch
                     {
-                        TValue = (UInt64)0;
+                        TValue = double.NaN;
                     }
                     break;
                 case TypeCode.Double:

@@ -69,7 +69,7 @@ namespace DirectoryBrowser
         {
             DirectoryItem folder = home.SearchRelativePath(GetDirectoryName(path));
             string name = path.Substring(path.LastIndexOf('/') + 1);
-            return folder != null && folder.Children.Any(child => child.Type == DirectoryItem.ItemType.File && child.Name == name);
+            return folder != null && folder.Children != null && folder.Children.Any(child => child.Type == DirectoryItem.ItemType.File && child.Name == name);
         }
     }
 }

@@ -380,8 +380,8 @@ namespace FrontendUI.WPF.Controls
         }
 
         /// <summary>
-        /// The old source is detached before the path is replaced, so RemoveSource still resolves
-        /// the module from the old path.
+        /// The BindingPath setter detaches the old module before the path is replaced, because
+        /// RemoveSource resolves the module from the current path.
         /// </summary>
         private static void OnDataSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -413,6 +413,7 @@ namespace FrontendUI.WPF.Controls
             {
                 if (base.BindingPath != value)
                 {
+                    RemoveSource();
                     base.BindingPath = value;
                     if (!string.IsNullOrEmpty(value))
                     {

@@ -339,7 +339,7 @@ namespace FrontendUI.WPF.Controls
             foreach (var item in MultiImageSources)
             {
                 // The loop stops when the items outnumber the pool.
-                if (DictPanel == null || DictPanel.Count < i)
+                if (DictPanel == null || DictPanel.Count <= i)
                 {
                     return;
                 }

@@ -146,7 +146,7 @@ namespace FrontendUI.WPF.Controls
         {
             get
             {
-                if (_size == Size.Empty)
+                if (_size == Size.Empty && !double.IsNaN(Width) && !double.IsNaN(Height))
                 {
                     _size = new Size((int)Width, (int)Height);//uniform
                 }

@@ -1141,12 +1141,12 @@ namespace FrontendUI.WPF.Controls
             // until one finishes.
             if (_iTaskCount < IMAXTASKCOUT)
             {
-                _iTaskCount += 1;
+                System.Threading.Interlocked.Increment(ref _iTaskCount);
                 Task.Run(() =>
                 {
 
                     GetGlobalVarParamUnit();
-                    _iTaskCount -= 1;
+                    System.Threading.Interlocked.Decrement(ref _iTaskCount);
 
                 });
             }

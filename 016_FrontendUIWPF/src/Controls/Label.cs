@@ -342,7 +342,7 @@ namespace FrontendUI.WPF.Controls
                     return;
                 }
 
-                iTaskCount++;
+                System.Threading.Interlocked.Increment(ref iTaskCount);
 
                 Task.Run(() =>
                 {
@@ -376,7 +376,7 @@ namespace FrontendUI.WPF.Controls
                         Apps.Log.LogHelper.frontedLog.Error(ex);
                     }
 
-                    iTaskCount--;
+                    System.Threading.Interlocked.Decrement(ref iTaskCount);
                 });
             }
         }

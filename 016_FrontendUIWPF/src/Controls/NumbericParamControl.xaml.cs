@@ -445,7 +445,7 @@ namespace FrontendUI.WPF.Controls
             // than queued, so the shown value stays as it is until the next trigger.
             if (iTaskCount < IMaxTaskCout)
             {
-                iTaskCount++;
+                System.Threading.Interlocked.Increment(ref iTaskCount);
                 Task.Run(() =>
                 {
                     try
@@ -461,7 +461,7 @@ namespace FrontendUI.WPF.Controls
                         // On a failed read, the box shows "0" rather than the previous value.
                         NumProperty = "0";
                     }
-                    iTaskCount--;
+                    System.Threading.Interlocked.Decrement(ref iTaskCount);
                 });
             }
         }
@@ -912,7 +912,7 @@ namespace FrontendUI.WPF.Controls
                         WeakEventManager<IVmModule, EventArgs>.AddHandler(myModule, "ModuleParamChanged", ModuleParamCallBack);
                         if (iTaskCount < IMaxTaskCout)
                         {
-                            iTaskCount++;
+                            System.Threading.Interlocked.Increment(ref iTaskCount);
                             Task.Run(() =>
                             {
                                 try
@@ -931,7 +931,7 @@ namespace FrontendUI.WPF.Controls
                                 {
                                     LogHelper.frontedLog.Error(ex);
                                 }
-                                iTaskCount--;
+                                System.Threading.Interlocked.Decrement(ref iTaskCount);
                             });
                         }
                     }
@@ -1006,7 +1006,7 @@ namespace FrontendUI.WPF.Controls
                     Task.Run(() =>
                     {
                         {
-                            iTaskCount++;
+                            System.Threading.Interlocked.Increment(ref iTaskCount);
                             try
                             {
                                 NumProperty = SwitchValue(ParamType, (myModule.Params as IUserStringData)[paths[paths.Length - 1]]);
@@ -1015,7 +1015,7 @@ namespace FrontendUI.WPF.Controls
                             {
                                 LogHelper.frontedLog.Error(ex);
                             }
-                            iTaskCount--;
+                            System.Threading.Interlocked.Decrement(ref iTaskCount);
                         }
                     });
                 }

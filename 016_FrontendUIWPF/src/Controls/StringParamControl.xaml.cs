@@ -289,7 +289,7 @@ namespace FrontendUI.WPF.Controls
             string displayValue = string.Empty;
             if (iTaskCount<IMaxTaskCout)
             {
-                iTaskCount++;
+                System.Threading.Interlocked.Increment(ref iTaskCount);
                 // The read runs off the UI thread. On failure the shown value is cleared and the
                 // error is logged.
                 Task.Run(() =>
@@ -307,7 +307,7 @@ namespace FrontendUI.WPF.Controls
                     }
 
 
-                    iTaskCount--;
+                    System.Threading.Interlocked.Decrement(ref iTaskCount);
 
 
                 });
@@ -579,7 +579,7 @@ namespace FrontendUI.WPF.Controls
 
                         if (iTaskCount<IMaxTaskCout)
                         {
-                            iTaskCount++;
+                            System.Threading.Interlocked.Increment(ref iTaskCount);
                             Task.Run(() =>
                             {
                                 try
@@ -599,7 +599,7 @@ namespace FrontendUI.WPF.Controls
                                     LogHelper.frontedLog.Error(ex);
                                 }
                                 
-                                iTaskCount--;
+                                System.Threading.Interlocked.Decrement(ref iTaskCount);
 
                             });
 
@@ -660,7 +660,7 @@ namespace FrontendUI.WPF.Controls
                 {
                     Task.Run(() =>
                     {
-                        iTaskCount++;
+                        System.Threading.Interlocked.Increment(ref iTaskCount);
                         try
                         {
                             StringParamProperty = ((IUserStringData)moduleobj.Params)[bindingInfo[bindingInfo.Length - 1]];
@@ -670,7 +670,7 @@ namespace FrontendUI.WPF.Controls
                             LogHelper.frontedLog.Error(ex);
                         }
                         
-                        iTaskCount--;
+                        System.Threading.Interlocked.Decrement(ref iTaskCount);
 
                     });
                    

@@ -543,6 +543,10 @@ namespace FrontendUI.WPF.Controls
 							{
 								LogHelper.frontedLog.Error(ex);
 							}
+							catch (Exception ex)
+							{
+								LogHelper.frontedLog.Error(ex);
+							}
 							Interlocked.Decrement(ref iTaskCount);
 						});
 					}

@@ -190,9 +190,9 @@ namespace FrontendUI.WPF.Controls
             get { return _font ?? (_font = new System.Drawing.Font(FontFamily.ToString(), (float)FontSize, GetFontStyle(), System.Drawing.GraphicsUnit.Pixel)); }
             set
             {
-                // The previous font is disposed before it is replaced. A Font handed out earlier
-                // by the getter must not be used after a new one is set.
-                if (_font != null)
+                // The previous font is disposed when a different font is assigned. A Font handed
+                // out earlier by the getter must not be used after a new one is set.
+                if (_font != null && !ReferenceEquals(_font, value))
                 {
                     _font.Dispose();
                 }

@@ -112,8 +112,8 @@ namespace FrontendUI.WPF.Controls
             }
             set
             {
-                // The previous font is disposed; the control owns the assigned one from here on.
-                if (_font != null) { _font.Dispose(); }
+                // A different previous font is disposed; the control owns the assigned one from here on.
+                if (_font != null && !ReferenceEquals(_font, value)) { _font.Dispose(); }
                 _font = value;
                 FontSize = _font.Size;
                 FontWeight = _font.Bold ? FontWeights.Bold : FontWeights.Normal;

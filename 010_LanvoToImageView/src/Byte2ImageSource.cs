@@ -720,6 +720,7 @@ namespace LanvoTo.ImageView
                     if (mapViewAddress != IntPtr.Zero)
                     {
                         MemoryHelper.UnmapViewOfFile((IntPtr)mapViewAddress);
+                        mapViewAddress = IntPtr.Zero;
                     }
 
                     // A nonzero byte 8 causes the mapping to be rejected without reading any
@@ -789,6 +790,7 @@ namespace LanvoTo.ImageView
                     if (mapViewAddress != IntPtr.Zero)
                     {
                         MemoryHelper.UnmapViewOfFile((IntPtr)mapViewAddress);
+                        mapViewAddress = IntPtr.Zero;
                     }
                     if (headBuffer[8] != 0)
                     {
@@ -879,6 +881,7 @@ namespace LanvoTo.ImageView
                 if (mapViewAddress != IntPtr.Zero)
                 {
                     MemoryHelper.UnmapViewOfFile((IntPtr)mapViewAddress);
+                    mapViewAddress = IntPtr.Zero;
                 }
 
                 if (headBuffer[8] != 0)

@@ -156,7 +156,7 @@ namespace Apps.XmlParser.ParamTab
 
             if (Floats != null && Floats.Count > 1)
             {
-                for (int i = 0; i < 3; i++)
+                for (int i = 0; i < 3 && i < Floats.Count; i++)
                 {
                     // Children are matched by position: 0 is X, 1 is Y, 2 is R.
                     param = Floats[i] as NameValueItem;
@@ -213,7 +213,7 @@ namespace Apps.XmlParser.ParamTab
 
             if (Floats != null && Floats.Count > 1)
             {
-                for (int i = 0; i < 3; i++)
+                for (int i = 0; i < 3 && i < Floats.Count; i++)
                 {
                     param = Floats[i] as NameValueItem;
 
@@ -275,7 +275,7 @@ namespace Apps.XmlParser.ParamTab
                 // name when shown.
                 if (Floats != null && Floats.Count > 1)
                 {
-                    for (int i = 0; i < 3; i++)
+                    for (int i = 0; i < 3 && i < Floats.Count; i++)
                     {
                         NameValueItem param = Floats[i] as NameValueItem;
 

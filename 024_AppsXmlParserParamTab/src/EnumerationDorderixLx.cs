@@ -128,6 +128,10 @@ namespace Apps.XmlParser.ParamTab
         /// </summary>
         private void SelectedChangedCmdExecute(object value)
         {
+            if (value == null)
+            {
+                return;
+            }
             if (IsUnConnect() || !isTriggerCameraSelectChange)
             {
                 return;

@@ -593,7 +593,7 @@ namespace Apps.XmlParser.ParamTab
                             {
                                 // Before the right field has been set, its saved value is read
                                 // from the parent or from the algorithm root's string data. Text
-                                // that does not parse gives 0; an exception gives MaxValue.
+                                // that does not parse, or an exception, gives MaxValue.
                                 IUserStringData alData = (GetTopBaseNode() as AlgorithmTabRoot).UserStringData;
                                 string value0 = null;
                                 if (parent != null)
@@ -604,7 +604,10 @@ namespace Apps.XmlParser.ParamTab
                                 {
                                     value0 = alData[right.ComName];
                                 }
-                                Int32.TryParse(value0, out nRight);
+                                if (!Int32.TryParse(value0, out nRight))
+                                {
+                                    nRight = MaxValue;
+                                }
                             }
                             catch (Exception ex)
                             {

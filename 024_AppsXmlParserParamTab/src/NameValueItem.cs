@@ -1481,14 +1481,14 @@ namespace Apps.XmlParser.ParamTab
                 case TypeCode.Int16:
                 case TypeCode.Int32:
                 case TypeCode.Int64:
-                    SetParam(value);
+                    SetParam(Convert.ChangeType(value, NameProA.PropertyType));
                     break;
                 case TypeCode.UInt16:
                 case TypeCode.UInt32:
                 case TypeCode.UInt64:
                     // Unsigned targets get the int cast to uint, so -1 becomes 4294967295.
                     // Property types not listed here are left unchanged.
-                    SetParam((uint)value);
+                    SetParam(Convert.ChangeType((uint)value, NameProA.PropertyType));
                     break;
             }
         }

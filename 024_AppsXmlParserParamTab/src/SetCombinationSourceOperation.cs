@@ -103,8 +103,11 @@ namespace Apps.XmlParser.ParamTab
 
                         if (vmIO != null)
                         {
+                            var relateIndex = SetFilterSourceOperation.GetBindIndex(module, indexInfo);
+                            if (!string.IsNullOrEmpty(indexInfo) && relateIndex == null)
+                                return;
                             vmIO.RelateIO = vmIOSub;
-                            vmIO.RelateIndex = SetFilterSourceOperation.GetBindIndex(module, indexInfo);
+                            vmIO.RelateIndex = relateIndex;
                         }
                     }
                     //清空

@@ -297,8 +297,14 @@ namespace Apps.XmlParser.ParamTab
                                     tempValue = tabIO.Value;
 
                                 }
+                                var relateIndex = GetBindIndex(node, newIOIndex);
+                                if (!string.IsNullOrEmpty(newIOIndex) && relateIndex == null)
+                                {
+                                    if (thisParent != null) thisParent.CurValueA = thisParent.OldCurValue;
+                                    return;
+                                }
                                 tabIO.RelateIO = tabRelateIO;
-                                tabIO.RelateIndex = GetBindIndex(node, newIOIndex);
+                                tabIO.RelateIndex = relateIndex;
                                 // The value is set after RelateIO so it holds the constant's
                                 // value, or otherwise the IO's own current value.
                                 tabIO.Value = tempValue;

@@ -51,7 +51,11 @@ namespace FrontendUI.WPF.Controls
             get
             {
                 if (_size == Size.Empty)
+                {
+                    if (double.IsNaN(this.Width) || double.IsNaN(this.Height))
+                        return new Size((int)this.ActualWidth, (int)this.ActualHeight);
                     _size = new Size((int)this.Width, (int)this.Height);
+                }
                 return _size;
             }
             set
@@ -108,8 +112,8 @@ namespace FrontendUI.WPF.Controls
             }
             set
             {
-                // The previous font is disposed; the control owns the assigned one from here on.
-                if (_font != null) { _font.Dispose(); }
+                // A different previous font is disposed; the control owns the assigned one from here on.
+                if (_font != null && !ReferenceEquals(_font, value)) { _font.Dispose(); }
                 _font = value;
                 FontSize = _font.Size;
                 FontWeight = _font.Bold ? FontWeights.Bold : FontWeights.Normal;

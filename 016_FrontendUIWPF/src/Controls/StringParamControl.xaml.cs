@@ -122,7 +122,7 @@ namespace FrontendUI.WPF.Controls
          
             if (oldVal != null)
             {
-                control.RemoveTextSource();
+                WeakEventManager<IVmIO, EventArgs>.RemoveHandler(oldVal, "ValueChanged", control.VmIO_OnGetAllData);
             }
             if (e.NewValue != null)
             {
@@ -289,7 +289,7 @@ namespace FrontendUI.WPF.Controls
             string displayValue = string.Empty;
             if (iTaskCount<IMaxTaskCout)
             {
-                iTaskCount++;
+                System.Threading.Interlocked.Increment(ref iTaskCount);
                 // The read runs off the UI thread. On failure the shown value is cleared and the
                 // error is logged.
                 Task.Run(() =>
@@ -307,7 +307,7 @@ namespace FrontendUI.WPF.Controls
                     }
 
 
-                    iTaskCount--;
+                    System.Threading.Interlocked.Decrement(ref iTaskCount);
 
 
                 });
@@ -579,7 +579,7 @@ namespace FrontendUI.WPF.Controls
 
                         if (iTaskCount<IMaxTaskCout)
                         {
-                            iTaskCount++;
+                            System.Threading.Interlocked.Increment(ref iTaskCount);
                             Task.Run(() =>
                             {
                                 try
@@ -594,8 +594,12 @@ namespace FrontendUI.WPF.Controls
                                 {
                                     LogHelper.frontedLog.Error(vmex);
                                 }
+                                catch (Exception ex)
+                                {
+                                    LogHelper.frontedLog.Error(ex);
+                                }
                                 
-                                iTaskCount--;
+                                System.Threading.Interlocked.Decrement(ref iTaskCount);
 
                             });
 
@@ -656,7 +660,7 @@ namespace FrontendUI.WPF.Controls
                 {
                     Task.Run(() =>
                     {
-                        iTaskCount++;
+                        System.Threading.Interlocked.Increment(ref iTaskCount);
                         try
                         {
                             StringParamProperty = ((IUserStringData)moduleobj.Params)[bindingInfo[bindingInfo.Length - 1]];
@@ -666,7 +670,7 @@ namespace FrontendUI.WPF.Controls
                             LogHelper.frontedLog.Error(ex);
                         }
                         
-                        iTaskCount--;
+                        System.Threading.Interlocked.Decrement(ref iTaskCount);
 
                     });
                    

@@ -1146,7 +1146,7 @@ namespace GlobalScriptUI
                 _objShellRun.RefrencesList.Add(new ShellRefrences() { Name = "System.Windows.Forms.dll", refrencesType = RefrencesType.System });
                 _objShellRun.RefrencesList.Add(new ShellRefrences() { Name = "VM.GlobalScript.Methods.dll", refrencesType = RefrencesType.GlobalScript });
                 _objShellRun.RefrencesList.Add(new ShellRefrences() { Name = "qualaVex-6000PlatformSDKCS.dll", refrencesType = RefrencesType.GlobalScript });
-                _objShellRun.RefrencesList.Add(new ShellRefrences() { Name = "Apps.Json.dll", refrencesType = RefrencesType.GlobalScript });
+                _objShellRun.RefrencesList.Add(new ShellRefrences() { Name = "Newtonsoft.Json.dll", refrencesType = RefrencesType.GlobalScript });
                 _objShellRun.RefrencesList.Add(new ShellRefrences() { Name = "VM.Core.dll", refrencesType = RefrencesType.VM });
                 _objShellRun.RefrencesList.Add(new ShellRefrences() { Name = "VM.PlatformSDKCS.dll", refrencesType = RefrencesType.VmPlatfrom });
                 _objShellRun.RefrencesList.Add(new ShellRefrences() { Name = "VMControls.BaseInterface.dll", refrencesType = RefrencesType.VM });

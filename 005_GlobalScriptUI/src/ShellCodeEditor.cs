@@ -270,7 +270,7 @@ namespace GlobalScriptUI
             LoadAssembly(CurrentPathHelper.Instance.GetCurrentPath() + "\\\\GlobalScript\\VM.GlobalScript.Methods.dll");
 
             LoadAssembly(CurrentPathHelper.Instance.GetCurrentPath() + "\\\\GlobalScript\\qualaVex-6000PlatformSDKCS.dll");
-            LoadAssembly(CurrentPathHelper.Instance.GetCurrentPath() + "\\\\GlobalScript\\Apps.Json.dll");
+            LoadAssembly(CurrentPathHelper.Instance.GetCurrentPath() + "\\\\GlobalScript\\Newtonsoft.Json.dll");
 
             // These resolve against this assembly's own folder, unlike the GlobalScript files
             // above, which come from the current path.

@@ -238,7 +238,7 @@ public sealed class AbProtocolService : IAbProtocolService, IDisposable
         // The client must list "1.5" among supportedVersions, as a string. Other entries are
         // ignored.
         if (!request.Payload.TryGetProperty("supportedVersions", out var versions) || versions.ValueKind != JsonValueKind.Array ||
-            !versions.EnumerateArray().Any(item => item.ValueKind == JsonValueKind.String && item.GetString() == "1.5"))
+            !versions.EnumerateArray().Any(item => item.ValueKind == JsonValueKind.String && item.GetString() == AbProtocolConstants.Version))
             return Reject(request, 1002, "B 不支持协议版本 1.5");
         // Defaults to 3 when trayCount is absent. When present it must be a JSON integer from 0 to
         // 3; 2.5 and "2" are both rejected.
@@ -256,7 +256,7 @@ public sealed class AbProtocolService : IAbProtocolService, IDisposable
         {
             serverId = _settings.ServerId,
             serverInstanceId = _serverInstanceId,
-            version = "1.5",
+            version = AbProtocolConstants.Version,
             heartbeatMilliseconds = _settings.HeartbeatMilliseconds,
             missedHeartbeatLimit = _settings.MissedHeartbeatLimit,
             trayCount
@@ -1027,8 +1027,8 @@ public sealed class AbProtocolService : IAbProtocolService, IDisposable
 
     private (int Code, string Message)? ValidateEnvelope(AbProtocolEnvelope request)
     {
-        if (request.Protocol != "DRAVAVIK-A-B") return (1001, "protocol 不正确");
-        if (request.Version != "1.5") return (1002, "协议版本不支持");
+        if (request.Protocol != AbProtocolConstants.Protocol) return (1001, "protocol 不正确");
+        if (request.Version != AbProtocolConstants.Version) return (1002, "协议版本不支持");
         if (request.MessageType != "request" || request.Source != "B")
             return (1001, "只接受 B 发出的 request 报文");
         if (string.IsNullOrWhiteSpace(request.MessageId) || string.IsNullOrWhiteSpace(request.RequestId) || string.IsNullOrWhiteSpace(request.Command))

@@ -12,8 +12,8 @@ public sealed class AbProtocolEnvelope
     /// Defaults stamp every new envelope with this protocol name and version, so outgoing messages
     /// carry them unless the caller overrides them.
     /// </summary>
-    public string Protocol { get; set; } = "DRAVAVIK-A-B";
-    public string Version { get; set; } = "1.5";
+    public string Protocol { get; set; } = AbProtocolConstants.Protocol;
+    public string Version { get; set; } = AbProtocolConstants.Version;
 
     public string MessageType { get; set; } = string.Empty;
     public string MessageId { get; set; } = string.Empty;

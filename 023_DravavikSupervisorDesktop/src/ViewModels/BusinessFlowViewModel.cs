@@ -148,11 +148,11 @@ public sealed class BusinessFlowViewModel : ObservableObject, IAsyncInitializabl
         SessionText = snapshot.SessionEstablished ? "光迅上位机 B 已完成会话" : "等待光迅上位机 B 连接并 hello";
         StateText = StateDisplay(snapshot.State);
         PointPhaseText = snapshot.PointPhase == "waitingPointResult" ? "等待 B 测试、断电并回告点结果" : "当前没有待回告测试点";
-        TestId = Empty(snapshot.TestId);
-        MotionRequestId = Empty(snapshot.ActiveMotionRequestId);
+        TestId = DashIfBlank(snapshot.TestId);
+        MotionRequestId = DashIfBlank(snapshot.ActiveMotionRequestId);
         ModeText = snapshot.Mode switch { "single" => "单点", "sequence" => "顺序", _ => "—" };
         PositionText = snapshot.PositionIndex is null ? "原点 / 未开始" : $"点位 {snapshot.PositionIndex}";
-        ChannelText = Empty(snapshot.Channel);
+        ChannelText = DashIfBlank(snapshot.Channel);
         ExecutionText = snapshot.ExecutionPositionIndexes.Count == 0 ? "—" : string.Join(" → ", snapshot.ExecutionPositionIndexes);
         // When the lock is set and the reason is blank, a generic locked text is shown in its
         // place.
@@ -217,7 +217,7 @@ public sealed class BusinessFlowViewModel : ObservableObject, IAsyncInitializabl
     /// <summary>
     /// Null, empty and whitespace values all show as a dash.
     /// </summary>
-    private static string Empty(string? value) => string.IsNullOrWhiteSpace(value) ? "—" : value;
+    private static string DashIfBlank(string? value) => string.IsNullOrWhiteSpace(value) ? "—" : value;
     /// <summary>
     /// Unknown state names are shown exactly as received.
     /// </summary>

@@ -510,7 +510,7 @@ public sealed class CommunicationViewModel : ObservableObject, IAsyncInitializab
         var protocol = _abProtocolService.Snapshot;
         AbConnectionState = protocol.SessionEstablished ? ConnectionState.Online : ConnectionState.Degraded;
         AbSessionText = protocol.SessionEstablished ? "对端上位机 B 已连接" : "等待对端上位机 B";
-        AbSessionDetail = protocol.SessionEstablished ? "DRAVAVIK-A-B 1.5 · " + Empty(protocol.TestId, "当前无测试任务") : "TCP 服务已监听，等待 session.hello";
+        AbSessionDetail = protocol.SessionEstablished ? "DRAVAVIK-A-B 1.5 · " + FallbackIfBlank(protocol.TestId, "当前无测试任务") : "TCP 服务已监听，等待 session.hello";
     }
 
     private void UpdateCommunicationParameters(AppSettings settings)
@@ -529,8 +529,8 @@ public sealed class CommunicationViewModel : ObservableObject, IAsyncInitializab
                 settings.AbProtocol.Enabled ? "已启用" : "已禁用", protocol.SessionEstablished ? "会话在线" : "等待 B"),
             new CommunicationParameterItem("A/B", "协议与心跳", "DRAVAVIK-A-B 1.5",
                 $"{settings.AbProtocol.HeartbeatMilliseconds} ms × {settings.AbProtocol.MissedHeartbeatLimit}", "运行时"),
-            new CommunicationParameterItem("A/B", "当前业务关联", Empty(protocol.TestId, "无 testId"),
-                Empty(protocol.ActiveMotionRequestId, "无 motionRequestId"), protocol.SafetyLocked ? "安全闭锁" : "正常"),
+            new CommunicationParameterItem("A/B", "当前业务关联", FallbackIfBlank(protocol.TestId, "无 testId"),
+                FallbackIfBlank(protocol.ActiveMotionRequestId, "无 motionRequestId"), protocol.SafetyLocked ? "安全闭锁" : "正常"),
             new CommunicationParameterItem("视觉", "工业相机", settings.Camera.Driver,
                 CameraDevice?.Endpoint ?? "--", StateText(CameraDevice?.State)),
             new CommunicationParameterItem("视觉", "VisionMaster", VisionDevice?.Protocol ?? "--", VisionDevice?.Detail ?? "--", StateText(VisionDevice?.State))
@@ -718,7 +718,7 @@ public sealed class CommunicationViewModel : ObservableObject, IAsyncInitializab
     /// </summary>
     private static bool TryConvertInt(object? value, out int result) { try { result = Convert.ToInt32(value); return value is not null; } catch { result = 0; return false; } }
     private static string BoolText(bool? value) => value is null ? "无有效值" : value.Value ? "1" : "0";
-    private static string Empty(string value, string fallback) => string.IsNullOrWhiteSpace(value) ? fallback : value;
+    private static string FallbackIfBlank(string value, string fallback) => string.IsNullOrWhiteSpace(value) ? fallback : value;
     private static string StateText(ConnectionState? state) => state switch { ConnectionState.Online => "在线", ConnectionState.Degraded => "待联调", ConnectionState.Alarm => "报警", _ => "离线" };
     private static DiagnosticItem Rule(string code, string source, string severity, string title, bool active, string evidence,
         string cause, string check, string action, string relatedPoints) =>

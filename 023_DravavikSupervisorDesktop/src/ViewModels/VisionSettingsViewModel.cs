@@ -442,8 +442,7 @@ public sealed class VisionSettingsViewModel : ObservableObject, IAsyncInitializa
 
         // The chosen file is copied into the local working directory, and only that copy's path is
         // kept.
-        var importedPath = await VeldedorSdkDiagnostics.ImportVisionMasterSolutionAsync(dialog.FileName);
-        SolutionPath = importedPath;
+        SolutionPath = await VeldedorSdkDiagnostics.ImportVisionMasterSolutionAsync(dialog.FileName);
         OperationStatus = "方案已复制到本机工作目录：" + SolutionFileName + " · 请保存配置或直接加载方案";
     }
 

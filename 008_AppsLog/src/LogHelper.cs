@@ -22,7 +22,7 @@ namespace Apps.Log
             dt = DateTime.Now;
             sw.Start();
 
-            string strLog4NetPath = GetCurrentVersionInstallPath();
+            string strLog4NetPath = GetLog4NetConfigPath();
 
             // ConfigureAndWatch reloads the configuration when the file changes.
             log4net.Config.XmlConfigurator.ConfigureAndWatch(new System.IO.FileInfo(strLog4NetPath));
@@ -96,7 +96,7 @@ namespace Apps.Log
             refreshParamthread.Start();
        }
 
-        static string GetCurrentVersionInstallPath()
+        static string GetLog4NetConfigPath()
         {
             string strInstallPath = "";
             try

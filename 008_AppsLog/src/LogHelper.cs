@@ -32,7 +32,7 @@ namespace Apps.Log
             resultLog = LogManager.GetLogger("ResultError");
             frontedLog = LogManager.GetLogger("FrontendUI");
             moduleLog = LogManager.GetLogger("ModuleUI");
-            refreshParamthread = new System.Threading.Thread(() =>
+            logWriterThread = new System.Threading.Thread(() =>
             {
                 while (true)
                 {
@@ -44,7 +44,7 @@ namespace Apps.Log
 
                         // This is the same lock that Debug, Info and Error take, so the swap and
                         // the count reset happen atomically with respect to producers.
-                        lock (refreshParamthread)
+                        lock (logWriterThread)
                         {
                             forSendStore = forReceiveStore;
                             dataNumForSendStore = dataNumForReceiveStore;
@@ -91,9 +91,9 @@ namespace Apps.Log
             });
             // As a background thread it does not keep the process alive, so messages still
             // buffered at exit may not be written.
-            refreshParamthread.IsBackground = true;
-            refreshParamthread.Priority = ThreadPriority.BelowNormal;
-            refreshParamthread.Start();
+            logWriterThread.IsBackground = true;
+            logWriterThread.Priority = ThreadPriority.BelowNormal;
+            logWriterThread.Start();
        }
 
         static string GetLog4NetConfigPath()
@@ -149,7 +149,7 @@ namespace Apps.Log
 
         public static readonly log4net.ILog frontedLog = LogManager.GetLogger("FrontendUI");
         public static readonly log4net.ILog moduleLog = LogManager.GetLogger("ModuleUI");
-        static Thread refreshParamthread;
+        static Thread logWriterThread;
 
         static int dataNumForReceiveStore = 0;
         static int dataNumForSendStore = 0;
@@ -185,7 +185,7 @@ namespace Apps.Log
             // buffer is full, the message is dropped with no notice.
             if (dataNumForReceiveStore < maxStoreLen)
             {
-                lock (refreshParamthread)
+                lock (logWriterThread)
                 {
                     if (dataNumForReceiveStore < maxStoreLen)
                     {
@@ -209,7 +209,7 @@ namespace Apps.Log
             Tuple<string, string> tupleTemp = new Tuple<string, string>("Error", strMessage);
             if (dataNumForReceiveStore < maxStoreLen)
             {
-                lock (refreshParamthread)
+                lock (logWriterThread)
                 {
                     if (dataNumForReceiveStore < maxStoreLen)
                     {
@@ -233,7 +233,7 @@ namespace Apps.Log
             Tuple<string, string> tupleTemp = new Tuple<string, string>("Info", strMessage);
             if (dataNumForReceiveStore < maxStoreLen)
             {
-                lock (refreshParamthread)
+                lock (logWriterThread)
                 {
                     if (dataNumForReceiveStore < maxStoreLen)
                     {

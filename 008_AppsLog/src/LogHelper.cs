@@ -102,18 +102,18 @@ namespace Apps.Log
             try
             {
                 RegistryKey LMachine = Registry.LocalMachine;
-                RegistryKey SExample = LMachine.OpenSubKey(registerkeyPathName);
+                RegistryKey installPathKey = LMachine.OpenSubKey(registerkeyPathName);
 
-                if (SExample != null)
+                if (installPathKey != null)
                 {
                     // An empty name reads the key's default value.
-                    var keyValue = SExample.GetValue("");
+                    var keyValue = installPathKey.GetValue("");
                     if (keyValue != null && keyValue is string)
                     {
                         strInstallPath = keyValue as string;
                     }
 
-                    SExample.Close();
+                    installPathKey.Close();
                 }
 
                 LMachine.Close();

@@ -275,8 +275,7 @@ namespace Apps.Log
             // Only the first appender of the named logger is checked; the result is null if that
             // appender is not a FileAppender.
             log4net.Appender.FileAppender fileAppender = log.Appenders[0] as log4net.Appender.FileAppender;
-            string path = fileAppender?.File;     
-            return path;
+            return fileAppender?.File;
         }
     }
 }

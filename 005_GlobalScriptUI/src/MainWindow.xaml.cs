@@ -880,9 +880,9 @@ namespace GlobalScriptUI
                     {
                         //取出剩余的字符串
                         int dashNum = ret.LastIndexOf("-");
-                        int isWarn = ret.IndexOf("Errors");
+                        int errorsIndex = ret.IndexOf("Errors");
                         // 错误个数为0
-                        if (Convert.ToInt32(ret.Substring(dashNum + 1, isWarn - dashNum - 1)) == 0)
+                        if (Convert.ToInt32(ret.Substring(dashNum + 1, errorsIndex - dashNum - 1)) == 0)
                             return true;
                         else
                             return false;

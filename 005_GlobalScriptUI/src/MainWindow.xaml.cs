@@ -504,9 +504,9 @@ namespace GlobalScriptUI
                             SaveInitPath(fileName);
                             if (File.Exists(fileName))
                             {
-                                System.IO.FileInfo pictureFileInfo = new System.IO.FileInfo(fileName);
-                                if (pictureFileInfo.Attributes.ToString().IndexOf("ReadOnly") != -1)
-                                    pictureFileInfo.Attributes = FileAttributes.Normal;
+                                System.IO.FileInfo targetFileInfo = new System.IO.FileInfo(fileName);
+                                if (targetFileInfo.Attributes.ToString().IndexOf("ReadOnly") != -1)
+                                    targetFileInfo.Attributes = FileAttributes.Normal;
                                 File.Delete(fileName);
                             }
                             String path1 = Path.GetDirectoryName(fileName);

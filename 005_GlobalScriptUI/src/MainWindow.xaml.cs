@@ -758,7 +758,7 @@ namespace GlobalScriptUI
             // Each command sent to the engine takes the next sequence number from the shared
             // static counter.
             count++;
-            JsonInfo strPropertys = new JsonInfo()
+            JsonInfo jsonInfo = new JsonInfo()
             {
                 head = new Head()
                 {
@@ -773,7 +773,7 @@ namespace GlobalScriptUI
                     password = _objShellRun.Password,    //密码
                 }
             };
-            string info = JsonConvert.SerializeObject(strPropertys);
+            string info = JsonConvert.SerializeObject(jsonInfo);
             // The engine round trip and polling sleep for seconds, so they run off the UI thread.
             // The out value is not used by this caller.
             Task.Run(() =>
@@ -1182,7 +1182,7 @@ namespace GlobalScriptUI
                 File.Delete(fileName);
             this.tbContent.Save(fileName);
             count++;
-            JsonInfo strPropertys = new JsonInfo()
+            JsonInfo jsonInfo = new JsonInfo()
             {
                 head = new Head()
                 {
@@ -1197,7 +1197,7 @@ namespace GlobalScriptUI
                     password = _objShellRun.Password,    //密码
                 }
             };
-            string info = JsonConvert.SerializeObject(strPropertys);
+            string info = JsonConvert.SerializeObject(jsonInfo);
             // Unlike Compile, saving sends the command on the UI thread and confirms only on a
             // zero return code.
             if (SetParameter(info) == 0)

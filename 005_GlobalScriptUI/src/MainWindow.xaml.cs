@@ -678,8 +678,7 @@ namespace GlobalScriptUI
             // is ignored.
             Task.Run(() =>
             {
-                string info = JsonConvert.SerializeObject(temp);
-                SetParameter(info);
+                SetParameter(JsonConvert.SerializeObject(temp));
             });
         }
 
@@ -1228,8 +1227,7 @@ namespace GlobalScriptUI
             };
             Task.Run(() =>
             {
-                string info = JsonConvert.SerializeObject(temp);
-                SetParameter(info);
+                SetParameter(JsonConvert.SerializeObject(temp));
             });
         }
 

@@ -135,8 +135,7 @@ namespace GlobalScriptUI
                 {
                     if (!String.IsNullOrEmpty(assembilesName[i].Name))
                     {
-                        Assembly reference = System.Reflection.Assembly.LoadFrom(assembilesName[i].FullName());
-                        objListAssembly.Add(reference);
+                        objListAssembly.Add(System.Reflection.Assembly.LoadFrom(assembilesName[i].FullName()));
                     }
                 }
 
@@ -303,8 +302,7 @@ namespace GlobalScriptUI
                 objListAssembly.Add(objAssembly);
                 return;
             }
-            var assm = Assembly.LoadFrom(assemblyPath);
-            objListAssembly.Add(assm);
+            objListAssembly.Add(Assembly.LoadFrom(assemblyPath));
         }
 
         /// <summary>
@@ -419,8 +417,7 @@ namespace GlobalScriptUI
         {
             if (sender is MenuItem && (sender as MenuItem).Header != null)
             {
-                var headerString = (sender as MenuItem).Header.ToString();
-                ReplaceLine(headerString);
+                ReplaceLine((sender as MenuItem).Header.ToString());
             }
         }
         private void ReplaceLine(string param)

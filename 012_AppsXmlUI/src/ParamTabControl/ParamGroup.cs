@@ -15,7 +15,7 @@ namespace Apps.XmlUI.ParamTabControl
         /// inside the same collection do not.
         /// </summary>
         public static readonly DependencyProperty ViewsProperty =
-           DependencyProperty.Register("Views", typeof(ObservableCollection<object>), typeof(ParamGroup), new PropertyMetadata(null, OnDataGridColumnsPropertyChanged));
+           DependencyProperty.Register("Views", typeof(ObservableCollection<object>), typeof(ParamGroup), new PropertyMetadata(null, OnViewsPropertyChanged));
 
         /// <summary>
         /// XmlParamNode参数列表模板
@@ -26,7 +26,7 @@ namespace Apps.XmlUI.ParamTabControl
             set { SetValue(ViewsProperty, value); }
         }
        
-        private static void OnDataGridColumnsPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnViewsPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             try
             {

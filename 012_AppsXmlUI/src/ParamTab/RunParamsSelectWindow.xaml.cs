@@ -82,10 +82,10 @@ namespace Apps.XmlUI.ParamTab
             // The button's DataContext is the row's node from the ItemTemplate. Clearing
             // OutputEnabled hides the row through the visibility binding and unticks it in the
             // tree, but the node stays in RunParamsA.
-            var btn = ((sender as Button)?.DataContext as RunParamsBaseNode);
-            if (btn != null)
+            var node = ((sender as Button)?.DataContext as RunParamsBaseNode);
+            if (node != null)
             {
-                btn.OutputEnabled = false;
+                node.OutputEnabled = false;
             }
         }
         private void SearchComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)

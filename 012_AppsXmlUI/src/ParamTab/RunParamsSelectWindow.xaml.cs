@@ -375,10 +375,10 @@ namespace Apps.XmlUI.ParamTab
             {
                 // Procedures are listed only when the decorated module's parent is a VmSolution.
                 // Otherwise this returns null and the tree stays empty.
-                var proc = ((DecorateSource as IVmModule).Parent as VM.Core.VmSolution);
-                if (proc != null)
+                var solution = ((DecorateSource as IVmModule).Parent as VM.Core.VmSolution);
+                if (solution != null)
                 {
-                    return proc.Modules.OfType<VM.Core.VmProcedure>().Select(p => new Holder()
+                    return solution.Modules.OfType<VM.Core.VmProcedure>().Select(p => new Holder()
                     {
                         DisplayNameA = p.Name,
                         HolderTarget = p

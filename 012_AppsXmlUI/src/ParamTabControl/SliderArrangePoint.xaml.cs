@@ -71,23 +71,23 @@ namespace Apps.XmlUI.ParamTabControl
         /// </summary>
         private static void OnPointSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            SliderArrangePoint iVMFloatArrange = d as SliderArrangePoint;
+            SliderArrangePoint sliderArrangePoint = d as SliderArrangePoint;
             Point newValue = (Point)e.NewValue;
-            iVMFloatArrange.isPropertyChanged = false;
+            sliderArrangePoint.isPropertyChanged = false;
             // Items whose DataContext is WPF's disconnected-item placeholder are skipped.
-            if (iVMFloatArrange.DataContext != null && iVMFloatArrange.DataContext.ToString() == "{DisconnectedItem}")
+            if (sliderArrangePoint.DataContext != null && sliderArrangePoint.DataContext.ToString() == "{DisconnectedItem}")
             {
                 return;
             }
-            if (iVMFloatArrange.IsX)
+            if (sliderArrangePoint.IsX)
             {
-                iVMFloatArrange.StartValue = newValue.X;
+                sliderArrangePoint.StartValue = newValue.X;
             }
             else
             {
-                iVMFloatArrange.StartValue = newValue.Y;
+                sliderArrangePoint.StartValue = newValue.Y;
             }
-            iVMFloatArrange.isPropertyChanged = true;
+            sliderArrangePoint.isPropertyChanged = true;
         }
         //偶发DataContext还没赋值就进来里面赋值，导致部分值丢失
         private bool isPropertyChanged = true;

@@ -94,8 +94,7 @@ namespace Apps.XmlUI.ParamTabControl
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
             base.OnPropertyChanged(e);
-            string propertyName = e.Property.Name;
-            switch (propertyName)
+            switch (e.Property.Name)
             {
                 case "StartValue":
                     if (isPropertyChanged)

@@ -108,9 +108,9 @@ namespace Apps.XmlUI.ParamTab
             }
             List<object> list = new List<object>(hoder.EnumEntrysA);
 
-            IEnumerable<VmIO> listA = hoder.EnumEntrysA.Where(h => h is VmIO).Cast<VmIO>();
-            IEnumerable<Holder> listB = hoder.EnumEntrysA.Where(h => h is Holder).Cast<Holder>();
-            var item = listA.FirstOrDefault(v =>
+            IEnumerable<VmIO> ioEntries = hoder.EnumEntrysA.Where(h => h is VmIO).Cast<VmIO>();
+            IEnumerable<Holder> childHolders = hoder.EnumEntrysA.Where(h => h is Holder).Cast<Holder>();
+            var item = ioEntries.FirstOrDefault(v =>
             {
                 if (string.IsNullOrWhiteSpace(currentModulePathName))
                 {
@@ -140,9 +140,9 @@ namespace Apps.XmlUI.ParamTab
             else
             {
 
-                if (listB != null?listB.Count()>0:false)
+                if (childHolders != null?childHolders.Count()>0:false)
                 {
-                    foreach (Holder itemKey in listB)
+                    foreach (Holder itemKey in childHolders)
                     {
                         VmIO vmio = GetVmIOByCurValueA(itemKey, currentModulePathName);
                         if (vmio != null)

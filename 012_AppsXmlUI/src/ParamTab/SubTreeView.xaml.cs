@@ -77,9 +77,9 @@ namespace Apps.XmlUI.ParamTab
         /// </summary>
         private void TextBlock_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (sender is TreeViewItem b)
+            if (sender is TreeViewItem treeViewItem)
             {
-                if (b.Items.Count == 0)
+                if (treeViewItem.Items.Count == 0)
                 {
                     if (OnTreeNodeDoubleClick != null)
                     {

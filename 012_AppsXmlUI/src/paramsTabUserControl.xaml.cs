@@ -22,7 +22,7 @@ namespace Apps.XmlUI
         #region 依赖属性
         public object ROIPartUI
         {
-            get { return (object)GetValue(ROIPartUIProperty); }
+            get { return GetValue(ROIPartUIProperty); }
             set { SetValue(ROIPartUIProperty, value); }
         }
 

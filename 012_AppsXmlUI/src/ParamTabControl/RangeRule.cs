@@ -42,8 +42,7 @@ namespace Apps.XmlUI.ParamTabControl
                 // message quotes only Minimum and Maximum.
                 if ((val < Container.Minimum) || (val > Container.Maximum) || (Container.IsNeedCheckExtremumByXML && ((val < Container.MinValue) || (val > Container.MaxValue))))
                 {
-                    var test = new ValidationResult(false, "Please enter an age in the range: " + Container.Minimum + " - " + Container.Maximum + ".");
-                    return test;
+                    return new ValidationResult(false, "Please enter an age in the range: " + Container.Minimum + " - " + Container.Maximum + ".");
                 }
                 else
                 {

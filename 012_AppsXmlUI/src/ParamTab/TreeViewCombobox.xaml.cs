@@ -112,8 +112,7 @@ namespace Apps.XmlUI.ParamTab
         {
             if (OnTreeNodeSingleClick != null)
             {
-                object param = treeViewItem.DataContext;
-                ObjectEventArgs args = new ObjectEventArgs { Param = param };
+                ObjectEventArgs args = new ObjectEventArgs { Param = treeViewItem.DataContext };
                 OnTreeNodeSingleClick(sender, args);
                 IsDropDownOpen = false;
                 ExternSelectedItem = treeViewItem.DataContext;

@@ -84,9 +84,7 @@ namespace Apps.XmlUI
             }
             //构造一条日志
             LogContect logContect = new LogContect();
-            DateTime dtTmp = new DateTime();
-            dtTmp = DateTime.Now;
-            logContect.LogInfoTime = dtTmp.ToString("yyyy-MM-dd HH:mm:ss");
+            logContect.LogInfoTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             logContect.LogType = logtype;
             logContect.LogEvent = logevent;
             //写日志

@@ -253,21 +253,21 @@ namespace VMControls.Data
                 // isGloble selects either the global group alone or every other group. Groups are
                 // sorted by priority, then the tools within each group, and flattening keeps each
                 // group contiguous.
-                var l0 = toolBoxSource.Items.OfType<ToolBoxItemData>().Where(p => (p.Name == GlobleToolsName) == isGloble).ToList();
-                l0.Sort(SortToolBoxItemCompare);
-                var l1 = l0.Select(p => p.Items.OfType<ToolBoxItemData>().ToList()).ToList();
-                l1.ForEach(p => p.Sort(SortToolBoxItemCompare));
+                var groups = toolBoxSource.Items.OfType<ToolBoxItemData>().Where(p => (p.Name == GlobleToolsName) == isGloble).ToList();
+                groups.Sort(SortToolBoxItemCompare);
+                var toolsByGroup = groups.Select(p => p.Items.OfType<ToolBoxItemData>().ToList()).ToList();
+                toolsByGroup.ForEach(p => p.Sort(SortToolBoxItemCompare));
 
-                var l2 = isGloble ? l1.SelectMany(p => p.ToArray()).Where(p => GlobalToolName.Contains(p.Info)).ToList() : l1.SelectMany(p => p.ToArray()).ToList();
+                var tools = isGloble ? toolsByGroup.SelectMany(p => p.ToArray()).Where(p => GlobalToolName.Contains(p.Info)).ToList() : toolsByGroup.SelectMany(p => p.ToArray()).ToList();
                 //远程时不允许终端
                 if (isRemote)
                 {
                     // The remote flag is read only when the list is built. A cached list is not
                     // rebuilt when the mode changes.
-                    l2 = l2.Where(m => !RemoteNotToolName.Contains(m.Info)).ToList();
+                    tools = tools.Where(m => !RemoteNotToolName.Contains(m.Info)).ToList();
                 }
                 var str = new ObservableCollection<ToolBoxItemData>();
-                foreach (var tbd in l2)
+                foreach (var tbd in tools)
                 {
                     str.Add(tbd);
                 }

@@ -266,13 +266,13 @@ namespace VMControls.Data
                     // rebuilt when the mode changes.
                     tools = tools.Where(m => !RemoteNotToolName.Contains(m.Info)).ToList();
                 }
-                var str = new ObservableCollection<ToolBoxItemData>();
+                var collection = new ObservableCollection<ToolBoxItemData>();
                 foreach (var tbd in tools)
                 {
-                    str.Add(tbd);
+                    collection.Add(tbd);
                 }
 
-                source = str;
+                source = collection;
             }
 
             return source;

@@ -302,9 +302,9 @@ namespace VMControls.Data
                     var info = groupData.PriorityStrategyInfo;
                     if (!string.IsNullOrEmpty(info))
                     {
-                        var l2 = info.Split(';').Select(p => p.Split(':')).Where(p => p.Length == 2).ToList();
+                        var pairs = info.Split(';').Select(p => p.Split(':')).Where(p => p.Length == 2).ToList();
 
-                        l2.Select(fp => new Tuple<string, string>(fp[0], fp[1])).ToList().ForEach(p =>
+                        pairs.Select(fp => new Tuple<string, string>(fp[0], fp[1])).ToList().ForEach(p =>
                         {
                             if (p.Item1 == priorityStrategyInfo)
                             {

@@ -319,7 +319,7 @@ namespace VMControls.Data
         public static void LoadData()
         {
             LogHelper.Info("ToolBoxData.LoadData(start)");
-            var info = new ToolBoxItemData();
+            var root = new ToolBoxItemData();
 
             var mp = AppData.ModulesDir;
             DirectoryInfo di = new DirectoryInfo(mp);
@@ -342,8 +342,8 @@ namespace VMControls.Data
                     {
                         groupNode.Name = GlobleToolsName;
                     }
-                    info.items.Add(groupNode);
-                    groupNode.SetParentNode(info);
+                    root.items.Add(groupNode);
+                    groupNode.SetParentNode(root);
 
                     DirectoryInfo[] tdis = dinfo.GetDirectories();
                     foreach (DirectoryInfo tdinfo in tdis)
@@ -368,7 +368,7 @@ namespace VMControls.Data
 
             // The tree is assigned only once it is complete. If loading throws, the previous tree
             // remains.
-            toolBoxSource = info;
+            toolBoxSource = root;
             LogHelper.Info("ToolBoxData.LoadData(end)");
         }
     }

@@ -321,8 +321,7 @@ namespace VMControls.Data
             LogHelper.Info("ToolBoxData.LoadData(start)");
             var root = new ToolBoxItemData();
 
-            var mp = AppData.ModulesDir;
-            DirectoryInfo di = new DirectoryInfo(mp);
+            DirectoryInfo di = new DirectoryInfo(AppData.ModulesDir);
             DirectoryInfo[] dis = di.GetDirectories();
             foreach (DirectoryInfo dinfo in dis)
             {

@@ -127,9 +127,9 @@ namespace VMControls.Data
                 // The placeholder's index is taken before it is removed, so the group keeps its
                 // place. Example: [A1, B1, C1] expanding B into B1, B2, B3 inserts at 1, 2 and 3,
                 // then removes the old B1, giving [A1, B1, B2, B3, C1].
-                int t = (this.toolSource as ObservableCollection<ToolBoxItemData>).IndexOf(oNode as ToolBoxItemData);
+                int insertIndex = (this.toolSource as ObservableCollection<ToolBoxItemData>).IndexOf(oNode as ToolBoxItemData);
                 var isRemote = RemoteOperate.IsRemoteMode;
-                if (t < 0)
+                if (insertIndex < 0)
                 {
                     this.toolSource = null;
                     this.OnPropertyChanged("ToolSource");
@@ -138,8 +138,8 @@ namespace VMControls.Data
                 foreach (var node in groupData.items)
                 {
                     if (isRemote && RemoteNotToolName.Contains((node as ToolBoxItemData).Info)) continue;
-                    (this.toolSource as ObservableCollection<ToolBoxItemData>).Insert(t, node as ToolBoxItemData);
-                    t++;
+                    (this.toolSource as ObservableCollection<ToolBoxItemData>).Insert(insertIndex, node as ToolBoxItemData);
+                    insertIndex++;
                 }
                 (this.toolSource as ObservableCollection<ToolBoxItemData>).Remove(oNode as ToolBoxItemData);
                 this.OnPropertyChanged("ToolSource");

@@ -172,11 +172,11 @@ namespace VMControls.Data
                 toolNode.loadXml(xml.FullName, false);
                 // New tools go into the group named "GroupTools". toolBoxSource must already be
                 // loaded.
-                var lastNode = ((ToolBoxData.toolBoxSource.items) as List<ItemData>).FirstOrDefault(p => p.name == "GroupTools");
-                if (lastNode != null)
+                var groupToolsNode = ToolBoxData.toolBoxSource.items.FirstOrDefault(p => p.name == "GroupTools");
+                if (groupToolsNode != null)
                 {
-                    lastNode.items.Add(toolNode);
-                    toolNode.SetParentNode(lastNode);
+                    groupToolsNode.items.Add(toolNode);
+                    toolNode.SetParentNode(groupToolsNode);
                     GetInstance().Refresh();
                 }
             }
@@ -192,10 +192,10 @@ namespace VMControls.Data
             // The folder is deleted recursively before the tree is updated. A missing path leaves
             // the tree untouched.
             di.Delete(true);
-            var lastNode = ((ToolBoxData.toolBoxSource.items) as List<ItemData>).FirstOrDefault(p => p.name == "GroupTools");
-            if (lastNode != null)
+            var groupToolsNode = ToolBoxData.toolBoxSource.items.FirstOrDefault(p => p.name == "GroupTools");
+            if (groupToolsNode != null)
             {
-                lastNode.items.Remove(toolItem);
+                groupToolsNode.items.Remove(toolItem);
                 GetInstance().Refresh();
             }
         }

@@ -111,7 +111,7 @@ namespace VMControls.Data
                 groupData.Items.Clear();
                 foreach (DirectoryInfo dinfo in dis)
                 {
-                    var xml = dinfo.GetFiles().SingleOrDefault(p => p.Name == "ToolItemInfo.xml");
+                    var xml = dinfo.GetFiles().SingleOrDefault(p => p.Name == AppData.ToolInfoName);
                     if (xml != null)
                     {
                         var toolNode = new ToolBoxItemData();
@@ -163,7 +163,7 @@ namespace VMControls.Data
         public static void AddToolItem(string path)
         {
             DirectoryInfo di = new DirectoryInfo(path);
-            var xml = di.GetFiles().SingleOrDefault(p => p.Name == "ToolItemInfo.xml");
+            var xml = di.GetFiles().SingleOrDefault(p => p.Name == AppData.ToolInfoName);
             if (xml != null)
             {
                 var toolNode = new ToolBoxItemData();
@@ -325,7 +325,7 @@ namespace VMControls.Data
             DirectoryInfo[] dis = di.GetDirectories();
             foreach (DirectoryInfo dinfo in dis)
             {
-                var file = dinfo.GetFiles().SingleOrDefault(p => p.Name == "ToolGroup.xml");
+                var file = dinfo.GetFiles().SingleOrDefault(p => p.Name == AppData.GroupInfoName);
                 var isGloble = dinfo.Name == "Global";
                 // The "Global" folder becomes a group even without ToolGroup.xml, and any
                 // ToolGroup.xml inside it is ignored.
@@ -347,7 +347,7 @@ namespace VMControls.Data
                     DirectoryInfo[] tdis = dinfo.GetDirectories();
                     foreach (DirectoryInfo tdinfo in tdis)
                     {
-                        var tfile = tdinfo.GetFiles().SingleOrDefault(p => p.Name == "ToolItemInfo.xml");
+                        var tfile = tdinfo.GetFiles().SingleOrDefault(p => p.Name == AppData.ToolInfoName);
                         if (tfile != null)
                         {
                             var toolNode = new ToolBoxItemData();

@@ -38,14 +38,14 @@ namespace VMControls.Data
                 var items = this.toolControlItemData.GetAllChildren().OfType<GlobalToolDataItem>().Where(p => p.ToolGroupItemInfo != null).GroupBy(p => p.ToolGroupItemInfo.groupName).ToList();
                 items.Sort((p1, p2) => string.Compare(p1.Key, p2.Key));
 
-                var l2 = items.Select(p => p.ToList()).ToList();
-                l2.ForEach(p => p.Sort((p1, p2) => p1.ToolGroupItemInfo.Priority > p2.ToolGroupItemInfo.Priority ? 1 : -1));
+                var itemsByGroup = items.Select(p => p.ToList()).ToList();
+                itemsByGroup.ForEach(p => p.Sort((p1, p2) => p1.ToolGroupItemInfo.Priority > p2.ToolGroupItemInfo.Priority ? 1 : -1));
 
                 // Flattening keeps groups together, each one ordered by Priority.
-                var l3 = l2.SelectMany(p => p.ToArray()).ToList();
+                var sortedItems = itemsByGroup.SelectMany(p => p.ToArray()).ToList();
                 // Hidden items are removed after sorting, so the visible items keep their relative
                 // order.
-                this.objItems = l3.Where(p => p.IsShowExternal).ToList();
+                this.objItems = sortedItems.Where(p => p.IsShowExternal).ToList();
 
                 source = this.objItems;
             }

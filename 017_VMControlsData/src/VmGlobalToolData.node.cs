@@ -37,14 +37,14 @@ namespace VMControls.Data
                     return this.items;
                 }
 
-                var ttt = this.GetType();
+                var type = this.GetType();
                 try
                 {
                     // The named method must be public and take no parameters. Its result replaces
                     // the cached list on every read, and a result that is not a List<ItemData>
                     // becomes null. Any exception, including a missing method, returns null and
                     // keeps the old list.
-                    var mi = ttt.GetMethod(this.dynamicGetItemsMethodName);
+                    var mi = type.GetMethod(this.dynamicGetItemsMethodName);
                     this.items = mi.Invoke(this, null) as List<ItemData>;
                     return this.items;
                 }
@@ -124,12 +124,12 @@ namespace VMControls.Data
 
         protected void ExcuteMethodByName(string methodName)
         {
-            var ttt = this.GetType();
+            var type = this.GetType();
             try
             {
                 // An unknown name leaves mi null and nothing runs. Exceptions from the call are
                 // swallowed.
-                var mi = ttt.GetMethod(methodName);
+                var mi = type.GetMethod(methodName);
                 mi?.Invoke(this, null);
             }
             catch (System.Exception exception)

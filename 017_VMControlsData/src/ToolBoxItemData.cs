@@ -89,8 +89,7 @@ namespace VMControls.Data
                 // The image is decoded from disk on every read, and the path must be absolute for
                 // the Uri.
                 var bimg = new BitmapImage(new Uri(ImageEnablePath));
-                double bitmapHeight = bimg.PixelHeight;
-                return bitmapHeight;
+                return bimg.PixelHeight;
             }
         }
         public double ImageEnableSourceWidth
@@ -98,8 +97,7 @@ namespace VMControls.Data
             get
             {
                 var bimg = new BitmapImage(new Uri(ImageEnablePath));
-                double bitmap = bimg.PixelWidth;
-                return bitmap;
+                return bimg.PixelWidth;
             }
         }
         public string ImageHoverPath

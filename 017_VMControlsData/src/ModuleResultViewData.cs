@@ -108,13 +108,12 @@ namespace VMControls.Data
         /// </summary>
         public void GetROIItemByType<T>(ref T Item)
         {
-          var temp=  this.ROIItemsData.OfType<RoiParameter>().Where(p => p.Tag == null);
-            foreach (var tt in temp)
+            foreach (var roi in this.ROIItemsData.OfType<RoiParameter>().Where(p => p.Tag == null))
             {
-                if (tt is T)
+                if (roi is T)
                 {
                     // T is unconstrained, so the cast has to go through object.
-                    Item = (T)(object)tt;
+                    Item = (T)(object)roi;
                     break;
                 }
             }

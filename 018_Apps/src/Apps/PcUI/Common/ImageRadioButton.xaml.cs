@@ -35,7 +35,7 @@ namespace Apps.PcUI.Common
         /// </summary>
         public object NormalImage
         {
-            get { return (object)GetValue(NormalImageProperty); }
+            get { return GetValue(NormalImageProperty); }
             set { SetValue(NormalImageProperty, value); }
         }
         
@@ -50,7 +50,7 @@ namespace Apps.PcUI.Common
         /// </summary>
         public object CheckedImage
         {
-            get { return (object)GetValue(CheckedImageProperty); }
+            get { return GetValue(CheckedImageProperty); }
             set { SetValue(CheckedImageProperty, value); }
         }
 

@@ -24,7 +24,7 @@ namespace Apps.PcUI.Common
         /// </summary>
         public object NormalImage2
         {
-            get { return (object)GetValue(NormalImage2Property); }
+            get { return GetValue(NormalImage2Property); }
             set { SetValue(NormalImage2Property, value); }
         }
 
@@ -36,7 +36,7 @@ namespace Apps.PcUI.Common
         /// </summary>
         public object CheckedImage2
         {
-            get { return (object)GetValue(CheckedImage2Property); }
+            get { return GetValue(CheckedImage2Property); }
             set { SetValue(CheckedImage2Property, value); }
         }
 
@@ -66,7 +66,7 @@ namespace Apps.PcUI.Common
         /// </summary>
         public object CheckedBorderBackground2
         {
-            get { return (object)GetValue(CheckedBorderBackground2Property); }
+            get { return GetValue(CheckedBorderBackground2Property); }
             set { SetValue(CheckedBorderBackground2Property, value); }
         }
     }

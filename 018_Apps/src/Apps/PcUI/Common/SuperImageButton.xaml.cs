@@ -29,7 +29,7 @@ namespace Apps.PcUI.Common
         /// </summary>
         public object NormalConnent
         {
-            get { return (object)GetValue(NormalConnentProperty); }
+            get { return GetValue(NormalConnentProperty); }
             set { SetValue(NormalConnentProperty, value); }
         }
 
@@ -46,7 +46,7 @@ namespace Apps.PcUI.Common
         /// </summary>
         public object PressedConnent
         {
-            get { return (object)GetValue(PressedConnentProperty); }
+            get { return GetValue(PressedConnentProperty); }
             set { SetValue(PressedConnentProperty, value); }
         }
 
@@ -58,7 +58,7 @@ namespace Apps.PcUI.Common
         /// </summary>
         public object MOverConnent
         {
-            get { return (object)GetValue(MOverConnentProperty); }
+            get { return GetValue(MOverConnentProperty); }
             set { SetValue(MOverConnentProperty, value); }
         }
 
@@ -70,7 +70,7 @@ namespace Apps.PcUI.Common
         /// </summary>
         public object DisableConnent
         {
-            get { return (object)GetValue(DisableConnentProperty); }
+            get { return GetValue(DisableConnentProperty); }
             set { SetValue(DisableConnentProperty, value); }
         }
 

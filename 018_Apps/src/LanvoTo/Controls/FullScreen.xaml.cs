@@ -34,7 +34,7 @@ namespace LanvoTo.Controls
 
         static readonly object obj = new object();
 
-        private void ModifyPrice_KeyDown(object sender, KeyEventArgs e)
+        private void FullScreen_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Escape)
             {
@@ -54,7 +54,7 @@ namespace LanvoTo.Controls
             this.ShowInTaskbar = false;
             this.Topmost = true;
 
-            this.KeyDown += new System.Windows.Input.KeyEventHandler(ModifyPrice_KeyDown);
+            this.KeyDown += new System.Windows.Input.KeyEventHandler(FullScreen_KeyDown);
             this.MouseDoubleClick += new MouseButtonEventHandler(FullScreen_MouseDoubleClick);
             this.PreviewMouseDoubleClick += new MouseButtonEventHandler(FullScreen_PreviewMouseDoubleClick);
             this.Closing += new System.ComponentModel.CancelEventHandler(FullScreen_Closing);

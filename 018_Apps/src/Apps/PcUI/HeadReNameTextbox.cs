@@ -44,8 +44,7 @@ namespace Apps.PcUI
             // every keystroke still receives the edited name.
             if (oldValue)
             {
-                BindingExpression be = titleControl.GetBindingExpression(TextProperty);
-                be.UpdateSource();
+                titleControl.GetBindingExpression(TextProperty).UpdateSource();
             }
         }
 

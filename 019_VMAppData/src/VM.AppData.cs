@@ -384,8 +384,8 @@ namespace VM.AppData
             {
                 return false;
             }
-            System.IO.FileInfo appData = new System.IO.FileInfo(appDataFilePath);
-            if (appData.Length == 0)
+            System.IO.FileInfo fileInfo = new System.IO.FileInfo(appDataFilePath);
+            if (fileInfo.Length == 0)
             {
                 return false;
             }

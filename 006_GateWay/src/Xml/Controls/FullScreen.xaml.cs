@@ -12,7 +12,7 @@ namespace GateWay.Xml.Controls
         /// <summary>
         /// Only Escape closes the window; other keys are left unhandled.
         /// </summary>
-        void ModifyPrice_KeyDown(object sender, KeyEventArgs e)
+        void FullScreen_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Escape)
             {
@@ -35,7 +35,7 @@ namespace GateWay.Xml.Controls
             ShowInTaskbar = false;
             Topmost = true;
 
-            this.KeyDown += ModifyPrice_KeyDown;
+            this.KeyDown += FullScreen_KeyDown;
             this.PreviewMouseDoubleClick += ModifyPrice_PreviewMouseDoubleClick;
 
             WpfScreen scr = WpfScreen.GetScreenFrom(Owner);

@@ -129,8 +129,8 @@ namespace LanvoTo.ImageView
             bi.xs = (float)widthSource / width;
             bi.ys = (float)heightSource / height;
 
-            bool bilinear = interpolation == Interpolation.NearestNeighbor;
-            if (bilinear)
+            bool nearestNeighbor = interpolation == Interpolation.NearestNeighbor;
+            if (nearestNeighbor)
             {
                 int dlen = width * bi.channel;
                 // Rows are independent: each writes only its own destination row, so rows can run

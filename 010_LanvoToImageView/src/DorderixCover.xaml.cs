@@ -265,12 +265,12 @@ namespace LanvoTo.ImageView
             Focus();
             if (!isDragging)
             {
-                Doth(this, e);
+                BeginDrag(this, e);
                 owner?.DoRoiClick(this, e);
             }
         }
 
-        public void Doth(FrameworkElement element, MouseEventArgs e)
+        public void BeginDrag(FrameworkElement element, MouseEventArgs e)
         {
             if (parent == null)
             {

@@ -154,7 +154,7 @@ namespace LanvoTo.ImageView
             }
         }
 
-        public void Doth(FrameworkElement element, MouseEventArgs e)
+        public void BeginDrag(FrameworkElement element, MouseEventArgs e)
         {
             curArea = element as SquareArea;
             if (curArea == null)

@@ -901,7 +901,7 @@ namespace LanvoTo.ImageView
         /// </summary>
         /// <param name="rectangleArea"></param>
         /// <param name="e"></param>
-        public void Doth(FrameworkElement rectangleArea, MouseEventArgs e)
+        public void BeginDrag(FrameworkElement rectangleArea, MouseEventArgs e)
         {
             IsParamChanged = false;
             isDragging = true;
@@ -1458,7 +1458,7 @@ namespace LanvoTo.ImageView
                 // The grab offset inside the control, used to keep the shape under the cursor
                 // while moving.
                 CurPoint = e.GetPosition(mainGrid);
-                Doth(this, e);
+                BeginDrag(this, e);
                 owner.DoRoiClick(this, e);
             }
         }

@@ -279,7 +279,7 @@ namespace LanvoTo.ImageView
             box4.SetROITypeUI(ROITypeUI);
         }
 
-        public void Doth(FrameworkElement rectangleArea, MouseEventArgs e)
+        public void BeginDrag(FrameworkElement rectangleArea, MouseEventArgs e)
         {
            
         }

@@ -298,7 +298,7 @@ namespace LanvoTo.ImageView
         #region 构造函数
 
         /// <summary>
-        /// Each handle is told its container, so a press on a handle can call back into Doth.
+        /// Each handle is told its container, so a press on a handle can call back into BeginDrag.
         /// </summary>
         public DorderixXY()
         {
@@ -614,7 +614,7 @@ namespace LanvoTo.ImageView
         /// 设置当前操作对象
         /// </summary>
         /// <param name="rectangleArea">被按下的矩形</param>
-        public void Doth(FrameworkElement rectangleArea, MouseEventArgs e)
+        public void BeginDrag(FrameworkElement rectangleArea, MouseEventArgs e)
         {
             IsParamChanged = false;
             isDragging = true;

@@ -222,7 +222,7 @@ namespace LanvoTo.ImageView
                 // Offset of the press inside this handle. The container subtracts it so the handle
                 // keeps its grab point while dragged.
                 CurPoint = e.GetPosition(this);
-                (Container as RectangleRoi).Doth(this, e);
+                (Container as RectangleRoi).BeginDrag(this, e);
             }
         }
         private void UserControl_Loaded(object sender, RoutedEventArgs e)

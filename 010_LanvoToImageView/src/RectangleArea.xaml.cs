@@ -85,7 +85,7 @@ namespace LanvoTo.ImageView
                 IsPressed = true;
                 var point = e.GetPosition(this);
                 CurPoint = new Point(point.X + Margin.Left - Margin.Right, point.Y + Margin.Top - Margin.Bottom);
-                (Container as RectangleRoi).Doth(this, e);
+                (Container as RectangleRoi).BeginDrag(this, e);
             }
         }
 

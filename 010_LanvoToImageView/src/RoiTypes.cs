@@ -26,7 +26,7 @@ namespace LanvoTo.ImageView
     /// <summary>A control its handles report a press to.</summary>
     public interface RectangleRoi
     {
-        void Doth(FrameworkElement element, MouseEventArgs e);
+        void BeginDrag(FrameworkElement element, MouseEventArgs e);
     }
 
     /// <summary>What holds the ROI parameters a SelectionService selects and deletes.</summary>

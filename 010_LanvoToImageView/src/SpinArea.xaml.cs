@@ -201,12 +201,12 @@ namespace LanvoTo.ImageView
         }
         private void view_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            // Only a RectangleRoi host reacts. CurPoint is stored before Doth so the host can read
+            // Only a RectangleRoi host reacts. CurPoint is stored before BeginDrag so the host can read
             // where the press happened.
             if (Container is RectangleRoi)
             {
                 CurPoint = e.GetPosition(this);
-                (Container as RectangleRoi).Doth(this, e);
+                (Container as RectangleRoi).BeginDrag(this, e);
                 IsPressed = true;
             }
         }

@@ -366,7 +366,7 @@ namespace LanvoTo.ImageView
             {
                 IsPressed = true;
                 CurPoint = e.GetPosition(this);
-                (Container as RectangleRoi).Doth(this, e);
+                (Container as RectangleRoi).BeginDrag(this, e);
             }
             if (SelectedEnable)
             {

@@ -301,7 +301,7 @@ namespace LanvoTo.Controls
         /// Called by the marker when a drag begins. Capturing the mouse keeps MouseMove and
         /// MouseLeftButtonUp coming even outside the control.
         /// </summary>
-        public void Doth(FrameworkElement rectangleArea, MouseEventArgs e)
+        public void BeginDrag(FrameworkElement rectangleArea, MouseEventArgs e)
         {
             isDragging = true;
             curType = rectangleArea.Name;

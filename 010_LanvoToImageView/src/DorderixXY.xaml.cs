@@ -345,13 +345,13 @@ namespace LanvoTo.ImageView
         public void OnScaleChange(object sender, object Tag)
         {
             // A Tag that is not a double counts as a factor of 1.
-            double dd = 1;
+            double viewScale = 1;
             if (Tag is double)
             {
-                dd = (double)Tag;
+                viewScale = (double)Tag;
             }
             // Converts one screen unit into canvas units. A zoom of 4 with Tag 2 gives 0.125.
-            double thickness = 1 / ((sender as ScaleTransform).ScaleX * dd);
+            double thickness = 1 / ((sender as ScaleTransform).ScaleX * viewScale);
             PathFillColor.StrokeThickness = thickness;
             // Keeps arrowheads and label text at 12 screen units at any zoom. Until the first
             // scale change, ArrowLenth is 0.
@@ -506,13 +506,13 @@ namespace LanvoTo.ImageView
 
         static void OnScaleChangeSubstitute(object sender, object Tag)
         {
-            double dd = 1;
+            double viewScale = 1;
             if (Tag is double)
             {
-                dd = (double)Tag;
+                viewScale = (double)Tag;
             }
             // Same one-screen-unit thickness as when the preview was created.
-            substitute.StrokeThickness = 1 / ((sender as ScaleTransform).ScaleX * dd);
+            substitute.StrokeThickness = 1 / ((sender as ScaleTransform).ScaleX * viewScale);
         }
         #endregion
 

@@ -166,12 +166,12 @@ namespace LanvoTo.ImageView
         }
         public void OnScaleChange(object sender, object Tag)
         {
-            double dd = 1;
+            double viewScale = 1;
             if (Tag is double)
             {
-                dd = (double)Tag;
+                viewScale = (double)Tag;
             }
-            ScaleX = (sender as ScaleTransform).ScaleX * dd;
+            ScaleX = (sender as ScaleTransform).ScaleX * viewScale;
             SetScaleUI();
         }
 

@@ -65,12 +65,12 @@ namespace LanvoTo.ImageView
         /// </summary>
         public void OnScaleChange(object sender, object Tag)
         {
-            double add = 1;
+            double viewScale = 1;
             if (Tag is double)
             {
-                add = (double)Tag;
+                viewScale = (double)Tag;
             }
-            ScaleX = (sender as ScaleTransform).ScaleX * add;
+            ScaleX = (sender as ScaleTransform).ScaleX * viewScale;
             view.BorderThickness = new Thickness(2 / ScaleX);
         }
 

@@ -438,16 +438,16 @@ namespace LanvoTo.ImageView
             int orgHeight = (int)Math.Floor((double)owner.ImageSourceHeight);
             int swidth = tempByte.GetLength(0);
             int sheight = tempByte.GetLength(1);
-            int ex = sx < 0 ? 0 : sx;
-            int rx = sx + swidth;
-            if (rx > orgWidth)
-                rx = orgWidth;
+            int sx1 = sx < 0 ? 0 : sx;
+            int ex1 = sx + swidth;
+            if (ex1 > orgWidth)
+                ex1 = orgWidth;
             int sy1 = sy < 0 ? 0 : sy;
             int ey1 = sy + sheight;
             if (ey1 > orgHeight)
                 ey1 = orgHeight;
 
-            int width = rx - ex;
+            int width = ex1 - sx1;
             int height = ey1 - sy1;
 
 
@@ -456,7 +456,7 @@ namespace LanvoTo.ImageView
             int count = 0;
 
 
-            for (int i = ex - sx; i < width; i++)
+            for (int i = sx1 - sx; i < width; i++)
             {
                 for (int j = sy1 - sy; j < height; j++)
                 {
@@ -464,7 +464,7 @@ namespace LanvoTo.ImageView
                     {
 
 
-                        int q = i + ex + (sy1 + j) * orgWidth;
+                        int q = i + sx1 + (sy1 + j) * orgWidth;
 
                         tempList[count] = q;
 

@@ -791,8 +791,8 @@ namespace LanvoTo.ImageView
         double min_y = double.MaxValue;
         double max_y = 0;
         #region 点的重绘
-        private double theTemp1 = 0;
-        private double theTemp2 = 0;
+        private double centreShiftX = 0;
+        private double centreShiftY = 0;
         private const double _Min = 0.0001;
         #endregion
         //constructor
@@ -988,10 +988,10 @@ namespace LanvoTo.ImageView
                 hu2.CenterX = 0;
                 hu2.CenterY = 0;
 
-                // theTemp1 and theTemp2 collect the Canvas-space shift of the shape centre from
+                // centreShiftX and centreShiftY collect the Canvas-space shift of the shape centre from
                 // the branch taken below.
-                theTemp1 = 0;
-                theTemp2 = 0;
+                centreShiftX = 0;
+                centreShiftY = 0;
                 //根据选择的控制点进行相应的调整操作
                 switch (curType)
                 {
@@ -1001,8 +1001,8 @@ namespace LanvoTo.ImageView
                         if (Math.Abs(newLeft) > _Min || Math.Abs(newTop) > _Min)
                         {
                             CPoint = hu2.Transform(new Point(newLeft, newTop));
-                            theTemp1 += CPoint.X;
-                            theTemp2 += CPoint.Y;
+                            centreShiftX += CPoint.X;
+                            centreShiftY += CPoint.Y;
                             IsParamChanged = true;
                         }
                         break;
@@ -1079,8 +1079,8 @@ namespace LanvoTo.ImageView
                         // around the centre. The size never drops below the two handle margins.
                         tempHeight = Height - tempTop * 2 < recWidth * 2 ? recWidth * 2 : Height - tempTop * 2;
                         tempWidth = Width - tempLeft * 2 < recWidth * 2 ? recWidth * 2 : Width - tempLeft * 2;
-                        theTemp1 += CPoint.X;
-                        theTemp2 += CPoint.Y;
+                        centreShiftX += CPoint.X;
+                        centreShiftY += CPoint.Y;
                         break;
                     case "top_left":
                         InitTop(point, VirtualPoint, ref newTop, ref tempHeight, 0.5);
@@ -1158,8 +1158,8 @@ namespace LanvoTo.ImageView
 
                 }
                 //调整平移后的属性值
-                newLeft = VirtualPoint.X + (Width + theTemp1 - tempWidth) / 2;
-                newTop = VirtualPoint.Y + (Height + theTemp2 - tempHeight) / 2;
+                newLeft = VirtualPoint.X + (Width + centreShiftX - tempWidth) / 2;
+                newTop = VirtualPoint.Y + (Height + centreShiftY - tempHeight) / 2;
                 //Canvas外部的属性修改
                 bool be = false;
                 if (tempWidth != Width)
@@ -1234,8 +1234,8 @@ namespace LanvoTo.ImageView
             temp = point.X - framePoint.X - curControl.CurPoint.X + recWidth - Width;
             tempWidth = temp + Width < recWidth * 2 ? recWidth * 2 : temp + Width;
             CPoint = hu2.Transform(new Point(temp, 0));
-            theTemp1 += CPoint.X;
-            theTemp2 += CPoint.Y;
+            centreShiftX += CPoint.X;
+            centreShiftY += CPoint.Y;
         }
         /// <summary>
         /// 初始化下方
@@ -1250,8 +1250,8 @@ namespace LanvoTo.ImageView
             temp = point.Y - framePoint.Y - curControl.CurPoint.Y + recWidth - Height;
             tempHeight = temp + Height < recWidth * 2 ? recWidth * 2 : temp + Height;
             CPoint = hu2.Transform(new Point(0, temp));
-            theTemp1 += CPoint.X;
-            theTemp2 += CPoint.Y;
+            centreShiftX += CPoint.X;
+            centreShiftY += CPoint.Y;
         }
 
         /// <summary>
@@ -1267,8 +1267,8 @@ namespace LanvoTo.ImageView
             temp = point.X - framePoint.X - curControl.CurPoint.X;
             tempWidth = Width - temp < recWidth * 2 ? recWidth * 2 : Width - temp;
             CPoint = hu2.Transform(new Point(temp, 0));
-            theTemp1 += CPoint.X;
-            theTemp2 += CPoint.Y;
+            centreShiftX += CPoint.X;
+            centreShiftY += CPoint.Y;
         }
         /// <summary>
         /// 初始化上方
@@ -1283,8 +1283,8 @@ namespace LanvoTo.ImageView
             temp = point.Y - framePoint.Y - curControl.CurPoint.Y;
             tempHeight = Height - temp < recWidth * 2 ? recWidth * 2 : Height - temp;
             CPoint = hu2.Transform(new Point(0, temp));
-            theTemp1 += CPoint.X;
-            theTemp2 += CPoint.Y;
+            centreShiftX += CPoint.X;
+            centreShiftY += CPoint.Y;
         }
         /// <summary>
         /// For a corner beyond the Canvas, estimates how much height and width must shrink from the

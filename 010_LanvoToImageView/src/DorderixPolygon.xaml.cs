@@ -972,21 +972,21 @@ namespace LanvoTo.ImageView
                 //计算正弦余弦
                 double sinVal = Math.Sin(tlt.Angle * Math.PI / 180.0);
                 double cosVal = Math.Cos(tlt.Angle * Math.PI / 180.0);
-                hu.Angle = tlt.Angle;
-                hu.CenterX = VirtualPoint.X + Width / 2;
-                hu.CenterY = VirtualPoint.Y + Height / 2;
+                centreRotation.Angle = tlt.Angle;
+                centreRotation.CenterX = VirtualPoint.X + Width / 2;
+                centreRotation.CenterY = VirtualPoint.Y + Height / 2;
                 // Rotates the mouse point back into the unrotated frame so that edge and move
                 // offsets can be computed along the shape's own axes.
-                point = hu.Inverse.Transform(point);
+                point = centreRotation.Inverse.Transform(point);
                 tempWidth = Width;
                 tempHeight = Height;
                 //坐标平移转换 
                 newAngle = tlt.Angle;
 
-                // hu2 rotates about the origin, turning a local offset into a Canvas offset.
-                hu2.Angle = tlt.Angle;
-                hu2.CenterX = 0;
-                hu2.CenterY = 0;
+                // originRotation rotates about the origin, turning a local offset into a Canvas offset.
+                originRotation.Angle = tlt.Angle;
+                originRotation.CenterX = 0;
+                originRotation.CenterY = 0;
 
                 // centreShiftX and centreShiftY collect the Canvas-space shift of the shape centre from
                 // the branch taken below.
@@ -1000,7 +1000,7 @@ namespace LanvoTo.ImageView
                         newTop = point.Y - VirtualPoint.Y - CurPoint.Y;
                         if (Math.Abs(newLeft) > _Min || Math.Abs(newTop) > _Min)
                         {
-                            CPoint = hu2.Transform(new Point(newLeft, newTop));
+                            CPoint = originRotation.Transform(new Point(newLeft, newTop));
                             centreShiftX += CPoint.X;
                             centreShiftY += CPoint.Y;
                             IsParamChanged = true;
@@ -1011,7 +1011,7 @@ namespace LanvoTo.ImageView
                         newTop = point.Y - VirtualPoint.Y - curControl.CurPoint.Y + (move.Height - Height) / 2;
 
                         //坐标平移转换
-                        CPoint = hu2.Transform(new Point(newLeft, newTop));
+                        CPoint = originRotation.Transform(new Point(newLeft, newTop));
                         Point CTPoint = new Point(0, 0);
                         // Candidate centre after the move. Offsets are halved here and again in
                         // the final newLeft formula, so the total shift is CPoint / 2.
@@ -1041,8 +1041,8 @@ namespace LanvoTo.ImageView
                             zrec = parent.ActualHeight - CTPoint.Y;
                             CPoint.Y = CPoint.Y + zrec * 2;
                         }
-                        hu.CenterX = VirtualPoint.X + CPoint.X / 2 + Width / 2;
-                        hu.CenterY = VirtualPoint.Y + CPoint.Y / 2 + Height / 2;
+                        centreRotation.CenterX = VirtualPoint.X + CPoint.X / 2 + Width / 2;
+                        centreRotation.CenterY = VirtualPoint.Y + CPoint.Y / 2 + Height / 2;
                         newLeft = VirtualPoint.X + CPoint.X / 2;
                         newTop = VirtualPoint.Y + CPoint.Y / 2;
 
@@ -1050,7 +1050,7 @@ namespace LanvoTo.ImageView
                         double tempLeft = 0;
                         //平移调整
                         Point newframePoint = new Point(newLeft + recWidth, newTop + recWidth);
-                        newframePoint = hu.Transform(newframePoint);
+                        newframePoint = centreRotation.Transform(newframePoint);
                         // Each inner corner (inset by recWidth) is tested against the Canvas.
                         // Overshoot found by JudgeBorderM shrinks the size symmetrically below.
                         if (!JudgeBorderByPoint(newframePoint))
@@ -1058,19 +1058,19 @@ namespace LanvoTo.ImageView
                             JudgeBorderM(newframePoint, ref tempTop, ref tempLeft);
                         }
                         newframePoint = new Point(newLeft + Width - recWidth, newTop + recWidth);
-                        newframePoint = hu.Transform(newframePoint);
+                        newframePoint = centreRotation.Transform(newframePoint);
                         if (!JudgeBorderByPoint(newframePoint))
                         {
                             JudgeBorderM(newframePoint, ref tempTop, ref tempLeft);
                         }
                         newframePoint = new Point(newLeft + recWidth, newTop + Height - recWidth);
-                        newframePoint = hu.Transform(newframePoint);
+                        newframePoint = centreRotation.Transform(newframePoint);
                         if (!JudgeBorderByPoint(newframePoint))
                         {
                             JudgeBorderM(newframePoint, ref tempTop, ref tempLeft);
                         }
                         newframePoint = new Point(newLeft + Width - recWidth, newTop + Height - recWidth);
-                        newframePoint = hu.Transform(newframePoint);
+                        newframePoint = centreRotation.Transform(newframePoint);
                         if (!JudgeBorderByPoint(newframePoint))
                         {
                             JudgeBorderM(newframePoint, ref tempTop, ref tempLeft);
@@ -1115,39 +1115,39 @@ namespace LanvoTo.ImageView
                         // pre-drag size so repeated moves do not compound.
                         CPoint = new Point(VirtualPoint.X + Width / 2, VirtualPoint.Y + Height / 2);
                         Point per = new Point(point.X - curControl.CurPoint.X + angleWidth / 2, point.Y - curControl.CurPoint.Y + angleHeight / 2);
-                        per = hu.Transform(per);
+                        per = centreRotation.Transform(per);
                         double z = Math.Atan2(per.Y - CPoint.Y, per.X - CPoint.X);
                         newAngle = (z * 180) / Math.PI;
                         double tempTop2 = 0;
                         double tempLeft2 = 0;
-                        RotateTransform hu3 = new RotateTransform()
+                        RotateTransform newAngleRotation = new RotateTransform()
                         {
-                            CenterX = hu.CenterX,
-                            CenterY = hu.CenterY,
+                            CenterX = centreRotation.CenterX,
+                            CenterY = centreRotation.CenterY,
                             Angle = newAngle
                         };
                         // The rotated inner corners are tested, and any overshoot shrinks the size
                         // so the rotated shape stays on the Canvas.
                         Point tempPoint = new Point(CPoint.X - oldWeight / 2 + recWidth, CPoint.Y - oldHeight / 2 + recWidth);
-                        tempPoint = hu3.Transform(tempPoint);
+                        tempPoint = newAngleRotation.Transform(tempPoint);
                         if (!JudgeBorderByPoint(tempPoint))
                         {
                             JudgeBorderAngle(tempPoint, ref tempTop2, ref tempLeft2);
                         }
                         tempPoint = new Point(CPoint.X + oldWeight / 2 - recWidth, CPoint.Y - oldHeight / 2 + recWidth);
-                        tempPoint = hu3.Transform(tempPoint);
+                        tempPoint = newAngleRotation.Transform(tempPoint);
                         if (!JudgeBorderByPoint(tempPoint))
                         {
                             JudgeBorderAngle(tempPoint, ref tempTop2, ref tempLeft2);
                         }
                         tempPoint = new Point(CPoint.X - oldWeight / 2 + recWidth, CPoint.Y + oldHeight / 2 - recWidth);
-                        tempPoint = hu3.Transform(tempPoint);
+                        tempPoint = newAngleRotation.Transform(tempPoint);
                         if (!JudgeBorderByPoint(tempPoint))
                         {
                             JudgeBorderAngle(tempPoint, ref tempTop2, ref tempLeft2);
                         }
                         tempPoint = new Point(CPoint.X + oldWeight / 2 - recWidth, CPoint.Y + oldHeight / 2 - recWidth);
-                        tempPoint = hu3.Transform(tempPoint);
+                        tempPoint = newAngleRotation.Transform(tempPoint);
                         if (!JudgeBorderByPoint(tempPoint))
                         {
                             JudgeBorderAngle(tempPoint, ref tempTop2, ref tempLeft2);
@@ -1233,7 +1233,7 @@ namespace LanvoTo.ImageView
         {
             temp = point.X - framePoint.X - curControl.CurPoint.X + recWidth - Width;
             tempWidth = temp + Width < recWidth * 2 ? recWidth * 2 : temp + Width;
-            CPoint = hu2.Transform(new Point(temp, 0));
+            CPoint = originRotation.Transform(new Point(temp, 0));
             centreShiftX += CPoint.X;
             centreShiftY += CPoint.Y;
         }
@@ -1249,7 +1249,7 @@ namespace LanvoTo.ImageView
         {
             temp = point.Y - framePoint.Y - curControl.CurPoint.Y + recWidth - Height;
             tempHeight = temp + Height < recWidth * 2 ? recWidth * 2 : temp + Height;
-            CPoint = hu2.Transform(new Point(0, temp));
+            CPoint = originRotation.Transform(new Point(0, temp));
             centreShiftX += CPoint.X;
             centreShiftY += CPoint.Y;
         }
@@ -1266,7 +1266,7 @@ namespace LanvoTo.ImageView
         {
             temp = point.X - framePoint.X - curControl.CurPoint.X;
             tempWidth = Width - temp < recWidth * 2 ? recWidth * 2 : Width - temp;
-            CPoint = hu2.Transform(new Point(temp, 0));
+            CPoint = originRotation.Transform(new Point(temp, 0));
             centreShiftX += CPoint.X;
             centreShiftY += CPoint.Y;
         }
@@ -1282,7 +1282,7 @@ namespace LanvoTo.ImageView
         {
             temp = point.Y - framePoint.Y - curControl.CurPoint.Y;
             tempHeight = Height - temp < recWidth * 2 ? recWidth * 2 : Height - temp;
-            CPoint = hu2.Transform(new Point(0, temp));
+            CPoint = originRotation.Transform(new Point(0, temp));
             centreShiftX += CPoint.X;
             centreShiftY += CPoint.Y;
         }
@@ -1389,7 +1389,7 @@ namespace LanvoTo.ImageView
                     sin = cosVal;
                     break;
             }
-            newframePoint = hu.Transform(newframePoint);
+            newframePoint = centreRotation.Transform(newframePoint);
             if (newframePoint.X < 0 || newframePoint.X >= (parent.ActualWidth) || newframePoint.Y < 0 || newframePoint.Y >= (parent.ActualHeight))
             {
                 double vTemp = 0;
@@ -1463,8 +1463,8 @@ namespace LanvoTo.ImageView
             }
         }
 
-        RotateTransform hu = new RotateTransform();
-        RotateTransform hu2 = new RotateTransform();
+        RotateTransform centreRotation = new RotateTransform();
+        RotateTransform originRotation = new RotateTransform();
         /// <summary>
         /// Ends a drag. It commits size and angle to the T properties, rebuilds display points from
         /// the bound data, then pushes changes to the parameter and notifies listeners.

@@ -1161,16 +1161,16 @@ namespace LanvoTo.ImageView
                 newLeft = VirtualPoint.X + (Width + centreShiftX - tempWidth) / 2;
                 newTop = VirtualPoint.Y + (Height + centreShiftY - tempHeight) / 2;
                 //Canvas外部的属性修改
-                bool be = false;
+                bool sizeChanged = false;
                 if (tempWidth != Width)
                 {
                     Width = tempWidth;
-                    be = true;
+                    sizeChanged = true;
                 }
                 if (tempHeight != Height)
                 {
                     Height = tempHeight;
-                    be = true;
+                    sizeChanged = true;
                 }
                 if (newAngle != tlt.Angle) tlt.Angle = newAngle;
                 if (newLeft != (double)this.GetValue(Canvas.LeftProperty)) this.SetValue(Canvas.LeftProperty, newLeft);
@@ -1186,7 +1186,7 @@ namespace LanvoTo.ImageView
                 }
                 // After a size change, vertices are placed back by their stored ratios so the
                 // polygon scales with its box.
-                if (be)
+                if (sizeChanged)
                 {
                     double widthMax = Width - recWidth*2;
                     double heightMax = Height - recWidth*2;

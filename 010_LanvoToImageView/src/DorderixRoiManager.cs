@@ -326,7 +326,7 @@ namespace LanvoTo.ImageView
     {
         public ObservableCollection<PolygonPoint> _PolygonPoints = new ObservableCollection<PolygonPoint>();
 
-        private ObservableCollection<Point> temp = new ObservableCollection<Point>();
+        private ObservableCollection<Point> editedPoints = new ObservableCollection<Point>();
 
         /// <summary>
         /// Init loads _PolygonPoints from XML and then rebuilds the Point copy that the drawing
@@ -335,38 +335,38 @@ namespace LanvoTo.ImageView
         public override Dorderix.Xml.BaseNode Init(System.Xml.XmlNode node)
         {
             base.Init(node);
-            // temp is a separate list of Point values. Edits to it reach _PolygonPoints only in
+            // editedPoints is a separate list of Point values. Edits to it reach _PolygonPoints only in
             // BeforSaveBaseNode.
-            temp = new ObservableCollection<Point>(_PolygonPoints.Select(p => new Point(p.x, p.y)));
+            editedPoints = new ObservableCollection<Point>(_PolygonPoints.Select(p => new Point(p.x, p.y)));
             return this;
         }
 
         /// <summary>
         /// Before saving, the edited Point list is copied back into the serialized PolygonPoint
         /// list. Existing entries are updated in place, and extra ones are appended. Entries past
-        /// temp's length are removed.
+        /// editedPoints' length are removed.
         /// </summary>
         protected override void BeforSaveBaseNode()
         {
             base.BeforSaveBaseNode();
-            // An empty temp leaves the stored points untouched.
-            if (temp.Count > 0)
+            // An empty editedPoints leaves the stored points untouched.
+            if (editedPoints.Count > 0)
             {
-                for (int i = 0; i < temp.Count; i++)
+                for (int i = 0; i < editedPoints.Count; i++)
                 {
                     if (_PolygonPoints.Count < (i + 1))
                     {
                         // Coordinates are narrowed to float for the serialized point type.
-                        _PolygonPoints.Add(new PolygonPoint { x = (float)temp[i].X, y = (float)temp[i].Y });
+                        _PolygonPoints.Add(new PolygonPoint { x = (float)editedPoints[i].X, y = (float)editedPoints[i].Y });
                     }
                     else
                     {
                         //存在直接更新
-                        _PolygonPoints[i].X = (float)temp[i].X;
-                        _PolygonPoints[i].Y = (float)temp[i].Y;
+                        _PolygonPoints[i].X = (float)editedPoints[i].X;
+                        _PolygonPoints[i].Y = (float)editedPoints[i].Y;
                     }
                 }
-                while (_PolygonPoints.Count > temp.Count)
+                while (_PolygonPoints.Count > editedPoints.Count)
                 {
                     _PolygonPoints.RemoveAt(_PolygonPoints.Count - 1);
                 }
@@ -384,7 +384,7 @@ namespace LanvoTo.ImageView
                 {
                     _PolygonPoints = value;
                     // A new edited copy, not a cleared one: a copy made by Clone shares the old list with its source.
-                    temp = new ObservableCollection<Point>(_PolygonPoints.Select(p => new Point(p.x, p.y)));
+                    editedPoints = new ObservableCollection<Point>(_PolygonPoints.Select(p => new Point(p.x, p.y)));
                     NotifyPropertyChanged("PolygonPoints");
                 }
             }
@@ -427,53 +427,53 @@ namespace LanvoTo.ImageView
             {
                 // The copy is filled lazily on first access, but only when it is empty and stored
                 // points exist.
-                if (temp.Count == 0 && _PolygonPoints.Count > 0)
+                if (editedPoints.Count == 0 && _PolygonPoints.Count > 0)
                 {
                     for (int i = 0; i < _PolygonPoints.Count; i++)
                     {
-                        if (temp.Count < (i + 1))
+                        if (editedPoints.Count < (i + 1))
                         {
-                            temp.Add(new Point { X = _PolygonPoints[i].X, Y = _PolygonPoints[i].Y });
+                            editedPoints.Add(new Point { X = _PolygonPoints[i].X, Y = _PolygonPoints[i].Y });
                         }
                     }
                 }
-                return temp;
+                return editedPoints;
             }
             set
             {
                 // Assigning a new list replaces the copy without notifying or touching
                 // _PolygonPoints until the next save.
-                if (temp != value)
+                if (editedPoints != value)
                 {
-                    temp = value;
+                    editedPoints = value;
                 }
             }
         }
         #endregion
         /// <summary>
         /// This moves every point so that the bounding-box centre lands on center. It uses Min and
-        /// Max, so it throws InvalidOperationException when temp is empty.
+        /// Max, so it throws InvalidOperationException when editedPoints is empty.
         /// </summary>
         public override void PastROI(Point center)
         {
-            double minX = temp.Min(p => p.X);
-            double minY = temp.Min(p => p.Y);
-            double maxX = temp.Max(p => p.X);
-            double maxY = temp.Max(p => p.Y);
+            double minX = editedPoints.Min(p => p.X);
+            double minY = editedPoints.Min(p => p.Y);
+            double maxX = editedPoints.Max(p => p.X);
+            double maxY = editedPoints.Max(p => p.Y);
             // The bounding-box centre is used, not the vertex average. For example, points (0,0),
             // (10,0) and (0,4) give a centre of (5,2).
             Point tcenter = new Point(minX + (maxX - minX) / 2, minY + (maxY - minY) / 2);
             Vector movec = center - tcenter;
-            for (int i = 0; i < temp.Count; i++)
+            for (int i = 0; i < editedPoints.Count; i++)
             {
                 // Point is a struct, so each element is replaced rather than mutated. The
                 // collection then raises a Replace change for each point.
-                temp[i] = new Point(temp[i].X + movec.X, temp[i].Y + movec.Y);
+                editedPoints[i] = new Point(editedPoints[i].X + movec.X, editedPoints[i].Y + movec.Y);
                 // The drawn vertices move with it.
                 if (i < _PolygonPoints.Count)
                 {
-                    _PolygonPoints[i].X = (float)temp[i].X;
-                    _PolygonPoints[i].Y = (float)temp[i].Y;
+                    _PolygonPoints[i].X = (float)editedPoints[i].X;
+                    _PolygonPoints[i].Y = (float)editedPoints[i].Y;
                 }
             }
         }

@@ -311,7 +311,7 @@ namespace LanvoTo.ImageView
         }
 
         /// <summary>Width and height of a text as it is drawn.</summary>
-        public static Size GetTextDisplayWidth(string text, FontFamily fontFamily, FontStyle fontStyle, FontWeight fontWeight, FontStretch fontStretch, double fontSize)
+        public static Size GetTextDisplaySize(string text, FontFamily fontFamily, FontStyle fontStyle, FontWeight fontWeight, FontStretch fontStretch, double fontSize)
         {
             if (string.IsNullOrEmpty(text) || !(fontSize > 0))
             {

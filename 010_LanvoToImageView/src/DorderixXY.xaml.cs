@@ -540,12 +540,12 @@ namespace LanvoTo.ImageView
             XMPoint2 = rt.Inverse.Transform(pp);
 
             // Label size at a font size equal to ArrowLenth, so the text scales with the arrows.
-            Size textWidth = DorderixImageView.GetTextDisplayWidth(t1.Text, this.FontFamily, this.FontStyle, this.FontWeight, this.FontStretch, ArrowLenth);
+            Size textSize = DorderixImageView.GetTextDisplaySize(t1.Text, this.FontFamily, this.FontStyle, this.FontWeight, this.FontStretch, ArrowLenth);
             rt.Angle = -90;
             rt.CenterX = XPointE.X;
             rt.CenterY = XPointE.Y;
             Vector vector = -reserveX;
-            Vector xx = XPointE - new Point(0, 0) + textWidth.Height * vector;
+            Vector xx = XPointE - new Point(0, 0) + textSize.Height * vector;
             // The point one text height past the tip is turned -90 degrees about the tip, which
             // sets the label beside the axis end.
             Point pt = rt.Transform(new Point(xx.X, xx.Y));
@@ -574,7 +574,7 @@ namespace LanvoTo.ImageView
             YMPoint1 = rt.Transform(pp);
             YMPoint2 = rt.Inverse.Transform(pp);
 
-            Size textWidth = DorderixImageView.GetTextDisplayWidth(t2.Text, this.FontFamily, this.FontStyle, this.FontWeight, this.FontStretch, ArrowLenth);
+            Size textSize = DorderixImageView.GetTextDisplaySize(t2.Text, this.FontFamily, this.FontStyle, this.FontWeight, this.FontStretch, ArrowLenth);
 
             // The Y label goes on the other side of its axis (+90 degrees). It is also shifted by
             // the text width along the axis.
@@ -582,8 +582,8 @@ namespace LanvoTo.ImageView
             rt.CenterX = YPointE.X;
             rt.CenterY = YPointE.Y;
             Vector vector = -reserveY;
-            Vector xx = YPointE - new Point(0, 0) + textWidth.Height * vector;
-            Point pt = rt.Transform(new Point(xx.X, xx.Y)) + textWidth.Width * vector;
+            Vector xx = YPointE - new Point(0, 0) + textSize.Height * vector;
+            Point pt = rt.Transform(new Point(xx.X, xx.Y)) + textSize.Width * vector;
             double angle = Vector.AngleBetween(new Vector(0, 1), vector);
 
             Canvas.SetLeft(t2, pt.X);

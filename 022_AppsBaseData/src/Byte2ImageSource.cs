@@ -572,21 +572,20 @@ namespace Apps.BaseData
                 {
                     return;
                 }
-                // This is a pixel count, not a row stride. The RGB output needs three bytes for
-                // each pixel.
-                int bufferStride = image.Width * image.Height;
-                int len = bufferStride * 3;
+                // The RGB output needs three bytes for each pixel.
+                int pixelCount = image.Width * image.Height;
+                int len = pixelCount * 3;
                 byte[] newBuffer = new byte[len];
                 // The work is split into blocks of 5000 pixels, and the last block stops at the
                 // pixel count. Example: 640×480 = 307200 pixels gives 62 blocks.
-                int step_up = (int)Math.Ceiling(bufferStride / 5000.0);
-                Parallel.For(0, step_up, i =>
+                int blockCount = (int)Math.Ceiling(pixelCount / 5000.0);
+                Parallel.For(0, blockCount, i =>
                 {
                     int startIndex = i * 5000;
                     int loop = startIndex + 5000;
                     for (int p = startIndex; p < loop; p++)
                     {
-                        if (p >= bufferStride)
+                        if (p >= pixelCount)
                         {
                             break;
                         }
@@ -653,8 +652,8 @@ namespace Apps.BaseData
             {
                 return null;
             }
-            int bufferStride = image.Width * image.Height;
-            int len = bufferStride * 3;
+            int pixelCount = image.Width * image.Height;
+            int len = pixelCount * 3;
             byte[] newBuffer = null;
 
             // Gray8 input is mapped through the class colours, with 0 left black. Rgb24 input is
@@ -664,7 +663,7 @@ namespace Apps.BaseData
                 newBuffer = new byte[len];
                 try
                 {
-                    Parallel.For(0, bufferStride, i =>
+                    Parallel.For(0, pixelCount, i =>
                     {
                         byte gray = image.Buffer[i];
                         if (gray != 0)

@@ -513,28 +513,28 @@ namespace Apps.BaseData
                     {
                         byte* q = src + (int)xx * channelSource;
                         xx += xs;
-                        byte A = q[0];
-                        byte flag = transparency;
+                        byte gray = q[0];
+                        byte alpha = transparency;
                         if (pixelFormat == PixelFormats.Gray8)
                         {
                             // Grey value 0 always gets alpha 0, which makes it fully transparent.
                             // This lets an overlay show only the labelled pixels, whatever
                             // transparency is passed in.
-                            if (A == 0) { flag = 0; }
+                            if (gray == 0) { alpha = 0; }
                             else if (needConvertColor)
                             {
-                                var color = GetCategoryColor(A);
+                                var color = GetCategoryColor(gray);
                                 p[0] = color.B;
                                 p[1] = color.G;
                                 p[2] = color.R;
-                                p[3] = flag;
+                                p[3] = alpha;
                                 continue;
                             }
                         }
                         p[0] = q[inc3];
                         p[1] = q[inc2];
                         p[2] = q[inc1];
-                        p[3] = flag;
+                        p[3] = alpha;
                     }
                 });
              

@@ -34,8 +34,7 @@ namespace Apps.BaseData
         /// </summary>
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {
-            double b = System.Convert.ToDouble(value);
-            return new object[] { b / fixedValue };
+            return new object[] { System.Convert.ToDouble(value) / fixedValue };
         }
     }
 }

@@ -34,8 +34,8 @@ namespace Apps.BaseData
         /// </summary>
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {
-            Point b = (Point)value;
-            return new object[] { new Point(b.X / fixedWidth, b.Y / fixedHeight) };
+            Point scaled = (Point)value;
+            return new object[] { new Point(scaled.X / fixedWidth, scaled.Y / fixedHeight) };
         }
     }
 }

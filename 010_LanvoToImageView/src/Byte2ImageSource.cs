@@ -186,7 +186,7 @@ namespace LanvoTo.ImageView
                 System.Runtime.InteropServices.Marshal.Copy(mapViewAddress, headBuffer, 0, headBuffer.Length);
                 if (mapViewAddress != IntPtr.Zero)
                 {
-                    MemoryHelper.UnmapViewOfFile((IntPtr)mapViewAddress);
+                    MemoryHelper.UnmapViewOfFile(mapViewAddress);
                 }
 
 
@@ -225,7 +225,7 @@ namespace LanvoTo.ImageView
 
                 if (isDirect)
                 {
-                    m_wbBitmap.WritePixels(new System.Windows.Int32Rect(0, 0, nWidth, nHeight), (IntPtr)mapViewAddress + offset, imageLen, m_wbBitmap.PixelWidth * m_wbBitmap.Format.BitsPerPixel / 8);
+                    m_wbBitmap.WritePixels(new System.Windows.Int32Rect(0, 0, nWidth, nHeight), mapViewAddress + offset, imageLen, m_wbBitmap.PixelWidth * m_wbBitmap.Format.BitsPerPixel / 8);
                 }
                 else
                 {
@@ -239,7 +239,7 @@ namespace LanvoTo.ImageView
 
                 if (mapViewAddress != IntPtr.Zero)
                 {
-                    MemoryHelper.UnmapViewOfFile((IntPtr)mapViewAddress);
+                    MemoryHelper.UnmapViewOfFile(mapViewAddress);
                 }
                 if (fileMapping != IntPtr.Zero)
                 {
@@ -719,7 +719,7 @@ namespace LanvoTo.ImageView
                     System.Runtime.InteropServices.Marshal.Copy(mapViewAddress, headBuffer, 0, headBuffer.Length);
                     if (mapViewAddress != IntPtr.Zero)
                     {
-                        MemoryHelper.UnmapViewOfFile((IntPtr)mapViewAddress);
+                        MemoryHelper.UnmapViewOfFile(mapViewAddress);
                         mapViewAddress = IntPtr.Zero;
                     }
 
@@ -763,11 +763,11 @@ namespace LanvoTo.ImageView
 
                     if (isDirect)
                     {
-                        m_wbBitmap.WritePixels(new System.Windows.Int32Rect(0, 0, nWidth, nHeight), (IntPtr)mapViewAddress + offset, (int)imageLen, m_wbBitmap.PixelWidth * m_wbBitmap.Format.BitsPerPixel / 8);
+                        m_wbBitmap.WritePixels(new System.Windows.Int32Rect(0, 0, nWidth, nHeight), mapViewAddress + offset, (int)imageLen, m_wbBitmap.PixelWidth * m_wbBitmap.Format.BitsPerPixel / 8);
                     }
                     else
                     {
-                        imageBuffer = ExternalCallHelper.IntPtr2Bytes((IntPtr)mapViewAddress + offset, (int)imageLen);
+                        imageBuffer = ExternalCallHelper.IntPtr2Bytes(mapViewAddress + offset, (int)imageLen);
                     }
 
                     return imageBuffer;
@@ -789,7 +789,7 @@ namespace LanvoTo.ImageView
                     System.Runtime.InteropServices.Marshal.Copy(mapViewAddress, headBuffer, 0, headBuffer.Length);
                     if (mapViewAddress != IntPtr.Zero)
                     {
-                        MemoryHelper.UnmapViewOfFile((IntPtr)mapViewAddress);
+                        MemoryHelper.UnmapViewOfFile(mapViewAddress);
                         mapViewAddress = IntPtr.Zero;
                     }
                     if (headBuffer[8] != 0)
@@ -825,11 +825,11 @@ namespace LanvoTo.ImageView
 
                     if (isDirect)
                     {
-                        m_wbBitmap.WritePixels(new System.Windows.Int32Rect(0, 0, nWidth, nHeight), (IntPtr)mapViewAddress + offset, imageLen, m_wbBitmap.PixelWidth * m_wbBitmap.Format.BitsPerPixel / 8);
+                        m_wbBitmap.WritePixels(new System.Windows.Int32Rect(0, 0, nWidth, nHeight), mapViewAddress + offset, imageLen, m_wbBitmap.PixelWidth * m_wbBitmap.Format.BitsPerPixel / 8);
                     }
                     else
                     {
-                        imageBuffer = ExternalCallHelper.IntPtr2Bytes((IntPtr)mapViewAddress + offset, imageLen);
+                        imageBuffer = ExternalCallHelper.IntPtr2Bytes(mapViewAddress + offset, imageLen);
                     }
 
                     return imageBuffer;
@@ -843,7 +843,7 @@ namespace LanvoTo.ImageView
             {
                 if (mapViewAddress != IntPtr.Zero)
                 {
-                    MemoryHelper.UnmapViewOfFile((IntPtr)mapViewAddress);
+                    MemoryHelper.UnmapViewOfFile(mapViewAddress);
                 }
                 if (fileMapping != IntPtr.Zero)
                 {
@@ -880,7 +880,7 @@ namespace LanvoTo.ImageView
                 System.Runtime.InteropServices.Marshal.Copy(mapViewAddress, headBuffer, 0, headBuffer.Length);
                 if (mapViewAddress != IntPtr.Zero)
                 {
-                    MemoryHelper.UnmapViewOfFile((IntPtr)mapViewAddress);
+                    MemoryHelper.UnmapViewOfFile(mapViewAddress);
                     mapViewAddress = IntPtr.Zero;
                 }
 
@@ -919,7 +919,7 @@ namespace LanvoTo.ImageView
                 }
 
                 // The cast to int limits a single copy to int.MaxValue bytes.
-                byte[] imageBuffer = ExternalCallHelper.IntPtr2Bytes((IntPtr)mapViewAddress + offset, (int)imageLen);
+                byte[] imageBuffer = ExternalCallHelper.IntPtr2Bytes(mapViewAddress + offset, (int)imageLen);
                 return imageBuffer;
 
             }
@@ -931,7 +931,7 @@ namespace LanvoTo.ImageView
             {
                 if (mapViewAddress != IntPtr.Zero)
                 {
-                    MemoryHelper.UnmapViewOfFile((IntPtr)mapViewAddress);
+                    MemoryHelper.UnmapViewOfFile(mapViewAddress);
                 }
                 if (fileMapping != IntPtr.Zero)
                 {

@@ -514,7 +514,7 @@ namespace LanvoTo.ImageView
                 // The length must equal width*height*bytes per pixel exactly; the 0.1 tolerance
                 // only absorbs the double arithmetic. A null rawValues throws here and yields
                 // null.
-                if (this.m_wbBitmap == null || Math.Abs(rawValues.Length - (double)(nWidth * 1.0 * nHeight * m_wbBitmap.Format.BitsPerPixel / 8)) > 0.1f)
+                if (this.m_wbBitmap == null || Math.Abs(rawValues.Length - (nWidth * 1.0 * nHeight * m_wbBitmap.Format.BitsPerPixel / 8)) > 0.1f)
                     return null;
                 this.m_wbBitmap.WritePixels(
                 new System.Windows.Int32Rect(0, 0, nWidth, nHeight),
@@ -542,7 +542,7 @@ namespace LanvoTo.ImageView
             {
                 // The factors 3 and 24 cancel, so this is the same exact-length check as in
                 // BuiltImageSource.
-                if (this.m_wbBitmap == null || Math.Abs(rawValues.Length - (double)(nWidth * 3.0 * nHeight * m_wbBitmap.Format.BitsPerPixel / 24)) > 0.1f)
+                if (this.m_wbBitmap == null || Math.Abs(rawValues.Length - (nWidth * 3.0 * nHeight * m_wbBitmap.Format.BitsPerPixel / 24)) > 0.1f)
                     return null;
 
                 this.m_wbBitmap.WritePixels(

@@ -194,8 +194,8 @@ namespace LanvoTo.Controls
                 pathFigure.StartPoint = InnerData[0];
                 PathCirle.Center = InnerData[0];
                 PointLable.Text = DataPoints[0].ToString();
-                PointLable.SetValue(Canvas.TopProperty, (double)(InnerData[0].Y + 5));
-                PointLable.SetValue(Canvas.LeftProperty, (double)(InnerData[0].X + 5));
+                PointLable.SetValue(Canvas.TopProperty, InnerData[0].Y + 5);
+                PointLable.SetValue(Canvas.LeftProperty, InnerData[0].X + 5);
 
                 polyLine.Points = InnerData;
 
@@ -214,8 +214,8 @@ namespace LanvoTo.Controls
                 pathFigure.StartPoint = defPt;
                 PathCirle.Center = defPt;
                 PointLable.Text = defPt.ToString();
-                PointLable.SetValue(Canvas.TopProperty, (double)defPt.Y);
-                PointLable.SetValue(Canvas.LeftProperty, (double)defPt.X);
+                PointLable.SetValue(Canvas.TopProperty, defPt.Y);
+                PointLable.SetValue(Canvas.LeftProperty, defPt.X);
 
                 polyLine.Points = null;
                 move.X = 0;
@@ -254,17 +254,17 @@ namespace LanvoTo.Controls
 
                     Panel.SetZIndex(PointLable, index + 1);
                     leftPosition = InnerData[curImageX].X;
-                    PointLable.SetValue(Canvas.LeftProperty, (double)(InnerData[curImageX].X + 5));
+                    PointLable.SetValue(Canvas.LeftProperty, InnerData[curImageX].X + 5);
                     isLeft = false;
                     // Near the bottom edge (past 250) the label is drawn above the point so it
                     // stays inside the canvas.
                     if (InnerData[curImageX].Y + PointLable.ActualHeight > 250)
                     {
-                        PointLable.SetValue(Canvas.TopProperty, (double)(InnerData[curImageX].Y - PointLable.ActualHeight - 5));
+                        PointLable.SetValue(Canvas.TopProperty, InnerData[curImageX].Y - PointLable.ActualHeight - 5);
                     }
                     else
                     {
-                        PointLable.SetValue(Canvas.TopProperty, (double)(InnerData[curImageX].Y + 5));
+                        PointLable.SetValue(Canvas.TopProperty, InnerData[curImageX].Y + 5);
                     }
                 }
             }

@@ -746,7 +746,7 @@ namespace LanvoTo.ImageView
         }
         public static readonly DependencyProperty TOriginPointProperty =
             DependencyProperty.Register("TOriginPoint", typeof(Point), typeof(DorderixPolygon),
-            new PropertyMetadata((Point)(new Point(0, 0)), OnTOriginPointChanged));
+            new PropertyMetadata(new Point(0, 0), OnTOriginPointChanged));
         /// <summary>
         /// 依赖属性发生改变时的事件（外部改变即调用）
         /// </summary>

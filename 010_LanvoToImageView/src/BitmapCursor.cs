@@ -29,8 +29,7 @@ namespace LanvoTo.ImageView
 
         public static System.Windows.Input.Cursor CreateBmpCursor(Bitmap cursorBitmap)
         {
-            var sh = new BitmapCursor(cursorBitmap);
-            return CursorInteropHelper.Create(sh);
+            return CursorInteropHelper.Create(new BitmapCursor(cursorBitmap));
         }
 
         protected BitmapCursor(Bitmap cursorBitmap)

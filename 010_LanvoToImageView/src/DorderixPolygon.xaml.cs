@@ -847,8 +847,7 @@ namespace LanvoTo.ImageView
             {
                 // Inverse of the setter. The shape origin sits recWidth inside the control's
                 // Canvas corner.
-                Point t = new Point((double)this.GetValue(Canvas.LeftProperty) + recWidth, (double)this.GetValue(Canvas.TopProperty) + recWidth);
-                return t;
+                return new Point((double)this.GetValue(Canvas.LeftProperty) + recWidth, (double)this.GetValue(Canvas.TopProperty) + recWidth);
             }
             set
             {

@@ -242,8 +242,7 @@ namespace LanvoTo.ImageView
                 var coverRoi = item as DorderixCoverRoiParameter;
                 if (coverRoi != null)
                 {
-                    var newOrigin = new Point(coverRoi.OriginPoint.X + xOffset, coverRoi.OriginPoint.Y + yOffset);
-                    coverRoi.OriginPoint = newOrigin;
+                    coverRoi.OriginPoint = new Point(coverRoi.OriginPoint.X + xOffset, coverRoi.OriginPoint.Y + yOffset);
                 }
             }
         }

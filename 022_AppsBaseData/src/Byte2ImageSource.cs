@@ -188,13 +188,11 @@ namespace Apps.BaseData
             // always takes precedence.
             if (image.Buffer == null && !string.IsNullOrEmpty(image.MemoryAddress))
             {
-                System.Windows.Media.ImageSource oImageSource = BuiltImageSource(image.MemoryAddress, image.Width, image.Height, npixelFormats);
-                return oImageSource;
+                return BuiltImageSource(image.MemoryAddress, image.Width, image.Height, npixelFormats);
             }
             else if (image.Buffer != null)
             {
-                System.Windows.Media.ImageSource oImageSource = BuiltImageSource(image.Buffer, image.Width, image.Height, npixelFormats);
-                return oImageSource;
+                return BuiltImageSource(image.Buffer, image.Width, image.Height, npixelFormats);
             }
             return null;
         }
@@ -723,8 +721,7 @@ namespace Apps.BaseData
                         byte* src = pixels + (int)(ys * y) * strideSource;
                         byte* dest = bufferptr + y * stride;
                         double xx = 0;
-                        int dlen = width * channel;
-                        byte* end = dest + dlen;
+                        byte* end = dest + width * channel;
                         for (byte* p = dest; p < end; p += channel)
                         {
                             byte* q = src + (int)xx * channel;

@@ -275,8 +275,7 @@ namespace LanvoTo.Controls
             // This is view.Width / viewbox.ActualWidth. With a 256-wide canvas shown 512 wide, the
             // scale is 0.5, so the font is halved to keep the same on-screen size.
             double scale = 1 / (viewbox.ActualWidth / view.Width);
-            double size = oldSize * scale;
-            PointLable.FontSize = size;
+            PointLable.FontSize = oldSize * scale;
 
             move.Margin = new Thickness( 1 / scale, 0, 0, 0);
         }
@@ -414,8 +413,7 @@ namespace LanvoTo.Controls
             // New items are built from the same keys so DisplayValue is looked up again in the
             // current language, and the combo box sees new items.
             ObservableCollection<MultiLangItem> list = new ObservableCollection<MultiLangItem>();
-            ObservableCollection<MultiLangItem> items = HistogramTypes;
-            foreach (MultiLangItem item in items)
+            foreach (MultiLangItem item in HistogramTypes)
             {
                 list.Add(new MultiLangItem(item.Key));
             }

@@ -310,19 +310,19 @@ namespace Apps.XmlParser.ParamTab
         {
             GateWayCommonLib.CurrentUIHelper.Instance.Dispatcher.BeginInvoke((Action)(() =>
             {
-                AlgorithmTabRoot magic = this.GetTopBaseNode() as AlgorithmTabRoot;
-                // magic and Owner are checked for null before they are used.
-                if ((magic != null) && (magic.Owner != null) && ((algResultInfor.nModuleID == (magic.Owner as VM.Core.VmModule).ID) && (algResultInfor.nType == 3221225472)))
+                AlgorithmTabRoot tabRoot = this.GetTopBaseNode() as AlgorithmTabRoot;
+                // tabRoot and Owner are checked for null before they are used.
+                if ((tabRoot != null) && (tabRoot.Owner != null) && ((algResultInfor.nModuleID == (tabRoot.Owner as VM.Core.VmModule).ID) && (algResultInfor.nType == 3221225472)))
                 {
-                    if ((magic != null) && (magic.Owner != null))
+                    if ((tabRoot != null) && (tabRoot.Owner != null))
                     {
-                        EnumerationLx item = magic.FindBaseNodeByName("CameraName") as EnumerationLx;
+                        EnumerationLx item = tabRoot.FindBaseNodeByName("CameraName") as EnumerationLx;
                         if (item != null)
                         {
                             try
                             {
                                 byte[] bResult = null;
-                                int nRet = VM.PlatformSDKCS.ServerSDKManager.serverSDKManager.mModuleManager.GetBinaryData((magic.Owner as VM.Core.VmModule).ID, this.Name, ref bResult);
+                                int nRet = VM.PlatformSDKCS.ServerSDKManager.serverSDKManager.mModuleManager.GetBinaryData((tabRoot.Owner as VM.Core.VmModule).ID, this.Name, ref bResult);
                                 if (nRet == 0 && bResult != null)
                                 {
                                     string tempStr = Dorderix.Util.StringUtil.UTF8GetString(bResult);
@@ -333,14 +333,14 @@ namespace Apps.XmlParser.ParamTab
                                         // full reload.
                                         if (!item.CurValueA.Equals(info[1]) || !(item.EnumCurValueA == Int32.Parse(info[0])))
                                         {
-                                            magic.GetItemsValueUnit();
+                                            tabRoot.GetItemsValueUnit();
                                         }
                                         // "0" is the placeholder entry; frame-rate fields are
                                         // refreshed only for a real camera.
                                         if (info[1] != "0")
                                         {
-                                            (magic.FindBaseNodeByName("ResultingFrameRate") as StringBx)?.GetParamUnit();
-                                            (magic.FindBaseNodeByName("ResultingFrameRateAbs") as StringBx)?.GetParamUnit();
+                                            (tabRoot.FindBaseNodeByName("ResultingFrameRate") as StringBx)?.GetParamUnit();
+                                            (tabRoot.FindBaseNodeByName("ResultingFrameRateAbs") as StringBx)?.GetParamUnit();
                                         }
                                     }
                                 }

@@ -117,8 +117,8 @@ namespace Apps.XmlParser.ParamTab
                 {
                     if (node is Category)
                     {
-                        Category TNI = node as Category;
-                        TargetObj = TNI.ItemsA.OfType<NameValueItem>().FirstOrDefault(p => p.Name == TargetName);
+                        Category category = node as Category;
+                        TargetObj = category.ItemsA.OfType<NameValueItem>().FirstOrDefault(p => p.Name == TargetName);
                         break;
                     }
                     else

@@ -202,11 +202,11 @@ namespace Apps.XmlParser.ParamTab
             int len = ServerSDKManager.serverSDKManager.mModuleManager.GetBinaryData((uint)moduNodeID, "DataQueueList", out PtrBinData, 3000);
             if (len > 0)
             {
-                QUALAVEX_DATAQUEUE_LIST sqlu = (QUALAVEX_DATAQUEUE_LIST)Marshal.PtrToStructure(PtrBinData, typeof(QUALAVEX_DATAQUEUE_LIST));
+                QUALAVEX_DATAQUEUE_LIST stDataQueueList = (QUALAVEX_DATAQUEUE_LIST)Marshal.PtrToStructure(PtrBinData, typeof(QUALAVEX_DATAQUEUE_LIST));
 
-                for (int i = 0; i < sqlu.nCount; i++)
+                for (int i = 0; i < stDataQueueList.nCount; i++)
                 {
-                    QUALAVEX_DATAQUEUE stQueue = sqlu.stDataQueue[i];
+                    QUALAVEX_DATAQUEUE stQueue = stDataQueueList.stDataQueue[i];
 
                     EnumEntry enumEntry = new EnumEntry();
 

@@ -1707,11 +1707,11 @@ namespace Apps.XmlParser.ParamTab
                 }
             }
             //找到触发器所在组结点并找到该组
-            if (groupItem is GroupInfoItem temper)
+            if (groupItem is GroupInfoItem groupTemplate)
             {
                 // The group template is cloned, so each IO gets its own button and the shared
                 // template is left untouched. Only the first item of the group is used.
-                var groupContainer = temper.Clone<GroupInfoItem>();
+                var groupContainer = groupTemplate.Clone<GroupInfoItem>();
                 if (groupContainer != null)
                 {
                     if (groupContainer.Items != null)
@@ -1754,9 +1754,9 @@ namespace Apps.XmlParser.ParamTab
             ButtonSelecter resultButton = null;
             var groupItem = GroupsRoot.GetInstance()["ObjectSubscriptionCombinationGroup"];
             //找到触发器所在组结点并找到该组
-            if (groupItem is GroupInfoItem temper)
+            if (groupItem is GroupInfoItem groupTemplate)
             {
-                var groupContainer = temper.Clone<GroupInfoItem>();
+                var groupContainer = groupTemplate.Clone<GroupInfoItem>();
                 if (groupContainer != null)
                 {
                     if (groupContainer.Items != null)

@@ -43,10 +43,10 @@ namespace Apps.XmlParser.ParamTab
             if(node != null && !string.IsNullOrEmpty(TargetName))
             {
                 object baseNode = node.GetTopBaseNode(); 
-                IOwner@interface = null;
+                IOwner ownerRoot = null;
                 if(baseNode is AlgorithmTabRoot)//算法
                 {
-                    @interface = node.GetTopBaseNode() as AlgorithmTabRoot; 
+                    ownerRoot = node.GetTopBaseNode() as AlgorithmTabRoot; 
                 }
                 else 
                 {
@@ -72,9 +72,9 @@ namespace Apps.XmlParser.ParamTab
                         return;//扩展IO的不需要算法判断
                     }
                 }
-                if (@interface != null && @interface.Owner != null)
+                if (ownerRoot != null && ownerRoot.Owner != null)
                 {
-                    VmModule module = @interface.Owner as VmModule;
+                    VmModule module = ownerRoot.Owner as VmModule;
                     bool includeSiblings = true;
                     System.Collections.IList iolist = VmModuleExtern.GetFrontFilterTree(module, p => true, "Output", ExtraParams, false, false, includeSiblings, true, "", true);
                     try

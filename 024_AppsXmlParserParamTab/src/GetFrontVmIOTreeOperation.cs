@@ -38,15 +38,15 @@ namespace Apps.XmlParser.ParamTab
             if (node != null && !string.IsNullOrEmpty(TargetName))
             {
                 object baseNode = node.GetTopBaseNode();
-                IOwner@interface = null;
+                IOwner ownerRoot = null;
                 // Only algorithm tabs are handled here.
                 if (baseNode is AlgorithmTabRoot)//算法
                 {
-                    @interface = node.GetTopBaseNode() as AlgorithmTabRoot;
+                    ownerRoot = node.GetTopBaseNode() as AlgorithmTabRoot;
                 }
-                if (@interface != null && @interface.Owner != null)
+                if (ownerRoot != null && ownerRoot.Owner != null)
                 {
-                    VmModule module = @interface.Owner as VmModule;
+                    VmModule module = ownerRoot.Owner as VmModule;
                     // Inputs are searched first, then outputs, so an input wins when both share
                     // the name; ExtraParams must hold at least one entry.
                     VmIO vmIO = module.Inputs.GetLeafIO(ExtraParams[0]);

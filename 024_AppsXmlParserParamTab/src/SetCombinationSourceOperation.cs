@@ -53,19 +53,19 @@ namespace Apps.XmlParser.ParamTab
             {
                 object obj = node.GetTopBaseNode();
 
-                IOwner@interface = null;
+                IOwner ownerRoot = null;
                 if (obj is AlgorithmTabRoot)
                 {
-                    @interface = node.GetTopBaseNode() as AlgorithmTabRoot;
+                    ownerRoot = node.GetTopBaseNode() as AlgorithmTabRoot;
                 }
                 else if (obj is ParamRoot)
                 {
-                    @interface = obj as ParamRoot;
+                    ownerRoot = obj as ParamRoot;
                 }
 
-                if (@interface != null && @interface.Owner != null)
+                if (ownerRoot != null && ownerRoot.Owner != null)
                 {
-                    VmModule module = @interface.Owner as VmModule;
+                    VmModule module = ownerRoot.Owner as VmModule;
 
                     string currSelectFilter = Params[1] as string;
                     string indexInfo = null;

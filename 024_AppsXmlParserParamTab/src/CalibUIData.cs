@@ -197,9 +197,9 @@ namespace Apps.XmlParser.ParamTab
                 OnGetValueCompleted(false);
                 //提示
                 string strErro = (string)System.Windows.Application.Current.TryFindResource("Lang_ParamGet") ?? "（获取参数）";
-                // The message box appears only when gw is set; the state change and the completion
+                // The message box appears only when showErrorMessageBox is set; the state change and the completion
                 // callback happen either way.
-                if (gw) { DorderixMessageBox.Show(strErro + ex.ToString(), MessageIcons.Error); }
+                if (showErrorMessageBox) { DorderixMessageBox.Show(strErro + ex.ToString(), MessageIcons.Error); }
             }
         }
         /// <summary>标定详情栏</summary>

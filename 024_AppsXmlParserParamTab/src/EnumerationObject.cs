@@ -229,8 +229,8 @@ namespace Apps.XmlParser.ParamTab
 
                 //提示
                 string strErro = (string)System.Windows.Application.Current.TryFindResource("Lang_ParamGet") ?? "（获取参数）";
-                // The message box is shown only when gw is set.
-                if (gw) { DorderixMessageBox.Show(strErro + ex.ToString(), MessageIcons.Error); }
+                // The message box is shown only when showErrorMessageBox is set.
+                if (showErrorMessageBox) { DorderixMessageBox.Show(strErro + ex.ToString(), MessageIcons.Error); }
             }
         }
 

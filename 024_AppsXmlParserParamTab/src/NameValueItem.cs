@@ -89,7 +89,7 @@ namespace Apps.XmlParser.ParamTab
 
         public bool IsDeleteSubscribe = true;
 
-        protected bool gw = true;
+        protected bool showErrorMessageBox = true;
 
         public event PropertyChangedEventHandler PropertyChanged;
 

@@ -212,10 +212,10 @@ namespace Apps.XmlParser.ParamTab
                 try
                 {
                     // Creates a new, uniquely named file in the folder and then deletes it.
-                    string di = Path.Combine(dir, Guid.NewGuid().ToString("N") + ".tmp");
-                    FileStream fs = new FileStream(di, FileMode.CreateNew);
+                    string tempFilePath = Path.Combine(dir, Guid.NewGuid().ToString("N") + ".tmp");
+                    FileStream fs = new FileStream(tempFilePath, FileMode.CreateNew);
                     fs.Close();
-                    File.Delete(di);
+                    File.Delete(tempFilePath);
                     return true;
                 }
                 catch (UnauthorizedAccessException)

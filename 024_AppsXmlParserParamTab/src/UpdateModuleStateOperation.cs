@@ -75,12 +75,12 @@ namespace Apps.XmlParser.ParamTab
                          string imageSourceType = vmModule.Params["ImageSourceType"];
 
                         // The flag is stored as UTF-8 text "true" or "false" in module user data.
-                        // A missing entry leaves IsDebugtag null.
-                        var IsDebugType = vmModule.UserData["CheckItemParamReady"];
-                        string IsDebugtag = null;
-                        if (IsDebugType != null)
+                        // A missing entry leaves paramReadyText null.
+                        var paramReadyBytes = vmModule.UserData["CheckItemParamReady"];
+                        string paramReadyText = null;
+                        if (paramReadyBytes != null)
                         {
-                            IsDebugtag = StringUtil.UTF8GetString(IsDebugType);
+                            paramReadyText = StringUtil.UTF8GetString(paramReadyBytes);
                         }
 
                         IEnumerable<NameValueItem> selectors = algo?.GetModuleSelector();
@@ -98,7 +98,7 @@ namespace Apps.XmlParser.ParamTab
                                     notReady = true;
                                     vmModule.UserData["CheckItemParamReady"] = StringUtil.UTF8GetBytes("false");
                                 }
-                                else if (!notReady && ((selector.Value != "-1" && IsDebugtag != "true") || (!selector.CustomVisibleA && IsDebugtag != "true")))
+                                else if (!notReady && ((selector.Value != "-1" && paramReadyText != "true") || (!selector.CustomVisibleA && paramReadyText != "true")))
                                 {
                                     vmModule.UserData["CheckItemParamReady"] = StringUtil.UTF8GetBytes("true");
                                 }                                                             

@@ -332,10 +332,10 @@ namespace Apps.XmlParser.ParamTab
         {
             // True when at most one visible item is left. Every item then gets CanDeleteA false,
             // so the last visible IO cannot be deleted.
-            var canDelete = ItemsA.Where(x => (x as T).CustomVisibleA).Count() <= 1;
+            var cannotDelete = ItemsA.Where(x => (x as T).CustomVisibleA).Count() <= 1;
             foreach (T dIO in ItemsA)
             {
-                dIO.CanDeleteA = !canDelete;
+                dIO.CanDeleteA = !cannotDelete;
             }
         }
 

@@ -1090,7 +1090,7 @@ namespace Apps.XmlParser
         /// <param name="customConfig"></param>
         /// <param name="propertyName"></param>
         /// <returns></returns>
-        private object SetCustomPropertyValueByName(Dictionary<string, string> customConfig, string propertyName)
+        private object GetCustomPropertyValueByName(Dictionary<string, string> customConfig, string propertyName)
         {
             // Reads a property of this object, and takes the custom config value instead when one
             // is present and convertible. An unknown property name throws.
@@ -1111,7 +1111,7 @@ namespace Apps.XmlParser
             }
             else
             {
-                throw new ArgumentException("SetCustomPropertyValueByName");
+                throw new ArgumentException("GetCustomPropertyValueByName");
             }
         }
 

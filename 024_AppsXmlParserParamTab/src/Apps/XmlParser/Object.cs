@@ -875,8 +875,8 @@ namespace Apps.XmlParser
                     }
                 case "datalist":
                     {
-                        DataList textDR = shape as DataList;
-                        textDR.Colume = (object[])getValueByType("Colume", index, typeof(object[]));
+                        DataList dataList = shape as DataList;
+                        dataList.Colume = (object[])getValueByType("Colume", index, typeof(object[]));
                         return;
                     }
                 case "rect":

@@ -1888,7 +1888,7 @@ namespace Apps.XmlParser.ParamTab
                 // The index constant is a 256-byte buffer. Its first four bytes hold the int 0 in
                 // the machine's byte order, so the binding points at index 0.
                 paramInfoList.astBindGlobalVarList[0].stBindValue.stVariableValue.strIndexConstant = new byte[256];
-                byte[] IndexConstant = BitConverter.GetBytes((int)0);
+                byte[] IndexConstant = BitConverter.GetBytes(0);
                 for (int i = 0; i < IndexConstant.Length; i++)
                 {
                     paramInfoList.astBindGlobalVarList[0].stBindValue.stVariableValue.strIndexConstant[i] = IndexConstant[i];

@@ -194,7 +194,7 @@ namespace Apps.XmlParser.ParamTab
                 case TypeCode.Int32:
                     try
                     {
-                        TValue = (int)Dorderix.Util.StringUtil.ParseInt(Value);
+                        TValue = Dorderix.Util.StringUtil.ParseInt(Value);
                     }
                     catch
                     {

@@ -136,7 +136,7 @@ namespace Apps.XmlParser.ParamTab
             {
                 try
                 {
-                    NameTypeA = (int)Convert.ToInt32(value);
+                    NameTypeA = Convert.ToInt32(value);
                 }
                 catch
                 {

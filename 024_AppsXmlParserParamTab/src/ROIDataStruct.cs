@@ -795,9 +795,8 @@ namespace Apps.XmlParser.ParamTab
             roi.Width = Width;
             roi.Angle = Angle;
 
-            // M and N are already uint, so the casts do not change the values.
-            roi.M = (uint)M;
-            roi.N = (uint)N;
+            roi.M = M;
+            roi.N = N;
             roi.Radius = MaxRadius;
             roi.MinRadius = MinRadius;
         }

@@ -125,7 +125,7 @@ namespace Apps.XmlParser.ParamTab
         //Gets or sets The Dependency Object
         public object MyObj
         {
-            get { return (object)GetValue(MyObjProperty); }
+            get { return GetValue(MyObjProperty); }
             set
             {
                 SetValue(MyObjProperty, value);

@@ -99,8 +99,7 @@ namespace Apps.XmlParser.ParamTab
         private int GetCurCount()
         {
             if (PointPairSource == null) return 0;
-            int pCount = PointPairSource.FindAll(p => p.CustomVisibleA).Count;
-            return pCount;
+            return PointPairSource.FindAll(p => p.CustomVisibleA).Count;
         }
         #endregion 按钮命令
 

@@ -99,8 +99,7 @@ namespace Apps.XmlParser.ParamTab
         private int GetCurCount()
         {
             if (LinePairSource == null) return 0;
-            int count = LinePairSource.FindAll(p => p.CustomVisibleA).Count;
-            return count;
+            return LinePairSource.FindAll(p => p.CustomVisibleA).Count;
         }
 
         public override int GetParamUnit()

@@ -296,8 +296,7 @@ namespace Apps.XmlParser.ParamTab
         {
             StringBuilder result = new StringBuilder();
             result.Append(NameTypeA.ToString());
-            string str = result.ToString();
-            return str;
+            return result.ToString();
         }
         /// <summary>
         /// 生成图像名称规则字符【NameType_TimeFormatType】

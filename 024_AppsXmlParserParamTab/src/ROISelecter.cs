@@ -2360,8 +2360,7 @@ namespace Apps.XmlParser.ParamTab
         {
             int roiSize = Marshal.SizeOf(typeof(T));
             byte[] roiBytes = binaryReader.ReadBytes(roiSize);
-            T roiInfo = ExternalCallHelper.BytesToStruct<T>(roiBytes, 0, roiBytes.Length);
-            return roiInfo;
+            return ExternalCallHelper.BytesToStruct<T>(roiBytes, 0, roiBytes.Length);
         }
 
         private void NormalizeParseRoiProtocol(byte[] roiBuffer = null)

@@ -1102,8 +1102,7 @@ namespace Apps.XmlParser
                     TypeConverter valueType = TypeDescriptor.GetConverter(propertyInfo.PropertyType);
                     if (valueType != null && valueType.CanConvertFrom(typeof(string)))
                     {
-                        object getValue1 = valueType.ConvertFromInvariantString(customConfig[propertyName]);
-                        return getValue1;
+                        return valueType.ConvertFromInvariantString(customConfig[propertyName]);
                     }
                 }
 

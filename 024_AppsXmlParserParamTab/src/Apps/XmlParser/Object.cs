@@ -1454,9 +1454,7 @@ namespace Apps.XmlParser
                 allIO.AddRange(p.vmIOs);
             }
             allIO = allIO.Distinct().ToList();
-            List<IVmModule> modules = allIO.Select<VM.Core.VmIO, IVmModule>(p => p.Root).Distinct().ToList();
-
-            return modules;
+            return allIO.Select<VM.Core.VmIO, IVmModule>(p => p.Root).Distinct().ToList();
         }
 
         /// <summary>

@@ -337,8 +337,7 @@ namespace Apps.XmlParser.ParamTab
             var holderList = new List<Holder>();
             vmModuleSet.AddParamsNode(holderList, ValueType);
 
-            var holderListResult = holderList.OrderBy(P => P.DisplayNameA).ToList();
-            return holderListResult;
+            return holderList.OrderBy(P => P.DisplayNameA).ToList();
         }
 
         public static void AddParamsNode(this VmModuleSet vmModuleSet, List<Holder> holderList, string[] valueType)

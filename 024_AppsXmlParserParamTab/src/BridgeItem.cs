@@ -725,8 +725,7 @@ namespace Apps.XmlParser.ParamTab
                     VmModule vmModule = ((VmModuleSet)VmSolution.Instance).Modules.FirstOrDefault(x => x.ID == 13000u);
                     if(vmModule != null)
                     {
-                        VmIO vmIO = vmModule.Outputs.FirstOrDefault(x => x.Name == (string)returnObj);
-                        return vmIO;
+                        return vmModule.Outputs.FirstOrDefault(x => x.Name == (string)returnObj);
                     }
                 }
             }

@@ -233,9 +233,7 @@ namespace Apps.XmlParser.ParamTab
                     }
                     catch
                     {
-                        // -32768 is Int16.MinValue, matching the sentinel style of the other
-                        // signed types.
-                        TValue = (short)(-32768);
+                        TValue = Int16.MinValue;
                     }
                     break;
                 case TypeCode.UInt16:

@@ -951,7 +951,7 @@ namespace Apps.XmlParser.ParamTab
             {
                 // This code is the same as QUALAVEX_E_MODU_CALLORDER and gets its own message. Any
                 // other code is looked up in ErrorCodeInfo.
-                if (ex.errorCode == unchecked((int)0xA0000002))
+                if (ex.errorCode == unchecked((int)QUALAVEX_E_MODU_CALLORDER))
                 {
                     DorderixMessageBox.Show(
                         AppLocalizationService.GetLang("errCode:") + " " + ex.errorCode.ToString("X") +

@@ -124,7 +124,6 @@ namespace Apps.XmlParser.ParamTab
             int index = (int)data;
             if (index < 0) return;
 
-            //#15407 #15104
             if (IsUnConnect() || !isTriggerSelectChange) { return; }
             if (OldValue != this.Value && this.Value != "-1")
             {

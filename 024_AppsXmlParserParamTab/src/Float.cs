@@ -41,7 +41,7 @@ namespace Apps.XmlParser.ParamTab
         {
             get
             {
-                //20191027 bug：8325，当前值没有显示。
+                //OldValue为空时用CurValue补上，否则当前值不显示。
                 if (String.IsNullOrEmpty(OldValue))
                 {
                     OldValue = CurValue.ToString();

@@ -413,7 +413,7 @@ namespace Apps.XmlParser.ParamTab
                 }
                 catch (Exception ex)
                 {
-                    String str = AppLocalizationService.GetLang("Lang_ParamGet");                   //20180728 修改bug：5785
+                    String str = AppLocalizationService.GetLang("Lang_ParamGet");
                     DorderixMessageBox.Show(str + ex.Message, MessageIcons.ERROR);
                     Log.LogHelper.Error("获取失败！！！！！名称：" + Name + " des:" + Description + "  获取值:" + result);
                 }

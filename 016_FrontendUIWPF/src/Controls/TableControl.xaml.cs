@@ -919,19 +919,19 @@ namespace FrontendUI.WPF.Controls
         /// <param name="e"></param>
         private static void OnColumnsDataSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var bindPath = d as TableControl;
-            var dataMy = e.NewValue;
+            var control = d as TableControl;
+            var newValue = e.NewValue;
             // A null source clears ColumnsData; the table is rebuilt only if Init has not run yet.
-            if (dataMy == null)
+            if (newValue == null)
             {
-                bindPath.ColumnsData = null;
+                control.ColumnsData = null;
                 return;
             }
             // _isInit is cleared before ColumnsData is set, so the setter's Init(true) reloads the
             // columns from the new data.
-            bindPath._isInit = false;
-            bindPath.ColumnsData = dataMy.ToString();
-            bindPath.OnLoaded();
+            control._isInit = false;
+            control.ColumnsData = newValue.ToString();
+            control.OnLoaded();
         }
 
 
@@ -953,16 +953,16 @@ namespace FrontendUI.WPF.Controls
         /// <param name="e"></param>
         private static void OnColumnCountSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var bindPath = d as TableControl;
-            var dataMy = e.NewValue;
-            if (dataMy == null)
+            var control = d as TableControl;
+            var newValue = e.NewValue;
+            if (newValue == null)
             {
-                bindPath._columenCount = 2;
+                control._columenCount = 2;
                 return;
             }
             // Writes the field directly, so the ColumnCout range checks and BuildItems are not run
             // here. int.Parse throws on text that is not an integer.
-            bindPath._columenCount = int.Parse(dataMy.ToString());
+            control._columenCount = int.Parse(newValue.ToString());
         }
 
         /// <summary>
@@ -983,16 +983,16 @@ namespace FrontendUI.WPF.Controls
         /// <param name="e"></param>
         private static void OnRowCountSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var bindPath = d as TableControl;
-            var dataMy = e.NewValue;
-            if (dataMy == null)
+            var control = d as TableControl;
+            var newValue = e.NewValue;
+            if (newValue == null)
             {
-                bindPath._rowCount = 2;
+                control._rowCount = 2;
                 return;
             }
             // Same as ColumnCountSource: no range check or rebuild, and int.Parse throws on
             // non-integer text.
-            bindPath._rowCount = int.Parse(dataMy.ToString());
+            control._rowCount = int.Parse(newValue.ToString());
         }
     }
 

@@ -385,21 +385,21 @@ namespace FrontendUI.WPF.Controls
         /// </summary>
         private static void OnDataSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var nullControl = (BooleanParamControl)d;
+            var control = (BooleanParamControl)d;
             object oldValue = e.OldValue;
             object newValue = e.NewValue;
             if (oldValue != null)
             {
-                nullControl.RemoveSource();
+                control.RemoveSource();
             }
             if (newValue != null)
             {
-                nullControl._bingdingPath = newValue.ToString();
-                nullControl.UpdateSource();
+                control._bingdingPath = newValue.ToString();
+                control.UpdateSource();
             }
             else
             {
-                nullControl._bingdingPath = null;
+                control._bingdingPath = null;
             }
         }
 

@@ -30,7 +30,7 @@ namespace FrontendUI.WPF.Controls
         private string _format;
         private string _orginFormat;
         private bool _isvalid;
-        private string myVar = "Label";
+        private string _labelProperty = "Label";
         private Frontend.Base.Utility.Resource.EnumValueType _vtype;
         private const int _globalVariableModulenNode = 13000;
         private const string _globalSciptKey = "GlobalScipt-";
@@ -784,12 +784,12 @@ namespace FrontendUI.WPF.Controls
 
         public string LabelProperty
         {
-            get { return myVar; }
+            get { return _labelProperty; }
             set
             {
-                if (value != myVar)
+                if (value != _labelProperty)
                 {
-                    myVar = value;
+                    _labelProperty = value;
                     OnPropertyChanged("LabelProperty");
                 }
             }

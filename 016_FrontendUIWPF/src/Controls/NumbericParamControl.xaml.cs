@@ -88,15 +88,15 @@ namespace FrontendUI.WPF.Controls
             SetBinding(TextProperty, new Binding("NumProperty") { Source = this, Mode = BindingMode.TwoWay });
         }
 
-        private string myVar = "0";
+        private string _numProperty = "0";
         public string NumProperty
         {
-            get { return myVar; }
+            get { return _numProperty; }
             set
             {
-                if (value != myVar)
+                if (value != _numProperty)
                 {
-                    myVar = value;
+                    _numProperty = value;
                     OnPropertyChanged("NumProperty");//引发属性改变事件
                 }
             }

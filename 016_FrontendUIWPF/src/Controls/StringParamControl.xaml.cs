@@ -79,7 +79,7 @@ namespace FrontendUI.WPF.Controls
         /// </summary>
         private const int IMaxTaskCout = 5;
         #endregion
-        private string myVar = "";
+        private string _stringParamProperty = "";
 
         /// <summary>
         /// Background tasks write here instead of to Text, because Text is a dependency property
@@ -88,12 +88,12 @@ namespace FrontendUI.WPF.Controls
         /// </summary>
         public string StringParamProperty
         {
-            get { return myVar; }
+            get { return _stringParamProperty; }
             set
             {
-                if (value != myVar)
+                if (value != _stringParamProperty)
                 {
-                    myVar = value;
+                    _stringParamProperty = value;
                     OnPropertyChanged("StringParamProperty");
                 }
             }

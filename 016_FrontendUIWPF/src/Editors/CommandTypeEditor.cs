@@ -66,19 +66,19 @@ namespace FrontendUI.WPF.Editors
 
             // List position is cast straight to CommandType, so item i must be the member with
             // underlying value i.
-            var humTypeBox = new System.Windows.Forms.ListBox { SelectionMode = System.Windows.Forms.SelectionMode.One };
-            humTypeBox.Items.Add(_paramCfg);
-            humTypeBox.Items.Add(_paramReSet);
-            humTypeBox.SelectedValueChanged += SelectedValueChanged;
+            var listBox = new System.Windows.Forms.ListBox { SelectionMode = System.Windows.Forms.SelectionMode.One };
+            listBox.Items.Add(_paramCfg);
+            listBox.Items.Add(_paramReSet);
+            listBox.SelectedValueChanged += SelectedValueChanged;
 
-            _edSvc.DropDownControl(humTypeBox);
-            humTypeBox.SelectedValueChanged -= SelectedValueChanged;
+            _edSvc.DropDownControl(listBox);
+            listBox.SelectedValueChanged -= SelectedValueChanged;
             // value must be a boxed CommandType, or the unboxing cast throws.
             var temp = (CommandType)value;
-            if (humTypeBox.SelectedIndex >= 0)
-                temp = (CommandType)humTypeBox.SelectedIndex;
+            if (listBox.SelectedIndex >= 0)
+                temp = (CommandType)listBox.SelectedIndex;
 
-            humTypeBox.Dispose();
+            listBox.Dispose();
             return temp;
         }
     }

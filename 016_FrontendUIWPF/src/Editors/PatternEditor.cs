@@ -66,19 +66,19 @@ namespace FrontendUI.WPF.Editors
 
             // List position is cast straight to Pattern, so item i must be the member with
             // underlying value i.
-            var humTypeBox = new System.Windows.Forms.ListBox { SelectionMode = System.Windows.Forms.SelectionMode.One };
-            humTypeBox.Items.Add(_int);
-            humTypeBox.Items.Add(_float);
-            humTypeBox.SelectedValueChanged += SelectedValueChanged;
+            var listBox = new System.Windows.Forms.ListBox { SelectionMode = System.Windows.Forms.SelectionMode.One };
+            listBox.Items.Add(_int);
+            listBox.Items.Add(_float);
+            listBox.SelectedValueChanged += SelectedValueChanged;
 
-            _edSvc.DropDownControl(humTypeBox);
-            humTypeBox.SelectedValueChanged -= SelectedValueChanged;
+            _edSvc.DropDownControl(listBox);
+            listBox.SelectedValueChanged -= SelectedValueChanged;
             // value must be a boxed Pattern, or the unboxing cast throws.
             var temp = (Pattern)value;
-            if (humTypeBox.SelectedIndex >= 0)
-                temp = (Pattern)humTypeBox.SelectedIndex;
+            if (listBox.SelectedIndex >= 0)
+                temp = (Pattern)listBox.SelectedIndex;
 
-            humTypeBox.Dispose();
+            listBox.Dispose();
             return temp;
         }
     }

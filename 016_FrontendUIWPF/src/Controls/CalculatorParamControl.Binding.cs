@@ -82,18 +82,18 @@ namespace FrontendUI.WPF.Controls
                     return;
                 }
                 int iCount = arry.Length - 1;
-                string step1 = "";
+                string modulePath = "";
                 for (int i = 0; i < iCount; i++)
                 {
-                    step1 = step1 + arry[i] + ".";
+                    modulePath = modulePath + arry[i] + ".";
                 }
-                step1 = step1.TrimEnd('.');
-                if (string.IsNullOrWhiteSpace(step1))
+                modulePath = modulePath.TrimEnd('.');
+                if (string.IsNullOrWhiteSpace(modulePath))
                 {
                     return;
                 }
 
-                var module = VmSolution.Instance?[step1];
+                var module = VmSolution.Instance?[modulePath];
                 if (module == null)
                 {
                     return;

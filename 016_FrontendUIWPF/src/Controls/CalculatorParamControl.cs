@@ -251,18 +251,18 @@ namespace FrontendUI.WPF.Controls
                         return;
                     }
                     int iCount = arry.Length - 1;
-                    string step1 = "";
+                    string modulePath = "";
                     for (int i = 0; i < iCount; i++)
                     {
-                        step1 = step1 + arry[i] + ".";
+                        modulePath = modulePath + arry[i] + ".";
                     }
-                    step1 = step1.TrimEnd('.');
-                    if (string.IsNullOrWhiteSpace(step1))
+                    modulePath = modulePath.TrimEnd('.');
+                    if (string.IsNullOrWhiteSpace(modulePath))
                     {
                         return;
                     }
 
-                    var module = VmSolution.Instance?[step1];
+                    var module = VmSolution.Instance?[modulePath];
                     if (module == null)
                     {
                         return;
@@ -296,18 +296,18 @@ namespace FrontendUI.WPF.Controls
                     return;
                 }
                 int iCount2 = arry2.Length - 1;
-                string step12 = "";
+                string modulePath2 = "";
                 for (int i = 0; i < iCount2; i++)
                 {
-                    step12 = step12 + arry2[i] + ".";
+                    modulePath2 = modulePath2 + arry2[i] + ".";
                 }
-                step12 = step12.TrimEnd('.');
-                if (string.IsNullOrWhiteSpace(step12))
+                modulePath2 = modulePath2.TrimEnd('.');
+                if (string.IsNullOrWhiteSpace(modulePath2))
                 {
                     return;
                 }
 
-                var module2 = VmSolution.Instance?[step12];
+                var module2 = VmSolution.Instance?[modulePath2];
                 if (module2 == null)
                 {
                     return;

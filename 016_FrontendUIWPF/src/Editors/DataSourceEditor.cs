@@ -130,7 +130,7 @@ namespace FrontendUI.WPF.Editors
                     {
                         if (dataSourceHost.nNodeID != 13000)
                         {
-                            var naddata = new ImageTreeNode()
+                            var hostNode = new ImageTreeNode()
                             {
                                 Text = (dataSourceHost+"").Split('_')[0],
                                 Image = ImageList.Images[0]
@@ -147,26 +147,26 @@ namespace FrontendUI.WPF.Editors
                                         ImageTreeNode treeNode = new ImageTreeNode()
                                         {
                                             Text = DataSourceHelper.FilterName(typedata),
-                                            Tag = naddata.Text + " " + DataSourceHelper.FilterName(typedata),
+                                            Tag = hostNode.Text + " " + DataSourceHelper.FilterName(typedata),
                                             Image = ImageList.Images[1],
                                         };
 
-                                        naddata.Nodes.Add(treeNode);
+                                        hostNode.Nodes.Add(treeNode);
                                     }
                                 }
 
                             }
 
                             // Hosts with no matching entries are left out.
-                            if (naddata.Nodes.Count != 0)
+                            if (hostNode.Nodes.Count != 0)
                             {
                                 if (parent != null)
                                 {
-                                    parent.Nodes.Add(naddata);
+                                    parent.Nodes.Add(hostNode);
                                 }
                                 else
                                 {
-                                    Nodes.Add(naddata);
+                                    Nodes.Add(hostNode);
                                 }
 
                             }
@@ -188,13 +188,13 @@ namespace FrontendUI.WPF.Editors
                 if (Nodes != null && Nodes.Count > 0)
                     Nodes.Clear();
 
-                ImageTreeNode naddata = new ImageTreeNode()
+                ImageTreeNode allProcessNode = new ImageTreeNode()
                 {
                     Text = AppLocalizationService.GetLang("Lang_AllProcess"),
                     Tag = "AllProcess",
                     Image = ImageList.Images[1]
                 };
-                Nodes.Add(naddata);
+                Nodes.Add(allProcessNode);
 
                 ImageTreeNode dataNode = null;
                 // Tag evaluates to "10001 流程1".

@@ -232,9 +232,9 @@ namespace FrontendUI.WPF.Controls
                 }
                 if (selectedItem != null)
                 {
-                    foreach (var temptemp in ((selectedItem.View as Tab).Items))
+                    foreach (var tabItem in ((selectedItem.View as Tab).Items))
                     {
-                        foreach (var temp in ((temptemp as TabColumnItem).Content as Grid).Children)
+                        foreach (var temp in ((tabItem as TabColumnItem).Content as Grid).Children)
                         {
                         }
                     }

@@ -543,14 +543,14 @@ namespace FrontendUI.WPF
             settings.DesignerAssemblies.Add(GetType().Assembly);
             var isSolution = DocumentManager.Instance().TempDesignerBuffer == null;
 
-            Frontend.Base.UpgradeCore.XmlParser MyWay2Obsoleted = new Frontend.Base.UpgradeCore.XmlParser();
+            Frontend.Base.UpgradeCore.XmlParser layoutUpgrader = new Frontend.Base.UpgradeCore.XmlParser();
             {
-                if (MyWay2Obsoleted.Obsolete(isSolution
+                if (layoutUpgrader.Obsolete(isSolution
                     ? DocumentManager.Instance().SolutionDesignerBuffer
                     : DocumentManager.Instance().TempDesignerBuffer))
                 {
                     string strerr;
-                    XDocument m_NewXDocument = MyWay2Obsoleted.UpgradeToXAML(isSolution
+                    XDocument m_NewXDocument = layoutUpgrader.UpgradeToXAML(isSolution
                         ? DocumentManager.Instance().SolutionDesignerBuffer
                         : DocumentManager.Instance().TempDesignerBuffer, out strerr);
                     if (m_NewXDocument != null && string.IsNullOrEmpty(strerr))
@@ -770,14 +770,14 @@ namespace FrontendUI.WPF
             {
                 var isSolutionV1 = DocumentManager.Instance().TempDesignerBuffer == null;
 
-                Frontend.Base.UpgradeCore.XmlParser MyWay2Obsoleted = new Frontend.Base.UpgradeCore.XmlParser();
+                Frontend.Base.UpgradeCore.XmlParser layoutUpgrader = new Frontend.Base.UpgradeCore.XmlParser();
                 {
-                    if (MyWay2Obsoleted.Obsolete(isSolutionV1
+                    if (layoutUpgrader.Obsolete(isSolutionV1
                         ? DocumentManager.Instance().SolutionDesignerBuffer
                         : DocumentManager.Instance().TempDesignerBuffer))
                     {
                         string strerr;
-                        XDocument m_NewXDocument = MyWay2Obsoleted.UpgradeToXAML(isSolutionV1
+                        XDocument m_NewXDocument = layoutUpgrader.UpgradeToXAML(isSolutionV1
                             ? DocumentManager.Instance().SolutionDesignerBuffer
                             : DocumentManager.Instance().TempDesignerBuffer, out strerr);
                         if (m_NewXDocument != null && string.IsNullOrEmpty(strerr))

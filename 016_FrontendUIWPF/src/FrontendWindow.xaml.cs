@@ -1681,10 +1681,10 @@ namespace FrontendUI.WPF
 
             while (menuItem.Items.Count > 0)
             {
-                IconMenuItem foo = menuItem.Items[0] as IconMenuItem;
-                if (foo != null)
+                IconMenuItem oldItem = menuItem.Items[0] as IconMenuItem;
+                if (oldItem != null)
                 {
-                    foo.Click -= item_OnClick;
+                    oldItem.Click -= item_OnClick;
                 }
                 menuItem.Items.RemoveAt(0);
             }

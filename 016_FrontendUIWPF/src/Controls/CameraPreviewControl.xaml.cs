@@ -132,15 +132,15 @@ namespace FrontendUI.WPF.Controls
         /// </summary>
         private void m_btnFullScreen_Click(object sender, RoutedEventArgs e)
         {
-            LanvoTo.Controls.FullScreen testFS = new LanvoTo.Controls.FullScreen();
+            LanvoTo.Controls.FullScreen fullScreen = new LanvoTo.Controls.FullScreen();
             // The dialog shares the preview's data context so bindings on imageView keep
             // resolving.
-            testFS.DataContext = this.viewbox.DataContext;
+            fullScreen.DataContext = this.viewbox.DataContext;
 
             this.viewbox.Children.Remove(imageView);
-            testFS.SetChild(this.imageView);
-            testFS.ShowDialog();
-            testFS.RemoveChild();
+            fullScreen.SetChild(this.imageView);
+            fullScreen.ShowDialog();
+            fullScreen.RemoveChild();
 
             this.viewbox.Children.Add(imageView);
         }

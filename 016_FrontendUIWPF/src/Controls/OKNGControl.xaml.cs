@@ -596,16 +596,16 @@ namespace FrontendUI.WPF.Controls
                                     IsOK = false;
                                     return;
                                 }
-                                var bool1 = true;
+                                var allZero = true;
                                 for (int i = 0; i < arr.Length; i++)
                                 {
                                     if (arr.GetValue(i).ToString() != "0")
                                     {
-                                        bool1 = false;
+                                        allZero = false;
                                         break;
                                     }
                                 }
-                                if (bool1)
+                                if (allZero)
                                 {
                                     IsOK = false;
                                     return;

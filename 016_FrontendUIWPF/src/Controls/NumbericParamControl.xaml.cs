@@ -577,19 +577,19 @@ namespace FrontendUI.WPF.Controls
                     // Picks the edit source whose FullName equals the whole binding path. Its Tag
                     // decides which range checks run. When no source matches, only dynamic modules
                     // are checked, in the else-branch.
-                    var IVmIOTmep = Apps.XmlParser.ParamTab.VmModuleExtern.GetParamsDataEditSources(vm as VmModule, "", "").FirstOrDefault(f => f.FullName.Equals(sourceData));
+                    var editSource = Apps.XmlParser.ParamTab.VmModuleExtern.GetParamsDataEditSources(vm as VmModule, "", "").FirstOrDefault(f => f.FullName.Equals(sourceData));
                     double maxValue = 0, minValue = 0, curValue = 0;
-                    if (IVmIOTmep != null)
+                    if (editSource != null)
                     {
                         #region  Integer
-                        if (IVmIOTmep != null)
+                        if (editSource != null)
                         {
-                            if (IVmIOTmep.Tag != null)
+                            if (editSource.Tag != null)
                             {
-                                if (IVmIOTmep.Tag is Integer)
+                                if (editSource.Tag is Integer)
                                 {
-                                    maxValue = float.Parse((IVmIOTmep.Tag as Integer).MaxValueA.ToString());
-                                    minValue = float.Parse((IVmIOTmep.Tag as Integer).MinValueA.ToString());
+                                    maxValue = float.Parse((editSource.Tag as Integer).MaxValueA.ToString());
+                                    minValue = float.Parse((editSource.Tag as Integer).MinValueA.ToString());
                                     // float.Parse throws on text it cannot read, and that also
                                     // ends in the error message below.
                                     curValue = float.Parse(NumbericTextBox.Value);
@@ -603,12 +603,12 @@ namespace FrontendUI.WPF.Controls
                                     }
                                 }
                             }
-                            if (IVmIOTmep.Tag != null)
+                            if (editSource.Tag != null)
                             {
-                                if (IVmIOTmep.Tag is Float)
+                                if (editSource.Tag is Float)
                                 {
-                                    maxValue = float.Parse((IVmIOTmep.Tag as Float).MaxValueA.ToString());
-                                    minValue = float.Parse((IVmIOTmep.Tag as Float).MinValueA.ToString());
+                                    maxValue = float.Parse((editSource.Tag as Float).MaxValueA.ToString());
+                                    minValue = float.Parse((editSource.Tag as Float).MinValueA.ToString());
                                     curValue = float.Parse(NumbericTextBox.Value);
                                     if (curValue > maxValue)
                                     {
@@ -620,7 +620,7 @@ namespace FrontendUI.WPF.Controls
                                     }
                                 }
                             }
-                            if (IVmIOTmep.Tag != null)
+                            if (editSource.Tag != null)
                             {
                                 // A paired integer setting has its two entries in IntegersA. Entry
                                 // 0 may not exceed the stored value of entry 1, and entry 1 may
@@ -628,9 +628,9 @@ namespace FrontendUI.WPF.Controls
                                 // and 50 stored, typing 60 into entry 0 is rejected. A key not
                                 // found in the list leaves indexCur at -1, so only the overall
                                 // range applies.
-                                if (IVmIOTmep.Tag is IntegerBettween)
+                                if (editSource.Tag is IntegerBettween)
                                 {
-                                    var integerBette = IVmIOTmep.Tag as IntegerBettween;
+                                    var integerBette = editSource.Tag as IntegerBettween;
                                     maxValue = float.Parse(integerBette.MaxValueA.ToString());
                                     minValue = float.Parse(integerBette.MinValueA.ToString());
                                     curValue = float.Parse(NumbericTextBox.Value);
@@ -676,13 +676,13 @@ namespace FrontendUI.WPF.Controls
                                     }
                                 }
                             }
-                            if (IVmIOTmep.Tag != null)
+                            if (editSource.Tag != null)
                             {
                                 // Same pairing rule as the integer case, applied to the entries in
                                 // FloatsA.
-                                if (IVmIOTmep.Tag is FloatBettween)
+                                if (editSource.Tag is FloatBettween)
                                 {
-                                    var integerBette = IVmIOTmep.Tag as FloatBettween;
+                                    var integerBette = editSource.Tag as FloatBettween;
                                     maxValue = float.Parse(integerBette.MaxValueA.ToString());
                                     minValue = float.Parse(integerBette.MinValueA.ToString());
                                     curValue = float.Parse(NumbericTextBox.Value);

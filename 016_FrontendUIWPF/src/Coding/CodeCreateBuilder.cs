@@ -507,14 +507,14 @@ namespace FrontendUI.WPF.Coding
                     codeCreateManager.AddFileStringParser("AppDataCenter_CS_Part1", "");
                     using (var fileStream = new System.IO.FileStream(AppDomain.CurrentDomain.SetupInformation.ApplicationBase + @".\myLibs\FrontendUI.WPF\Config\MainWindow.xaml", System.IO.FileMode.Open))
                     {
-                        XmlDocument cc = new XmlDocument();
-                        cc.Load(fileStream);
+                        XmlDocument windowTemplate = new XmlDocument();
+                        windowTemplate.Load(fileStream);
                         // The naming counters and the binding map are reset for each export so
                         // that names start from _0 again.
                         dic_Control.Clear();
                         dic_Source.Clear();
                         spDic.Clear();
-                        InsertWindowData(codeCreateManager, "MainWindow", 0, cc, doc, CsContent, DesignerContent, "");
+                        InsertWindowData(codeCreateManager, "MainWindow", 0, windowTemplate, doc, CsContent, DesignerContent, "");
                     }
 
                     using (var fileStream = new System.IO.FileStream(AppDomain.CurrentDomain.SetupInformation.ApplicationBase + @".\myLibs\FrontendUI.WPF\Config\App.Config.xaml", System.IO.FileMode.Open))
@@ -597,7 +597,7 @@ namespace FrontendUI.WPF.Coding
 
         private static string SubWindowCon = "${StandardHeader.C#}\r\nusing System;\r\nusing System.Windows;\r\n\r\nnamespace ${StandardNamespace}\r\n{\r\n    /// <summary>\r\n    /// [WinName].xaml\r\n    /// </summary>\r\n    public partial class [WinName]\r\n    {\r\n        public [WinName]()\r\n        {\r\n            InitializeComponent();\r\n            this.DataContext = AppDataCenter.CreateInstance();\r\n        }\r\n${MainWindow_CS_Part0}\r\n    }\r\n}";
         
-        void InsertWindowData(CodeCreateManager codeCreateManager, string winName, int level, XmlDocument cc, XmlDocument doc, StringBuilder bindingContent, StringBuilder bindingPropertyContent, string subWindowTitle)
+        void InsertWindowData(CodeCreateManager codeCreateManager, string winName, int level, XmlDocument windowTemplate, XmlDocument doc, StringBuilder bindingContent, StringBuilder bindingPropertyContent, string subWindowTitle)
         {
 
             var winPartName = winName + "_CS_Part0";
@@ -612,7 +612,7 @@ namespace FrontendUI.WPF.Coding
                 ctrl = System.Windows.Markup.XamlReader.Parse(doc.InnerXml) as FrontendUI.WPF.Controls.RootControl;
             });
 
-            var windoc = cc.Clone() as System.Xml.XmlDocument;
+            var windoc = windowTemplate.Clone() as System.Xml.XmlDocument;
             var newBook = windoc.ImportNode(book, true);
             var wfc = windoc.LastChild;
             wfc.AppendChild(newBook);
@@ -658,7 +658,7 @@ namespace FrontendUI.WPF.Coding
             }
 
             //对象全部添加
-            AddControlCode(codeCreateManager, level, cc, windoc, bindingContent, bindingPropertyContent, newBook, winContent0);
+            AddControlCode(codeCreateManager, level, windowTemplate, windoc, bindingContent, bindingPropertyContent, newBook, winContent0);
 
             this.fWindow.Dispatcher.Invoke(() =>
             {
@@ -744,7 +744,7 @@ namespace FrontendUI.WPF.Coding
         }
         const string _XamlNullKey = "{x:Null}";
 
-        void AddControlCode(CodeCreateManager codeCreateManager, int level, XmlDocument cc, XmlDocument windoc, StringBuilder bindingContent, StringBuilder bindingPropertyContent, XmlNode newBook, StringBuilder mainCodeContent)
+        void AddControlCode(CodeCreateManager codeCreateManager, int level, XmlDocument windowTemplate, XmlDocument windoc, StringBuilder bindingContent, StringBuilder bindingPropertyContent, XmlNode newBook, StringBuilder mainCodeContent)
         {
             // The count is read once. Nested Tab and GroupBox content is handled recursively on
             // its own nodes, so this node's child count does not change during the loop.
@@ -1106,7 +1106,7 @@ namespace FrontendUI.WPF.Coding
 
                             var fc = node.FirstChild;
 
-                            AddControlCode(codeCreateManager, level, cc, windoc, bindingContent, bindingPropertyContent, fc, mainCodeContent);
+                            AddControlCode(codeCreateManager, level, windowTemplate, windoc, bindingContent, bindingPropertyContent, fc, mainCodeContent);
                         }
 
                         break;
@@ -1132,7 +1132,7 @@ namespace FrontendUI.WPF.Coding
                         {
                             if (child1.Name == @"Grid")
                             {
-                                AddControlCode(codeCreateManager, level, cc, windoc, bindingContent, bindingPropertyContent, child1, mainCodeContent);
+                                AddControlCode(codeCreateManager, level, windowTemplate, windoc, bindingContent, bindingPropertyContent, child1, mainCodeContent);
                             }
                         }
                         break;

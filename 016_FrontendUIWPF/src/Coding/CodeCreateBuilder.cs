@@ -614,8 +614,8 @@ namespace FrontendUI.WPF.Coding
 
             var windoc = windowTemplate.Clone() as System.Xml.XmlDocument;
             var newBook = windoc.ImportNode(book, true);
-            var wfc = windoc.LastChild;
-            wfc.AppendChild(newBook);
+            var windowElement = windoc.LastChild;
+            windowElement.AppendChild(newBook);
 
             //如果不是Root类控件 移除Loaded和Closing事件
             ArrayList attArray;
@@ -624,13 +624,13 @@ namespace FrontendUI.WPF.Coding
             if (!(ctrl is Root))
             {
                 attArray = new ArrayList();
-                if (wfc.Attributes != null)
-                    attArray.AddRange(wfc.Attributes);
+                if (windowElement.Attributes != null)
+                    attArray.AddRange(windowElement.Attributes);
                 foreach (System.Xml.XmlAttribute att in attArray)
                 {
                     if (att.Name == "Loaded" || att.Name == "Closing")
                     {
-                        wfc.Attributes?.Remove(att);
+                        windowElement.Attributes?.Remove(att);
                     }
                 }
             }
@@ -648,9 +648,9 @@ namespace FrontendUI.WPF.Coding
                 }
             }
 
-            var vvv = newBook.ChildNodes.OfType<System.Xml.XmlNode>().ToList();
+            var contentNodes = newBook.ChildNodes.OfType<System.Xml.XmlNode>().ToList();
 
-            var subdocument = vvv.FirstOrDefault(x => x.Name.Contains(@".Resource"));
+            var subdocument = contentNodes.FirstOrDefault(x => x.Name.Contains(@".Resource"));
             if (subdocument != null)
             {
                 // The designer's resource block is not carried over into the generated window.
@@ -665,39 +665,39 @@ namespace FrontendUI.WPF.Coding
                 if ((ctrl is Root) && !string.IsNullOrEmpty((ctrl as FrontendUI.WPF.Controls.Root).Title))
                 {
 
-                    CodingHelper.AddAttributeWidthValue(windoc, wfc, "Title", (ctrl as FrontendUI.WPF.Controls.Root).Title);
+                    CodingHelper.AddAttributeWidthValue(windoc, windowElement, "Title", (ctrl as FrontendUI.WPF.Controls.Root).Title);
 
                 }
                 else
                 {
-                    CodingHelper.AddAttributeWidthValue(windoc, wfc, "Title", subWindowTitle);
+                    CodingHelper.AddAttributeWidthValue(windoc, windowElement, "Title", subWindowTitle);
                 }
-                CodingHelper.AddAttributeWidthValue(windoc, wfc, "BorderBrush", new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(33, 33, 33)).ToString());
-                CodingHelper.AddAttributeWidthValue(windoc, wfc, "SizeAble", "False");
+                CodingHelper.AddAttributeWidthValue(windoc, windowElement, "BorderBrush", new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(33, 33, 33)).ToString());
+                CodingHelper.AddAttributeWidthValue(windoc, windowElement, "SizeAble", "False");
                 // The window is sized larger than the designed screen to make room for its frame:
                 // 34 extra in height for the title bar and 4 extra in width, so an 800 by 600
                 // screen becomes an 804 by 634 window.
-                CodingHelper.AddAttributeWidthValue(windoc, wfc, "Height", (ctrl.Height + 34).ToString());
-                CodingHelper.AddAttributeWidthValue(windoc, wfc, "Width", (ctrl.Width + 4).ToString());
+                CodingHelper.AddAttributeWidthValue(windoc, windowElement, "Height", (ctrl.Height + 34).ToString());
+                CodingHelper.AddAttributeWidthValue(windoc, windowElement, "Width", (ctrl.Width + 4).ToString());
                 if (ctrl.HeaderBrush != null)
                 {
                     string name = ctrl.HeaderBrush.ToString();
                     // Solid brushes can be written as a plain attribute string. Gradient brushes
                     // are copied as a property element taken from the designer XML instead.
                     if (name != "System.Windows.Media.LinearGradientBrush" && name != "System.Windows.Media.RadialGradientBrush")
-                        CodingHelper.AddAttributeWidthValue(windoc, wfc, "HeaderBrush", ctrl.HeaderBrush.ToString());
+                        CodingHelper.AddAttributeWidthValue(windoc, windowElement, "HeaderBrush", ctrl.HeaderBrush.ToString());
                     else
                     {
-                        var xx = vvv.FirstOrDefault(x => x.Name.Contains(@"Root.HeaderBrush"));
-                        if (xx != null)
+                        var headerBrushNode = contentNodes.FirstOrDefault(x => x.Name.Contains(@"Root.HeaderBrush"));
+                        if (headerBrushNode != null)
                         {
-                            var d = new XmlDocument().CreateNode(XmlNodeType.Element, wfc.Name + ".HeaderBrush", wfc.FirstChild.NamespaceURI);
-                            d.InnerXml = xx.InnerXml;
-                            var ss = wfc.OwnerDocument.ImportNode(d, true);
+                            var headerBrushElement = new XmlDocument().CreateNode(XmlNodeType.Element, windowElement.Name + ".HeaderBrush", windowElement.FirstChild.NamespaceURI);
+                            headerBrushElement.InnerXml = headerBrushNode.InnerXml;
+                            var importedHeaderBrush = windowElement.OwnerDocument.ImportNode(headerBrushElement, true);
 
-                            wfc.InsertBefore(ss, wfc.FirstChild);
+                            windowElement.InsertBefore(importedHeaderBrush, windowElement.FirstChild);
 
-                            newBook.RemoveChild(xx);
+                            newBook.RemoveChild(headerBrushNode);
                         }
                     }
 
@@ -733,10 +733,10 @@ namespace FrontendUI.WPF.Coding
                 // are built from the SubWindowCon template.
                 if (level > 0)
                 {
-                    string sss = SubWindowCon.Replace("[WinName]", winName + level.ToString());
-                    sss = sss.Replace("${MainWindow_CS_Part0}", "${" + winPartName + "}");
+                    string subWindowCode = SubWindowCon.Replace("[WinName]", winName + level.ToString());
+                    subWindowCode = subWindowCode.Replace("${MainWindow_CS_Part0}", "${" + winPartName + "}");
 
-                    codeCreateManager.AddOtherWindowCode(winName + level.ToString(), "${" + winPartXamlName + "}", sss);
+                    codeCreateManager.AddOtherWindowCode(winName + level.ToString(), "${" + winPartXamlName + "}", subWindowCode);
                 }
 
                 codeCreateManager.AddFileStringParser(winPartName, winContent0.ToString());
@@ -1447,9 +1447,9 @@ namespace FrontendUI.WPF.Coding
                 }
             }
 
-            var vvv = newBook.ChildNodes.OfType<System.Xml.XmlNode>().ToList();
+            var contentNodes = newBook.ChildNodes.OfType<System.Xml.XmlNode>().ToList();
 
-            var subdocument = vvv.FirstOrDefault(x => x.Name.Contains(@".Resource"));
+            var subdocument = contentNodes.FirstOrDefault(x => x.Name.Contains(@".Resource"));
             if (subdocument != null)
             {
                 newBook.RemoveChild(subdocument);

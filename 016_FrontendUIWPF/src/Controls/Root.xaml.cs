@@ -11,8 +11,8 @@ using VMControls.Interface;
 using VM.Core;
 using System.Drawing.Design;
 using System.Drawing;
-using WFormsPoint = System.Windows.Point;
-using WFormsSize = System.Windows.Size;
+using WpfPoint = System.Windows.Point;
+using WpfSize = System.Windows.Size;
 
 namespace FrontendUI.WPF.Controls
 {
@@ -177,7 +177,7 @@ namespace FrontendUI.WPF.Controls
         /// <summary>
         /// Exposes the base AutoChangeSize to callers in this assembly.
         /// </summary>
-        internal void AutoChangeSizeForSDKMode(WFormsSize oldsize,WFormsSize newsize)
+        internal void AutoChangeSizeForSDKMode(WpfSize oldsize,WpfSize newsize)
         {
             this.AutoChangeSize(oldsize, newsize);
         }

@@ -396,9 +396,9 @@ namespace FrontendUI.WPF.Controls
                 uint tmp = (uint)(int)pFrameInfo.enPixelType & MV_GVSP_PIX_ID_MASK;
                 // Both a color flag and an ID in these ranges select Rgb24; anything else is shown
                 // as Gray8.
-                var bIsMono = (tmp >= 0x0008 && tmp <= 0x0013) || (tmp >= 0x0026 && tmp <= 0x0031);
+                var bIsBayer = (tmp >= 0x0008 && tmp <= 0x0013) || (tmp >= 0x0026 && tmp <= 0x0031);
 
-                bool isColorImage = bIsColor || bIsMono;
+                bool isColorImage = bIsColor || bIsBayer;
 
                 cbImage.PixelFormat = isColorImage ? PixelFormats.Rgb24 : PixelFormats.Gray8;
 

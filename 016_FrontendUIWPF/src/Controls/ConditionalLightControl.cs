@@ -400,13 +400,13 @@ namespace FrontendUI.WPF.Controls
 			base.Unloaded += delegate
 			{
 				RemoveSource();
-				base.WorkStatusChanged -= SignalStatusLightControl_WorkStatusChanged;
+				base.WorkStatusChanged -= ConditionalLightControl_WorkStatusChanged;
 			};
 			base.Loaded += delegate
 			{
 				UpdateSource();
-				base.WorkStatusChanged -= SignalStatusLightControl_WorkStatusChanged;
-				base.WorkStatusChanged += SignalStatusLightControl_WorkStatusChanged;
+				base.WorkStatusChanged -= ConditionalLightControl_WorkStatusChanged;
+				base.WorkStatusChanged += ConditionalLightControl_WorkStatusChanged;
 			};
 		}
 
@@ -568,7 +568,7 @@ namespace FrontendUI.WPF.Controls
 			}
 		}
 
-		private void SignalStatusLightControl_WorkStatusChanged(object sender, ProcessStatusArgs e)
+		private void ConditionalLightControl_WorkStatusChanged(object sender, ProcessStatusArgs e)
 		{
 			switch (e.Workstatus)
 			{

@@ -402,24 +402,24 @@ namespace FrontendUI.WPF.Editors
         /// <param name="isTabParamsDataAreRequired"></param>
         /// <param name="bindSources"></param>
         /// <param name="parentModule"></param>
-        /// <param name="vmProcedure"></param>
-        private static void RecursiveGetInfo(string strFilterType, bool isDisplayParamsAreRequired, bool isInputAndOutputParametersAreRequired, bool isTabParamsDataAreRequired, List<DataSourceEditorType> bindSources, VmModule parentModule, VmModuleSet vmProcedure)
+        /// <param name="moduleSet"></param>
+        private static void RecursiveGetInfo(string strFilterType, bool isDisplayParamsAreRequired, bool isInputAndOutputParametersAreRequired, bool isTabParamsDataAreRequired, List<DataSourceEditorType> bindSources, VmModule parentModule, VmModuleSet moduleSet)
         {
             // The module set gets its own node under the given parent before its children, so
             // every child's ParentId points to a node that already exists.
-            GetSingleModuleInfo(strFilterType, isDisplayParamsAreRequired, isInputAndOutputParametersAreRequired, isTabParamsDataAreRequired, bindSources, parentModule, vmProcedure);
-            foreach (var childModule in vmProcedure.Modules)
+            GetSingleModuleInfo(strFilterType, isDisplayParamsAreRequired, isInputAndOutputParametersAreRequired, isTabParamsDataAreRequired, bindSources, parentModule, moduleSet);
+            foreach (var childModule in moduleSet.Modules)
             {
                 VmModuleSet getNewModuleCollection = childModule as VmModuleSet;
                 if (getNewModuleCollection != null)
                 {
                     // Nested sets are recursed with the current set as parent, so the tree depth
                     // follows the module nesting.
-                    RecursiveGetInfo(strFilterType, isDisplayParamsAreRequired, isInputAndOutputParametersAreRequired, isTabParamsDataAreRequired, bindSources, vmProcedure, getNewModuleCollection);
+                    RecursiveGetInfo(strFilterType, isDisplayParamsAreRequired, isInputAndOutputParametersAreRequired, isTabParamsDataAreRequired, bindSources, moduleSet, getNewModuleCollection);
                 }
                 else
                 {
-                    GetSingleModuleInfo(strFilterType, isDisplayParamsAreRequired, isInputAndOutputParametersAreRequired, isTabParamsDataAreRequired, bindSources, vmProcedure, childModule);
+                    GetSingleModuleInfo(strFilterType, isDisplayParamsAreRequired, isInputAndOutputParametersAreRequired, isTabParamsDataAreRequired, bindSources, moduleSet, childModule);
                 }
             }
         }

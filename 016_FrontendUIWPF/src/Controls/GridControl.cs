@@ -930,7 +930,7 @@ namespace FrontendUI.WPF.Controls
 
             #region 临时变量
 
-            string[] columnNameArr = null;
+            string[] rowNameArr = null;
             #endregion 临时变量
 
             #region 数据条件检查 并 数据填充
@@ -940,15 +940,15 @@ namespace FrontendUI.WPF.Controls
                 return;
 
             // Same rules as SetColumnNames, applied to the row headers.
-            columnNameArr = RowNameData.Split(new char[] { '$' });
-            int ColumnNameCount = columnNameArr.Length;
+            rowNameArr = RowNameData.Split(new char[] { '$' });
+            int RowNameCount = rowNameArr.Length;
             var gridItems = GridDataItems.Where(w => w.X > 0 && w.Y == 0).ToList();
 
-            for (int i = 0; i < ColumnNameCount; i++)
+            for (int i = 0; i < RowNameCount; i++)
             {
                 if (i < gridItems.Count)
                 {
-                    gridItems[i].RowName = columnNameArr[i];
+                    gridItems[i].RowName = rowNameArr[i];
                 }
                 else
                     break;
@@ -959,13 +959,13 @@ namespace FrontendUI.WPF.Controls
             if (_XYRowNameElements != null)
             {
                 int Count = _XYRowNameElements.Count;
-                for (int i = 0; i < ColumnNameCount; i++)
+                for (int i = 0; i < RowNameCount; i++)
                 {
                     if (i < Count)
                     {
                         if (_XYRowNameElements[i].ElementItem is TextBlock tObj)
                         {
-                            tObj.Text = columnNameArr[i];
+                            tObj.Text = rowNameArr[i];
                         }
                     }
                     else
@@ -990,16 +990,16 @@ namespace FrontendUI.WPF.Controls
                          select gridItem);
 
             // Same joining as SaveColumnNames, applied to the row names.
-            string columnNames = string.Empty;
+            string rowNames = string.Empty;
             foreach (var gridItem in gridItems)
             {
-                columnNames += gridItem.RowName + "$";
+                rowNames += gridItem.RowName + "$";
             }
 
-            columnNames = columnNames.Remove(columnNames.Length - 1, 1);
-            if (!string.IsNullOrWhiteSpace(columnNames))
+            rowNames = rowNames.Remove(rowNames.Length - 1, 1);
+            if (!string.IsNullOrWhiteSpace(rowNames))
             {
-                _RowNameData = columnNames;
+                _RowNameData = rowNames;
                 SetValueToXaml("RowNameData", RowNameData);
             }
 

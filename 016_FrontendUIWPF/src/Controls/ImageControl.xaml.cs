@@ -969,18 +969,18 @@ namespace FrontendUI.WPF.Controls
         private static void OnShapeObjectPathSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var ic = (ImageControl)d;
-            var oldImageSource = e.OldValue;
-            var newImageSource = e.NewValue;
-            if (oldImageSource != null)
+            var oldShapePathSource = e.OldValue;
+            var newShapePathSource = e.NewValue;
+            if (oldShapePathSource != null)
             {
-                ic.shapeObjectPath = oldImageSource.ToString();
+                ic.shapeObjectPath = oldShapePathSource.ToString();
                 ic.RemoveShapeList();
             }
-            if (newImageSource != null)
+            if (newShapePathSource != null)
             {
                 // The source is stored as its string, which is the ';'-separated list of object
                 // paths.
-                ic.shapeObjectPath = newImageSource.ToString();
+                ic.shapeObjectPath = newShapePathSource.ToString();
                 ic.OnPropertyChanged("ShapeObjectPath");
                 ic.UpdateShapeList();
             }

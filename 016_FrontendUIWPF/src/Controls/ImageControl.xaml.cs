@@ -1738,13 +1738,13 @@ namespace FrontendUI.WPF.Controls
                 string flow = arr[0];
                 IVmModule moduleflow = VmSolution.Instance?[flow] as IVmModule;
 
-                if (moduleflow != null && moduleflow is IVmProcedure flowName)
+                if (moduleflow != null && moduleflow is IVmProcedure procedure)
                 {
-                    OwnerProcessID = (flowName as IVmModule).ID;
+                    OwnerProcessID = (procedure as IVmModule).ID;
                     LogHelper.frontedLog.Info($"ImageControl Binding Process [{OwnerProcessID}]");
                     // The handler is removed before it is added so it is never registered twice.
-                    WeakEventManager<IVmProcedure, EventArgs>.RemoveHandler(flowName, nameof(flowName.AsyncWorkStatusCallBack), new EventHandler<EventArgs>(this.OnPreduceResultCallBackArrived));
-                    WeakEventManager<IVmProcedure, EventArgs>.AddHandler(flowName, nameof(flowName.AsyncWorkStatusCallBack), new EventHandler<EventArgs>(this.OnPreduceResultCallBackArrived));
+                    WeakEventManager<IVmProcedure, EventArgs>.RemoveHandler(procedure, nameof(procedure.AsyncWorkStatusCallBack), new EventHandler<EventArgs>(this.OnPreduceResultCallBackArrived));
+                    WeakEventManager<IVmProcedure, EventArgs>.AddHandler(procedure, nameof(procedure.AsyncWorkStatusCallBack), new EventHandler<EventArgs>(this.OnPreduceResultCallBackArrived));
                 }
             }
 
@@ -1773,9 +1773,9 @@ namespace FrontendUI.WPF.Controls
                 string flow = arr[0];
                 IVmModule moduleflow = VmSolution.Instance?[flow] as IVmModule;
 
-                if (moduleflow != null && moduleflow is IVmProcedure flowName)
+                if (moduleflow != null && moduleflow is IVmProcedure procedure)
                 {
-                    WeakEventManager<IVmProcedure, EventArgs>.RemoveHandler(flowName, nameof(flowName.AsyncWorkStatusCallBack), new EventHandler<EventArgs>(this.OnPreduceResultCallBackArrived));
+                    WeakEventManager<IVmProcedure, EventArgs>.RemoveHandler(procedure, nameof(procedure.AsyncWorkStatusCallBack), new EventHandler<EventArgs>(this.OnPreduceResultCallBackArrived));
                 }
             }
             if (imageSource == null)

@@ -1074,12 +1074,12 @@ namespace FrontendUI.WPF.Controls
             switch (paramType)
             {
                 case Frontend.Base.Utility.Resource.Pattern.Int:
-                    int valueLong = 0;
+                    int valueInt = 0;
                     // Text such as "3.0", or a number outside the int range, fails here and gives
                     // "0".
-                    if (int.TryParse(inputValue, out valueLong))
+                    if (int.TryParse(inputValue, out valueInt))
                     {
-                        returvalue = valueLong.ToString();
+                        returvalue = valueInt.ToString();
                     }
                     break;
 

@@ -119,17 +119,17 @@ namespace FrontendUI.WPF.Controls
         private static void OnOKNGControlSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             OKNGControl controlThis = (OKNGControl)d;
-            IVmIO oldStr = e.OldValue as IVmIO;
-            IVmIO newStr = e.NewValue as IVmIO;
-            if (oldStr != null && newStr == null)
+            IVmIO oldSource = e.OldValue as IVmIO;
+            IVmIO newSource = e.NewValue as IVmIO;
+            if (oldSource != null && newSource == null)
             {
                 controlThis.RemoveImageSource();
             }
-            if (newStr != null)
+            if (newSource != null)
             {
                 // If this path equals the current one, the setter returns at once and does not
                 // re-enter this callback.
-                controlThis.BindingPath = newStr.FullName;
+                controlThis.BindingPath = newSource.FullName;
                 controlThis.UpdateImageSource();
             }
         }

@@ -1090,12 +1090,12 @@ namespace FrontendUI.WPF.Controls
             // Paths look like "procedure.module.output" with at least three parts. The first two
             // locate the module, and its root supplies the procedure ID that CheckLastValue
             // compares against.
-            var tempProcedure = VmSolution.Instance?[strs[0] + "." + strs[1]];
-            if (tempProcedure == null)
+            var tempModule = VmSolution.Instance?[strs[0] + "." + strs[1]];
+            if (tempModule == null)
             {
                 return;
             }
-            var vmModule = tempProcedure as IVmModule;
+            var vmModule = tempModule as IVmModule;
             if (vmModule == null)
             {
                 return;

@@ -283,12 +283,12 @@ namespace FrontendUI.WPF.Controls.Design
 
             // Builds a path from the root down. Ancestors headed "Main" and "Sub1" with own text
             // "Sub2" give "Main\Sub1\Sub2".
-            string parent = Parents.Select(p => p.Header.ToString())
+            string toolTipPath = Parents.Select(p => p.Header.ToString())
                 .Aggregate(string.Empty, (current, item) => current + string.Format(@"{0}\", item));
-            parent += DataContext == null ? Header : Text;
-            _content.ToolTip = parent;
+            toolTipPath += DataContext == null ? Header : Text;
+            _content.ToolTip = toolTipPath;
             //这边赋值用header是无法进行数据绑定的.
-            this.Tag = parent;
+            this.Tag = toolTipPath;
             // Notifies Text so bindings refresh after the window text changes.
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Text"));
         }

@@ -885,9 +885,9 @@ namespace FrontendUI.WPF
                 }
                 if (!save2Solution)
                     return;
-                var stream = DocumentManager.Instance().TempDesignerBuffer.GetBuffer();
+                var designerBytes = DocumentManager.Instance().TempDesignerBuffer.GetBuffer();
                 var length = DocumentManager.Instance().TempDesignerBuffer.Length;
-                DocumentManager.Instance().SolutionDesignerBuffer = new MemoryStream(stream, 0, (int)length,
+                DocumentManager.Instance().SolutionDesignerBuffer = new MemoryStream(designerBytes, 0, (int)length,
                     writable: true, publiclyVisible: true);
                 DocumentManager.Instance().TempDesignerBuffer = null;
                 if (_saveAction == null || !isExcuteAction)

@@ -170,8 +170,7 @@ namespace FrontendUI.WPF.Controls
         /// </summary>
         internal static Root Genarate()
         {
-            var root = FrontendWindow.ParseXaml() as Root;
-            return root;
+            return FrontendWindow.ParseXaml() as Root;
         }
 
         /// <summary>

@@ -164,8 +164,7 @@ namespace FrontendUI.WPF.Controls
         {
             try
             {
-                object DataSource1 = DataSource;
-                IVMRun run = DataSource1 as IVMRun;
+                IVMRun run = DataSource as IVMRun;
                 if (run != null)
                 {
                     // CheckRun stays on the UI thread because it may show a message box. Run is

@@ -29,7 +29,7 @@ namespace FrontendUI.WPF.Editors
             if (provider != null)
             {
                 IWindowsFormsEditorService edSvc = (IWindowsFormsEditorService)
-                    provider.GetService(typeof(IWindowsFormsEditorService)) as IWindowsFormsEditorService;
+                    provider.GetService(typeof(IWindowsFormsEditorService));
                 if (edSvc != null)
                 {
                     // The dialog is built once and reused. If the next value is not a Font, the

@@ -104,8 +104,7 @@ namespace FrontendUI.WPF.Controls
                     var tmp1 = ((module as IVmModule).Params as IUserStringData)[$@"{Frontend.Base.Utility.DataSourceHelper.Convert100SignValue(Frontend.Base.Utility.DataSourceHelper.RemoveExternParentheses(arry[arry.Length - 1]))}"];
                 });
 
-                var algorTab = new Apps.XmlParser.ParamTab.AlgorithmTabRoot((IParamsConfig)(module as VM.Core.VmModule).Params) as
-                                                                       Apps.XmlParser.ParamTab.AlgorithmTabRoot;
+                var algorTab = new Apps.XmlParser.ParamTab.AlgorithmTabRoot((IParamsConfig)(module as VM.Core.VmModule).Params);
 
                 var calculatorModel = algorTab.FindBaseNodeByName("CalculatorPro") as Apps.XmlParser.ParamTab.IBottomCommand;
                 //执行参数设置命令

@@ -314,8 +314,7 @@ namespace FrontendUI.WPF.Controls
                 }
 
 
-                var algorTab2 = new Apps.XmlParser.ParamTab.AlgorithmTabRoot((IParamsConfig)(module2 as VM.Core.VmModule).Params) as
-                                                                      Apps.XmlParser.ParamTab.AlgorithmTabRoot;
+                var algorTab2 = new Apps.XmlParser.ParamTab.AlgorithmTabRoot((IParamsConfig)(module2 as VM.Core.VmModule).Params);
 
                 var calculatorModel2 = algorTab2.FindBaseNodeByName("CalculatorPro") as Apps.XmlParser.ParamTab.IBottomCommand;
                 //获取参数信息

@@ -63,8 +63,7 @@ namespace FrontendUI.WPF.Editors
             if (_fileDialog == null)
             {
                 _fileDialog = new System.Windows.Forms.OpenFileDialog();
-                string filter = CreateFilterEntry();
-                _fileDialog.Filter = filter;
+                _fileDialog.Filter = CreateFilterEntry();
             }
             try
             {

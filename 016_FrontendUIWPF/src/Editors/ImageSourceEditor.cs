@@ -55,8 +55,7 @@ namespace FrontendUI.WPF.Editors
                 if (_fileDialog == null)
                 {
                     _fileDialog = new System.Windows.Forms.OpenFileDialog();
-                    string filter = CreateFilterEntry(this);
-                    _fileDialog.Filter = filter;
+                    _fileDialog.Filter = CreateFilterEntry(this);
                 }
                 try
                 {

@@ -161,8 +161,7 @@ namespace FrontendUI.WPF.Controls
                 // strings are accepted.
                 if (!string.IsNullOrEmpty(value) && value.Length >= MaxLen)
                 {
-                    object s = new object();
-                    XamlPropertyValidationFunc.OnPropertyTransValidate(s, new PropertyTransValidateEventArgs("CommandButtonContent"));
+                    XamlPropertyValidationFunc.OnPropertyTransValidate(new object(), new PropertyTransValidateEventArgs("CommandButtonContent"));
                     VM.Controls.DorderixMessageBox.Show("Lang_ParamErr", "Lang_ContentLong", MessageIcons.Error, true);
                     return;
                 }

@@ -113,8 +113,7 @@ namespace FrontendUI.WPF.Controls
                 // Widths below 1 are refused with a warning, and the previous width is kept.
                 if (value < 1)
                 {
-                    PropertyTransValidateEventArgs tvea = new PropertyTransValidateEventArgs("OverRideWidth");
-                    ICSharpCode.WpfDesign.XamlDom.XamlPropertyValidationFunc.OnPropertyTransValidate(new object(), tvea);
+                    ICSharpCode.WpfDesign.XamlDom.XamlPropertyValidationFunc.OnPropertyTransValidate(new object(), new PropertyTransValidateEventArgs("OverRideWidth"));
 
                     DorderixMessageBox.Show("Lang_ParamErr", "Lang_OutOfRang", MessageIcons.Warning, true);
                     return;
@@ -306,8 +305,7 @@ namespace FrontendUI.WPF.Controls
                 // kept.
                 if (value < 0)
                 {
-                    PropertyTransValidateEventArgs tvea = new PropertyTransValidateEventArgs("TheNumberOfDecimalPlacesSource");
-                    ICSharpCode.WpfDesign.XamlDom.XamlPropertyValidationFunc.OnPropertyTransValidate(new object(), tvea);
+                    ICSharpCode.WpfDesign.XamlDom.XamlPropertyValidationFunc.OnPropertyTransValidate(new object(), new PropertyTransValidateEventArgs("TheNumberOfDecimalPlacesSource"));
 
                     DorderixMessageBox.Show("Lang_ParamErr", "Lang_OutOfRang", MessageIcons.Warning, true);
                     return;

@@ -112,7 +112,7 @@ namespace FrontendUI.WPF.Controls
 			{
 				if (_signalLightContent != value)
 				{
-					if (!string.IsNullOrEmpty(value) && value.Length >= 255)
+					if (!string.IsNullOrEmpty(value) && value.Length >= MaxLen)
 					{
 						XamlPropertyValidationFunc.OnPropertyTransValidate(new object(), new PropertyTransValidateEventArgs("SignalLightContent"));
 						DorderixMessageBox.Show("Lang_ParamErr", "Lang_ContentLong", VM.Controls.MessageIcons.MB_ICONERROR, is_topmost: true);
@@ -214,7 +214,7 @@ namespace FrontendUI.WPF.Controls
 			{
 				if (string.IsNullOrWhiteSpace(_globalVariableModuleKey))
 				{
-					IVmModule ivmModule = ((IVmSolution)VmSolution.Instance).GetAllModule().FirstOrDefault((IVmModule f) => f.ID == 13000);
+					IVmModule ivmModule = ((IVmSolution)VmSolution.Instance).GetAllModule().FirstOrDefault((IVmModule f) => f.ID == _globalVariableModulenNode);
 					if (ivmModule != null)
 					{
 						_globalVariableModuleKey = ivmModule.Name;
@@ -529,7 +529,7 @@ namespace FrontendUI.WPF.Controls
 					}
 					WeakEventManager<IVmModule, EventArgs>.RemoveHandler(vmModule, "ModuleParamChanged", ModuleParamCallBack);
 					WeakEventManager<IVmModule, EventArgs>.AddHandler(vmModule, "ModuleParamChanged", ModuleParamCallBack);
-					if (iTaskCount < 5)
+					if (iTaskCount < IMaxTaskCout)
 					{
 						Interlocked.Increment(ref iTaskCount);
 						Task.Run(delegate
@@ -612,14 +612,14 @@ namespace FrontendUI.WPF.Controls
 			if (array != null && array.Length == 2)
 			{
 				string paramValue = string.Empty;
-				if (iTaskCount < 5)
+				if (iTaskCount < IMaxTaskCout)
 				{
 					Interlocked.Increment(ref iTaskCount);
 					Task.Run(delegate
 					{
 						try
 						{
-							ServerSDKManager.serverSDKManager.mModuleManager.GetParamValue(13000u, "GlobalScipt-" + array[1], ref paramValue, false);
+							ServerSDKManager.serverSDKManager.mModuleManager.GetParamValue(_globalVariableModulenNode, _globalSciptKey + array[1], ref paramValue, false);
 							UpDateInfo(paramValue);
 						}
 						catch (Exception ex)
@@ -652,7 +652,7 @@ namespace FrontendUI.WPF.Controls
 				{
 					return;
 				}
-				if (iTaskCount < 5)
+				if (iTaskCount < IMaxTaskCout)
 				{
 					Interlocked.Increment(ref iTaskCount);
 					Task.Run(delegate

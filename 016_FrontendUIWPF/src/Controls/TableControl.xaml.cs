@@ -891,7 +891,7 @@ namespace FrontendUI.WPF.Controls
                 // that.
                 if (string.IsNullOrWhiteSpace(_globalVariableModuleKey))
                 {
-                    var globalVariableModule = (VmSolution.Instance as IVmSolution).GetAllModule().FirstOrDefault(f => f.ID == 13000);
+                    var globalVariableModule = (VmSolution.Instance as IVmSolution).GetAllModule().FirstOrDefault(f => f.ID == _globalVariableModulenNode);
                     if (globalVariableModule != null)
                     {
                         _globalVariableModuleKey = globalVariableModule.Name;

@@ -76,7 +76,7 @@ namespace FrontendUI.WPF.Controls
             Text = "0";
             // Pattern 0 is handled as an integer and every other pattern as a float. The default
             // pattern gives "int".
-            ValueType = ParamType == 0 ? "int" : "float";
+            ValueType = ParamType == Frontend.Base.Utility.Resource.Pattern.Int ? "int" : "float";
             Unloaded += (s, e) =>
             {
                 RemoveSource();
@@ -154,7 +154,7 @@ namespace FrontendUI.WPF.Controls
                 this._paramType = value;
                 // A type change resets the shown value to "0". In design mode it also drops the
                 // binding path.
-                ValueType = ParamType == 0 ? "int" : "float";
+                ValueType = ParamType == Frontend.Base.Utility.Resource.Pattern.Int ? "int" : "float";
                 if (IsDesignMode)
                 {
                     BindingPath = null;
@@ -187,7 +187,7 @@ namespace FrontendUI.WPF.Controls
             {
                 // The pattern reaches the inner box only once the template has been applied.
                 paramControl._paramType = Frontend.Base.Utility.Resource.StringToPatternTypeConverts(nvb.ToString());
-                paramControl.ValueType = paramControl._paramType == 0 ? "int" : "float";
+                paramControl.ValueType = paramControl._paramType == Frontend.Base.Utility.Resource.Pattern.Int ? "int" : "float";
                 if (paramControl.NumbericTextBox != null)
                 {
                     paramControl.NumbericTextBox.CurrentPattern = paramControl._paramType;
@@ -197,7 +197,7 @@ namespace FrontendUI.WPF.Controls
             else
             {
                 // A cleared source falls back to integer.
-                paramControl._paramType = 0;
+                paramControl._paramType = Frontend.Base.Utility.Resource.Pattern.Int;
                 paramControl.ValueType = "int";
             }
         }

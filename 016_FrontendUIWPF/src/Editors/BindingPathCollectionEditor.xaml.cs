@@ -57,7 +57,7 @@ namespace FrontendUI.WPF.Editors
             // Image controls are shown every property, including read-only and non-struct ones.
             if (propertyNode.FirstProperty.DesignItem.Component is ImageControl)
             {
-                valueType = "image";
+                valueType = ImageControl.CValueType;
                 isOnlyShowStructContainProperty = false;
                 isOnlyShowWritableProperty = false;
                 isSelectNumbericValueTypeProperty = false;
@@ -100,17 +100,17 @@ namespace FrontendUI.WPF.Editors
                             }
                             else if (propertyNode.FirstProperty.DesignItem.Component is BooleanParamControl)
                             {
-                                valueType = "bool";
+                                valueType = BooleanParamControl.CValueType;
                                 isOnlyShowStructContainProperty = false;
                             }
                             else if (propertyNode.FirstProperty.DesignItem.Component is OKNGControl)
                             {
-                                valueType = "int";
+                                valueType = OKNGControl.CValueType;
                                 isOnlyShowWritableProperty = false;
                             }
                             else if (propertyNode.FirstProperty.DesignItem.Component is CalculatorParamControl)
                             {
-                                valueType = "calculator";
+                                valueType = CalculatorParamControl.CValueType;
                                 isOnlyShowStructContainProperty = false;
                                 isOnlyShowWritableProperty = false;
                             }

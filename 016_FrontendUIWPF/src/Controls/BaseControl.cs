@@ -427,7 +427,7 @@ namespace FrontendUI.WPF.Controls
 
         protected virtual IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
-            return (IntPtr)0;
+            return IntPtr.Zero;
         }
 
         protected virtual void OnLoaded()

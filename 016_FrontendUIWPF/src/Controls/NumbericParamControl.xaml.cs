@@ -680,15 +680,15 @@ namespace FrontendUI.WPF.Controls
                                 // FloatsA.
                                 if (editSource.Tag is FloatBettween)
                                 {
-                                    var integerBette = editSource.Tag as FloatBettween;
-                                    maxValue = float.Parse(integerBette.MaxValueA.ToString());
-                                    minValue = float.Parse(integerBette.MinValueA.ToString());
+                                    var floatBetween = editSource.Tag as FloatBettween;
+                                    maxValue = float.Parse(floatBetween.MaxValueA.ToString());
+                                    minValue = float.Parse(floatBetween.MinValueA.ToString());
                                     curValue = float.Parse(NumbericTextBox.Value);
                                     var indexCur = -1;
                                     var key = paths[paths.Length - 1];
-                                    for (int i = 0; i < (integerBette.FloatsA as List<object>).Count; i++)
+                                    for (int i = 0; i < (floatBetween.FloatsA as List<object>).Count; i++)
                                     {
-                                        if (((integerBette.FloatsA as List<object>)[i] as Float).NameA == key)
+                                        if (((floatBetween.FloatsA as List<object>)[i] as Float).NameA == key)
                                         {
                                             indexCur = i;
                                             break;
@@ -696,7 +696,7 @@ namespace FrontendUI.WPF.Controls
                                     }
                                     if (indexCur == 0)
                                     {
-                                        var curMax = float.Parse((((vm as IVmModule).Params as IUserStringData)[((integerBette.FloatsA as List<object>)[1] as Float).NameA]));
+                                        var curMax = float.Parse((((vm as IVmModule).Params as IUserStringData)[((floatBetween.FloatsA as List<object>)[1] as Float).NameA]));
                                         if (curValue > curMax)
                                         {
 
@@ -705,7 +705,7 @@ namespace FrontendUI.WPF.Controls
                                     }
                                     else if (indexCur == 1)
                                     {
-                                        var curMin = float.Parse((((vm as IVmModule).Params as IUserStringData)[((integerBette.FloatsA as List<object>)[0] as Float).NameA]));
+                                        var curMin = float.Parse((((vm as IVmModule).Params as IUserStringData)[((floatBetween.FloatsA as List<object>)[0] as Float).NameA]));
                                         if (curValue < curMin)
                                         {
                                             throw new Exception(AppLocalizationService.GetLang("Lang_OutOfRang"));

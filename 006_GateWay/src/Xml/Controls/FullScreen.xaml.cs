@@ -20,7 +20,7 @@ namespace GateWay.Xml.Controls
             }
         }
 
-        void ModifyPrice_PreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        void FullScreen_PreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             Close();
             // Marking the double-click handled at the preview stage keeps controls inside the
@@ -36,7 +36,7 @@ namespace GateWay.Xml.Controls
             Topmost = true;
 
             this.KeyDown += FullScreen_KeyDown;
-            this.PreviewMouseDoubleClick += ModifyPrice_PreviewMouseDoubleClick;
+            this.PreviewMouseDoubleClick += FullScreen_PreviewMouseDoubleClick;
 
             WpfScreen scr = WpfScreen.GetScreenFrom(Owner);
             // With no screen found, the window keeps its normal style; OnApplyTemplate still

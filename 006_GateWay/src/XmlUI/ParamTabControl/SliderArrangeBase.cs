@@ -46,7 +46,7 @@ namespace GateWay.XmlUI.ParamTabControl
         /// This is the pixel inset applied at each end of the track when ClipSilder places the
         /// midpoint.
         /// </summary>
-        protected int d = 5;
+        protected int trackInset = 5;
         protected NumericControl T1 = null;
         protected NumericControl T2 = null;
         private SymbolType _LeftSymbol = SymbolType.None;
@@ -461,10 +461,10 @@ namespace GateWay.XmlUI.ParamTabControl
             // give 40.
             double sep = EndValue / 2 + StartValue / 2;
             double width = Maximum - Minimum;
-            // This is the pixel x of that midpoint, with a d-pixel inset at both ends. Width 150,
+            // This is the pixel x of that midpoint, with a trackInset-pixel inset at both ends. Width 150,
             // range 0 to 100 and midpoint 40 give (150 - 10) * 40 / 100 + 5 = 61. Maximum must
             // differ from Minimum; equal limits make p infinite or NaN.
-            double p = (SilderWidth - 2 * d) * (sep - Minimum) / width + d;
+            double p = (SilderWidth - 2 * trackInset) * (sep - Minimum) / width + trackInset;
             // Each handle is clipped to its own side of the midpoint, so the two overlapping
             // sliders take clicks only on their half. In beside layouts both handles keep the full
             // width. IsThrough swaps the halves once the handles have crossed.

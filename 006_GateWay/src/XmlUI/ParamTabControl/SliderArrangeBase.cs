@@ -861,10 +861,10 @@ namespace GateWay.XmlUI.ParamTabControl
         {
             // sender must be a FrameworkElement whose Tag holds the slider. Any slider not named
             // SL_Bat1 counts as the end side.
-            FrameworkElement obj2 = (sender as FrameworkElement).Tag as FrameworkElement;
-            if (obj2 != null)
+            FrameworkElement slider = (sender as FrameworkElement).Tag as FrameworkElement;
+            if (slider != null)
             {
-                if (obj2.Name == "SL_Bat1")
+                if (slider.Name == "SL_Bat1")
                 {
                     DoStartValueChange();
                 }

@@ -119,8 +119,7 @@ namespace GateWay.XmlUI.ParamTabControl
         {
             // Only a click whose original source's type name contains TextBoxView opens the
             // drop-down. Other clicks keep the combo box's own handling.
-            var ss = e.OriginalSource?.ToString()?.Contains("TextBoxView") == true;
-            if (ss)
+            if (e.OriginalSource?.ToString()?.Contains("TextBoxView") == true)
             {
                 if (!CBox.IsDropDownOpen)
                 {

@@ -98,13 +98,13 @@ namespace GateWay.XmlParser.ParamTab
         }
         public void ReOnTrigger()
         {
-            foreach (Setter osuc in Setters)
+            foreach (Setter setter in Setters)
             {
-                if (osuc.Operation != null)
+                if (setter.Operation != null)
                 {
-                    if (osuc.Operation.Working)
+                    if (setter.Operation.Working)
                     {
-                        osuc.Operation.ReOperate();
+                        setter.Operation.ReOperate();
                     }
                 }
             }

@@ -218,11 +218,11 @@ namespace GateWay.XmlParser.ParamTab
             if(newInfo != null)
             {
                 if (newInfo.AddressRow > addressGrid.GridItems.Count - 1)
-                    return 2;
+                    return (int)GridErrorType.GridOverFlow;
                 else
                     return addressGrid.GridItems[newInfo.AddressRow].CheckStatus(newInfo);
             }
-            return 2;
+            return (int)GridErrorType.GridOverFlow;
         }
         /// <summary>
         /// info.AddressRow must be a valid grid row because it is not checked here. Only a result

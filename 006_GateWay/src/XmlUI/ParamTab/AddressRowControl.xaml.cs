@@ -175,7 +175,7 @@ namespace GateWay.XmlUI.ParamTab
             // overflow (2). No slot is marked until CheckStatus has passed every row the block
             // reaches.
             if (info == null || info.AddressNum == 0)
-                return 2;
+                return (int)GridErrorType.GridOverFlow;
             int check = CheckStatus(info);
             if (check != 0)
                 return check;

@@ -470,7 +470,7 @@ namespace GateWay.XmlUI.ParamTab
 
             // Folding is applied only in grid-show mode; the other mode only refreshes whether
             // rows can be hidden.
-            if (Owner.ShowType == Apps.Localization.AppLocalizationService.GetLang("Lang_GridShow"))
+            if (Owner.ShowType == Apps.Localization.AppLocalizationService.GetLang(AddressDataSetBase.showLang))
             {
                 Owner.FoldAction();
             }

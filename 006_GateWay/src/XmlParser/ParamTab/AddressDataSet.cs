@@ -36,9 +36,9 @@ namespace GateWay.XmlParser.ParamTab
                 // position is recomputed.
                 if (item.AddressRowSpan == 1)
                 {
-                    item.AddressIndex = (item.RegisterAddress - HeadAddress) % 10;
-                    item.AddressRow = (item.RegisterAddress - HeadAddress) / 10;
-                    item.AddressRowSpan = (item.AddressIndex + item.AddressNum + 9) / 10;
+                    item.AddressIndex = (item.RegisterAddress - HeadAddress) % AddressRowControl.MaxGridNum;
+                    item.AddressRow = (item.RegisterAddress - HeadAddress) / AddressRowControl.MaxGridNum;
+                    item.AddressRowSpan = (item.AddressIndex + item.AddressNum + (AddressRowControl.MaxGridNum - 1)) / AddressRowControl.MaxGridNum;
                     temList.Add(item);
                 }
                 else
@@ -53,9 +53,9 @@ namespace GateWay.XmlParser.ParamTab
                         subTemList.Remove(subList[i]);
                     }
 
-                    item.AddressIndex = (item.RegisterAddress - HeadAddress) % 10;
-                    item.AddressRow = (item.RegisterAddress - HeadAddress) / 10;
-                    item.AddressRowSpan = (item.AddressIndex + item.AddressNum + 9) / 10;
+                    item.AddressIndex = (item.RegisterAddress - HeadAddress) % AddressRowControl.MaxGridNum;
+                    item.AddressRow = (item.RegisterAddress - HeadAddress) / AddressRowControl.MaxGridNum;
+                    item.AddressRowSpan = (item.AddressIndex + item.AddressNum + (AddressRowControl.MaxGridNum - 1)) / AddressRowControl.MaxGridNum;
                     temList.Add(item);
                 }
             }
@@ -78,7 +78,7 @@ namespace GateWay.XmlParser.ParamTab
         /// </summary>
         public override void DivideAddressInfo(AddressInfo info)
         {
-            int addnum = info.AddressIndex + info.AddressNum - 10;
+            int addnum = info.AddressIndex + info.AddressNum - AddressRowControl.MaxGridNum;
             AddressInfo subInfo = new AddressInfo
             {
                 AddressNum = addnum,
@@ -90,17 +90,17 @@ namespace GateWay.XmlParser.ParamTab
                 AddressCurrentRow = info.AddressCurrentRow + 1,
                 AddressRowSpan = info.AddressRowSpan,
                 AddressType = info.AddressType,
-                RegisterAddress = info.RegisterAddress + 10 - info.AddressIndex,
+                RegisterAddress = info.RegisterAddress + AddressRowControl.MaxGridNum - info.AddressIndex,
             };
             // Received strings are copied to the new row only when the list covers both parts;
             // otherwise subInfo keeps an empty list.
-            if (info.AddressRecMsg.Count >= (10 - info.AddressIndex + addnum))
+            if (info.AddressRecMsg.Count >= (AddressRowControl.MaxGridNum - info.AddressIndex + addnum))
             {
-                subInfo.AddressRecMsg = info.AddressRecMsg.GetRange((10 - info.AddressIndex), addnum);
+                subInfo.AddressRecMsg = info.AddressRecMsg.GetRange((AddressRowControl.MaxGridNum - info.AddressIndex), addnum);
             }
             // Must run after subInfo is built, because addnum and the slice offset use the
             // original AddressNum.
-            info.AddressNum = 10 - info.AddressIndex;
+            info.AddressNum = AddressRowControl.MaxGridNum - info.AddressIndex;
             AddressList.Add(info);
             // Stops when subInfo is on the last row of the span, that is when its row index equals
             // AddressRowSpan - 1.
@@ -388,7 +388,7 @@ namespace GateWay.XmlParser.ParamTab
             for (int i = 0; i < AddressList.Count; i++)
             {
                 //得到各个实际的地址
-                int addr = isAdd ? AddressList[i].AddressIndex + AddressList[i].AddressRow * 10 + headAddress : AddressList[i].AddressIndex + AddressList[i].AddressRow * 10 + headAddress + AddressList[i].AddressNum - 1;
+                int addr = isAdd ? AddressList[i].AddressIndex + AddressList[i].AddressRow * AddressRowControl.MaxGridNum + headAddress : AddressList[i].AddressIndex + AddressList[i].AddressRow * AddressRowControl.MaxGridNum + headAddress + AddressList[i].AddressNum - 1;
                 // isAdd collects entries whose first address is below num. Otherwise it collects
                 // entries whose last address is past registerNum + num - 1; for example,
                 // registerNum 50 and num 100 give a limit of 149.

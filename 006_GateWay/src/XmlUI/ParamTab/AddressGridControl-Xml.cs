@@ -130,11 +130,11 @@ namespace GateWay.XmlUI.ParamTab
 
             // Rounds up to whole rows of ten. Example: RegisterNum 23 gives 3 rows holding 10, 10
             // and 3 registers; 0 gives no rows.
-            int RowCount = (Owner.RegisterNum + 9) / 10;
+            int RowCount = (Owner.RegisterNum + (AddressRowControl.MaxGridNum - 1)) / AddressRowControl.MaxGridNum;
 
             for (int i = 0; i < RowCount; i++)
             {
-                int realCount = Owner.RegisterNum - i * 10 >= 10 ? 10 : Owner.RegisterNum - (i * 10);
+                int realCount = Owner.RegisterNum - i * AddressRowControl.MaxGridNum >= AddressRowControl.MaxGridNum ? AddressRowControl.MaxGridNum : Owner.RegisterNum - (i * AddressRowControl.MaxGridNum);
                 AddressRowControl childItem = GenerateGridRow(i, realCount);
                 if (i == 0)
                 {
@@ -154,7 +154,7 @@ namespace GateWay.XmlUI.ParamTab
             childItem.Owner = this;
             // A row label is the head address plus ten per row. Example: head 100, row 2 shows
             // 200... no, shows 120.
-            childItem.AddressContent = ((Owner.HeadAddress) + index * 10).ToString();
+            childItem.AddressContent = ((Owner.HeadAddress) + index * AddressRowControl.MaxGridNum).ToString();
             return childItem;
         }
 
@@ -225,7 +225,7 @@ namespace GateWay.XmlUI.ParamTab
         {
             for (int i = 0; i < GridItems.Count; i++)
             {
-                GridItems[i].AddressContent = (headAddress + (i * 10)).ToString();
+                GridItems[i].AddressContent = (headAddress + (i * AddressRowControl.MaxGridNum)).ToString();
             }
             if (Owner.AddressList.Count > 0)
             {
@@ -246,11 +246,11 @@ namespace GateWay.XmlUI.ParamTab
             // remainder. Example: 23 to 27 enables buttons 3 to 6 of row 2.
             if (isAddGrid)
             {
-                int rowCount = (registerNum + 9) / 10;
+                int rowCount = (registerNum + (AddressRowControl.MaxGridNum - 1)) / AddressRowControl.MaxGridNum;
 
                 if (rowCount == GridItems.Count)//个数的增加都在原始行内
                 {
-                    int end = registerNum % 10 == 0 ? 10 : registerNum % 10;
+                    int end = registerNum % AddressRowControl.MaxGridNum == 0 ? AddressRowControl.MaxGridNum : registerNum % AddressRowControl.MaxGridNum;
                     int start = GridItems[rowCount - 1].RealCount;
                     for (int i = start; i < end; i++)
                     {
@@ -262,10 +262,10 @@ namespace GateWay.XmlUI.ParamTab
                 {
                     // Before new rows are appended, the old last row is filled to ten, so only the
                     // final row can be partial.
-                    if (GridItems[GridItems.Count - 1].RealCount != 10)//原始行如果不满10 补充完整
+                    if (GridItems[GridItems.Count - 1].RealCount != AddressRowControl.MaxGridNum)//原始行如果不满10 补充完整
                     {
                         int start = GridItems[GridItems.Count - 1].RealCount;
-                        for (int i = start; i < 10; i++)
+                        for (int i = start; i < AddressRowControl.MaxGridNum; i++)
                         {
                             GridItems[GridItems.Count - 1].RealCount++;
                             GridItems[GridItems.Count - 1].ButtonItems[i].IsEnable = true;
@@ -275,7 +275,7 @@ namespace GateWay.XmlUI.ParamTab
                     for (int i = GridItems.Count; i < rowCount; i++)
                     {
                         // Rows before the last are full; the last takes registerNum % 10.
-                        int realCount = registerNum - i * 10 >= 10 ? 10 : registerNum % 10;
+                        int realCount = registerNum - i * AddressRowControl.MaxGridNum >= AddressRowControl.MaxGridNum ? AddressRowControl.MaxGridNum : registerNum % AddressRowControl.MaxGridNum;
                         var controlustom = GenerateGridRow(i, realCount);
                         GridItems.Add(controlustom);
                         addressStack.Children.Add(controlustom);
@@ -287,13 +287,13 @@ namespace GateWay.XmlUI.ParamTab
             }
             else if (!isAddGrid)
             {
-                int rowCount = (registerNum + 9) / 10;
+                int rowCount = (registerNum + (AddressRowControl.MaxGridNum - 1)) / AddressRowControl.MaxGridNum;
                 if (rowCount == GridItems.Count)//个数的减少都在原始行内
                 {
                     // Shrinking within the same row count trims the row registerNum / 10. Example:
                     // 27 to 23 gives row 2, keeps 3 and deletes indexes 3 to 6.
-                    int row = registerNum / 10;
-                    int removeCount = registerNum + 1 - row * 10 < 0 ? 0 : registerNum - row * 10;
+                    int row = registerNum / AddressRowControl.MaxGridNum;
+                    int removeCount = registerNum + 1 - row * AddressRowControl.MaxGridNum < 0 ? 0 : registerNum - row * AddressRowControl.MaxGridNum;
                     int delCount = GridItems[row].RealCount - removeCount;
                     int end = GridItems[row].RealCount;
                     int start = GridItems[row].RealCount - delCount;
@@ -317,9 +317,9 @@ namespace GateWay.XmlUI.ParamTab
                     }
 
                     // Buttons past the new remainder in the last surviving row are disabled.
-                    if ((registerNum % 10) != 0)
+                    if ((registerNum % AddressRowControl.MaxGridNum) != 0)
                     {
-                        for (int i = registerNum % 10; i < 10; i++)
+                        for (int i = registerNum % AddressRowControl.MaxGridNum; i < AddressRowControl.MaxGridNum; i++)
                         {
                             GridItems[GridItems.Count - 1].RealCount--;
                             GridItems[GridItems.Count - 1].ButtonItems[i].IsEnable = false;
@@ -424,11 +424,11 @@ namespace GateWay.XmlUI.ParamTab
         /// <returns></returns>
         public bool CheckRegisterChangedID(int num, ref List<int> outId)
         {
-            int row = num / 10;
+            int row = num / AddressRowControl.MaxGridNum;
             for (int i = row; i < GridItems.Count; i++)
             {
                 List<int> ids = new List<int>();
-                int start = (num - i * 10) < 0 ? 0 : num - i * 10;
+                int start = (num - i * AddressRowControl.MaxGridNum) < 0 ? 0 : num - i * AddressRowControl.MaxGridNum;
                 int count = GridItems[i].RealCount - start;
                 if (GridItems[i].CheckRegisterChangedID(count, ref ids))
                 {

@@ -20,7 +20,7 @@ namespace GateWay.XmlUI.ParamTab
         /// a different value, the colour stays at the AddressColor default.
         /// </summary>
         public static readonly DependencyProperty AddressModeProperty =
-            DependencyProperty.Register("AddressMode", typeof(int), typeof(AddressControl), new PropertyMetadata((int)1, OnAddressModeChanged));
+            DependencyProperty.Register("AddressMode", typeof(int), typeof(AddressControl), new PropertyMetadata(1, OnAddressModeChanged));
 
         /// <summary>
         /// This colour is used until AddressMode changes to a value from 0 to 3.
@@ -152,7 +152,7 @@ namespace GateWay.XmlUI.ParamTab
         {
             get
             {
-                return (object)GetValue(AddressValueProperty);
+                return GetValue(AddressValueProperty);
             }
             set
             {

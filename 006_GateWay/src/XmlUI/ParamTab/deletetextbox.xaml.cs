@@ -20,7 +20,7 @@ namespace GateWay.XmlUI.ParamTab
         /// typed characters and blocks paste.
         /// </summary>
         public static readonly DependencyProperty IsNumberOnlyProperty =
-                DependencyProperty.Register("IsNumberOnly", typeof(bool), typeof(DeleteTextBox), new PropertyMetadata((bool)false, IsNumberOnlyPropertyChanged));
+                DependencyProperty.Register("IsNumberOnly", typeof(bool), typeof(DeleteTextBox), new PropertyMetadata(false, IsNumberOnlyPropertyChanged));
 
 
         public bool IsNumberOnly
@@ -46,7 +46,7 @@ namespace GateWay.XmlUI.ParamTab
 
 
         public static readonly DependencyProperty IsMutipleEditProperty =
-            DependencyProperty.Register("IsMutipleEdit", typeof(bool), typeof(DeleteTextBox), new PropertyMetadata((bool)false, IsMutipleEditChanged));
+            DependencyProperty.Register("IsMutipleEdit", typeof(bool), typeof(DeleteTextBox), new PropertyMetadata(false, IsMutipleEditChanged));
 
         public bool IsMutipleEdit
         {

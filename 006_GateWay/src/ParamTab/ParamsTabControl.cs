@@ -46,8 +46,7 @@ namespace GateWay.ParamTab
             // set before Loaded. Column 0 is then fixed at 400 px and column 1 takes the rest.
             if(ShowImage)
             {
-                var w = 400.0;
-                myGrid.ColumnDefinitions[0].Width = new GridLength(w,GridUnitType.Pixel); 
+                myGrid.ColumnDefinitions[0].Width = new GridLength(400.0,GridUnitType.Pixel); 
                 myGrid.ColumnDefinitions[1].Width = new GridLength(1, GridUnitType.Star);
             }
         }

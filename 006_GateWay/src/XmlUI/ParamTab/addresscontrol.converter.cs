@@ -22,8 +22,7 @@ namespace GateWay.XmlUI.ParamTab
                 return 35;
 
             // Any non-null value must be a boxed double, or this cast throws.
-            double tempData = (double)value;
-            return tempData-23;
+            return (double)value-23;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

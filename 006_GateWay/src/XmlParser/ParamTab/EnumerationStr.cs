@@ -130,8 +130,7 @@ namespace GateWay.XmlParser.ParamTab
 
             if (OnSelectedChanged != null)
             {
-                EventArgs evt = new System.EventArgs();
-                OnSelectedChanged(this, evt);
+                OnSelectedChanged(this, new System.EventArgs());
             }
         }
         public delegate void SelectedChangedHandler(object sender, System.EventArgs e);

@@ -374,8 +374,7 @@ namespace GateWay.XmlParser.ParamTab
                         var converter = TypeDescriptor.GetConverter(pInfo.PropertyType);
                         if (converter.CanConvertFrom(typeof(string)))
                         {
-                            var svalueTypeConvert = converter.ConvertFromInvariantString(svalue);
-                            pInfo.SetValue(this, svalueTypeConvert);
+                            pInfo.SetValue(this, converter.ConvertFromInvariantString(svalue));
                         }
                         else
                         {

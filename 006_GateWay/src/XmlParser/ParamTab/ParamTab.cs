@@ -351,8 +351,7 @@ namespace GateWay.XmlParser.ParamTab
             }
             // The clicked button's parameter is appended to the end of the current text, and the
             // combined text goes through the same length check in CurValueA.
-            string val = CurValueA + obj.ToString();
-            CurValueA = val;
+            CurValueA = CurValueA + obj.ToString();
         }
         private DelegateCommand _ValueChangedCommand = null;
         public ICommand ValueChangedCommand

@@ -209,8 +209,7 @@ namespace PasswordWindowUI
             int offset = change[0].Offset;
             if (change[0].AddedLength > 0)
             {
-                string fulltext = textBox.Text;
-                if (!re.IsMatch(fulltext))
+                if (!re.IsMatch(textBox.Text))
                 {
                     textBox.Text = textBox.Text.Remove(offset, change[0].AddedLength);
                     textBox.Select(offset, 0);

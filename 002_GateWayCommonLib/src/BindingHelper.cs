@@ -16,19 +16,19 @@ namespace LanvoTo.Models
         public static bool BindingPath(string path, string dpName, object model, BindingMode bindingMode, FrameworkElement targetElement)
         {
 
-            var dpUrl = targetElement.GetDependencyProperty($"{dpName}Property");
-            if (dpUrl == null)
+            var dependencyProperty = targetElement.GetDependencyProperty($"{dpName}Property");
+            if (dependencyProperty == null)
             {
                 return false;
             }
 
-            var bindUrl = new Binding
+            var binding = new Binding
             {
                 Source = model,
                 Path = new PropertyPath(path),
                 Mode = bindingMode,
             };
-            targetElement.SetBinding(dpUrl, bindUrl);
+            targetElement.SetBinding(dependencyProperty, binding);
             return true;
         }
 

@@ -540,7 +540,7 @@ namespace GateWayServer
         //- 函数返回值：返回0：成功，返回-2：指针为NULL，返回-1：其他错误
         //- 备注：此函数如果失败，须检查事件ID是否存在、指针是否为空；此函数须在开启解决方案后使用
         [DllImport(sdkPath_x64, CallingConvention = CallingConvention.StdCall)]
-        public static extern int GW_PF_GetSendEventSrciptPath(uint nSendEventID, ref IntPtr bSeparator);
+        public static extern int GW_PF_GetSendEventSrciptPath(uint nSendEventID, ref IntPtr pScriptPath);
 
         //## 4.5 GW_PF_SetSendEventInputRule
         //- 函数描述：设置指定发送事件ID的输入参数（区分大小写）

@@ -499,7 +499,7 @@ namespace GateWayServer
             public float[] fMinMaxVaule;
 
             [FieldOffset(0)]
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 512)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = GW_PARAM_VALUE_LEN)]
             public byte[] byInputValue;
         };
 

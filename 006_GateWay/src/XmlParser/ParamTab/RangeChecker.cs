@@ -16,12 +16,12 @@ namespace GateWay.XmlParser.ParamTab
             if (Params.Length < 2)
                 throw new Exception(TargetName + "参数错误");
             double curVal;
-            double l = Convert.ToDouble(Params[0]), h = Convert.ToDouble(Params[1]);
+            double low = Convert.ToDouble(Params[0]), high = Convert.ToDouble(Params[1]);
             if (double.TryParse(Value, out curVal))
             {
-                if (l - curVal > 0.00000001 || curVal - h > 0.00000001)
+                if (low - curVal > 0.00000001 || curVal - high > 0.00000001)
                 {
-                    string err = TargetName +" :"+ Value + "参数越界(" + l.ToString() + "," + h.ToString() + ")！";
+                    string err = TargetName +" :"+ Value + "参数越界(" + low.ToString() + "," + high.ToString() + ")！";
                     throw new Exception(err);
                 }
             }

@@ -15,8 +15,8 @@ namespace GateWay.XmlUI.ParamTab
 
             if (value == null)
                 return new SolidColorBrush(Colors.Transparent);
-            bool i = (bool)value;
-            if (i == true)
+            bool showBorder = (bool)value;
+            if (showBorder == true)
             {
                 return new SolidColorBrush(Colors.Black);
             }

@@ -73,8 +73,8 @@ namespace GateWay.XmlParser.ParamTab
                     // folder is created.
                     if (value.Length >= 3)
                     {
-                        string s = value.Substring(0, 3);
-                        if (!Directory.Exists(s))
+                        string driveRoot = value.Substring(0, 3);
+                        if (!Directory.Exists(driveRoot))
                         {
                             DorderixMessageBox.Show("Lang_FilePathErr", MessageButtons.Normal, MessageIcons.Error);
                             return;

@@ -622,8 +622,8 @@ namespace GateWayFramework
                 // The SDK expects a fixed 128-entry array even when only nParamNum entries are
                 // used. Names are limited to 128 bytes and values to 512 bytes in UTF-8.
                 info.stModuleParam = new GatewaySdkDefine.GW_PF_PARAM_VALUE_INFO[128];
-                info.stModuleParam[0].strParamName = GatewaySdkManager.GetBytes_UTF8(128u, paramName);
-                info.stModuleParam[0].strParamValue = GatewaySdkManager.GetBytes_UTF8(512u, paramValue);
+                info.stModuleParam[0].strParamName = GatewaySdkManager.GetBytes_UTF8(GatewaySdkDefine.GW_MAX_NAME_LEN, paramName);
+                info.stModuleParam[0].strParamValue = GatewaySdkManager.GetBytes_UTF8(GatewaySdkDefine.GW_PARAM_VALUE_LEN, paramValue);
                 iRet = GatewaySdkManager.Instance.GW_SetEventParams(HeartID, info);
 
             }
@@ -660,28 +660,28 @@ namespace GateWayFramework
                 //一次设置，没有判断
 
                 string heartTP = this.HeartTypeA == AppLocalizationService.GetLang("SingleData") ? "1" : "2";
-                info.stModuleParam[0].strParamName = GatewaySdkManager.GetBytes_UTF8(128u, "HeartType");
-                info.stModuleParam[0].strParamValue = GatewaySdkManager.GetBytes_UTF8(512u, heartTP);
+                info.stModuleParam[0].strParamName = GatewaySdkManager.GetBytes_UTF8(GatewaySdkDefine.GW_MAX_NAME_LEN, "HeartType");
+                info.stModuleParam[0].strParamValue = GatewaySdkManager.GetBytes_UTF8(GatewaySdkDefine.GW_PARAM_VALUE_LEN, heartTP);
 
-                info.stModuleParam[1].strParamName = GatewaySdkManager.GetBytes_UTF8(128u, "String0");
-                info.stModuleParam[1].strParamValue = GatewaySdkManager.GetBytes_UTF8(512u, "HeartBeat0");
+                info.stModuleParam[1].strParamName = GatewaySdkManager.GetBytes_UTF8(GatewaySdkDefine.GW_MAX_NAME_LEN, "String0");
+                info.stModuleParam[1].strParamValue = GatewaySdkManager.GetBytes_UTF8(GatewaySdkDefine.GW_PARAM_VALUE_LEN, "HeartBeat0");
 
-                info.stModuleParam[2].strParamName = GatewaySdkManager.GetBytes_UTF8(128u, "String1");
-                info.stModuleParam[2].strParamValue = GatewaySdkManager.GetBytes_UTF8(512u, "HeartBeat1");
+                info.stModuleParam[2].strParamName = GatewaySdkManager.GetBytes_UTF8(GatewaySdkDefine.GW_MAX_NAME_LEN, "String1");
+                info.stModuleParam[2].strParamValue = GatewaySdkManager.GetBytes_UTF8(GatewaySdkDefine.GW_PARAM_VALUE_LEN, "HeartBeat1");
 
 
-                info.stModuleParam[3].strParamName = GatewaySdkManager.GetBytes_UTF8(128u, "Int0");
-                info.stModuleParam[3].strParamValue = GatewaySdkManager.GetBytes_UTF8(512u, "0");
+                info.stModuleParam[3].strParamName = GatewaySdkManager.GetBytes_UTF8(GatewaySdkDefine.GW_MAX_NAME_LEN, "Int0");
+                info.stModuleParam[3].strParamValue = GatewaySdkManager.GetBytes_UTF8(GatewaySdkDefine.GW_PARAM_VALUE_LEN, "0");
 
-                info.stModuleParam[4].strParamName = GatewaySdkManager.GetBytes_UTF8(128u, "Int1");
-                info.stModuleParam[4].strParamValue = GatewaySdkManager.GetBytes_UTF8(512u, "1");
+                info.stModuleParam[4].strParamName = GatewaySdkManager.GetBytes_UTF8(GatewaySdkDefine.GW_MAX_NAME_LEN, "Int1");
+                info.stModuleParam[4].strParamValue = GatewaySdkManager.GetBytes_UTF8(GatewaySdkDefine.GW_PARAM_VALUE_LEN, "1");
 
                 string enableValue = (IsEnable ? "1" : "0");
-                info.stModuleParam[5].strParamName = GatewaySdkManager.GetBytes_UTF8(128u, "Enable");
-                info.stModuleParam[5].strParamValue = GatewaySdkManager.GetBytes_UTF8(512u, enableValue);
+                info.stModuleParam[5].strParamName = GatewaySdkManager.GetBytes_UTF8(GatewaySdkDefine.GW_MAX_NAME_LEN, "Enable");
+                info.stModuleParam[5].strParamValue = GatewaySdkManager.GetBytes_UTF8(GatewaySdkDefine.GW_PARAM_VALUE_LEN, enableValue);
 
-                info.stModuleParam[6].strParamName = GatewaySdkManager.GetBytes_UTF8(128u, "Interval");
-                info.stModuleParam[6].strParamValue = GatewaySdkManager.GetBytes_UTF8(512u, "1000");
+                info.stModuleParam[6].strParamName = GatewaySdkManager.GetBytes_UTF8(GatewaySdkDefine.GW_MAX_NAME_LEN, "Interval");
+                info.stModuleParam[6].strParamValue = GatewaySdkManager.GetBytes_UTF8(GatewaySdkDefine.GW_PARAM_VALUE_LEN, "1000");
 
                 iRet = GatewaySdkManager.Instance.GW_SetEventParams(HeartID, info);
 

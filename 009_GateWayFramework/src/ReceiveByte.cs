@@ -202,7 +202,7 @@ namespace GateWayFramework
                     RECV_EVENT_INPUT_BYTES_RULE rule;
                     rule = default(RECV_EVENT_INPUT_BYTES_RULE);
                     // Names are encoded as UTF-8 into 128 bytes.
-                    rule.byParamName = CommonTool.GetBytes_UTF8(128, item.NameA);
+                    rule.byParamName = CommonTool.GetBytes_UTF8(GW_MAX_NAME_LEN, item.NameA);
                     rule.eFieldType = ValueTypeDict[item.ValueTypeA];
                     rule.stCompareParam.eCompareType = CompareTypeDict[item.CurrentCompareType];
                     // This goes through the enum name, so the order type value must be a defined
@@ -226,14 +226,14 @@ namespace GateWayFramework
                             // in machine byte order: for two ints that is 8 bytes, the min at
                             // offset 0 and the max at offset 4.
                             case "int":
-                                rule.stCompareParam.uLimitValue = new byte[512];
+                                rule.stCompareParam.uLimitValue = new byte[GW_PARAM_VALUE_LEN];
                                 List<byte> listbyte = new List<byte>();
                                 listbyte.AddRange(BitConverter.GetBytes(item.GetMinMaxInt()[0]));
                                 listbyte.AddRange(BitConverter.GetBytes(item.GetMinMaxInt()[1]));
                                 Array.Copy(listbyte.ToArray(), rule.stCompareParam.uLimitValue, listbyte.Count);
                                 break;
                             case "float":
-                                rule.stCompareParam.uLimitValue = new byte[512];
+                                rule.stCompareParam.uLimitValue = new byte[GW_PARAM_VALUE_LEN];
                                 List<byte> listbyte1 = new List<byte>();
                                 listbyte1.AddRange(BitConverter.GetBytes(item.GetMinMaxFloat()[0]));
                                 listbyte1.AddRange(BitConverter.GetBytes(item.GetMinMaxFloat()[1]));
@@ -242,8 +242,8 @@ namespace GateWayFramework
                             // String and byte limits are sent as UTF-8 text, not decoded from hex.
                             case "string":
                             case "byte":
-                                rule.stCompareParam.uLimitValue = new byte[512];
-                                rule.stCompareParam.uLimitValue = CommonTool.GetBytes_UTF8(512, item.CompareStrValue.CurValueA);
+                                rule.stCompareParam.uLimitValue = new byte[GW_PARAM_VALUE_LEN];
+                                rule.stCompareParam.uLimitValue = CommonTool.GetBytes_UTF8(GW_PARAM_VALUE_LEN, item.CompareStrValue.CurValueA);
                     break;
                         }
                     }
@@ -259,7 +259,7 @@ namespace GateWayFramework
                 {
                     RECV_EVENT_OUTPUT_TEXT_RULE rule;
                     rule = default(RECV_EVENT_OUTPUT_TEXT_RULE);
-                    rule.byParamName = CommonTool.GetBytes_UTF8(128, item.NameA);
+                    rule.byParamName = CommonTool.GetBytes_UTF8(GW_MAX_NAME_LEN, item.NameA);
                     rule.eFieldType = ValueTypeDict[item.ValueTypeA];
                     // The relation value is either the name of an input field, empty, or a literal
                     // value typed by the user.
@@ -270,7 +270,7 @@ namespace GateWayFramework
                     if (matchedInputItem != null) // 设置输出参数的值来自输入字段
                     {
                         rule.eDataSource = GW_PF_eDATA_SOURCE.DATA_SOURCE_INPUT;
-                        rule.pOutputValue = CommonTool.GetBytes_UTF8(512, relationValue);
+                        rule.pOutputValue = CommonTool.GetBytes_UTF8(GW_PARAM_VALUE_LEN, relationValue);
                     }
                     else if (string.IsNullOrEmpty(relationValue))
                     {
@@ -283,7 +283,7 @@ namespace GateWayFramework
                         // nValueLen = 3 inside the 512-byte buffer.
                         if (item.ValueTypeA == "byte")
                         {
-                            rule.pOutputValue = new byte[512];
+                            rule.pOutputValue = new byte[GW_PARAM_VALUE_LEN];
                             byte[] HexBytes = CommonTool.HexStrToByte(relationValue);//16进制字符串转成byte[]
                             System.Array.Copy(HexBytes, rule.pOutputValue, HexBytes.Length);
                             rule.nValueLen = HexBytes.Length;
@@ -292,7 +292,7 @@ namespace GateWayFramework
                         {
                             // For other types the length is the whole padded buffer length, not
                             // the text length.
-                            rule.pOutputValue = CommonTool.GetBytes_UTF8(512, relationValue);
+                            rule.pOutputValue = CommonTool.GetBytes_UTF8(GW_PARAM_VALUE_LEN, relationValue);
                             rule.nValueLen = rule.pOutputValue.Length;
                         }
                     }

@@ -209,8 +209,8 @@ namespace GateWayFramework
             // bytes.
             RECV_EVENT_PARAM paramInfo;
             paramInfo = default(RECV_EVENT_PARAM);
-            paramInfo.byEventName = CommonTool.GetBytes_UTF8(128, this.NameA);
-            paramInfo.byEventType = CommonTool.GetBytes_UTF8(128, this.EventMark.CurValueA);
+            paramInfo.byEventName = CommonTool.GetBytes_UTF8(GW_MAX_NAME_LEN, this.NameA);
+            paramInfo.byEventType = CommonTool.GetBytes_UTF8(GW_MAX_NAME_LEN, this.EventMark.CurValueA);
             // The dictionary lookups throw if the event type or handle way has no entry.
             paramInfo.eRecvEventType = RecvEventWayDict[this.EventType];
             paramInfo.eHandleType = HandleWayDict[this.EventHandleWay];

@@ -24,7 +24,7 @@ namespace GateWayFramework
                 foreach (ParamObject each in OutputParams)
                 {
                     GatewaySdkDefine.RECV_EVENT_INPUT_TEXT_RULE inputParams = new GatewaySdkDefine.RECV_EVENT_INPUT_TEXT_RULE();
-                    inputParams.byParamName = GateWayFramework.CommonTool.GetBytes_UTF8(128, each.NameA);
+                    inputParams.byParamName = GateWayFramework.CommonTool.GetBytes_UTF8(GatewaySdkDefine.GW_MAX_NAME_LEN, each.NameA);
                     // Throws KeyNotFoundException if the param's value type is not a key in
                     // ValueTypeDict.
                     inputParams.eFieldType = ValueTypeDict[each.ValueTypeA];

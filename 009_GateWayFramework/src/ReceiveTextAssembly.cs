@@ -33,7 +33,7 @@ namespace GateWayFramework
                 foreach (ParamObject each in InputParams)
                 {
                     GatewaySdkDefine.RECV_EVENT_INPUT_TEXT_RULE inputParams = new GatewaySdkDefine.RECV_EVENT_INPUT_TEXT_RULE();
-                    inputParams.byParamName = GateWayFramework.CommonTool.GetBytes_UTF8(128, each.NameA);
+                    inputParams.byParamName = GateWayFramework.CommonTool.GetBytes_UTF8(GatewaySdkDefine.GW_MAX_NAME_LEN, each.NameA);
                     inputParams.eFieldType = ValueTypeDict[each.ValueTypeA];
                     //必须创建结构体，不然传输会检查结构体信息。
                     inputParams.stCompareParam = new GatewaySdkDefine.COMPARE_PARAM();
@@ -42,7 +42,7 @@ namespace GateWayFramework
                     // uLimitValue is left unset.
                     if (inputParams.stCompareParam.eCompareType != GatewaySdkDefine.GW_PF_eCOMPARE_TYPE.COMPARE_TYPE_NO_COMPARE)
                     {
-                        inputParams.stCompareParam.uLimitValue = new byte[512];
+                        inputParams.stCompareParam.uLimitValue = new byte[GatewaySdkDefine.GW_PARAM_VALUE_LEN];
                         // For float and int, min goes in bytes 0 to 3 and max in bytes 4 to 7, in
                         // machine byte order. For example, min 1.5f and max 2.0f fill the first 8
                         // of the 512 bytes.
@@ -59,7 +59,7 @@ namespace GateWayFramework
                         {
                             // For strings the limit is the compare text itself, and it replaces
                             // the zeroed 512-byte buffer.
-                            inputParams.stCompareParam.uLimitValue = CommonTool.GetBytes_UTF8(512, each.CompareStrValue.CurValueA);
+                            inputParams.stCompareParam.uLimitValue = CommonTool.GetBytes_UTF8(GatewaySdkDefine.GW_PARAM_VALUE_LEN, each.CompareStrValue.CurValueA);
                         }
                         else if (each.ValueTypeA == "int")
                         {
@@ -82,7 +82,7 @@ namespace GateWayFramework
                 foreach (ParamObject each in OutputParams)
                 {
                     GatewaySdkDefine.RECV_EVENT_OUTPUT_TEXT_RULE outputParams = new GatewaySdkDefine.RECV_EVENT_OUTPUT_TEXT_RULE();
-                    outputParams.byParamName = GateWayFramework.CommonTool.GetBytes_UTF8(128, each.NameA);
+                    outputParams.byParamName = GateWayFramework.CommonTool.GetBytes_UTF8(GatewaySdkDefine.GW_MAX_NAME_LEN, each.NameA);
                     outputParams.eFieldType = ValueTypeDict[each.ValueTypeA];
                     // The relation selector holds either an input param name or literal text.
                     string relationString = each.RelationSelectorA.CurValueA;
@@ -108,7 +108,7 @@ namespace GateWayFramework
                     }
                     // The relation text is always sent, so the engine gets the param name or the
                     // raw literal, cut to 512 bytes.
-                    outputParams.pOutputValue = CommonTool.GetBytes_UTF8(512, relationString);
+                    outputParams.pOutputValue = CommonTool.GetBytes_UTF8(GatewaySdkDefine.GW_PARAM_VALUE_LEN, relationString);
                     outputParamsArray.Add(outputParams);
                 }
                 GatewaySdkManager.Instance.GW_SetRecvOutputRule(NodeID, outputParamsArray.ToArray());

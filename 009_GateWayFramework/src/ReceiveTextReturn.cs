@@ -32,7 +32,7 @@ namespace GateWayFramework
                 foreach (ParamObject each in InputParams)
                 {
                     GatewaySdkDefine.RECV_EVENT_INPUT_TEXT_RULE inputParams = new GatewaySdkDefine.RECV_EVENT_INPUT_TEXT_RULE();
-                    inputParams.byParamName = GateWayFramework.CommonTool.GetBytes_UTF8(128, each.NameA);
+                    inputParams.byParamName = GateWayFramework.CommonTool.GetBytes_UTF8(GatewaySdkDefine.GW_MAX_NAME_LEN, each.NameA);
                     inputParams.eFieldType = ValueTypeDict[each.ValueTypeA];
                     //必须创建结构体，不然传输会检查结构体信息。
                     inputParams.stCompareParam = new GatewaySdkDefine.COMPARE_PARAM();
@@ -41,7 +41,7 @@ namespace GateWayFramework
                     // chosen.
                     if (inputParams.stCompareParam.eCompareType != GatewaySdkDefine.GW_PF_eCOMPARE_TYPE.COMPARE_TYPE_NO_COMPARE)
                     {
-                        inputParams.stCompareParam.uLimitValue = new byte[512];
+                        inputParams.stCompareParam.uLimitValue = new byte[GatewaySdkDefine.GW_PARAM_VALUE_LEN];
                         if (each.ValueTypeA == "float")
                         {
                             var ByteList = new System.Collections.Generic.List<byte>();
@@ -61,7 +61,7 @@ namespace GateWayFramework
                         {
                             // The string compare value replaces the 512-byte buffer with its UTF-8
                             // bytes.
-                            inputParams.stCompareParam.uLimitValue = CommonTool.GetBytes_UTF8(512, each.CompareStrValue.CurValueA);
+                            inputParams.stCompareParam.uLimitValue = CommonTool.GetBytes_UTF8(GatewaySdkDefine.GW_PARAM_VALUE_LEN, each.CompareStrValue.CurValueA);
                         }
                         else if (each.ValueTypeA == "int")
                         {
@@ -93,7 +93,7 @@ namespace GateWayFramework
                 foreach (ParamObject each in OutputParams)
                 {
                     GatewaySdkDefine.RECV_EVENT_OUTPUT_TEXT_RULE outputParams = new GatewaySdkDefine.RECV_EVENT_OUTPUT_TEXT_RULE();
-                    outputParams.byParamName = GateWayFramework.CommonTool.GetBytes_UTF8(128, each.NameA);
+                    outputParams.byParamName = GateWayFramework.CommonTool.GetBytes_UTF8(GatewaySdkDefine.GW_MAX_NAME_LEN, each.NameA);
                     outputParams.eFieldType = ValueTypeDict[each.ValueTypeA];
                     // The output source is picked by what the selector text names.
                     string subString = each.RelationSelectorA.CurValueA;
@@ -118,7 +118,7 @@ namespace GateWayFramework
                     }
                     // The selector text goes along as the output value whatever the source type,
                     // cut to 512 bytes.
-                    outputParams.pOutputValue = CommonTool.GetBytes_UTF8(512, subString);
+                    outputParams.pOutputValue = CommonTool.GetBytes_UTF8(GatewaySdkDefine.GW_PARAM_VALUE_LEN, subString);
                     outputParamsArray.Add(outputParams);
                 }
                 GatewaySdkManager.Instance.GW_SetRecvOutputRule(NodeID, outputParamsArray.ToArray());

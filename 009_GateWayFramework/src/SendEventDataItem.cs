@@ -63,7 +63,7 @@ namespace GateWayFramework
         public override bool SetEventInfo()
         {
             GatewaySdkDefine.SEND_EVENT_PARAM param = new GatewaySdkDefine.SEND_EVENT_PARAM();
-            param.bySendEventName = CommonTool.GetBytes_UTF8(128, NameA);
+            param.bySendEventName = CommonTool.GetBytes_UTF8(GatewaySdkDefine.GW_MAX_NAME_LEN, NameA);
             param.eSendEventType = SendEventWayDict[EventType];
             param.eHandleType = HandleWayDict[EventHandleWay];
             param.nModuleId = CurBindDeviceId;
@@ -127,7 +127,7 @@ namespace GateWayFramework
         {
             // Same send info as SendEventDataItem, but without a separator.
             GatewaySdkDefine.SEND_EVENT_PARAM param = new GatewaySdkDefine.SEND_EVENT_PARAM();
-            param.bySendEventName = CommonTool.GetBytes_UTF8(128, NameA);
+            param.bySendEventName = CommonTool.GetBytes_UTF8(GatewaySdkDefine.GW_MAX_NAME_LEN, NameA);
             param.eSendEventType = SendEventWayDict[EventType];
             param.eHandleType = HandleWayDict[EventHandleWay];
             param.nModuleId = CurBindDeviceId;

@@ -22,7 +22,7 @@ namespace GateWayFramework
                     GatewaySdkDefine.SEND_EVENT_INPUT_RULE inputParams = new GatewaySdkDefine.SEND_EVENT_INPUT_RULE();
                     // Param names are cut to 128 UTF-8 bytes, and an unknown value type throws in
                     // the dictionary lookup.
-                    inputParams.strParamName = GateWayFramework.CommonTool.GetBytes_UTF8(128, each.NameA);
+                    inputParams.strParamName = GateWayFramework.CommonTool.GetBytes_UTF8(GatewaySdkDefine.GW_MAX_NAME_LEN, each.NameA);
                     inputParams.eFieldType = ValueTypeDict[each.ValueTypeA];
                     inputParamsArray.Add(inputParams);
 

@@ -23,7 +23,7 @@ namespace GateWayFramework
                 foreach (ParamObject each in InputParams)
                 {
                     GatewaySdkDefine.SEND_EVENT_INPUT_RULE inputParams = new GatewaySdkDefine.SEND_EVENT_INPUT_RULE();
-                    inputParams.strParamName = GateWayFramework.CommonTool.GetBytes_UTF8(128, each.NameA);
+                    inputParams.strParamName = GateWayFramework.CommonTool.GetBytes_UTF8(GatewaySdkDefine.GW_MAX_NAME_LEN, each.NameA);
                     inputParams.eFieldType = ValueTypeDict[each.ValueTypeA];
                     inputParamsArray.Add(inputParams);
 
@@ -38,7 +38,7 @@ namespace GateWayFramework
                 foreach (ParamObject each in OutputParams)
                 {
                     GatewaySdkDefine.SEND_EVENT_OUTPUT_TEXT_RULE outputParams = new GatewaySdkDefine.SEND_EVENT_OUTPUT_TEXT_RULE();
-                    outputParams.byParamName = GateWayFramework.CommonTool.GetBytes_UTF8(128, each.NameA);
+                    outputParams.byParamName = GateWayFramework.CommonTool.GetBytes_UTF8(GatewaySdkDefine.GW_MAX_NAME_LEN, each.NameA);
                     outputParams.eFieldType = ValueTypeDict[each.ValueTypeA];
                     // The selector text names an input param, holds literal text, or is empty.
                     string relationString = each.RelationSelectorA.CurValueA;
@@ -64,7 +64,7 @@ namespace GateWayFramework
                     }
                     
                     // The text is sent whatever the source type, cut to 512 bytes.
-                    outputParams.pOutputValue = CommonTool.GetBytes_UTF8(512, relationString);
+                    outputParams.pOutputValue = CommonTool.GetBytes_UTF8(GatewaySdkDefine.GW_PARAM_VALUE_LEN, relationString);
                     outputParamsArray.Add(outputParams);
                 }
                 GatewaySdkManager.Instance.GW_SetSendOutputRule(NodeID, outputParamsArray.ToArray());

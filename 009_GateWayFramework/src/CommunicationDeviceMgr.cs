@@ -1209,7 +1209,7 @@ namespace GateWayFramework
             PARAM_VALUE_INFO_LIST paramList = new PARAM_VALUE_INFO_LIST();
             // One 128-entry buffer is reused for every module. Only the first nParamNum entries
             // are read from it.
-            paramList.stModuleParam = new GW_PF_PARAM_VALUE_INFO[128];
+            paramList.stModuleParam = new GW_PF_PARAM_VALUE_INFO[GW_MAX_PARAM_NUM];
             for (int i = 0; i < moduleInfoList.Length; i++)
             {
                 int iRet = GatewaySdkManager.Instance.GW_GetAllModuleParam((uint)moduleInfoList[i].nModuleID, ref paramList, -1);
@@ -1386,7 +1386,7 @@ namespace GateWayFramework
         {
             //参数
             PARAM_VALUE_INFO_LIST paramList = new PARAM_VALUE_INFO_LIST();
-            paramList.stModuleParam = new GW_PF_PARAM_VALUE_INFO[128];
+            paramList.stModuleParam = new GW_PF_PARAM_VALUE_INFO[GW_MAX_PARAM_NUM];
             for (int i = 0; i < addressInfoList.Length; i++)
             {
                 //根据通信模块返回的地址数组，获取相应的参数
@@ -1414,7 +1414,7 @@ namespace GateWayFramework
                 return;
             }
             PARAM_VALUE_INFO_LIST paramList = new PARAM_VALUE_INFO_LIST();
-            paramList.stModuleParam = new GW_PF_PARAM_VALUE_INFO[128];
+            paramList.stModuleParam = new GW_PF_PARAM_VALUE_INFO[GW_MAX_PARAM_NUM];
             for (int i = 0; i < addressInfoList.Length; i++)
             {
                 //根据通信模块返回的地址数组，获取相应的参数

@@ -621,7 +621,7 @@ namespace GateWayFramework
                 info.nParamNum = 1;
                 // The SDK expects a fixed 128-entry array even when only nParamNum entries are
                 // used. Names are limited to 128 bytes and values to 512 bytes in UTF-8.
-                info.stModuleParam = new GatewaySdkDefine.GW_PF_PARAM_VALUE_INFO[128];
+                info.stModuleParam = new GatewaySdkDefine.GW_PF_PARAM_VALUE_INFO[GatewaySdkDefine.GW_MAX_PARAM_NUM];
                 info.stModuleParam[0].strParamName = GatewaySdkManager.GetBytes_UTF8(GatewaySdkDefine.GW_MAX_NAME_LEN, paramName);
                 info.stModuleParam[0].strParamValue = GatewaySdkManager.GetBytes_UTF8(GatewaySdkDefine.GW_PARAM_VALUE_LEN, paramValue);
                 iRet = GatewaySdkManager.Instance.GW_SetEventParams(HeartID, info);
@@ -656,7 +656,7 @@ namespace GateWayFramework
             {
                 GatewaySdkDefine.PARAM_VALUE_INFO_LIST info = new GatewaySdkDefine.PARAM_VALUE_INFO_LIST();
                 info.nParamNum = 7;
-                info.stModuleParam = new GatewaySdkDefine.GW_PF_PARAM_VALUE_INFO[128];
+                info.stModuleParam = new GatewaySdkDefine.GW_PF_PARAM_VALUE_INFO[GatewaySdkDefine.GW_MAX_PARAM_NUM];
                 //一次设置，没有判断
 
                 string heartTP = this.HeartTypeA == AppLocalizationService.GetLang("SingleData") ? "1" : "2";

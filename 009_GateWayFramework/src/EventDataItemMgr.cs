@@ -593,23 +593,23 @@ namespace GateWayFramework
             Dictionary<int, Dictionary<string, string>> dictSendEvent = new Dictionary<int, Dictionary<string, string>>();
             // Codes 2 and 3 are passed for the receive and send event lists, matching the calls
             // that follow. The send list is queried only when the receive query returned 0.
-            int iRet = GatewaySdkManager.Instance.GetEventId(2, ref stRecvEventId);
+            int iRet = GatewaySdkManager.Instance.GetEventId((int)GatewaySdkDefine.MODULE_NODE_TYPE.NODE_TYPE_RECVEVENT, ref stRecvEventId);
             if (iRet == 0)
             {
                 // A zero parameter count means there is nothing to pass to the item managers, so
                 // the parameter types are not fetched.
                 if (stRecvEventId.nParamNum != 0)
                 {
-                    GatewaySdkManager.Instance.GetEventParamType(stRecvEventId, 2, ref dictRecvEvent);
+                    GatewaySdkManager.Instance.GetEventParamType(stRecvEventId, (int)GatewaySdkDefine.MODULE_NODE_TYPE.NODE_TYPE_RECVEVENT, ref dictRecvEvent);
                     ReceiveDataItemMgr.Instance.AddRecvEvent(dictRecvEvent);
                 }
-                iRet = GatewaySdkManager.Instance.GetEventId(3, ref stSendEventId);
+                iRet = GatewaySdkManager.Instance.GetEventId((int)GatewaySdkDefine.MODULE_NODE_TYPE.NODE_TYPE_SENDEVENT, ref stSendEventId);
             }
             if (iRet == 0)
             {
                 if (stSendEventId.nParamNum != 0)
                 {
-                    GatewaySdkManager.Instance.GetEventParamType(stSendEventId, 3, ref dictSendEvent);
+                    GatewaySdkManager.Instance.GetEventParamType(stSendEventId, (int)GatewaySdkDefine.MODULE_NODE_TYPE.NODE_TYPE_SENDEVENT, ref dictSendEvent);
                     SendDataItemMgr.Instance.AddSendEvent(dictSendEvent);
                 }
             }

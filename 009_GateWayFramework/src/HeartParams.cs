@@ -602,7 +602,7 @@ namespace GateWayFramework
             try
             {
                 GatewaySdkDefine.EVENT_ID eventId = new GatewaySdkDefine.EVENT_ID();
-                iRet = GatewaySdkManager.Instance.GetEventId(4, ref eventId);
+                iRet = GatewaySdkManager.Instance.GetEventId((int)GatewaySdkDefine.MODULE_NODE_TYPE.NODE_TYPE_HEART, ref eventId);
 
                 if (eventId.nParamNum == 0)
                 {

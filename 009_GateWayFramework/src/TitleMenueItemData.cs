@@ -579,7 +579,7 @@ namespace GateWayFramework
                 }
 
                 //获取接收DO的事件及参数   
-                nRet = GatewaySdkManager.Instance.GetEventId(2, ref onReceiveEvent);
+                nRet = GatewaySdkManager.Instance.GetEventId((int)GatewaySdkDefine.MODULE_NODE_TYPE.NODE_TYPE_RECVEVENT, ref onReceiveEvent);
             }
 
 
@@ -589,26 +589,26 @@ namespace GateWayFramework
                 {
                     // The return code of GetEventParamType is ignored, so a failure here still
                     // lets the chain continue.
-                    GatewaySdkManager.Instance.GetEventParamType(onReceiveEvent, 2, ref dicRecData);
+                    GatewaySdkManager.Instance.GetEventParamType(onReceiveEvent, (int)GatewaySdkDefine.MODULE_NODE_TYPE.NODE_TYPE_RECVEVENT, ref dicRecData);
 
                     //绑定项
                     ReceiveDataItemMgr.Instance.AddRecvEvent(dicRecData);
                 }
 
-                nRet = GatewaySdkManager.Instance.GetEventId(3, ref sendEvent);
+                nRet = GatewaySdkManager.Instance.GetEventId((int)GatewaySdkDefine.MODULE_NODE_TYPE.NODE_TYPE_SENDEVENT, ref sendEvent);
             }
 
             if (nRet == 0)
             {
                 if (sendEvent.nParamNum != 0)
                 {
-                    GatewaySdkManager.Instance.GetEventParamType(sendEvent, 3, ref dicSendData);
+                    GatewaySdkManager.Instance.GetEventParamType(sendEvent, (int)GatewaySdkDefine.MODULE_NODE_TYPE.NODE_TYPE_SENDEVENT, ref dicSendData);
 
                     //绑定项
                     SendDataItemMgr.Instance.AddSendEvent(dicSendData);
                 }
 
-                nRet = GatewaySdkManager.Instance.GetEventId(4, ref heartBeatEvent);
+                nRet = GatewaySdkManager.Instance.GetEventId((int)GatewaySdkDefine.MODULE_NODE_TYPE.NODE_TYPE_HEART, ref heartBeatEvent);
             }
 
             if (nRet == 0)

@@ -286,7 +286,7 @@ namespace GateWayFramework
             AddEvent dlg;
             // EventType 0 means receive events. Any other value opens the send dialog, although
             // AddEventItem recognises only 1 as send.
-            if (EventType == 0)
+            if (EventType == eventType.recieve)
             {
                 dlg = new AddReceiveEvent();
                 dlg.SendOrRec = EventSendOrRec.EventReceive;
@@ -313,7 +313,7 @@ namespace GateWayFramework
                 return;
             }
 
-            if (EventType == 0)
+            if (EventType == eventType.recieve)
             {
                 obj.NameA = obj.NameA;
                 // ItemIndex is the position the item will take, for example 3 when three events
@@ -524,7 +524,7 @@ namespace GateWayFramework
             // The dialog is told whether the screen shows receive events (EventType 0) and starts
             // with the current name. An empty name is used when the current object is not an
             // EventDataItem.
-            ModifyEventName dlg = new ModifyEventName(EventType == 0);
+            ModifyEventName dlg = new ModifyEventName(EventType == eventType.recieve);
 
             string name = "";
             EventDataItem item = CurEventItemA as EventDataItem;

@@ -411,8 +411,8 @@ namespace GateWayFramework
             get
             {
                 // Compare types 3 and 4, like ChangeTo, show no range or string editor.
-                return CompareTypeA != 3
-                    && CompareTypeA != 4
+                return CompareTypeA != (int)CompareType.UpTrigger
+                    && CompareTypeA != (int)CompareType.DownTrigger
                     && CompareTypeA != (int)CompareType.ChangeTo;
             }
         }

@@ -147,9 +147,9 @@ namespace GateWayFramework
         {
             if (str == "input")
             {
-                if (this.InputParams.Count >= 32)
+                if (this.InputParams.Count >= MaxItemCount)
                 {
-                    DorderixMessageBox.Show(AppLocalizationService.GetLang("最多添加") + " :" + 32.ToString(), MessageButtons.Normal, MessageIcons.Warning);
+                    DorderixMessageBox.Show(AppLocalizationService.GetLang("最多添加") + " :" + MaxItemCount.ToString(), MessageButtons.Normal, MessageIcons.Warning);
                     return;
                 }
                 // The index is 1-based, so the fourth field gets index 4. Every new field starts
@@ -169,9 +169,9 @@ namespace GateWayFramework
             }
             else if (str == "output")
             {
-                if (this.OutputParams.Count >= 32)
+                if (this.OutputParams.Count >= MaxItemCount)
                 {
-                    DorderixMessageBox.Show(AppLocalizationService.GetLang("最多添加") + " :" + 32.ToString(), MessageButtons.Normal, MessageIcons.Warning);
+                    DorderixMessageBox.Show(AppLocalizationService.GetLang("最多添加") + " :" + MaxItemCount.ToString(), MessageButtons.Normal, MessageIcons.Warning);
                     return;
                 }
                 ReceiveByteParamObject paramObject = new ReceiveByteParamObject()

@@ -383,7 +383,7 @@ namespace GateWayFramework
         public void CutOffRecv()
         {
                int i = 0;
-               while (RecvLen > 8192)
+               while (RecvLen > CommunicationDeviceMgr.RECV_MAX)
                {
                    RecvLen -= ChszRecvRecord[i].Count;
                    ChszRecvRecord.RemoveAt(i);
@@ -451,7 +451,7 @@ namespace GateWayFramework
                 }
                 RecvLen += cur.Count;
 
-                if (RecvLen > 8192)
+                if (RecvLen > CommunicationDeviceMgr.RECV_MAX)
                 {
                     CutOffRecv();
                     isUpdata = false;

@@ -1135,7 +1135,7 @@ namespace GateWayFramework
             // a total of 8300 with a 150-byte oldest message drops to 8150 after one pass. RecvLen
             // must equal the sum of the stored message lengths for this loop to end on an empty
             // list.
-            while (RecvLen > 8192)
+            while (RecvLen > CommunicationDeviceMgr.RECV_MAX)
             {
                 RecvLen = RecvLen - ChszRecvRecord[index].Count;
                 ChszRecvRecord.RemoveAt(index);
@@ -1192,7 +1192,7 @@ namespace GateWayFramework
                 RecvLen += curList.Count;
                 // Besides the 200-message cap, the total stored bytes are capped at 8192. Trimming
                 // also shifts the numbering, so a full rebuild is forced here as well.
-                if (RecvLen > 8192)
+                if (RecvLen > CommunicationDeviceMgr.RECV_MAX)
                 {
                     CutOffRecv();
                     isUpdata = false;

@@ -410,11 +410,11 @@ namespace GateWayFramework
                         }
                         else
                         {
-                            if (res == 1)
+                            if (res == (int)CommunicationDevice.GridErrorType.GridConflict)
                             {
                                 DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_AddressConflict"), MessageButtons.Normal, MessageIcons.Error);
                             }
-                            if (res == 2)
+                            if (res == (int)CommunicationDevice.GridErrorType.GridOverFlow)
                             {
                                 DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_AddressError"), MessageButtons.Normal, MessageIcons.Error);
                             }

@@ -1407,11 +1407,11 @@ namespace GateWayFramework
                         {
                             //删除通信识别到的新地址 
                             RemoveAddress(addressNodeID.ToString());
-                            if (nRet1 == 1)
+                            if (nRet1 == (int)GridErrorType.GridConflict)
                             {
                                 DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_AddressConflict"), MessageButtons.Normal, MessageIcons.Error);
                             }
-                            else if (nRet1 == 2)
+                            else if (nRet1 == (int)GridErrorType.GridOverFlow)
                             {
                                 DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_AddressError"), MessageButtons.Normal, MessageIcons.Error);
                             }
@@ -1478,7 +1478,7 @@ namespace GateWayFramework
                 return nGridRet;
             }
             else
-                return 2;
+                return (int)GridErrorType.GridOverFlow;
         }
 
         /// <summary>
@@ -1522,11 +1522,11 @@ namespace GateWayFramework
             int nRet = CheckGridVisible(addressInfo, softElementNum, softAddress);
             if (nRet != 0)
             {
-                if (nRet == 2)
+                if (nRet == (int)GridErrorType.GridOverFlow)
                 {
                     DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_AddressError"), MessageButtons.Normal, MessageIcons.Error);
                 }
-                else if (nRet == 1)
+                else if (nRet == (int)GridErrorType.GridConflict)
                 {
                     DorderixMessageBox.Show(AppLocalizationService.GetLang("Lang_AddressConflict"), MessageButtons.Normal, MessageIcons.Error);
                 }
@@ -1628,7 +1628,7 @@ namespace GateWayFramework
                 // A start below the head address cannot map to a non-negative row, so it is
                 // rejected before any layout math.
                 if (softAddress < this.addressDataSet.HeadAddress)
-                    return 2;
+                    return (int)GridErrorType.GridOverFlow;
 
                 int headAddress = this.addressDataSet.HeadAddress;
                 info.AddressIndex = (softAddress - headAddress) % 10;
@@ -1637,7 +1637,7 @@ namespace GateWayFramework
                 return this.addressDataSet.CheckGridVisible(info);
             }
             else
-                return 2;
+                return (int)GridErrorType.GridOverFlow;
         }
 
         /// <summary>

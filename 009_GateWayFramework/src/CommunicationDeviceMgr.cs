@@ -879,7 +879,7 @@ namespace GateWayFramework
                 else
                 {
                     //发送数据
-                    GatewaySdkManager.Instance.GW_SendData(dev.nNodeID, this.SendText, 2, 0, -1);
+                    GatewaySdkManager.Instance.GW_SendData(dev.nNodeID, this.SendText, (int)SendDataAddress.SendType.String, 0, -1);
                 }
             }
             else
@@ -902,7 +902,7 @@ namespace GateWayFramework
                     else
                     {
                         //发送数据
-                        GatewaySdkManager.Instance.GW_SendData(dev1.nNodeID, this.SendText, 2, 0, address.nNodeID);
+                        GatewaySdkManager.Instance.GW_SendData(dev1.nNodeID, this.SendText, (int)SendDataAddress.SendType.String, 0, address.nNodeID);
                     }
                 }
             }

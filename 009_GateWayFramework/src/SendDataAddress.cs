@@ -93,7 +93,7 @@ namespace GateWayFramework
             }
         }
 
-        private int _selectType = 2;
+        private int _selectType = (int)SendType.String;
        /// <summary>
        /// 选择数据类型integer; float;string
        /// </summary>
@@ -145,7 +145,7 @@ namespace GateWayFramework
             this.Close();
             //构建发送变量初始值
             this.SendText = DefaultsSendText;
-            this.SelectedType = 2;
+            this.SelectedType = (int)SendType.String;
             this.SelectedAddress = null;
             CurrentWindows = WindowManager.Show("AddressSendDataDlg", this);
         }

@@ -318,7 +318,7 @@ namespace GateWayFramework
 
             // On a nonzero return or a null array no inputs are added, but the output rules below
             // are still loaded.
-            if (ret == 0 && InputBytesRuleList != null)
+            if (ret == (int)GW_PF_ERR_CODE.PF_E_NOERROR && InputBytesRuleList != null)
             {
                 for (int i = 0; i < InputBytesRuleList.Length; i++)
                 {
@@ -390,7 +390,7 @@ namespace GateWayFramework
             string OutSeparator = "";
 
             int ret = GatewaySdkManager.Instance.GW_GetRecvEventOutputRule(eventDataItem.NodeID, ref OutSeparator, ref OutputRuleList);
-            if (ret == 0 && OutputRuleList != null)
+            if (ret == (int)GW_PF_ERR_CODE.PF_E_NOERROR && OutputRuleList != null)
             {
                 for (int i = 0; i < OutputRuleList.Length; i++)
                 {

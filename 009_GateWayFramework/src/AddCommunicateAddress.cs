@@ -178,7 +178,7 @@ namespace GateWayFramework
                     {
                         // Values above 65535, the 16-bit maximum, are refused and the template is
                         // left unchanged.
-                        if (this.SoftElementAddress > 65535)
+                        if (this.SoftElementAddress > ushort.MaxValue)
                         {
                             return false;
                         }
@@ -188,7 +188,7 @@ namespace GateWayFramework
                     }
                     else if(param.Name == "RegisterAddress")
                     {
-                        if (this.SoftElementAddress > 65535)
+                        if (this.SoftElementAddress > ushort.MaxValue)
                         {
                             return false;
                         }

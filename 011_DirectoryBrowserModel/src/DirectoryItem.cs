@@ -66,7 +66,7 @@ namespace DirectoryBrowser.Model
                 // Folders add their name and a slash. Home adds only "/", and files add nothing,
                 // so a file never appears in a path built this way.
                 return (Type == ItemType.Directory) ?
-                     (Name + ((Name == "/") ? String.Empty : "/")) : String.Empty;
+                     (Name + ((Name == HOME_NAME) ? String.Empty : "/")) : String.Empty;
             }
         }
         //------------------------------------------------
@@ -277,7 +277,7 @@ namespace DirectoryBrowser.Model
         public void RefreshChildren()
         {
             // The home item is never reloaded here. Its children come only from GetHome.
-            if (Name != "/")
+            if (Name != HOME_NAME)
             {
                 if (Children != null)
                 {
@@ -317,7 +317,7 @@ namespace DirectoryBrowser.Model
                 string dirName = NameArray[i];
                 if (dirName != string.Empty)
                 {
-                    if ( dirName =="/" && Name== "/")
+                    if ( dirName ==HOME_NAME && Name== HOME_NAME)
                     {
                         return this;
                     }

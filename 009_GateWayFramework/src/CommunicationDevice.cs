@@ -1379,15 +1379,15 @@ namespace GateWayFramework
 
                     //更新寄存器关联关系
                     CommunicationDeviceMgr.Instance.UpdateAssociationDic(0, 0, addressNodeID, CommunicationDeviceMgr.AssociateDicType.AddAdr);
-                    string strPollEnable = "";
-                    nRet = GatewaySdkManager.Instance.GW_GetModuleParam(nNodeID, "AssociatedAddress", ref strPollEnable, addressNodeID);
-                    int nPollEnable = -1;
+                    string strAssociatedAdr = "";
+                    nRet = GatewaySdkManager.Instance.GW_GetModuleParam(nNodeID, "AssociatedAddress", ref strAssociatedAdr, addressNodeID);
+                    int nAssociatedAdr = -1;
                     // An AssociatedAddress above 0 links this register to that address id. 0 or an
                     // unparseable value means no link.
-                    if (int.TryParse(strPollEnable, out nPollEnable) && nPollEnable > 0)
+                    if (int.TryParse(strAssociatedAdr, out nAssociatedAdr) && nAssociatedAdr > 0)
                     {
                         //更新寄存器绑定
-                        CommunicationDeviceMgr.Instance.UpdateAssociationDic(nPollEnable, 0, addressNodeID, CommunicationDeviceMgr.AssociateDicType.AssociateChange);
+                        CommunicationDeviceMgr.Instance.UpdateAssociationDic(nAssociatedAdr, 0, addressNodeID, CommunicationDeviceMgr.AssociateDicType.AssociateChange);
                     }
 
                     string strPollEnables = "";
@@ -2017,15 +2017,15 @@ namespace GateWayFramework
             // 寄存器类型
             foreach (CommunicationAddress address in this.EnumEntrysA)
             {
-                string strPollEnable = "";
-                nRet = GatewaySdkManager.Instance.GW_GetModuleParam(nNodeID, "AssociatedAddress", ref strPollEnable, address.nNodeID);
-                int nPollEnable = -1;
-                if (int.TryParse(strPollEnable, out nPollEnable) && nPollEnable > 0)
+                string strAssociatedAdr = "";
+                nRet = GatewaySdkManager.Instance.GW_GetModuleParam(nNodeID, "AssociatedAddress", ref strAssociatedAdr, address.nNodeID);
+                int nAssociatedAdr = -1;
+                if (int.TryParse(strAssociatedAdr, out nAssociatedAdr) && nAssociatedAdr > 0)
                 {
                     // A link is recorded only when its target is one of this device's addresses,
                     // and at most once per address.
-                    if (AssociationDic.Keys.Contains(nPollEnable) && !AssociationDic[nPollEnable].Contains(address.nNodeID))
-                        AssociationDic[nPollEnable].Add(address.nNodeID);
+                    if (AssociationDic.Keys.Contains(nAssociatedAdr) && !AssociationDic[nAssociatedAdr].Contains(address.nNodeID))
+                        AssociationDic[nAssociatedAdr].Add(address.nNodeID);
                 }
             }
         }

@@ -2056,7 +2056,7 @@ namespace GateWayFramework
             }
         }
 
-        private void UpdateAddressType(List<int> addressIdList, int pollEnable)
+        private void UpdateAddressType(List<int> addressIdList, int addressType)
         {
             if (addressIdList.Count <= 0)
             {
@@ -2069,7 +2069,7 @@ namespace GateWayFramework
             CommunicationDevice newDev = CurCommDevice as CommunicationDevice;
             if (newDev != null)
             {
-                newDev.UpdateAddressType(addressIdList, pollEnable);
+                newDev.UpdateAddressType(addressIdList, addressType);
             }
         }
         

@@ -93,13 +93,13 @@ namespace GateWayFramework
                             }
                             // Capture the old display name before renaming, because the heartbeat
                             // binding is looked up by this old key.
-                            string  id= device.DisplayNameA;
+                            string  oldDisplayName= device.DisplayNameA;
                             device.Name = DeviceName;
                             device.OnPropertyChanged("DisplayName");
                             //更新绑定输出设备里的通用设备名称 
                             CommunicationDeviceMgr.Instance.UpdateEventBindAddress(device.nNodeID, 0, device.Name, CommDeviceOperate.Modify);
                             //更新绑定至心跳检测连接监测里的通用设备名称
-                            CommunicationDeviceMgr.Instance.UpdataHeartBind(id, false, device.DisplayNameA,null,true);
+                            CommunicationDeviceMgr.Instance.UpdataHeartBind(oldDisplayName, false, device.DisplayNameA,null,true);
                         }
                         else
                         {
@@ -116,7 +116,7 @@ namespace GateWayFramework
                                     "AddressName",DeviceName, address.nNodeID);
                                 if (ret == 0)
                                 {
-                                    string id = address.DisplayName;
+                                    string oldDisplayName = address.DisplayName;
                                     address.Name = DeviceName;
                                     address.OnPropertyChanged("DisplayName");
                                     //list 设备还需要更新地址名
@@ -136,7 +136,7 @@ namespace GateWayFramework
                                     //更新绑定输出设备里的通用设备名称 
                                     CommunicationDeviceMgr.Instance.UpdateEventBindAddress((address.Parent as CommunicationDevice).nNodeID, address.nNodeID, address.Name, CommDeviceOperate.Modify);
                                     //更新绑定至心跳检测连接监测里的通用设备名称
-                                    CommunicationDeviceMgr.Instance.UpdataHeartBind(id, false, address.DisplayNameA, (address.Parent as CommunicationDevice).DisplayName, false);
+                                    CommunicationDeviceMgr.Instance.UpdataHeartBind(oldDisplayName, false, address.DisplayNameA, (address.Parent as CommunicationDevice).DisplayName, false);
                                 }
                                 else
                                 {

@@ -186,9 +186,9 @@ namespace DirectoryBrowser.Model
             // removed first.
             di.Children.Clear();
             //获取Home目录下一级的所有目录以init所有一级目录
-            foreach (DirectoryItem home in di.GetDirectories())
+            foreach (DirectoryItem child in di.GetDirectories())
             {
-                di.Children.Add(home);
+                di.Children.Add(child);
             }
             return di;
         }

@@ -97,8 +97,8 @@ namespace GateWayFramework
             if (bytes != null)
             {
                 string strTemp = string.Empty;
-                byte[] arrTempTongue = new byte[len];
-                int tempCountTongue = 0;
+                byte[] printableBytes = new byte[len];
+                int printableCount = 0;
                 // Printable ASCII (32 to 126) is collected in a buffer. Any other byte writes out
                 // the buffer as text and then itself as [XX], so {0x41, 0x00, 0x42} gives
                 // "A[00]B".
@@ -106,21 +106,21 @@ namespace GateWayFramework
                 {
                     if (bytes[i] >= 32 && bytes[i] <= 126)
                     {
-                        arrTempTongue[tempCountTongue++] = bytes[i];
+                        printableBytes[printableCount++] = bytes[i];
                     }
                     else
                     {
-                        strTemp = Encoding.Default.GetString(arrTempTongue, 0, tempCountTongue);
+                        strTemp = Encoding.Default.GetString(printableBytes, 0, printableCount);
                         returnStr += strTemp;
 
-                        tempCountTongue = 0;
+                        printableCount = 0;
                         returnStr += "[" + bytes[i].ToString("X2") + "]";
                     }
                 }
                 // Writes out the printable run still held after the last byte.
-                if (tempCountTongue <= len)
+                if (printableCount <= len)
                 {
-                    strTemp = Encoding.Default.GetString(arrTempTongue, 0, tempCountTongue);
+                    strTemp = Encoding.Default.GetString(printableBytes, 0, printableCount);
                     returnStr += strTemp;
                 }
             }
@@ -140,8 +140,8 @@ namespace GateWayFramework
             if (bytes != null)
             {
                 string strTemp = string.Empty;
-                byte[] arrTempTongue = new byte[len];
-                int tempCountTongue = 0;
+                byte[] printableBytes = new byte[len];
+                int printableCount = 0;
                 bool isReadStr = true;
                 // All or nothing: one non-printable byte among the first len bytes turns the whole
                 // result into bracketed hex, so {0x41, 0x00} gives "[41] [00] ".
@@ -149,7 +149,7 @@ namespace GateWayFramework
                 {
                     if (bytes[i] >= 32 && bytes[i] <= 126)
                     {
-                        arrTempTongue[tempCountTongue++] = bytes[i];
+                        printableBytes[printableCount++] = bytes[i];
                     }
                     else
                     {
@@ -163,9 +163,9 @@ namespace GateWayFramework
                     return ByteToHexStr(bytes, len, " ", true);
                 }
 
-                if (tempCountTongue <= len)
+                if (printableCount <= len)
                 {
-                    strTemp = Encoding.Default.GetString(arrTempTongue, 0, tempCountTongue);
+                    strTemp = Encoding.Default.GetString(printableBytes, 0, printableCount);
                     returnStr += strTemp;
                 }
             }

@@ -43,7 +43,7 @@ namespace GateWayFramework
                 int.TryParse(SendEventInfoList[nodeID]["EventType"],out eventType);
                 EventDataItem eventItem = null;
                 ProcessType proceType = ProcessType.String;
-                ProcessMethod PanType = ProcessMethod.ProtocolPrase;
+                ProcessMethod processMethod = ProcessMethod.ProtocolPrase;
                 //1 发送字符串 2 发送脚本
                 switch (SendEventInfoList[nodeID]["HandleType"])
                 {
@@ -52,17 +52,17 @@ namespace GateWayFramework
                         if (eventType == 1)//直接输出
                         {
                             eventItem = new SendText();
-                            PanType = ProcessMethod.DirectOutput;
+                            processMethod = ProcessMethod.DirectOutput;
                         }
                         else if (eventType == 2)//通过dll
                         {
                             eventItem = new SendTextAssembly();
-                            PanType = ProcessMethod.AssemblyOutput;
+                            processMethod = ProcessMethod.AssemblyOutput;
                         }
                         break;
                     case "2"://脚本
                         proceType = ProcessType.Script;
-                        PanType = ProcessMethod.AssemblyOutput;
+                        processMethod = ProcessMethod.AssemblyOutput;
                         eventItem = new SendScript();
                         break;
                     default:
@@ -76,7 +76,7 @@ namespace GateWayFramework
                     eventItem.NodeID = nodeID;
                     eventItem.IsSendType = true;
                     eventItem.EventHandleWay = proceType;
-                    eventItem.EventType = PanType;
+                    eventItem.EventType = processMethod;
                     // int.Parse throws on a device or address ID that is not a number, which ends
                     // the whole loop.
                     eventItem.BindDevice.CurValueA = int.Parse(SendEventInfoList[nodeID]["SelectDeviceID"]);

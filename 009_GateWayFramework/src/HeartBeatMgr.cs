@@ -323,13 +323,13 @@ namespace GateWayFramework
             {
                 // The type is read from the label text (its key's text, or either language) before the labels are
                 // rebuilt, because the label is about to be replaced with the new language's text.
-                bool IsType = item.HeartTypeA == AppLocalizationService.GetLang("SingleData") || item.HeartTypeA == "单数据" || item.HeartTypeA == "Single Data";
+                bool isSingleData = item.HeartTypeA == AppLocalizationService.GetLang("SingleData") || item.HeartTypeA == "单数据" || item.HeartTypeA == "Single Data";
                 // The values are saved first and written back after the type list and label are
                 // replaced, so they are not lost when those are reset.
                 string SingleValue = "";
                 string DoubleValue1 = "";
                 string DoubleValue2 = "";
-                if (IsType)
+                if (isSingleData)
                 {
                     SingleValue = item.HeartStrValue.CurValueA;
                 }
@@ -346,7 +346,7 @@ namespace GateWayFramework
                     item.DeviceSelectorA.CurValueA = "";
 
                 }
-                if (IsType)
+                if (isSingleData)
                 {
                     item.HeartTypeA = AppLocalizationService.GetLang("SingleData");
                     item.HeartStrValue.CurValueA = SingleValue;

@@ -144,11 +144,11 @@ namespace GateWayFramework
                         EnumEntry curModule = CurSelectComTye as EnumEntry;
                         // Both module layouts are checked, and IsAddAddress is true if either one
                         // has an AddressParam.xml file.
-                        string strDService = strDllName + "\\Module\\" + curModule.Name + "\\"
+                        string addressParamPath = strDllName + "\\Module\\" + curModule.Name + "\\"
                             + curModule.Name + "AddressParam.xml";
-                        string rDService = strDllName + "\\GateWay\\Module\\" + curModule.Name + "\\"
+                        string gateWayAddressParamPath = strDllName + "\\GateWay\\Module\\" + curModule.Name + "\\"
                             + curModule.Name + "AddressParam.xml";
-                        bool isAdd = File.Exists(strDService) || File.Exists(rDService);
+                        bool isAdd = File.Exists(addressParamPath) || File.Exists(gateWayAddressParamPath);
                         CommunicationDevice comDevice = new CommunicationDevice()
                         {
                             ModuleName = curModule.Name,

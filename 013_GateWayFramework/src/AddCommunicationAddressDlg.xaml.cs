@@ -155,12 +155,12 @@ namespace GateWayFramework
         /// </summary>
         private void dlgAddAddress_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            AddCommunicateAddress cmdQry = this.DataContext as AddCommunicateAddress;
-            if (cmdQry == null)
+            AddCommunicateAddress addAddress = this.DataContext as AddCommunicateAddress;
+            if (addAddress == null)
             {
                 return;
             }
-            cmdQry.Close(this);
+            addAddress.Close(this);
         }
     }
 }

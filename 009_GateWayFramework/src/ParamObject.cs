@@ -252,7 +252,7 @@ namespace GateWayFramework
                         IncValueA = 1
                     };
                     start.OnCurValueChanged += Params_OnCurValueChanged;
-                    ((List<object>)_compareFloatValue.FloatsA).Add(start);
+                    _compareFloatValue.FloatsA.Add(start);
                     Float end = new Float()
                     {
                         MinValueA = -999999999d,
@@ -261,7 +261,7 @@ namespace GateWayFramework
                         IncValueA = 1
                     };
                     end.OnCurValueChanged += Params_OnCurValueChanged;
-                    ((List<object>)_compareFloatValue.FloatsA).Add(end);
+                    _compareFloatValue.FloatsA.Add(end);
                 }
                 return _compareFloatValue;
             }
@@ -292,7 +292,7 @@ namespace GateWayFramework
                         IncValueA = 1
                     };
                     start.OnCurValueChanged += Params_OnCurValueChanged;
-                    ((List<object>)_compareIntValue.IntegersA).Add(start);
+                    _compareIntValue.IntegersA.Add(start);
                     Integer end = new Integer()
                     {
                         MinValueA = -999999999,
@@ -301,7 +301,7 @@ namespace GateWayFramework
                         IncValueA = 1
                     };
                     end.OnCurValueChanged += Params_OnCurValueChanged;
-                    ((List<object>)_compareIntValue.IntegersA).Add(end);
+                    _compareIntValue.IntegersA.Add(end);
                 }
                 return _compareIntValue;
             }
@@ -342,13 +342,13 @@ namespace GateWayFramework
             }
             // Reading CompareIntValue creates the two-item list if it is not there yet, so indexes
             // 0 and 1 always exist.
-            return new int[] { (((List<object>)CompareIntValue.Integers)[0] as Integer).CurValueA, (((List<object>)CompareIntValue.Integers)[1] as Integer).CurValueA };
+            return new int[] { (CompareIntValue.Integers[0] as Integer).CurValueA, (CompareIntValue.Integers[1] as Integer).CurValueA };
         }
         public float[] GetMinMaxFloat()
         {
             // Same layout as GetMinMaxInt. The double values are narrowed to float, so precision
             // beyond float is lost.
-            return new float[] { (float)(((List<object>)CompareFloatValue.Floats)[0] as Float).CurValueA, (float)(((List<object>)CompareFloatValue.Floats)[1] as Float).CurValueA };
+            return new float[] { (float)(CompareFloatValue.Floats[0] as Float).CurValueA, (float)(CompareFloatValue.Floats[1] as Float).CurValueA };
         }
         public GateWay.XmlParser.ParamTab.String CompareStrValue
         {

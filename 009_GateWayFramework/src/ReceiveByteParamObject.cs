@@ -113,7 +113,7 @@ namespace GateWayFramework
                         IncValueA = 1,
                     };
                     param.OnCurValueChanged += Params_OnCurValueChanged;
-                    ((List<object>)this._byteStartEndValue.IntegersA).Add(param);
+                    this._byteStartEndValue.IntegersA.Add(param);
                     Integer param2 = new Integer
                     {
                         MinValueA = -999999999,
@@ -122,7 +122,7 @@ namespace GateWayFramework
                         IncValueA = 1,
                     };
                     param2.OnCurValueChanged += Params_OnCurValueChanged;
-                    ((List<object>)this._byteStartEndValue.IntegersA).Add(param2);
+                    this._byteStartEndValue.IntegersA.Add(param2);
                 }
                 return this._byteStartEndValue;
             }
@@ -133,8 +133,8 @@ namespace GateWayFramework
         public int[] GetByteMinMaxInt()
         {
             return new int[] { 
-                (((List<object>)ByteStartEndValue.Integers)[0] as Integer).CurValueA,
-                (((List<object>)ByteStartEndValue.Integers)[1] as Integer).CurValueA
+                (ByteStartEndValue.Integers[0] as Integer).CurValueA,
+                (ByteStartEndValue.Integers[1] as Integer).CurValueA
             };
         }
     }

@@ -253,8 +253,8 @@ namespace GateWayFramework
                     {
                         // Look up the entries matching the current values to get their display
                         // names for the generated event name, for example "Text-DirectOutput".
-                        EnumEntryStr valueDealWay = ((ObservableCollection<object>)this.DealWay.EnumEntrysA).Where(x => (x as EnumEntryStr).Value == DealWay.CurValueA.ToString()).FirstOrDefault() as EnumEntryStr;
-                        EnumEntryStr valueEventType = ((ObservableCollection<object>)this.EventType.EnumEntrysA).Where(x => (x as EnumEntryStr).Value == EventType.CurValueA.ToString()).FirstOrDefault() as EnumEntryStr;
+                        EnumEntryStr valueDealWay = this.DealWay.EnumEntrysA.Where(x => (x as EnumEntryStr).Value == DealWay.CurValueA.ToString()).FirstOrDefault() as EnumEntryStr;
+                        EnumEntryStr valueEventType = this.EventType.EnumEntrysA.Where(x => (x as EnumEntryStr).Value == EventType.CurValueA.ToString()).FirstOrDefault() as EnumEntryStr;
                         if (IsEventType)
                         {
                             bool flag = SendOrRec == EventSendOrRec.EventSend ? true : false;

@@ -19,7 +19,7 @@ namespace GateWayFramework
         );
         public object ItemsSource
         {
-            get { return (object)this.GetValue(ItemsSourceProperty); }
+            get { return this.GetValue(ItemsSourceProperty); }
             set { this.SetValue(ItemsSourceProperty, value); }
         }
         

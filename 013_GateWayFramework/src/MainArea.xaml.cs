@@ -205,7 +205,7 @@ namespace GateWayFramework
         /// </summary>
         internal string GetLangType()
         {
-            string typeNS = "zh-cn".ToString();
+            string typeNS = "zh-cn";
             try
             {
                 string fileName = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + @"\MenuItems.xml";

@@ -483,7 +483,7 @@ namespace GateWayFramework
                 {
                     return;
                 }
-                HeartParams item = this as HeartParams;
+                HeartParams item = this;
                 if (item == null)
                 {
                     return;

@@ -183,8 +183,7 @@ namespace GateWayFramework
             // separator coming from ByteToHexStr.
             strText = strText.Replace(" ", "");
             byte[] arrOld = Encoding.UTF8.GetBytes(strText);
-            int len = arrOld.Length;
-            return ByteToHexStr(arrOld, len, " ", false);
+            return ByteToHexStr(arrOld, arrOld.Length, " ", false);
         }
 
 
@@ -215,8 +214,7 @@ namespace GateWayFramework
         {
             // Invalid hex gives an empty array and therefore an empty string.
             byte[] arrOld = HexStrToByte(strText);
-            int len = arrOld.Length;
-            return Encoding.UTF8.GetString(arrOld, 0, len);
+            return Encoding.UTF8.GetString(arrOld, 0, arrOld.Length);
         }
 
         /// <summary>

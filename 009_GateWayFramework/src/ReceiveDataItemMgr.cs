@@ -180,8 +180,7 @@ namespace GateWayFramework
                         var tmpValueType = eventDataItem.ValueTypeDict.FirstOrDefault(q => q.Value == InputRuleList[i].eFieldType);
                         if (tmpValueType.Key == null)
                             continue;
-                        var valueType = tmpValueType.Key.ToString();
-                        childParamObject.ValueTypeA = valueType;
+                        childParamObject.ValueTypeA = tmpValueType.Key.ToString();
                         if (eventDataItem.RecvEventWayDict[eventDataItem.EventType] != GW_PF_RECV_EVENT_TYPE.RECV_TYPE_ANALYSIS)
                         {
                             var compareType = eventDataItem.CompareTypeDict.FirstOrDefault(q => q.Value == InputRuleList[i].stCompareParam.eCompareType).Key;
@@ -207,8 +206,7 @@ namespace GateWayFramework
                             else if (InputRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.FIELD_TYPE_STRING)
                             {
 
-                                string strValue = Dorderix.Util.StringUtil.UTF8GetString(InputRuleList[i].stCompareParam.uLimitValue);
-                                childParamObject.CompareStrValue.CurValueA = strValue;
+                                childParamObject.CompareStrValue.CurValueA = Dorderix.Util.StringUtil.UTF8GetString(InputRuleList[i].stCompareParam.uLimitValue);
 
                             }
                         }
@@ -244,8 +242,7 @@ namespace GateWayFramework
                         var tmpValueType = eventDataItem.ValueTypeDict.FirstOrDefault(q => q.Value == InputRuleList[i].eFieldType);
                         if (tmpValueType.Key == null)
                             continue;
-                        var valueType = tmpValueType.Key.ToString();
-                        childParamObject.ValueTypeA = valueType;
+                        childParamObject.ValueTypeA = tmpValueType.Key.ToString();
                         if (eventDataItem.RecvEventWayDict[eventDataItem.EventType] != GW_PF_RECV_EVENT_TYPE.RECV_TYPE_ANALYSIS)
                         {
                             var compareType = eventDataItem.CompareTypeDict.FirstOrDefault(q => q.Value == InputRuleList[i].stCompareParam.eCompareType).Key;
@@ -267,8 +264,7 @@ namespace GateWayFramework
                             else if (InputRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.FIELD_TYPE_STRING)
                             {
 
-                                string strValue = Dorderix.Util.StringUtil.UTF8GetString(InputRuleList[i].stCompareParam.uLimitValue);
-                                childParamObject.CompareStrValue.CurValueA = strValue;
+                                childParamObject.CompareStrValue.CurValueA = Dorderix.Util.StringUtil.UTF8GetString(InputRuleList[i].stCompareParam.uLimitValue);
 
                             }
                         }
@@ -334,8 +330,7 @@ namespace GateWayFramework
                     var valueType = eventDataItem.ValueTypeDict.FirstOrDefault(q => q.Value == InputBytesRuleList[i].eFieldType);
                     if (valueType.Key == null)
                         continue;
-                    var str = valueType.Key.ToString();
-                    byteChildParamObject.ValueTypeA = str;
+                    byteChildParamObject.ValueTypeA = valueType.Key.ToString();
 
                     var start = InputBytesRuleList[i].nStartIndex;
                     var end = InputBytesRuleList[i].nEndIndex;
@@ -369,8 +364,7 @@ namespace GateWayFramework
                     else if (InputBytesRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.FIELD_TYPE_STRING || InputBytesRuleList[i].eFieldType == GW_PF_eFIELD_TYPE.FIELD_TYPE_BYTE)
                     {
 
-                        string strValue = Dorderix.Util.StringUtil.UTF8GetString(InputBytesRuleList[i].stCompareParam.uLimitValue);
-                        byteChildParamObject.CompareStrValue.CurValueA = strValue;
+                        byteChildParamObject.CompareStrValue.CurValueA = Dorderix.Util.StringUtil.UTF8GetString(InputBytesRuleList[i].stCompareParam.uLimitValue);
                     }
                     // The index is set only for rules that passed the value-type check.
                     byteChildParamObject.IndexA = i + 1;

@@ -152,8 +152,7 @@ namespace GateWayFramework
                     var result = eventDataItem.ValueTypeDict.FirstOrDefault(q => q.Value == InputRuleList[i].eFieldType);
                     if (null == result.Key)
                         continue;
-                    var text = result.Key.ToString();
-                    param.ValueTypeA = text;
+                    param.ValueTypeA = result.Key.ToString();
                     param.SetParentNode(eventDataItem);
                     eventDataItem.InputParams.Add(param);
                 }

@@ -85,8 +85,7 @@ namespace GateWayFramework
                     // An ID of 0 or less means unbound, and -1 is used for "none".
                     if (deviceId > 0)
                     {
-                        object findDevice = CommunicationDeviceMgr.Instance.ItemsA.FirstOrDefault((object p) => (p as CommunicationDevice).nNodeID == deviceId);
-                        this.CurDevice = findDevice as CommunicationDevice;
+                        this.CurDevice = CommunicationDeviceMgr.Instance.ItemsA.FirstOrDefault((object p) => (p as CommunicationDevice).nNodeID == deviceId) as CommunicationDevice;
                         if (addressId > 0)
                         {
 

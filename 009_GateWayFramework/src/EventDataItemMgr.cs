@@ -410,9 +410,8 @@ namespace GateWayFramework
                 {
                     (CurEventItemA as EventDataItem).IsSelected = true;
 
-                    EventDataItem newEventItem = CurEventItemA as EventDataItem;
 
-                    GetEventContent(newEventItem);
+                    GetEventContent(CurEventItemA as EventDataItem);
                 }
 
                 if(dataItem != null)

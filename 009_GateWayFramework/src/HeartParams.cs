@@ -718,8 +718,7 @@ namespace GateWayFramework
             string strNumberStyle = @"^([-]|[.]|[-.]|[0-9])[0-9]*[.]*[0-9]+$";//判断是不是小数
             string strNumberStyle2 = @"^([-]|[0-9])[0-9]*$";//判断是不是整数
             Regex numberReg = new Regex("(" + strNumberStyle + ")|(" + strNumberStyle2 + ")");//即判断是不是小数有判断是不是整数
-            bool result = !notNumberReg.IsMatch(strNumber) && !intNumberReg.IsMatch(strNumber) && !intNumberReg2.IsMatch(strNumber) && numberReg.IsMatch(strNumber);
-            return result;
+            return !notNumberReg.IsMatch(strNumber) && !intNumberReg.IsMatch(strNumber) && !intNumberReg2.IsMatch(strNumber) && numberReg.IsMatch(strNumber);
         }
 
 

@@ -106,8 +106,7 @@ namespace GateWayFramework
                             // If the current item is not a device, treat it as an address. An item
                             // of any other type falls through and the window closes with nothing
                             // renamed.
-                            var item = CommunicationDeviceMgr.Instance.CurCommDeviceA;
-                            CommunicationAddress address = item as CommunicationAddress;
+                            CommunicationAddress address = CommunicationDeviceMgr.Instance.CurCommDeviceA as CommunicationAddress;
                             if (address != null)
                             {
                                 // Address renames go through the parent device's node id together

@@ -119,8 +119,7 @@ namespace GateWayFramework
             {
                 if (value != LogicIndex)
                 {
-                   bool result =  ChangeLogicType(value);
-                   if (result)
+                   if (ChangeLogicType(value))
                    {
                        LogicIndex = value;
                        OnPropertyChanged("LogicIndexA");

@@ -150,8 +150,7 @@ namespace GateWayFramework
             {
 
                 GatewaySdkDefine.SEND_EVENT_INPUT_RULE[] paramRule = null;
-                OpenFileDialog item = (sender as OpenFileDialog);
-                string curScript = item.CurValueA;
+                string curScript = (sender as OpenFileDialog).CurValueA;
                 // Clearing the path sends nothing and keeps the current outputs.
                 if (string.IsNullOrEmpty(curScript))
                 {

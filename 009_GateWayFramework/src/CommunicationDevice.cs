@@ -864,8 +864,7 @@ namespace GateWayFramework
                 }
             }
             devAddress.AddressName = "Address";
-            AlgorithmTabRoot addressAlgorithmTab = AlgorithmTabRoot.GetInstance(path);
-            devAddress.DeviceAddressAlgorithmTabItems = addressAlgorithmTab;
+            devAddress.DeviceAddressAlgorithmTabItems = AlgorithmTabRoot.GetInstance(path);
 
             AddressButtonControl addressBtnCtr = obj as AddressButtonControl;
             if (addressBtnCtr != null)
@@ -1838,8 +1837,7 @@ namespace GateWayFramework
 
                 int ret = GatewaySdkManager.Instance.GW_SetModuleParam(nNodeID, paramName, oldValue.ToString(), -1);
 
-                var resultParamsets = tabas.ItemsA.ToList().Find(p => (p as NameValueItem).Name == paramName);
-                NameValueItem item_0 = resultParamsets as NameValueItem;
+                NameValueItem item_0 = tabas.ItemsA.ToList().Find(p => (p as NameValueItem).Name == paramName) as NameValueItem;
                 if (item_0 != null)
                 {
                     (item_0 as Integer).CurValueA = oldValue;

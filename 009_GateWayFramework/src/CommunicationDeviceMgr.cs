@@ -1439,8 +1439,7 @@ namespace GateWayFramework
                 return;
             }
 
-            object obj = Instance.ItemsA.FirstOrDefault(x => (x as CommunicationDevice).nNodeID == nModuleId);
-            CommunicationDevice device = obj as CommunicationDevice;
+            CommunicationDevice device = Instance.ItemsA.FirstOrDefault(x => (x as CommunicationDevice).nNodeID == nModuleId) as CommunicationDevice;
             if (device != null)
             {
                 CommunicationAddress address = new CommunicationAddress() { Name = strDisplayName, AlgorithmItems = AlgorithmTabRoot.GetInstance(xaml), IsAddAddress = false };
@@ -1997,8 +1996,7 @@ namespace GateWayFramework
                 if (dev.AssociationDic.Keys.Contains(id))
                     dev.AssociationDic.Remove(id);
 
-                List<int> temp = new List<int>();
-                dev.AssociationDic.Add(id, temp);
+                dev.AssociationDic.Add(id, new List<int>());
                 if (keyId > 0)
                 {
                     if (dev.AssociationDic.Keys.Contains(keyId))
@@ -2010,8 +2008,7 @@ namespace GateWayFramework
                     }
                     else
                     {
-                        List<int> list = new List<int>();
-                        dev.AssociationDic.Add(keyId, list);
+                        dev.AssociationDic.Add(keyId, new List<int>());
                     }
                 }
             }

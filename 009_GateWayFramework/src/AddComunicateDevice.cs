@@ -271,9 +271,8 @@ namespace GateWayFramework
             var category = (root.TabsA?[0] as Tab).CategorysA;
             if (category == null)
                 return;
-            var curCate = category.FirstOrDefault(x => (x as Category).NameA == "Tab_PLCAddress");
 
-            Category tab_plcCate = (Category)curCate;
+            Category tab_plcCate = (Category)category.FirstOrDefault(x => (x as Category).NameA == "Tab_PLCAddress");
             if (tab_plcCate == null)
             {
                 return;

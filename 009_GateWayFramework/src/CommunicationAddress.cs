@@ -328,8 +328,7 @@ namespace GateWayFramework
 
                     //串口参、网口参 通用参获取巡检状态
                     var category = (AlgorithmItems.TabsA?[0] as Tab).CategorysA;
-                    var curCate = category?.FirstOrDefault(x => (x as Category).NameA == "Tab_Com Param");
-                    Category comCate = (Category)curCate;
+                    Category comCate = (Category)category?.FirstOrDefault(x => (x as Category).NameA == "Tab_Com Param");
                     if (comCate == null)
                     {
                         return false;
@@ -338,8 +337,7 @@ namespace GateWayFramework
                    && (p as NameValueItem).Name == "PollEnable");
                     if (cur != null && cur is GateWay.XmlParser.ParamTab.Boolean)
                     {
-                        var bl = cur as GateWay.XmlParser.ParamTab.Boolean;
-                        return bl.CurValueA;
+                        return (cur as GateWay.XmlParser.ParamTab.Boolean).CurValueA;
                     }
                     return false;
                 }
@@ -643,8 +641,7 @@ namespace GateWayFramework
             {
                 //公共参数的参数列表             
                 var category = (AlgorithmItems.TabsA?[0] as Tab).CategorysA;
-                var curCate = category?.FirstOrDefault(x => (x as Category).NameA == "Tab_Com Param");
-                Category tab_comCate = (Category)curCate;
+                Category tab_comCate = (Category)category?.FirstOrDefault(x => (x as Category).NameA == "Tab_Com Param");
                 if (tab_comCate == null)
                 {
                     return;

@@ -50,8 +50,7 @@ namespace GateWayFramework
             // second column gets a star weight of 0, which matches the initial XAML layout.
             if (IsShowImage)
             {
-                double widthTitle = 400;
-                myGrid.ColumnDefinitions[0].Width = new GridLength(widthTitle, GridUnitType.Pixel);
+                myGrid.ColumnDefinitions[0].Width = new GridLength(400, GridUnitType.Pixel);
                 myGrid.ColumnDefinitions[1].Width = new GridLength(1, GridUnitType.Star);
             }
             else

@@ -240,6 +240,14 @@ namespace FrontendUI.WPF.Helper
 
         #region Convert Path
         /// <summary>
+        /// Matches name only where it is not part of a longer word, e.g. "Blob1" but not inside "Blob10".
+        /// The name is escaped, so regex metacharacters in it match literally.
+        /// </summary>
+        private static string WholeNamePattern(string name)
+        {
+            return "(?<!\\w)" + Regex.Escape(name) + "(?!\\w)";
+        }
+        /// <summary>
         /// Base64-wrapped values are decoded and rewritten first, because a plain text replace
         /// cannot see names inside the encoded data. The remaining plain text is then replaced
         /// everywhere.
@@ -252,7 +260,7 @@ namespace FrontendUI.WPF.Helper
             SpecialKeyConvert_ReName(oldName, newName, _Const_Document, ref orgTempStrDesingerBuffer);
 
 
-            string renamePattern = "(?<!\\w)" + Regex.Escape(oldName) + "(?!\\w)";
+            string renamePattern = WholeNamePattern(oldName);
             if (Regex.IsMatch(orgTempStrDesingerBuffer, renamePattern))
             {
                 // Whole-name replace: a name that is part of a longer name is left alone,
@@ -276,13 +284,11 @@ namespace FrontendUI.WPF.Helper
             SpecialKeyConvert_DeleteModule(moduleName, _Const_Document, ref orgTempStrDesingerBuffer);
 
             // 删除包含模组路径的字符串
-            string wholeName = "(?<!\\w)" + Regex.Escape(moduleName) + "(?!\\w)";
+            string wholeName = WholeNamePattern(moduleName);
             while (Regex.IsMatch(orgTempStrDesingerBuffer, wholeName))
             {
-                // Escaped so that regex metacharacters in the module name match literally.
-                string escapedName = wholeName;
-                string strPattern = "(\\b\\w+=\"[^;\"]*" + escapedName + "[^;\"]*\"(\\s+\\w+=\"[^\"]*\"){0,})|"
-                    + "(\\b\\w+=\"[^;\"]*" + escapedName + "[^;\"]*\")" + "|" + "([^;\"]*" + escapedName + "[^;\"]*;?)";
+                string strPattern = "(\\b\\w+=\"[^;\"]*" + wholeName + "[^;\"]*\"(\\s+\\w+=\"[^\"]*\"){0,})|"
+                    + "(\\b\\w+=\"[^;\"]*" + wholeName + "[^;\"]*\")" + "|" + "([^;\"]*" + wholeName + "[^;\"]*;?)";
                 orgTempStrDesingerBuffer = Regex.Replace(orgTempStrDesingerBuffer, strPattern, "");
 
                 if (!IsModifyFromVM)
@@ -373,7 +379,7 @@ namespace FrontendUI.WPF.Helper
             // The loop consumes the key/value pairs from this copy, so each encoded value is
             // visited once while the real buffer is edited separately.
             string tempDesignBuffer1 = string.Copy(orgTempStrDesingerBuffer);
-            string wholeName = "(?<!\\w)" + Regex.Escape(moduleName) + "(?!\\w)";
+            string wholeName = WholeNamePattern(moduleName);
 
             while (tempDesignBuffer1.Contains(constKey + "=\""))
             {
@@ -537,7 +543,7 @@ namespace FrontendUI.WPF.Helper
                 }
                 else
                 {
-                    convertValue = Regex.Replace(convertValue, "(?<!\\w)" + Regex.Escape(oldName) + "(?!\\w)", m => newName);
+                    convertValue = Regex.Replace(convertValue, WholeNamePattern(oldName), m => newName);
                 }
 
 

@@ -218,7 +218,8 @@ public sealed class DashboardViewModel : ObservableObject, IDisposable
     }
 
     /// <summary>
-    /// Stop and Reset check only mode and machine state, with no permission test.
+    /// Stop checks only mode and machine state, with no permission test. Reset clears a latched
+    /// alarm, so it needs the right that acknowledging one needs.
     /// </summary>
     private bool CanStop()
     {
@@ -229,6 +230,7 @@ public sealed class DashboardViewModel : ObservableObject, IDisposable
     private bool CanReset()
     {
         return _orchestrator.CanRunAutomatic
+            && _user.Permissions.Contains(Permission.AcknowledgeAlarm)
             && MachineState is MachineState.Alarm or MachineState.Stopped;
     }
 

@@ -40,8 +40,8 @@ namespace LanvoTo.ImageView
             {
                 System.IO.Stream streamCursor = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("VM.PcUI.Resources.鼠标旋转箭头.png");
                 System.Drawing.Bitmap cursorFile = (System.Drawing.Bitmap)System.Drawing.Image.FromStream(streamCursor);
-                streamCursor.Dispose();
                 mycursor = BitmapCursor.CreateBmpCursor(cursorFile);
+                streamCursor.Dispose();
             }
             return mycursor;
         }

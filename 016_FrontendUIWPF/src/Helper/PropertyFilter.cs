@@ -15,7 +15,7 @@ namespace FrontendUI.WPF.Helper
         /// <summary>
         /// PropertyDescriptorCollection集合
         /// </summary>
-        private static readonly Dictionary<Type, PropertyDescriptorCollection> PropertyDescriptorCollections = new Dictionary<Type, PropertyDescriptorCollection>();
+        private static readonly Dictionary<Tuple<Type, string>, PropertyDescriptorCollection> PropertyDescriptorCollections = new Dictionary<Tuple<Type, string>, PropertyDescriptorCollection>();
 
         /// <summary>
         /// 属性过滤
@@ -25,10 +25,10 @@ namespace FrontendUI.WPF.Helper
         /// <returns>属性</returns>
         public static PropertyDescriptorCollection FilterProperties(this Type type, string[] filters)
         {
-            // The cache is keyed only by type. The first call's filters, from this method or
-            // Properties, decide the result for that type from then on.
+            // The cache is keyed by type and filter list, so each list gets its own result.
+            var key = Tuple.Create(type, filters == null ? null : string.Join(",", filters));
             PropertyDescriptorCollection pds;
-            if (PropertyDescriptorCollections.TryGetValue(type, out pds))
+            if (PropertyDescriptorCollections.TryGetValue(key, out pds))
             {
                 return pds;
             }
@@ -42,7 +42,7 @@ namespace FrontendUI.WPF.Helper
             // The collection is read-only, so callers cannot add or remove entries from the shared
             // cached set.
             pds = new PropertyDescriptorCollection(properties, true);
-            PropertyDescriptorCollections.Add(type, pds);
+            PropertyDescriptorCollections.Add(key, pds);
             return pds;
         }
 
@@ -53,15 +53,16 @@ namespace FrontendUI.WPF.Helper
         /// <returns>返回属性s</returns>
         public static PropertyDescriptorCollection Properties(this Type type)
         {
+            var key = Tuple.Create(type, (string)null);
             PropertyDescriptorCollection pds;
-            if (PropertyDescriptorCollections.TryGetValue(type, out pds))
+            if (PropertyDescriptorCollections.TryGetValue(key, out pds))
             {
                 return pds;
             }
             PropertyDescriptor[] properties = (from PropertyDescriptor pd in TypeDescriptor.GetProperties(type)
                                                select new Extension.CustomPropertyDescriptor(pd)).ToArray();
             pds = new PropertyDescriptorCollection(properties, true);
-            PropertyDescriptorCollections.Add(type, pds);
+            PropertyDescriptorCollections.Add(key, pds);
             return pds;
         }
     }

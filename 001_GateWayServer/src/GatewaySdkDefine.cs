@@ -293,7 +293,7 @@ namespace GateWayServer
         {
             public int nNum;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = GW_MAX_MOUULE_NUM)]
-            GW_PF_MODULE_INFO[] stModuleInfo;
+            public GW_PF_MODULE_INFO[] stModuleInfo;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 128)]
             public byte[] byReserve;
         }

@@ -20,6 +20,7 @@ namespace VeldeDor.Controls
         private readonly MessageIcons _icons;
         private string _message;
         private DialogResult _dialogResult;
+        private bool _isCounted;
 
         #region static
         private static int _alivecount;
@@ -853,9 +854,9 @@ namespace VeldeDor.Controls
             ReleaseHelper.RemoveEvents(NoBtn);
             ReleaseHelper.RemoveEvents(CancelBtn);
             base.OnClosed(e);
-            // This counter decrements on every close but increments only in the private
-            // ShowDialog. A window shown any other way still lowers the count when it closes.
-            _alivecount--;
+            // Only a window that the private ShowDialog counted lowers the count when it closes.
+            if (_isCounted)
+                _alivecount--;
 
             ReleaseHelper.RemoveEvents(this);
         }
@@ -873,6 +874,7 @@ namespace VeldeDor.Controls
             else
             {
                  _alivecount++;
+                 _isCounted = true;
                 // Topmost keeps the dialog above other windows, including when it has no owner.
                 Topmost = true;
                 // Blocks until the window closes. The result is whichever button last set

@@ -260,7 +260,8 @@ namespace FrontendUI.WPF.Controls
         }
         /// <summary>
         /// A double-click in the grid opens the control's ImageView in a borderless, topmost window
-        /// the size of the primary screen. ShowDialog blocks until that window closes.
+        /// the size of the primary screen. ShowDialog blocks until that window closes; the view then
+        /// goes back into its control.
         /// </summary>
         private void DorderixImageView_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
@@ -289,6 +290,7 @@ namespace FrontendUI.WPF.Controls
                 }
                 else
                 {
+                    dorderixImgView.imageControlGrid.Children.Remove(dorderixImgView.ImageView);
                     Window win = new Window
                     {
                         Tag = dorderixImgView.Tag,
@@ -304,6 +306,8 @@ namespace FrontendUI.WPF.Controls
                     };
                     win.MouseDoubleClick += FullScreenWindow_MouseDoubleClick;
                     win.ShowDialog();
+                    win.Content = null;
+                    dorderixImgView.imageControlGrid.Children.Insert(0, dorderixImgView.ImageView);
                 }
             }
         }

@@ -608,10 +608,11 @@ namespace FrontendUI.WPF.Controls
                 }
                 else if (shapeType == "polygon")
                 {
+                    // Every polygon of a result holds the result's whole pair of point arrays, so
+                    // pointIndex runs on from one polygon into the next.
                     int pointIndex = 0;
                     foreach (var shape in shapes)
                     {
-                        pointIndex = 0;
                         var sourcePolygon = shape as Apps.Data.ShapeDefine.Polygon;
                         var polygon = new Apps.Data.ShapeDefine.Polygon();
                         polygon.Opacity = sourcePolygon.Opacity;
